@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// Holds no data or behaviour of its own.
+/// </summary>
+public class CharactersDatabase : MonoBehaviour
+{
+
+}

@@ -1,0 +1,14 @@
+using UnityEngine;
+
+/// <summary>
+/// Keeps the base Character startup unchanged.
+/// </summary>
+public class Chomper : Character
+{
+
+	// Use this for initialization
+	public override void Start () 
+	{
+		base.Start();
+	}
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+/// <summary>
+/// Holds no logic here.
+/// </summary>
+public class InventoryItemPreset : MonoBehaviour
+{
+	private void Start()
+	{
+	}
+}

@@ -1,0 +1,13 @@
+using UnityEngine;
+
+/// <summary>
+/// Keeps the base Character startup unchanged.
+/// </summary>
+public class Lizard : Character
+{
+	// Use this for initialization
+	public override void Start () 
+	{
+		base.Start();
+	}
+}
