@@ -107,7 +107,7 @@ public class Burn : MonoBehaviour {
 			}
 			Character character = GetComponent<Character>();
 			if (character != null){
-				character.getHit(modifier,null,false,false);
+				character.getHit(modifier,null,false,false,false);
 			}
 			Door door = GetComponent<Door>();
 			if (door != null){

@@ -1,5 +1,4 @@
 using UnityEngine;
-using tk2dRuntime.TileMap;
 
 /// <summary>
 /// Mouse-driven menu button: raycasts the cursor each frame and calls the method named in function

@@ -6,10 +6,7 @@ using System.Text;
 using UnityEngine;
 using UnityEngine.Audio;
 
-using PixelCrushers;
 using DG.Tweening;
-using SerializeExtensions;
-using Com.LuisPedroFonseca.ProCamera2D;
 
 [ExecuteInEditMode]
 public class Controller : MonoBehaviour {
@@ -987,7 +984,7 @@ public class Controller : MonoBehaviour {
         destMono.StartCoroutine(coInvoke(act, t, timeScaleDependent));
     }
 
-    public void Invoke(System.Action act, float t, bool timeScaleDependent) {
+    public void Invoke(System.Action act, float t, bool timeScaleDependent = false) {
         StartCoroutine(coInvoke(act, t, timeScaleDependent));
     }
 

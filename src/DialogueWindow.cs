@@ -553,13 +553,13 @@ public class DialogueWindow : MonoBehaviour
             {
                 CharacterDialogue.Dialogue.Board.Element element = board.elements[i];
 
-                if (element.type == CharacterDialogue.Dialogue.Board.Element.Type.speech ||
+                if (element.type == CharacterDialogue.Dialogue.Board.Element.Type.text ||
                     element.type == CharacterDialogue.Dialogue.Board.Element.Type.descText ||
                     element.type == CharacterDialogue.Dialogue.Board.Element.Type.locationText)
                 {
 
                     WritingText text;
-                    if (element.type == CharacterDialogue.Dialogue.Board.Element.Type.speech || element.type == CharacterDialogue.Dialogue.Board.Element.Type.locationText)
+                    if (element.type == CharacterDialogue.Dialogue.Board.Element.Type.text || element.type == CharacterDialogue.Dialogue.Board.Element.Type.locationText)
                     {
                         text = Core.AddPrefab("UI/Dialogue/Text", new Vector3(0, 5, -current),
                             Quaternion.Euler(90, 0, 0), dialogue.gameObject).GetComponent<WritingText>();
@@ -681,7 +681,7 @@ public class DialogueWindow : MonoBehaviour
                         if (outcome.type == CharacterDialogue.Dialogue.Board.Outcome.Type.giveJournalItem &&
                             outcome.Value != string.Empty)
                         {
-                            Core.Inventory.addJournalItem(outcome.Value);
+                            Core.Inventory.addJournalItem(outcome.Value, true);
                             Core.UI.tweenBlackScreen(new Color(0, 0, 0, 1), 0.5f);
                             // Input stays blocked until hideJournalItem runs, which also starts
                             // the first element.
@@ -691,7 +691,7 @@ public class DialogueWindow : MonoBehaviour
                         if (outcome.type == CharacterDialogue.Dialogue.Board.Outcome.Type.addJournalEntry &&
                             outcome.Value != string.Empty)
                         {
-                            Core.Inventory.addJournalItem(outcome.Value);
+                            Core.Inventory.addJournalItem(outcome.Value, false);
                         }
                         if (outcome.type == CharacterDialogue.Dialogue.Board.Outcome.Type.markOnMap)
                         {
@@ -950,7 +950,7 @@ public class DialogueWindow : MonoBehaviour
         for (int i = 0; i < npc.characterDialogue.dialogues.Count; i++)
         {
             CharacterDialogue.Dialogue dialogue = npc.characterDialogue.dialogues[i];
-            if (dialogue.type == CharacterDialogue.Dialogue.Type.showItem && dialogue.requirementsMet() && !dialogue.disabled && !dialogue.disabledInEditor)
+            if (dialogue.type == CharacterDialogue.Dialogue.Type.item && dialogue.requirementsMet() && !dialogue.disabled && !dialogue.disabledInEditor)
             {
                 string iconString = string.Empty;
                 InvItemClass currentItem =  Core.Inventory.getItemInPlayer(dialogue.itemType);

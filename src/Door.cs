@@ -501,13 +501,13 @@ public partial class Door : MonoBehaviour {
 		if (OpenForce ==thumpForce) {
 			AudioController.Play("door_hit_run", body);
 			if (canBeAlertedByHimself){
-				Character.alertInArea(transform.position, openRunSoundDistance);
+				Character.alertInArea(transform.position, openRunSoundDistance, false, 1f);
 			}
 			
 		}else {
 			AudioController.Play(openSound, body);
 			if (canBeAlertedByHimself)
-				Character.alertInArea(transform.position, openSoundDistance);
+				Character.alertInArea(transform.position, openSoundDistance, false, 1f);
 		}
 
 		setPathfindingOpen();
@@ -543,7 +543,7 @@ public partial class Door : MonoBehaviour {
 		}
 		AudioController.Play(closeSound, transform);
 		if (canBeAlertedByHimself)
-			Character.alertInArea(transform.position, closeSoundDistance);
+			Character.alertInArea(transform.position, closeSoundDistance, false, 1f);
 	}
 
 	public void openClose(Transform openerTransform, int OpenForce) {

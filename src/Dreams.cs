@@ -350,7 +350,7 @@ public class Dreams : MonoBehaviour
                 for (int i = 0; i < outcomePreset.effects.Count; i++)
                 {
                     var effect = outcomePreset.effects[i];
-                    if (effect.type == DreamPreset.Outcome.Effect.Type.addItem)
+                    if (effect.type == DreamPreset.Outcome.Effect.Type.createInvItem)
                     {
                         if (effect.invItem != null)
                         {
@@ -422,7 +422,7 @@ public class Dreams : MonoBehaviour
 
 			// The save happens after the inventory, position and time are restored, so it stores
 			// the real-world state.
-			Core.saveManager.Save(overwriteMain: true, overwriteMeta: true, autoSave: false);
+			Core.saveManager.Save(true, true, false);
 
 			// outcomePreset is read here without a null check, unlike the block above.
 			Core.Player.endDreaming(outcomePreset.dontLieDown);

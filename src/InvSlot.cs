@@ -1,5 +1,4 @@
 using UnityEngine;
-using DarkTonic.MasterAudio;
 using System.Xml.Serialization;
 using Object = UnityEngine.Object;
 

@@ -277,7 +277,7 @@ public class InventoryController : MonoBehaviour
 				{
 					if (Core.Player.cursor.actionText.gameObject.activeInHierarchy)
 					{
-						Core.Player.cursor.activateActionText(active: false);
+						Core.Player.cursor.activateActionText(dest: false);
 					}
 					// Any object tagged Selectable is assumed to carry a UIInvSlot; without one
 					// the next line throws.
@@ -346,7 +346,7 @@ public class InventoryController : MonoBehaviour
 			// Over empty space the held item can be dropped, so the cursor shows the Drop hint.
 			if (Core.pickedUpItem != null && !Core.Player.cursor.actionText.gameObject.activeInHierarchy)
 			{
-				Core.Player.cursor.activateActionText(active: true);
+				Core.Player.cursor.activateActionText(dest: true);
 				Core.Player.cursor.actionText.text = Language.Get("Drop", "UI");
 			}
 		}

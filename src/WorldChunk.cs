@@ -237,7 +237,7 @@ public class WorldChunk : MonoBehaviour {
 			float distanceFromBorder = 0;
 			// Larger locations keep farther from the chunk border so their footprint stays inside;
 			// an unlisted type uses distance 0.
-			if (locationPreset.type == LocationPreset.Type.large) {
+			if (locationPreset.type == LocationPreset.Type.big) {
 				distanceFromBorder = 2700f;
 			}
 			else if (locationPreset.type == LocationPreset.Type.medium) {

@@ -1513,7 +1513,7 @@ public class WorldGenerator : MonoBehaviour {
         Core.Player.isActive = true;
 
         Core.UI.cursor.gameObject.SetActive(true);
-        Cursor.visible = false;
+        UnityEngine.Cursor.visible = false;
 
         if (stopwatch != null) {
             stopwatch.Stop();
