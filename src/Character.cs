@@ -2408,7 +2408,7 @@ public class Character : CharBase
         {
           if (AIpath)
             AIpath.setTarget(_transform.position + new Vector3(Random.Range(-1f, 1f), 0f, Random.Range(-1f, 1f)));
-          startRoutine(returnToCurrentWaypoint, 3f, 10f, false);
+          startRoutine(() => returnToCurrentWaypoint(), 3f, 10f, false);
         }
         else
         {

@@ -99,7 +99,7 @@ public class Dreams : MonoBehaviour
 	public IEnumerator prepareDream(string presetName="", int dreamId=0)
 	{
 		if (!Core.Player.firstPlay) {
-			Core.Controller.fadeAudio (true, 0.5f);
+			Core.Controller.fadeAudio (true, 0.5f, true);
 		}
 		preset = getPreset (presetName);
 

@@ -33,7 +33,10 @@ public class Inventory : MonoBehaviour
 		shop,
 		crafting,
 		leveling,
-		deathDrop
+		deathDrop,
+		charEqProtection,
+		loot,
+		hand
 	}
 
 	public bool RefreshingItems {

@@ -1,0 +1,64 @@
+// Stand-in for the Unity engine: MonoBehaviour (script base: coroutines, Invoke) and the yield instructions.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public class YieldInstruction { }
+    public sealed class WaitForEndOfFrame : YieldInstruction { }
+    public sealed class WaitForSeconds : YieldInstruction
+    {
+        internal float seconds;
+        public WaitForSeconds(float seconds) { this.seconds = seconds; }
+    }
+
+    public sealed class Coroutine : YieldInstruction
+    {
+        internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
+        internal string methodName;
+        internal object wait;
+        internal int waitFrame;
+        internal double waitUntil;
+        internal bool done;
+    }
+
+    public class MonoBehaviour : Behaviour
+    {
+        internal bool awoken, started, onEnabled, pendingWake;
+        internal readonly List<Coroutine> routines = new List<Coroutine>();
+        internal readonly List<(string method, double due, float repeat)> invokes = new List<(string, double, float)>();
+
+        public Coroutine StartCoroutine(IEnumerator routine) => StartCoroutine(routine, null);
+        public Coroutine StartCoroutine(string methodName) => StartCoroutine(methodName, null);
+        public Coroutine StartCoroutine(string methodName, object value) =>
+            StartCoroutine(EngineLoop.Invoke(this, methodName, value) as IEnumerator, methodName);
+        Coroutine StartCoroutine(IEnumerator routine, string methodName)
+        {
+            if (routine == null) return null;
+            if (!gameObject.activeInHierarchy)
+            {
+                Debug.LogError("Coroutine couldn't be started because the the game object '" + name + "' is inactive!");
+                return null;
+            }
+            var c = new Coroutine { methodName = methodName };
+            c.stack.Push(routine);
+            routines.Add(c);
+            EngineLoop.Advance(this, c);
+            return c;
+        }
+        public void StopCoroutine(string methodName) { foreach (Coroutine c in routines) if (c.methodName == methodName) c.done = true; }
+        public void StopCoroutine(IEnumerator routine) { foreach (Coroutine c in routines) if (c.stack.Contains(routine)) c.done = true; }
+        public void StopCoroutine(Coroutine routine) { if (routine != null) routine.done = true; }
+        public void StopAllCoroutines() { foreach (Coroutine c in routines) c.done = true; }
+
+        public void Invoke(string methodName, float time) => invokes.Add((methodName, Time.t + time, -1f));
+        public void InvokeRepeating(string methodName, float time, float repeatRate) => invokes.Add((methodName, Time.t + time, repeatRate));
+        public void CancelInvoke() => invokes.Clear();
+        public void CancelInvoke(string methodName) => invokes.RemoveAll(i => i.method == methodName);
+        public bool IsInvoking(string methodName) => invokes.Exists(i => i.method == methodName);
+        public bool IsInvoking() => invokes.Count > 0;
+
+        public static void print(object message) => Debug.Log(message);
+    }
+}

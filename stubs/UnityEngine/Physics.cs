@@ -1,0 +1,151 @@
+// Stand-in for the Unity engine: physics queries without bodies. Raycasts and overlaps test the world
+// bounds (axis-aligned boxes) of the enabled colliders on active objects; nothing is simulated.
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine
+{
+    public struct RaycastHit
+    {
+        public Vector3 point, normal;
+        public float distance;
+        public Collider collider;
+        public Transform transform => collider != null ? collider.transform : null;
+    }
+
+    public class Collision
+    {
+        public Collider collider;
+        public Transform transform => collider != null ? collider.transform : null;
+    }
+
+    public static class Physics
+    {
+        public const int DefaultRaycastLayers = ~(1 << 2);
+        internal static readonly HashSet<(Collider, Collider)> ignored = new HashSet<(Collider, Collider)>();
+
+        static IEnumerable<Collider> Colliders(int mask) =>
+            EngineLoop.colliders.Where(c => c.enabled && !c.destroyed && (mask & (1 << c.gameObject.layer)) != 0 && c.gameObject.activeInHierarchy);
+
+        public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
+        {
+            var hits = new List<RaycastHit>();
+            foreach (Collider c in Colliders(layerMask))
+                if (!c.bounds.Contains(ray.origin) && c.Raycast(ray, out RaycastHit h, maxDistance)) hits.Add(h);
+            return hits.OrderBy(h => h.distance).ToArray();
+        }
+        public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) =>
+            RaycastAll(new Ray(origin, direction), maxDistance, layerMask);
+
+        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
+        {
+            RaycastHit[] all = RaycastAll(ray, maxDistance, layerMask);
+            hitInfo = all.FirstOrDefault();
+            return all.Length > 0;
+        }
+        public static bool Raycast(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) =>
+            Raycast(ray, out _, maxDistance, layerMask);
+        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) =>
+            Raycast(new Ray(origin, direction), out hitInfo, maxDistance, layerMask);
+        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) =>
+            Raycast(new Ray(origin, direction), out _, maxDistance, layerMask);
+
+        public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = ~0) =>
+            Colliders(layerMask).Where(c => c.bounds.SqrDistance(position) <= radius * radius).ToArray();
+
+        /// Recorded only: nothing collides here.
+        public static void IgnoreCollision(Collider a, Collider b, bool ignore = true)
+        {
+            if (ignore) ignored.Add((a, b)); else ignored.Remove((a, b));
+        }
+    }
+
+    public class Collider : Component
+    {
+        public bool enabled = true;
+        public bool isTrigger;
+        internal virtual Bounds local => new Bounds(Vector3.zero, Vector3.zero);
+
+        public Bounds bounds
+        {
+            get
+            {
+                Bounds l = local;
+                Vector3 mn = l.min, mx = l.max;
+                var b = new Bounds(transform.TransformPoint(mn), Vector3.zero);
+                for (int i = 1; i < 8; i++)
+                    b.Encapsulate(transform.TransformPoint(new Vector3((i & 1) != 0 ? mx.x : mn.x, (i & 2) != 0 ? mx.y : mn.y, (i & 4) != 0 ? mx.z : mn.z)));
+                return b;
+            }
+        }
+
+        public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
+        {
+            hitInfo = default;
+            Bounds b = bounds;
+            if (!b.IntersectRay(ray, out float d) || d > maxDistance) return false;
+            Vector3 p = ray.GetPoint(d), rel = p - b.center, e = b.extents;
+            int axis = 0;
+            float best = -1;
+            for (int i = 0; i < 3; i++)
+            {
+                float f = e[i] > 0 ? System.Math.Abs(rel[i]) / e[i] : 1f;
+                if (f > best) { best = f; axis = i; }
+            }
+            Vector3 n = Vector3.zero;
+            n[axis] = rel[axis] >= 0 ? 1 : -1;
+            hitInfo = new RaycastHit { point = p, normal = n, distance = d, collider = this };
+            return true;
+        }
+    }
+
+    public class BoxCollider : Collider
+    {
+        public Vector3 center, size = Vector3.one;
+        internal override Bounds local => new Bounds(center, size);
+    }
+
+    public class CapsuleCollider : Collider
+    {
+        public Vector3 center;
+        public float radius = 0.5f, height = 2f;
+        public int direction = 1;
+        internal override Bounds local
+        {
+            get
+            {
+                Vector3 s = Vector3.one * radius * 2;
+                s[direction] = Mathf.Max(height, radius * 2);
+                return new Bounds(center, s);
+            }
+        }
+    }
+
+    [System.Flags]
+    public enum RigidbodyConstraints
+    {
+        None = 0, FreezePositionX = 2, FreezePositionY = 4, FreezePositionZ = 8,
+        FreezeRotationX = 16, FreezeRotationY = 32, FreezeRotationZ = 64,
+        FreezePosition = 14, FreezeRotation = 112, FreezeAll = 126
+    }
+
+    /// Holds what is set; a force only changes the recorded velocity.
+    public class Rigidbody : Component
+    {
+        public Vector3 velocity, angularVelocity;
+        public bool isKinematic, useGravity = true;
+        public float mass = 1f, drag, angularDrag = 0.05f;
+        public RigidbodyConstraints constraints;
+        public void AddForce(Vector3 force) => velocity += force / mass * Time.fixedDeltaTime;
+        public void AddTorque(Vector3 torque) => angularVelocity += torque / mass * Time.fixedDeltaTime;
+        public void AddTorque(float x, float y, float z) => AddTorque(new Vector3(x, y, z));
+        public bool IsSleeping() => velocity.sqrMagnitude < 1e-4f && angularVelocity.sqrMagnitude < 1e-4f;
+    }
+
+    public class HingeJoint : Component
+    {
+        public Rigidbody connectedBody;
+        public Vector3 anchor, connectedAnchor;
+        public bool useLimits, enablePreprocessing = true;
+    }
+}
