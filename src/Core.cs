@@ -309,9 +309,10 @@ public class Core : MonoBehaviour
 		Application.Quit();
 	}
 
+	/// <summary>In fullscreen the cursor is kept inside the game window.</summary>
 	public static void refreshCursorLock()
 	{
-		UnityEngine.Cursor.lockState = CursorLockMode.Confined;
+		UnityEngine.Cursor.lockState = fullscreen ? CursorLockMode.Confined : CursorLockMode.None;
 	}
 
 	public static void hideGameCursor()

@@ -19,7 +19,7 @@ public static class ObjectCopier
 		{
 			foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 			{
-				if ((field.IsPublic || field.IsDefined(typeof(SerializeField), false)) && !field.IsNotSerialized)
+				if ((field.IsPublic || field.IsDefined(typeof(SerializeField), false)) && !field.IsDefined(typeof(NonSerializedAttribute), false))
 					field.SetValue(comp, field.GetValue(other));
 			}
 		}

@@ -1,5 +1,6 @@
 using System.Reflection;
 using UnityEngine;
+using PathologicalGames;
 
 /// <summary>
 /// Composes the game's scenes in code when the engine loads them (there are no scene files): the
@@ -14,15 +15,21 @@ public static class Scenes
 	public static void build(string name, bool additive)
 	{
 		if (additive) {
-			new GameObject(name).AddComponent<Location>();
+			buildLocation(name);
 			return;
 		}
 		bool world = name == "nowySwiat_zborderami_2" || name.EndsWith("_randomWorld");
 		buildCore(world);
-		obj("SaveManager").AddComponent<SaveManager>();
+		SaveManager saveManager = obj("SaveManager").AddComponent<SaveManager>();
+		// The prefab registry: saved objects named on the left are rebuilt from Resources/prefabs/<right>.
+		saveManager.prefabNames.Add("DroppedItem");
+		saveManager.prefabPaths.Add("Objects/DroppedItem");
+		saveManager.currentUniqueID = 1;  // id 0 reads as "none" (SaveableObject, Helpers)
 		obj("InputScript").AddComponent<InputScript>();
 		buildCameras(world);
 		buildUI(world);
+		if (world)
+			buildWorld();
 	}
 
 	#region helpers
@@ -92,6 +99,29 @@ public static class Scenes
 
 	#endregion
 
+	/// <summary>
+	/// A location scene is level content: a root named like the scene with its Location, an area
+	/// (the size of its preset's path graph, when Resources/LocationPresets has one) and the
+	/// "PlayerSpawn" child Location takes as its player spawn.
+	/// </summary>
+	static void buildLocation(string name)
+	{
+		GameObject go = obj(name);
+		go.layer = 22;
+		go.tag = "Location";
+		BoxCollider area = go.AddComponent<BoxCollider>();
+		area.size = new Vector3(1000f, 10f, 1000f);
+		GameObject presetGO = Resources.Load("LocationPresets/" + name, typeof(GameObject)) as GameObject;
+		LocationPreset preset = presetGO != null ? presetGO.GetComponent<LocationPreset>() : null;
+		if (preset != null && preset.pathfindingPreset.size != Vector2.zero) {
+			float nodeSize = preset.pathfindingPreset.nodeSizeOverride != 0f ? preset.pathfindingPreset.nodeSizeOverride : 40f;
+			area.size = new Vector3(preset.pathfindingPreset.size.x * nodeSize, 10f, preset.pathfindingPreset.size.y * nodeSize);
+			area.center = preset.center;
+		}
+		go.AddComponent<Location>();
+		obj("PlayerSpawn", go, preset != null ? preset.playerSpawnPosition.x : 0f, preset != null ? preset.playerSpawnPosition.z : 0f).AddComponent<PlayerSpawn>();
+	}
+
 	static void buildCore(bool world)
 	{
 		GameObject core = obj("Core");
@@ -108,6 +138,17 @@ public static class Scenes
 		GameObject scripts = obj("Scripts", core.transform);
 		scripts.AddComponent<Rain>();
 		scripts.AddComponent<Events>();
+		if (world) {
+			scripts.AddComponent<NightScenarios>();
+			scripts.AddComponent<OutsideLocations>();
+			scripts.AddComponent<Dreams>();
+			scripts.AddComponent<RandomNumberGenerator>();
+			scripts.AddComponent<RandomWorldObjects>();
+			scripts.AddComponent<CharacterSpawner>();
+			Flags flags = scripts.AddComponent<Flags>();
+			flags.database = scripts.AddComponent<WorldFlagsDatabase>();
+			flags.database.worldFlags.Add(new Flags.Flag { name = "player_hadNightGift" });
+		}
 	}
 
 	static Camera camera(string name, Transform parent)
@@ -125,6 +166,12 @@ public static class Scenes
 		camMain.LightCam = camera("LightCam", camMainGO.transform);
 		camMain.LightningCam = camera("LightningCam", camMainGO.transform);
 		camMain.TopMaskCam = camera("TopMaskCam", camMainGO.transform);
+		if (world) {
+			camMainGO.AddComponent<MotionBlur>().enabled = false;
+			camMainGO.AddComponent<AmplifyColorEffect>();
+			camMainGO.AddComponent<ContrastStretchEffect>().enabled = false;
+			camMain.LightningCam.gameObject.AddComponent<Lightning>();
+		}
 
 		// The UI camera looks down on the UI plane, one world unit a pixel: screen (x, y) is world (x, z).
 		Camera camUI = camera("CamUI", null);
@@ -146,6 +193,153 @@ public static class Scenes
 		text("DayNotifier", go, "", w / 2f, h - 100f).color = new Color(1f, 1f, 1f, 0f);
 		ui.clock = text("Clock", go, "", w - 150f, h - 30f);
 		ui.mainMenu = buildMainMenu(obj("MainMenu", go, 0f, 0f, false));
+		if (world)
+			buildPlayerUI(ui);
+	}
+
+	/// <summary>
+	/// The in-game HUD and menus: bars, cursor, popups, journal, dialogue, leveling and skill screens,
+	/// map, the loading screen and the overlays UI toggles.
+	/// </summary>
+	static void buildPlayerUI(UI ui)
+	{
+		GameObject go = ui.gameObject;
+		ui.noise = sprite("Noise", go, new Color(1f, 1f, 1f, 0.2f), false);
+		ui.helpScreen = obj("HelpScreen", go, 0f, 0f, false);
+		ui.bars = obj("Bars", go, 150f, 60f);
+		ui.healthBarFull = sprite("HealthBarFull", ui.bars, Color.white);
+		obj("Skillbar", ui.bars, 0f, 40f).AddComponent<Skillbar>();
+		ui.savingIndicator = obj("SavingIndicator", go, w - 100f, 60f, false);
+		sprite("Icon", ui.savingIndicator, new Color(1f, 1f, 1f, 0f));
+		ui.loadingScreen = obj("LoadingScreen", go, w / 2f, h / 2f, false);
+		text("LoadingText", ui.loadingScreen);
+		ui.EarlyAccessEndScreen = obj("EarlyAccessEndScreen", go, w / 2f, h / 2f, false);
+		ui.poisonOverlay = obj("PoisonOverlay", go).transform;
+		ui.rainOverlay = obj("RainOverlay", go).transform;
+		ui.JournalInfoPopup = obj("JournalInfoPopup", go, w - 200f, h - 100f, false).transform;
+		ui.videoOverlay = obj("VideoOverlay", go, w / 2f, h / 2f, false);
+		ui.videoOverlay.AddComponent<MeshRenderer>();
+		ui.biomeMessage = text("BiomeMessage", go, "", w / 2f, h - 150f).gameObject;
+		ui.simpleVignette = obj("SimpleVignette", go);
+		obj("InteractiveItem", go, w / 2f, h / 2f, false).AddComponent<MeshRenderer>();
+
+		GameObject cursorGO = obj("Cursor", go);
+		cursorGO.AddComponent<tk2dSprite>();
+		cursorGO.AddComponent<tk2dUISpriteAnimator>();
+		ui.cursor = cursorGO.AddComponent<Cursor>();
+		ui.cursor.isCursor = true;
+		ui.cursor.actionText = text("ActionText", cursorGO, "", 30f, -30f);
+		ui.cursor.plus = obj("Plus", cursorGO, 0f, 0f, false);
+		ui.cursor.cycleIndicator = obj("CycleIndicator", cursorGO, 0f, 0f, false);
+
+		GameObject popup = obj("ItemPopup", go);
+		popup.AddComponent<ItemPopup>();
+		text("Name", obj("UpperBar", popup));
+		tk2dClippedSprite lowerBar = obj("LowerBar", popup).AddComponent<tk2dClippedSprite>();
+		text("Description", lowerBar.gameObject);
+		obj("Bottom", lowerBar.gameObject, 0f, -300f);
+		text("Value", lowerBar.gameObject);
+
+		GameObject bar = obj("EnemyHealthBar", go, w / 2f, h - 60f);
+		EnemyHealthBar enemyBar = ui.enemyHealthBar = bar.AddComponent<EnemyHealthBar>();
+		enemyBar.empty = obj("Empty", bar).AddComponent<tk2dClippedSprite>();
+		enemyBar.full = obj("Full", bar).AddComponent<tk2dClippedSprite>();
+		enemyBar.ender = obj("Ender", bar).transform;
+
+		Journal journal = ui.journal;
+		GameObject journalGO = journal.gameObject;
+		journal.bookmarks = obj("Bookmarks", journalGO).AddComponent<tk2dSprite>();
+		journal.pages = obj("Pages", journalGO).AddComponent<tk2dSprite>();
+		journal.me = obj("Me", journalGO).transform;
+		journal.journalEntries = obj("JournalEntries", journalGO).transform;
+		journal.notes = obj("Notes", journalGO).transform;
+		journal.keys = obj("Keys", journalGO).transform;
+		journal.items = obj("Items", journalGO).transform;
+		journal.locations = obj("Locations", journalGO).transform;
+		journal.note = obj("Note", go, w / 2f, h / 2f, false);
+
+		GameObject dialogue = obj("DialogueWindow", go, 0f, 0f, false);
+		DialogueWindow window = ui.dialogueWindow = dialogue.AddComponent<DialogueWindow>();
+		window.background = obj("Background", dialogue).transform;
+		window.portrait = obj("Portrait", dialogue).transform;
+		window.options = obj("Options", dialogue, w / 2f, h / 2f).transform;
+		window.showItems = obj("ShowItems", dialogue, w / 2f, h / 2f, false).transform;
+		window.dialogue = obj("Dialogue", dialogue, w / 2f, h / 2f, false).transform;
+		window.trading = obj("Trading", dialogue, w / 2f, h / 2f, false).transform;
+		window.inventoryBackground = obj("InventoryBackground", dialogue, 0f, 0f, false).transform;
+
+		GameObject leveling = obj("LevelingMenu", go, w / 2f, h / 2f, false);
+		LevelingMenu levelingMenu = ui.LevelingMenu = leveling.AddComponent<LevelingMenu>();
+		levelingMenu.LevelingLiquid = obj("LevelingLiquid", leveling).transform;
+		levelingMenu.InventoryBackground = obj("InventoryBackground", leveling, 0f, 0f, false).transform;
+		levelingMenu.Dose = text("Dose", leveling);
+		levelingMenu.Ml = text("Ml", leveling);
+		sprite("BackgroundTop", leveling, Color.white);
+
+		GameObject skills = obj("SkillsMenu", go, w / 2f, h / 2f, false);
+		SkillsMenu skillsMenu = skills.AddComponent<SkillsMenu>();
+		skillsMenu.thisUI = skills;
+		skillsMenu.skillTiers = skills.AddComponent<SkillTiers>();
+		ui.skillsMenu = skills.transform;
+		SkillPointsMenu skillPoints = obj("SkillPointsMenu", go, w / 2f, h / 2f).AddComponent<SkillPointsMenu>();
+		skillPoints.skillPointsText = text("SkillPoints", skillPoints.gameObject);
+		obj("SkillSlotsMenu", go, w / 2f, h / 2f).AddComponent<SkillSlotsMenu>();
+
+		obj("Map", go, w / 2f, h / 2f, false).AddComponent<Map>();
+		obj("ItemMenu", go).AddComponent<ItemMenu>();
+		obj("ConstructionMenu", go).AddComponent<ConstructionMenu>();
+		GameObject constructionPopup = obj("ConstructionPopup", go);
+		constructionPopup.AddComponent<ConstructionPopup>();
+		text("Title", obj("Upperbar", constructionPopup));
+	}
+
+	/// <summary>
+	/// The world scene's own objects: the generator and culling grid, path finding, the clouds, the
+	/// inventories' controller and the player (inactive until the world is ready) with his
+	/// backpack, hotbar and crafting grid.
+	/// </summary>
+	static void buildWorld()
+	{
+		instance("WorldGenerator", null);
+		// The scene's spawn pools: every prefab in Resources/Pools/<pool>/ joins that pool.
+		foreach (string pool in new string[] { "FX", "UI", "Sensors" }) {
+			foreach (Object prefab in Resources.LoadAll("Pools/" + pool, typeof(GameObject)))
+				PoolManager.Pools[pool].prefabs[prefab.name] = ((GameObject)prefab).transform;
+		}
+		GameObject grid = obj("WorldGrid");
+		WorldGrid worldGrid = grid.AddComponent<WorldGrid>();
+		worldGrid.gridObjectsDatabase = grid.AddComponent<GridObjectsDatabase>();
+		obj("Pathfinding").AddComponent<AstarPath>();
+		obj("Clouds_raining", obj("Clouds").transform).AddComponent<MeshRenderer>();
+		obj("InventoryController").AddComponent<InventoryController>();
+
+		GameObject go = obj("Player", null, false);
+		go.layer = 11;
+		go.AddComponent<tk2dSprite>();
+		go.AddComponent<tk2dSpriteAnimator>();
+		go.AddComponent<Rigidbody>();
+		go.AddComponent<CapsuleCollider>();
+		Player player = go.AddComponent<Player>();
+		player.effects = go.AddComponent<CharacterEffects>();
+		player.skills = go.AddComponent<PlayerSkills>();
+		player.maxHealth = player.health = 100f;
+		player.maxStamina = player.stamina = 100f;
+		sprite("CursorTopMask", go, Color.white);
+		player.MouseText = obj("MouseText", go);
+		GameObject flashlight = obj("Flashlight", go);
+		flashlight.AddComponent<BoxCollider>().size = new Vector3(300f, 10f, 600f);
+		player.flashlightCollider = flashlight.GetComponent<Collider>();
+		inventory("Inventory", go, Inventory.InvType.playerInv, 8);
+		inventory("Hotbar", go, Inventory.InvType.hotbar, 5);
+		inventory("Crafting", go, Inventory.InvType.crafting, 8);
+	}
+
+	static void inventory(string name, GameObject player, Inventory.InvType type, int slots)
+	{
+		Inventory inv = obj(name, player).AddComponent<Inventory>();
+		inv.invType = type;
+		for (int i = 0; i < slots; i++)
+			inv.slots.Add(new InvSlot());
 	}
 
 	/// <summary>

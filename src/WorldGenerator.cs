@@ -1257,7 +1257,7 @@ public class WorldGenerator : MonoBehaviour {
         Vector3 spawnPos = Vector3.zero;
         // On a first play that does not skip the tutorial, the player is not moved, because they
         // start in the tutorial dream.
-        if (!(Core.Player.firstPlay && !Core.Controller.skipTutorial)) {
+        if (!(Core.Player.firstPlay && !Core.skipTutorial)) {
             PlayerSpawn spawn = null;
             if (playerBase != null) {
                 spawn = playerBase.GetComponent<Location>().playerSpawn.GetComponent<PlayerSpawn>();

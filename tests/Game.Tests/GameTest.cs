@@ -1,0 +1,51 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// Base of the tests: each test gets its own data folder and a fresh engine and game state, then starts
+/// the game as the host does (Application.sceneBuilder = Scenes.build; LoadLevel(0)). The engine reset
+/// also puts the game's statics back to their first-launch values (Core hooks EngineLoop.onReset).
+/// </summary>
+public abstract class GameTest : IDisposable
+{
+	protected readonly string dataPath;
+
+	protected GameTest()
+	{
+		dataPath = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+		Directory.CreateDirectory(dataPath);
+		Environment.SetEnvironmentVariable("GAME_DATA_PATH", dataPath);
+		EngineLoop.Reset();
+		Application.sceneBuilder = Scenes.build;
+	}
+
+	/// <summary>Runs frames until the condition holds, failing after the given seconds of game-loop time.</summary>
+	protected static void runUntil(Func<bool> condition, float seconds = 30f)
+	{
+		float end = Time.realtimeSinceStartup + seconds;
+		while (!condition())
+		{
+			Assert.True(Time.realtimeSinceStartup < end, "condition not reached in time");
+			EngineLoop.Step();
+		}
+	}
+
+	protected static void run(float seconds) => EngineLoop.Run(seconds);
+
+	/// <summary>Starts the game at the menu scene and waits for the intro to open the main menu.</summary>
+	protected static void startMenu()
+	{
+		Application.LoadLevel(0);
+		runUntil(() => Core.UI != null && Core.UI.mainMenu != null && Core.UI.mainMenu.gameObject.activeInHierarchy && !Core.forbidInputs);
+	}
+
+	public void Dispose()
+	{
+		EngineLoop.Reset();
+		try { Directory.Delete(dataPath, true); } catch (IOException) { }
+	}
+}
