@@ -61,7 +61,6 @@ public class BloodOverlay : MonoBehaviour {
 			}
 		}
 
-		currentAlpha = 1f - (Core.Player.health/Core.Player.maxHealth);
 		// The sprite is drawn at half the computed alpha.
 		sprite.color = new Color(1f,1f,1f,currentAlpha/2);
 	}

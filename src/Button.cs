@@ -386,6 +386,9 @@ public class Button : MonoBehaviour {
 		cInput.ResetInputs();
 		Core.UI.mainMenu.ControlsMenu.refresh();
 		PlayerPrefs.SetInt("RelativeControls", 0);
+		if (Core.Player != null){
+			Core.Player.relativeControls = false;
+		}
 		Core.UI.mainMenu.ControlsMenu.refreshRelativeControlsText();
 	}
 	
@@ -444,10 +447,10 @@ public class Button : MonoBehaviour {
 			return;
 		}
 		
-		// Both width and height must differ before the stored resolution is replaced.
-		if (Screen.width != PlayerPrefs.GetInt ("ScreenWidth") && Screen.height != PlayerPrefs.GetInt ("ScreenHeight")){
-			PlayerPrefs.SetInt("ScreenWidth", resolution.width);
-			PlayerPrefs.SetInt("ScreenHeight", resolution.height);
+		// A change of width or height stores the current screen size.
+		if (Screen.width != PlayerPrefs.GetInt ("ScreenWidth") || Screen.height != PlayerPrefs.GetInt ("ScreenHeight")){
+			PlayerPrefs.SetInt("ScreenWidth", Screen.width);
+			PlayerPrefs.SetInt("ScreenHeight", Screen.height);
 		}
 		
 		// The stored value is the enum's hash code, which is its underlying integer.
@@ -559,15 +562,15 @@ public class Button : MonoBehaviour {
 	void switchSkipPrologue (){
 		if (textMesh.text == Language.Get("No","UI")){
 			this.textMesh.text = Language.Get ("Yes","UI");
-			Core.Controller.skipTutorial = true;
+			Core.skipTutorial = true;
 		}
 		else{
 			this.textMesh.text = Language.Get("No","UI");
-			Core.Controller.skipTutorial = false;
+			Core.skipTutorial = false;
 		}
 	}
 	void doSpecialDialogueOption (){
-		Core.UI.dialogueWindow.doSpecialDialogueOption ();
+		Core.UI.dialogueWindow.doSpecialDialogueOption (name);
 	}
 	
 	void enterItemsDialogue (){

@@ -137,12 +137,7 @@ public partial class CharBase : MonoBehaviourExt
 
             if (ground)
             {
-                // isInside is only set to true here. It is cleared only when no ground is hit at
-                // all, so stepping onto outside ground that still has a collider keeps it true.
-                if (ground.isInside)
-                {
-                    isInside = true;
-                }
+                isInside = ground.isInside;
                 groundType = ground.groundType;
             }
             else
@@ -407,16 +402,13 @@ public partial class CharBase : MonoBehaviourExt
 
     public void removeDisplayingMessages()
     {
-        for (int i = 0; i < attachedGameObjects.Count; i++)
+        for (int i = attachedGameObjects.Count - 1; i >= 0; i--)
         {
             CharacterMessage charMessage = attachedGameObjects[i].GetComponent<CharacterMessage>();
 
-            // Removing an item while moving forward shifts the next item into index i, so it gets
-            // skipped. A null entry also throws when GetComponent is called on it.
-            attachedGameObjects.Remove(attachedGameObjects[i]);
-
             if (charMessage)
             {
+                attachedGameObjects.RemoveAt(i);
                 Core.RemovePooledPrefab(charMessage.transform);
             }
         }

@@ -794,7 +794,8 @@ public class Character : CharBase
     removeAttachedGameObjects();
     removeFromPlayerAttackers();
     removeCheckingOutFromLocation();
-    if (!nocturnal)
+    // A creature that died already freed its night slot in die2.
+    if (!nocturnal || !alive)
       return;
     Core.CharacterSpawner.removeFromNightChars(this);
   }
@@ -2441,7 +2442,7 @@ public class Character : CharBase
       return;
     if (target != null)
     {
-      Quaternion quaternion = Quaternion.LookRotation(target.position);
+      Quaternion quaternion = Quaternion.LookRotation(target.position - _transform.position);
       _transform.rotation = Quaternion.Euler(90f, quaternion.eulerAngles.y, 0f);
     }
     if (!forestSpirit || !wantToDespawn)
@@ -2883,7 +2884,7 @@ public class Character : CharBase
     component1.isActive = true;
     if (nocturnal)
     {
-      Core.CharacterSpawner.spawnedCharacters.Add(gameObject);
+      Core.CharacterSpawner.spawnedCharacters.Add(gameObject1);
       component1.nocturnal = true;
     }
     if (GetComponent<Inventory>() != null)

@@ -150,7 +150,7 @@ public class CharacterDialogue : MonoBehaviour
 
 		public string name;
 
-		public string fullName;
+		public string fullName { get { return idName; } }
 
 		public bool selected;
 
@@ -317,7 +317,7 @@ public class CharacterDialogue : MonoBehaviour
 			{
 				if (this.type == Type.worldFlag)
 				{
-					// A nonzero amount means the flag must match that amount, and activeModifier
+					// A nonzero amount means the flag must reach that amount, and activeModifier
 					// is ignored. With amount 0, activeModifier true requires the flag to be set
 					// and false requires it to be unset.
 					if (amount != 0)

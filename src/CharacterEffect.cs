@@ -68,7 +68,7 @@ public class CharacterEffect : MonoBehaviour
 		}
 		if (this.type == CharacterEffectType.strength)
 		{
-			this.character.strengthModifier = this.modifier;
+			this.character.strengthModifier += this.modifier - 1f;
 			// Multiplier modifiers count as positive only above 1; armor is additive, so any value
 			// above 0 counts.
 			if (this.modifier > 1f)
@@ -193,9 +193,10 @@ public class CharacterEffect : MonoBehaviour
 			this.isPositive = false;
 			this.isNeutral = true;
 			this.character.immobilise();
-			if (this.character.GetComponent<Player>())
+			if (this.character.GetComponent<Player>() && effect.timeElapsed == 0f)
 			{
-				// The player is held for half the item's duration.
+				// The player is held for half the item's duration; a restored effect (timeElapsed
+				// saved) already has the halved one.
 				this.duration = effect.duration / 2f;
 			}
 		}
@@ -249,7 +250,7 @@ public class CharacterEffect : MonoBehaviour
 		{
 			if (this.type == CharacterEffectType.strength)
 			{
-				this.character.strengthModifier = 1f;
+				this.character.strengthModifier -= this.modifier - 1f;
 			}
 			if (this.type == CharacterEffectType.speed)
 			{

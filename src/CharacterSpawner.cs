@@ -89,7 +89,7 @@ public class CharacterSpawner : MonoBehaviour
 			
 		}
 		else
-			position = offset * distance;
+			position = destGO.transform.position + offset * distance;
 		
 		// Create a new character using the passed in information by adding a prefab at the specified position and rotation.
 		character = Core.AddPrefab("Characters/" + type, position, Quaternion.Euler(90, 0, 0), gameobject).GetComponent<Character>();

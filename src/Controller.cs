@@ -557,7 +557,7 @@ public class Controller : MonoBehaviour {
                 itemWon = "exp_bio3_nightMushroom_01";
         }
 
-        if(!string.IsNullOrEmpty(itemWon) && Core.itemDB.getItem(itemWon) != null)
+        if(!string.IsNullOrEmpty(itemWon) && Core.itemDB.getItem(itemWon, false) != null)
         if(Core.Player.whereAmI.bigLocation != null)
         if(Core.Player.whereAmI.bigLocation.nightGiftLocation != null) {            
             GameObject giftGO = Core.AddPrefab(

@@ -225,6 +225,11 @@ public class Core : MonoBehaviour
 	void Start()
 	{
 		coreStarted = true;
+		// The first launch keeps the screen size it started with as the applied resolution.
+		if (!PlayerPrefs.HasKey("ScreenWidth")) {
+			PlayerPrefs.SetInt("ScreenWidth", Screen.width);
+			PlayerPrefs.SetInt("ScreenHeight", Screen.height);
+		}
 		if (mainMenu)
 			UI.StartCoroutine(UI.initBuild());
 	}

@@ -107,7 +107,7 @@ public class CraftingRecipes : MonoBehaviour {
                         }
                     }
                 }
-                if (amount > 0)
+                if (amount > 0 && (freeSlotInInventory != null || willMakeFreeSlotAfterCrafing(recipe)))
                 {
                     return true;
                 }

@@ -153,7 +153,7 @@ public class Cursor : MonoBehaviour
 			// The plus hint needs an item with a menu use, in a hotbar, item inventory or hand
 			// slot, with nothing picked up and no shop or leveling menu open.
 			if ((_slot.invItem.baseClass.useable == true || _slot.invItem.baseClass.examinable == true || _slot.invItem.baseClass.repairable == true || _slot.invItem.isRecipe == true)
-			    && (_slot.inventory.invType == Inventory.InvType.hotbar || _slot.inventory.invType == Inventory.InvType.itemInv || _slot.inventory.invType == Inventory.InvType.hand) && Core.pickedUpItem == null && Core.Player.inShop == false && Core.Player.inLevelingMenu == false) 
+			    && (_slot.inventory.invType == Inventory.InvType.hotbar || _slot.inventory.invType == Inventory.InvType.itemInv || _slot.inventory.invType == Inventory.InvType.playerInv) && Core.pickedUpItem == null && Core.Player.inShop == false && Core.Player.inLevelingMenu == false) 
 			{
 				hasItemMenu = true;
 			}

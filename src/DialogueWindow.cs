@@ -462,8 +462,8 @@ public class DialogueWindow : MonoBehaviour
                 tk2dTextMesh option = Core.AddPrefab("UI/Dialogue/DialogueOption", new Vector3(0, 5, -current*space),
                     Quaternion.Euler(90, 0, 0), options.gameObject).GetComponent<tk2dTextMesh>();
                 option.text = Language.Get(npc.characterDialogue.specialOptions[i].name, "Dialogue");
-                // Every special button calls the same method, and doSpecialDialogueOption always
-                // plays the first special option's dialogue.
+                // Each special button is named after the dialogue it plays.
+                option.name = npc.characterDialogue.specialOptions[i].type;
                 option.GetComponent<Button>().function = "doSpecialDialogueOption";
                 current++;
             }
@@ -731,7 +731,7 @@ public class DialogueWindow : MonoBehaviour
                             outcome.Value != string.Empty)
                         {
                             // Amount 0 sets a true or false flag from activeModifier; any other
-                            // amount stores the number.
+                            // amount is added to the flag's number.
                             if (outcome.amount == 0)
                             {
                                 Core.flags.setFlag(outcome.Value, outcome.activeModifier);
@@ -964,7 +964,7 @@ public class DialogueWindow : MonoBehaviour
                 {
                     if (Core.UI.journal.itemsDict.ContainsKey(dialogue.itemType)  || Core.UI.journal.notesDict.ContainsKey(dialogue.itemType))
                     {
-                        journalItem = Core.itemDB.getItem(dialogue.itemType);
+                        journalItem = Core.itemDB.getItem(dialogue.itemType, false);
                         // Assumes the item database knows every type that appears in the journal
                         // dictionaries.
                         iconString = journalItem.iconType;
@@ -1011,9 +1011,9 @@ public class DialogueWindow : MonoBehaviour
         pM.offset = new Vector2(pM.offset.x, current*space/2);
     }
 
-    public void doSpecialDialogueOption()
+    public void doSpecialDialogueOption(string type)
     {
-        displayDialogue(npc.characterDialogue.specialOptions[0].type);
+        displayDialogue(type);
         options.gameObject.SetActive(false);
     }
 

@@ -78,7 +78,7 @@ public class DreamTransition : MonoBehaviour {
 
 		float duration = 0f;
 		if (movie != null) duration = movie.duration;
-		if (duration !=0) duration = durationOverride;
+		if (durationOverride != 0) duration = durationOverride;
 		Core.Controller.Invoke (onFinishedVideo, duration,false);
 		
 		

@@ -324,6 +324,7 @@ public class Dreams : MonoBehaviour
 			}
 
 			Core.Player.teleportTo (returnPos);
+			Core.WorldGrid.setGrid ("World");
 
 			Core.Hotbar.selectSlot (0, true);
 
@@ -404,13 +405,10 @@ public class Dreams : MonoBehaviour
                     {
                         Core.events.fireWorldEvent(effect.worldEventType);
                     }
-
-                    // Checked inside the effect loop, so with customEndTime set the time is
-                    // applied once per effect, and an outcome with no effects never applies it.
-                    if (outcomePreset.customEndTime)
-                    {
-                        Core.Controller.CurrentTime = outcomePreset.endTime;
-                    }
+                }
+                if (outcomePreset.customEndTime)
+                {
+                    Core.Controller.CurrentTime = outcomePreset.endTime;
                 }
             }
 

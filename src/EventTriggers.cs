@@ -17,9 +17,9 @@ public class EventTriggers : MonoBehaviour
 			EventTrigger ET = eventTriggers [i];
 			ET.thisEventTriggers = this;
 
-			// Each onTime trigger adds checkForTime once more, so with two onTime triggers every
-			// time update checks twice. There is no matching removal.
+			// checkForTime is hooked once, however many onTime triggers there are.
 			if (ET.type == EventTrigger.Type.onTime) {
+				Core.Controller.onUpdateTime -= checkForTime;
 				Core.Controller.onUpdateTime += checkForTime;
 			}
 		}
@@ -39,8 +39,8 @@ public class EventTriggers : MonoBehaviour
 			if (ET.type == EventTrigger.Type.onTime) {
 				// Matches either a specific day and time or a recurring time of day. The
 				// timeAndDay default of -1,-1 is meant to match nothing.
-				if (Core.Controller.isCurrentTime (ET.timeAndDay) || Core.Controller.isCurrentTime (ET.timeOfDay)) {
-					fireEventTrigger (EventTrigger.Type.onTime);
+				if ((Core.Controller.isCurrentTime (ET.timeAndDay) || Core.Controller.isCurrentTime (ET.timeOfDay)) && requirementsMet ()) {
+					Core.Controller.StartCoroutine (ET.fire (EventTrigger.Type.onTime, ""));
 				}
 			}
 		}

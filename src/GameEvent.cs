@@ -343,7 +343,7 @@ public class GameEvent : Copyable
 						bool nocturnal = activeModifier;
 						// The distance is random in [spawnRangeMin, spawnRangeMax). The character
 						// type is passed by its enum name.
-						Character spawnedCharacter = Core.CharacterSpawner.spawnCharacterAround (trueTargets [i], offset, Random.Range (spawnRangeMin, spawnRangeMax), spawnCharacterType.ToString (), nocturnal, false, false, true).GetComponent<Character> ();
+						Character spawnedCharacter = Core.CharacterSpawner.spawnCharacterAround (trueTargets [i], offset, Random.Range (spawnRangeMin, spawnRangeMax), spawnCharacterType.ToString (), nocturnal, false, false, true);
 						if (spawnedCharacter != null) {
 							// The X angle of 90 keeps the sprite facing the camera, and Y copies
 							// the target's heading.

@@ -57,13 +57,11 @@ public class GameEvents : MonoBehaviour
 	{
 		if (!fired || multipleFire)
 		{
-			fired = true;
-
 			//send the trigger signal here so the build mode widget can light up
 			Core.sendTriggerInfo(gameObject, EventTrigger.Type.onFireGameEvents, false);
 
-			// The first fire of a timed event only arms it; the later call from checkIfWantToFire
-			// runs the events because wantToFire is already true.
+			// The first fire of a timed event only arms it, so it is not fired yet; the later call
+			// from checkIfWantToFire runs the events because wantToFire is already true.
 			if (isTimedEvent && !wantToFire)
 			{
 				wantToFire = true;
@@ -71,6 +69,7 @@ public class GameEvents : MonoBehaviour
 			}
 			else
 			{
+				fired = true;
 				float maxDelay = 0;
 				
 				for (int i = 0; i < events.Count; i++)

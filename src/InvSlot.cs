@@ -186,14 +186,15 @@ public class InvSlot
 		// durability after this slot is emptied.
 		Core.pickedUpItem = new InvItemClass (invItem);
 		
+		invItem.refresh ();
+		invItem.clear ();
+
 		//Prevent backpack skill level from thinking that player still has backpack on if he grabs it without using it
 		if (!Core.Player.gotInventory && selected) {
 			Core.Player.interruptAllActions ();
 			select ();
 		}
 		
-		invItem.refresh ();
-		invItem.clear ();
 		switchTexture ();
 	}
 
@@ -240,7 +241,7 @@ public class InvSlot
 			transferItemToPlayer ();
 		}
 		
-		if (inventory.invType == Inventory.InvType.loot || inventory.invType == Inventory.InvType.hotbar) {
+		if (inventory.invType == Inventory.InvType.playerInv || inventory.invType == Inventory.InvType.hotbar) {
 			transferItemToOpenedInv ();
 		}
 		
@@ -259,7 +260,7 @@ public class InvSlot
 			transferItemAllToPlayer ();
 		}
 		
-		if (inventory.invType == Inventory.InvType.loot || inventory.invType == Inventory.InvType.hotbar) {
+		if (inventory.invType == Inventory.InvType.playerInv || inventory.invType == Inventory.InvType.hotbar) {
 			transferItemAllToOpenedInv ();
 		}
 		
@@ -528,8 +529,8 @@ public class InvSlot
 
 	public void sellItem ()
 	{
-		//If npc doesn't need that item while his inventory still has room
-		if (!wantToSellItem () && Core.Player.talkedToNPC.inventory.hasFreeSlots ()) {
+		//If npc doesn't need that item
+		if (!wantToSellItem ()) {
 			if (Core.Player.talkedToNPC.inventory.traderMessage != null) {
 				// Only one trader message is shown at a time. An older one is destroyed first.
 				Object.Destroy (Core.Player.talkedToNPC.inventory.traderMessage.gameObject);
@@ -548,17 +549,16 @@ public class InvSlot
 			return;
 		}
 		
-		// The trader's reputation rises by the sell value before the item is placed.
-		Core.Player.talkedToNPC.reputation += invItem.getSellValue ();
-		
-		Core.Player.talkedToNPC.inventory.refreshReputation ();
+		// The trader's reputation rises by the sell value once one unit has moved (checked at the end).
+		int value = invItem.getSellValue ();
+		int amountBefore = invItem.amount;
 
 		//If trader already got that item in his inventory
 		if (Core.Player.talkedToNPC.inventory.getItem (invItem.type) != null) {
 			var _item = Core.Player.talkedToNPC.inventory.getItem (invItem.type);
 
-			//If it is stackable then just add one
-			if (_item.baseClass.stackable) {
+			//If it is stackable and not full then just add one
+			if (_item.baseClass.stackable && _item.amount < _item.baseClass.maxAmount) {
 				_item.amount++;
 				_item.refresh ();
 				invItem.removeAmount (1);
@@ -580,6 +580,11 @@ public class InvSlot
 			Core.Player.talkedToNPC.inventory.getNextFreeSlot ().createItem (invItem.type, 1);
 			invItem.removeAmount (1);
 			AudioController.Play ("UI_placeItem");
+		}
+
+		if (invItem.amount < amountBefore) {
+			Core.Player.talkedToNPC.reputation += value;
+			Core.Player.talkedToNPC.inventory.refreshReputation ();
 		}
 	}
 
@@ -631,8 +636,8 @@ public class InvSlot
 
 	public void swapItems ()
 	{
-		//If destination inventory is death drop inv then stop
-		if (inventory.invType == Inventory.InvType.deathDrop) {
+		//If destination or origin inventory is death drop inv then stop
+		if (inventory.invType == Inventory.InvType.deathDrop || Core.pickedUpItem.slot.inventory.invType == Inventory.InvType.deathDrop) {
 			return;
 		}
 

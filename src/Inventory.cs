@@ -33,10 +33,7 @@ public class Inventory : MonoBehaviour
 		shop,
 		crafting,
 		leveling,
-		deathDrop,
-		charEqProtection,
-		loot,
-		hand
+		deathDrop
 	}
 
 	public bool RefreshingItems {
@@ -289,7 +286,7 @@ public class Inventory : MonoBehaviour
 							// but it still counts toward itemsToRefresh so the coroutine stays
 							// alive until regeneration can start.
 							if (item.timeDeactivated < Time.time - 1) {
-								if (item.durability != item.baseClass.maxDurability) {
+								if (item.durability < item.baseClass.maxDurability) {
 									itemsToRefresh++;
 									item.durability += item.baseClass.durabilityRegeneration;
 									item.refresh ();
@@ -546,7 +543,7 @@ public class Inventory : MonoBehaviour
 	public void addJournalItem (string type, bool showImmediately, bool noPopup = false)
 	{
 		if (Core.itemDB.hasItem (type)) {
-			InvItem invItem = Core.itemDB.getItem (type);
+			InvItem invItem = Core.itemDB.getItem (type, false);
 			if (invItem != null) {
 				QuestItemReference questItem = invItem.GetComponent <QuestItemReference> ();
 				if (questItem != null) {
@@ -674,9 +671,8 @@ public class Inventory : MonoBehaviour
 				if (slot != null) {
 					return slot.createItem (type, amountLeft, 1, InvItem.ModifierQuality.none);
 				} else {
-					// When no slot is free, the dropped amount is amount - amountLeft, not the
-					// amountLeft that failed to fit.
-					Core.Player.spawnDroppedInvItemm (false, type, amount - amountLeft);
+					// When no slot is free, the amountLeft that failed to fit is dropped.
+					Core.Player.spawnDroppedInvItemm (false, type, amountLeft);
 					Core.Player.displayMessage (Language.Get ("Playermsg_droppedExtraItem", "UI"));
 					return null;
 				}
@@ -686,7 +682,7 @@ public class Inventory : MonoBehaviour
 				return slot.createItem (type, amount, 1, InvItem.ModifierQuality.none);
 			} else {
 				if (dropIfNoRoom) {
-					Core.Player.spawnDroppedInvItemm (false, type);
+					Core.Player.spawnDroppedInvItemm (false, type, amount);
 					Core.Player.displayMessage (Language.Get ("Playermsg_droppedExtraItem", "UI"));
 				} else {
 					Core.Player.displayMessage (Language.Get ("Playermsg_noFreeSlot", "UI"));

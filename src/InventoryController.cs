@@ -68,7 +68,7 @@ public class InventoryController : MonoBehaviour
 		{
 			if ((bool)UIslot.GetComponent<UIInvSlot>())
 			{
-				if (UIslot.slot.inventory.invType == Inventory.InvType.hotbar || UIslot.slot.inventory.invType == Inventory.InvType.charEqProtection || UIslot.slot.inventory.invType == Inventory.InvType.itemInv || UIslot.slot.inventory.invType == Inventory.InvType.deathDrop)
+				if (UIslot.slot.inventory.invType == Inventory.InvType.hotbar || UIslot.slot.inventory.invType == Inventory.InvType.playerInv || UIslot.slot.inventory.invType == Inventory.InvType.itemInv || UIslot.slot.inventory.invType == Inventory.InvType.deathDrop)
 				{
 					InvItemClass invItem = UIslot.slot.invItem;
 					if (!InvItemClass.isNull(invItem))
@@ -248,7 +248,7 @@ public class InventoryController : MonoBehaviour
 		}
 		// Hotbar slots get the menu only while the player's inventory or another item inventory is
 		// open.
-		if (UIslot.slot.inventory.invType == Inventory.InvType.charEqProtection || UIslot.slot.inventory.invType == Inventory.InvType.itemInv || (UIslot.slot.inventory.invType == Inventory.InvType.hotbar && (Core.Player.gotInventory || Core.Player.openedItemInventory != null)))
+		if (UIslot.slot.inventory.invType == Inventory.InvType.playerInv || UIslot.slot.inventory.invType == Inventory.InvType.itemInv || (UIslot.slot.inventory.invType == Inventory.InvType.hotbar && (Core.Player.gotInventory || Core.Player.openedItemInventory != null)))
 		{
 			Core.ItemMenu.initialize(UIslot.transform);
 		}

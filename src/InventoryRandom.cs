@@ -86,7 +86,7 @@ public class InventoryRandom : MonoBehaviour
 					}
 					// The integer Random.Range excludes the max, so amountMin 1 and amountMax 3
 					// gives 1 or 2.
-					nextFreeSlot.createItem(onlyOneItem.type.type, UnityEngine.Random.Range(onlyOneItem.amountMin, onlyOneItem.amountMax));
+					nextFreeSlot.createItem(onlyOneItem.type.type, UnityEngine.Random.Range(onlyOneItem.amountMin, onlyOneItem.amountMax), 1, InvItem.ModifierQuality.none, onlyOneItem.isRecipe);
 				}
 				continue;
 			}
@@ -154,7 +154,7 @@ public class InventoryRandom : MonoBehaviour
 				{
 					nextFreeSlot.itemIsRecipe = true;
 				}
-				InvItemClass invItemClass = nextFreeSlot.createItem(permittedItem.type.gameObject.name, UnityEngine.Random.Range(permittedItem.amountMin, permittedItem.amountMax));
+				InvItemClass invItemClass = nextFreeSlot.createItem(permittedItem.type.gameObject.name, UnityEngine.Random.Range(permittedItem.amountMin, permittedItem.amountMax), 1, InvItem.ModifierQuality.none, permittedItem.isRecipe);
 				if (invItemClass != null)
 				{
 					// Durability starts between 70% and 100% of the maximum.

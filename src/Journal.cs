@@ -264,7 +264,7 @@ public class Journal : MonoBehaviour {
 			tk2dTextMesh titleText = null;
 			//if this thing and my predecessor have the same DAY - do nothing
 			if(day != entry.day && i >= 1 && journalEntriesDict.Values.ElementAt(i - 1).day != entry.day) {
-				day++;
+				day = entry.day;
 				titleText = Core.AddPrefab("UI/Journal/JournalEntryTitle", p + new Vector3(sideMultiplier + 160, yOffset, 0), Quaternion.Euler(90, 0, 0), journalEntries.gameObject).GetComponent<tk2dTextMesh>();
 				titleText.text = Language.Get("Day", "UI") + " " + day;
 				titleText.Commit();
@@ -341,6 +341,8 @@ public class Journal : MonoBehaviour {
 			// journalEntriesPage + 1) are kept; every earlier entry is still laid out so page
 			// counting stays correct, then its objects are destroyed.
 			if(countedPage >= journalEntriesPage && countedPage <= journalEntriesPage + 1) {
+				// Headers of a shown entry stay.
+				entryObjectsToDestroy.Clear();
 			} else {
 				//This journal entry wasn't shown, remove it!
 				if(titleText2 != null) {
@@ -387,9 +389,7 @@ public class Journal : MonoBehaviour {
 
 					yOffset = 0;
 					yOffset -= textureMaterial.mainTexture.height * 2;
-					// After a break the picture is placed at full sideOffset, on the right-hand
-					// side, whatever sidePage now is.
-					texture.transform.localPosition = p + new Vector3(sideOffset, 0, 0) + new Vector3(textureMaterial.mainTexture.width, -textureMaterial.mainTexture.height, 0);
+					texture.transform.localPosition = p + new Vector3(sideMultiplier, 0, 0) + new Vector3(textureMaterial.mainTexture.width, -textureMaterial.mainTexture.height, 0);
 				}
 				//if its not actually shown, destroy it
 
@@ -551,10 +551,9 @@ public class Journal : MonoBehaviour {
 			Core.UI.JournalInfoPopup.Find("Desc").GetComponent<tk2dTextMesh>().text = Language.Get(_desc + "_name", "JournalEntries");
 			AudioController.Play("popup_journal");
 		} else if(_type == "InvItem") {
-			InvItem item = Core.itemDB.getItem(_desc);
-			// An unknown inventory item returns with showingPopup already set and no hide
-			// scheduled.
-			if(item == null) return;
+			InvItem item = Core.itemDB.getItem(_desc, false);
+			// An unknown inventory item shows nothing and frees the popup for the next one.
+			if(item == null) { showingPopup = false; return; }
 			Core.UI.JournalInfoPopup.Find("Title").GetComponent<tk2dTextMesh>().text = Language.Get("JournalPopup_itemReceived", "UI");
 			invIcon.GetComponent<tk2dSprite>().SetSprite(item.iconType);
 			Core.UI.JournalInfoPopup.Find("Desc").GetComponent<tk2dTextMesh>().text = Language.Get(_desc + "_name", "Items");

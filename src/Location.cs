@@ -283,7 +283,7 @@ public class Location : MonoBehaviour
 				RandomObjectSpawner[] spawners = childTransform.GetComponentsInChildren<RandomObjectSpawner>();
 				for (int i = 0; i < spawners.Length; i++) {
 					if (spawners[i] != null)
-						spawners[i].active = false;
+						spawners[i].isEnabled = false;
 				}
 				
 			}
@@ -760,10 +760,9 @@ public class Location : MonoBehaviour
 						if (gObject.bool2 && !character.alive) {
 							charactersGO.Remove (character.gameObject);
 						}
-						for (int j = 0; j < gObject.strings.Count; j++) {
-							if (character.name.ToLower () != gObject.strings [j].ToLower ()) {
-								charactersGO.Remove (character.gameObject);
-							}
+						// Listed names keep only the characters that match one of them.
+						if (gObject.strings.Count > 0 && !gObject.strings.Exists (s => s.ToLower () == character.name.ToLower ())) {
+							charactersGO.Remove (character.gameObject);
 						}
 					}
 				}

@@ -143,6 +143,9 @@ public class LocationMarker : MonoBehaviour
 		// The offset is rotated to match the chosen angle, e.g. centerOffset (10,0,4) at 90
 		// degrees gives (-4,0,10).
 		var randomRot = Core.getRandomHalfRotation();
+		// A location that keeps its own yaw takes the offset for that yaw (to the nearest quarter turn).
+		if (location.dontRotate)
+			randomRot = Mathf.RoundToInt(go.transform.eulerAngles.y / 90f) % 4 * 90;
 		Vector3 trueOffset = Vector3.zero;
 		if (randomRot == 0)
 		{

@@ -110,7 +110,7 @@ public class LocationPreset : MonoBehaviour
     }
 
     /// <summary>
-    /// With random generation the name is matched against the generator's preset list, otherwise a
+    /// With random generation the name is matched against the generator's preset lists, otherwise a
     /// prefab is loaded from Resources/LocationPresets; returns null when nothing matches.
     /// </summary>
     public static LocationPreset getPreset(string locationName)
@@ -123,6 +123,13 @@ public class LocationPreset : MonoBehaviour
                 if (Core.WorldGenerator.locationPresets[i].name == locationName)
                 {
                     return Core.WorldGenerator.locationPresets[i];
+                }
+            }
+            for (int i = 0; i < Core.WorldGenerator.mustSpawnLocations.Count; i++)
+            {
+                if (Core.WorldGenerator.mustSpawnLocations[i].name == locationName)
+                {
+                    return Core.WorldGenerator.mustSpawnLocations[i];
                 }
             }
         }

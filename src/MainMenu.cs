@@ -51,22 +51,21 @@ public class MainMenu : MonoBehaviour
         public int minorVersion;
         public int RCVersion;
         /// <summary>
-        /// Each part is compared on its own against its compatibility floor, not as one combined
-        /// version. With a floor of 4.0, a save at 5.0 passes but a save at 3.9 fails on the major
-        /// number.
+        /// The version is compared as a whole against its compatibility floor, major number first.
+        /// With a floor of 1.3, a save at 2.0 passes but a save at 1.2 fails.
         /// </summary>
         public bool isCompatible {
             get {
                 if (majorVersion < Core.majorVersionCompatibility) {
                     return false;
                 }
-                if (minorVersion < Core.minorVersionCompatibility) {
+                if (majorVersion == Core.majorVersionCompatibility && minorVersion < Core.minorVersionCompatibility) {
                     return false;
                 }
                 // A save from a release candidate (RCVersion above zero) is treated as
                 // incompatible when the running build is not a release candidate (Core.RCVersion
                 // is zero), even if the version numbers match.
-                if (RCVersion < Core.RCVersionCompatibility || (Core.RCVersion==0 && RCVersion!=0)) {
+                if ((majorVersion == Core.majorVersionCompatibility && minorVersion == Core.minorVersionCompatibility && RCVersion < Core.RCVersionCompatibility) || (Core.RCVersion==0 && RCVersion!=0)) {
                     return false;
                 }
                 return true;
@@ -265,10 +264,9 @@ public class MainMenu : MonoBehaviour
         }
 
         if (VideoMenu.gameObject.activeInHierarchy) {
-            // Both width and height must differ for this to count. A change to only one of them is
-            // not reported, and the early return skips setting restartNeeded.
+            // A change of width or height counts. The early return skips setting restartNeeded.
             if (Screen.width != PlayerPrefs.GetInt("ScreenWidth")
-                && Screen.height != PlayerPrefs.GetInt("ScreenHeight")) {
+                || Screen.height != PlayerPrefs.GetInt("ScreenHeight")) {
                 Debug.Log ("screenChanged");
                 return true;
             }
@@ -474,7 +472,7 @@ public class MainMenu : MonoBehaviour
 
             gameProfileAdvanced.transform.Find("SkipPrologueBtn").gameObject.SetActive(true);
             gameProfileAdvanced.transform.Find("SkipPrologueBtn").GetComponent<tk2dTextMesh>().text = Language.Get ("No", "UI");
-            Core.Controller.skipTutorial = false;
+            Core.skipTutorial = false;
             gameProfileAdvanced.transform.Find("SkipPrologueText").gameObject.SetActive(true);
         }
 	}

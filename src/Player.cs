@@ -35,6 +35,7 @@ public class Player : CharBase
 	public float staminaRegen = 10f;
 	public bool relativeControls;
 	public bool running;
+	bool exhausted;
 	Vector3 moveDirection;
 
 	// STATE
@@ -202,7 +203,10 @@ public class Player : CharBase
 
 	bool canRun()
 	{
-		return stamina > 0f && !dragging && !aiming && !crafting && !(ground != null && ground.cantRun);
+		// Once out of breath the player runs again only after getting a quarter back.
+		if (exhausted && stamina >= maxStamina / 4f)
+			exhausted = false;
+		return !exhausted && !dragging && !aiming && !crafting && !(ground != null && ground.cantRun);
 	}
 
 	void move()
@@ -211,6 +215,7 @@ public class Player : CharBase
 		{
 			if (!Core.noStaminaDrain)
 				stamina = Mathf.Max(stamina - staminaDrain / enduranceModifier * Time.deltaTime, 0f);
+			exhausted = stamina == 0f;
 		}
 		else if (!attacking && stamina < maxStamina)
 		{

@@ -47,7 +47,7 @@ public class RandomObjectSpawner : MonoBehaviour
                 UnityEngine.Object randObj = objects[UnityEngine.Random.Range(0, objects.Count)];
                 if (randObj != null)
                 {
-                    for (int i = 0; i <= objAmount; i++)
+                    for (int i = 0; i < objAmount; i++)
                     {
                         tryToSpawn(randObj, 0);
                     }

@@ -101,8 +101,8 @@ public static class Scenes
 
 	/// <summary>
 	/// A location scene is level content: a root named like the scene with its Location, an area
-	/// (the size of its preset's path graph, when Resources/LocationPresets has one) and the
-	/// "PlayerSpawn" child Location takes as its player spawn.
+	/// (the size of its preset's path graph, when Resources/LocationPresets has one), its player
+	/// spawn and, with a preset, a road connector.
 	/// </summary>
 	static void buildLocation(string name)
 	{
@@ -118,8 +118,16 @@ public static class Scenes
 			area.size = new Vector3(preset.pathfindingPreset.size.x * nodeSize, 10f, preset.pathfindingPreset.size.y * nodeSize);
 			area.center = preset.center;
 		}
-		go.AddComponent<Location>();
-		obj("PlayerSpawn", go, preset != null ? preset.playerSpawnPosition.x : 0f, preset != null ? preset.playerSpawnPosition.z : 0f).AddComponent<PlayerSpawn>();
+		Location location = go.AddComponent<Location>();
+		location.playerSpawn = obj("PlayerSpawn", go, preset != null ? preset.playerSpawnPosition.x : 0f, preset != null ? preset.playerSpawnPosition.z : 0f);
+		location.playerSpawn.AddComponent<PlayerSpawn>();
+		// Forest roads run between the preset locations' connectors: one on the area's near edge.
+		if (preset != null) {
+			GameObject connector = obj("RoadConnector", obj("RoadConnectors", go), area.center.x, area.center.z - area.size.z / 2f);
+			connector.tag = "RoadConnector";
+			connector.AddComponent<Seeker>();
+			connector.AddComponent<RoadConnector>();
+		}
 	}
 
 	static void buildCore(bool world)
@@ -139,15 +147,16 @@ public static class Scenes
 		scripts.AddComponent<Rain>();
 		scripts.AddComponent<Events>();
 		if (world) {
-			scripts.AddComponent<NightScenarios>();
+			instance("NightScenarios", scripts.transform);
 			scripts.AddComponent<OutsideLocations>();
-			scripts.AddComponent<Dreams>();
+			Dreams dreams = scripts.AddComponent<Dreams>();
+			foreach (Object preset in Resources.LoadAll("DreamPresets", typeof(GameObject)))
+				dreams.presetList.Add(((GameObject)preset).GetComponent<DreamPreset>());
 			scripts.AddComponent<RandomNumberGenerator>();
 			scripts.AddComponent<RandomWorldObjects>();
-			scripts.AddComponent<CharacterSpawner>();
+			scripts.AddComponent<CharacterSpawner>().spawnInterval = 4f;
 			Flags flags = scripts.AddComponent<Flags>();
-			flags.database = scripts.AddComponent<WorldFlagsDatabase>();
-			flags.database.worldFlags.Add(new Flags.Flag { name = "player_hadNightGift" });
+			flags.database = instance("WorldFlagsDatabase", scripts.transform).GetComponent<WorldFlagsDatabase>();
 		}
 	}
 
@@ -208,6 +217,7 @@ public static class Scenes
 		ui.helpScreen = obj("HelpScreen", go, 0f, 0f, false);
 		ui.bars = obj("Bars", go, 150f, 60f);
 		ui.healthBarFull = sprite("HealthBarFull", ui.bars, Color.white);
+		sprite("LowHealthOverlay", go, new Color(1f, 1f, 1f, 0f)).gameObject.AddComponent<BloodOverlay>();
 		obj("Skillbar", ui.bars, 0f, 40f).AddComponent<Skillbar>();
 		ui.savingIndicator = obj("SavingIndicator", go, w - 100f, 60f, false);
 		sprite("Icon", ui.savingIndicator, new Color(1f, 1f, 1f, 0f));
@@ -217,6 +227,10 @@ public static class Scenes
 		ui.poisonOverlay = obj("PoisonOverlay", go).transform;
 		ui.rainOverlay = obj("RainOverlay", go).transform;
 		ui.JournalInfoPopup = obj("JournalInfoPopup", go, w - 200f, h - 100f, false).transform;
+		sprite("Icon", ui.JournalInfoPopup.gameObject, Color.white);
+		sprite("InvIcon", ui.JournalInfoPopup.gameObject, Color.white);
+		text("Title", ui.JournalInfoPopup.gameObject);
+		text("Desc", ui.JournalInfoPopup.gameObject, "", 0f, -30f);
 		ui.videoOverlay = obj("VideoOverlay", go, w / 2f, h / 2f, false);
 		ui.videoOverlay.AddComponent<MeshRenderer>();
 		ui.biomeMessage = text("BiomeMessage", go, "", w / 2f, h - 150f).gameObject;
@@ -236,7 +250,7 @@ public static class Scenes
 		popup.AddComponent<ItemPopup>();
 		text("Name", obj("UpperBar", popup));
 		tk2dClippedSprite lowerBar = obj("LowerBar", popup).AddComponent<tk2dClippedSprite>();
-		text("Description", lowerBar.gameObject);
+		text("Description", lowerBar.gameObject).gameObject.AddComponent<MeshRenderer>();
 		obj("Bottom", lowerBar.gameObject, 0f, -300f);
 		text("Value", lowerBar.gameObject);
 
@@ -256,15 +270,30 @@ public static class Scenes
 		journal.keys = obj("Keys", journalGO).transform;
 		journal.items = obj("Items", journalGO).transform;
 		journal.locations = obj("Locations", journalGO).transform;
+		// The journal's tabs and page buttons: colliders on layer 17 that Journal.Update raycasts.
+		string[] tabs = { "MeBtn", "JournalBtn", "NotesBtn", "KeysBtn", "ItemsBtn", "PreviousPageBtn", "NextPageBtn" };
+		for (int i = 0; i < tabs.Length; i++) {
+			GameObject tab = obj(tabs[i], journalGO, w / 2f - 300f + i * 100f, h / 2f + 400f);
+			tab.layer = 17;
+			tab.AddComponent<BoxCollider>().size = new Vector3(90f, 1f, 30f);
+		}
 		journal.note = obj("Note", go, w / 2f, h / 2f, false);
+		journal.note.AddComponent<UIJournalNote>();
+		GameObject noteBackground = obj("Background", journal.note);
+		noteBackground.AddComponent<MeshRenderer>();
+		noteBackground.AddComponent<BoxCollider>();
+		obj("Texts", journal.note, 0f, 0f);
 
 		GameObject dialogue = obj("DialogueWindow", go, 0f, 0f, false);
 		DialogueWindow window = ui.dialogueWindow = dialogue.AddComponent<DialogueWindow>();
 		window.background = obj("Background", dialogue).transform;
 		window.portrait = obj("Portrait", dialogue).transform;
+		window.portrait.gameObject.AddComponent<MeshRenderer>();
 		window.options = obj("Options", dialogue, w / 2f, h / 2f).transform;
 		window.showItems = obj("ShowItems", dialogue, w / 2f, h / 2f, false).transform;
 		window.dialogue = obj("Dialogue", dialogue, w / 2f, h / 2f, false).transform;
+		foreach (Transform panel in new Transform[] { window.options, window.showItems, window.dialogue })
+			panel.gameObject.AddComponent<PositionMe>().screenAnchor = ScreenAnchor.MiddleCenter;
 		window.trading = obj("Trading", dialogue, w / 2f, h / 2f, false).transform;
 		window.inventoryBackground = obj("InventoryBackground", dialogue, 0f, 0f, false).transform;
 
@@ -327,6 +356,7 @@ public static class Scenes
 		sprite("CursorTopMask", go, Color.white);
 		player.MouseText = obj("MouseText", go);
 		GameObject flashlight = obj("Flashlight", go);
+		flashlight.layer = 2;  // only its bounds are used (lit path nodes): rays and sight pass through
 		flashlight.AddComponent<BoxCollider>().size = new Vector3(300f, 10f, 600f);
 		player.flashlightCollider = flashlight.GetComponent<Collider>();
 		inventory("Inventory", go, Inventory.InvType.playerInv, 8);
@@ -390,17 +420,18 @@ public static class Scenes
 		audioMenu.musicSlider.transform.localPosition += new Vector3(x, 0f, 0f);
 		audioMenu.soundSlider.transform.localPosition += new Vector3(x, 0f, 0f);
 
-		GameObject controls = obj("ControlsMenu", options, 0f, 0f, false);
+		// The slider places the key list at x 0 of the controls panel, so the panel sits at the centre.
+		GameObject controls = obj("ControlsMenu", options, x, 0f, false);
 		ControlsMenu controlsMenu = menu.ControlsMenu = controls.AddComponent<ControlsMenu>();
 		controlsMenu.Button = controlsTab.GetComponent<Button>();
-		controlsMenu.inputs = obj("Inputs", controls, x, z + 200f);
-		GameObject bar = obj("Slider", controls, x + 300f, z);
+		controlsMenu.inputs = obj("Inputs", controls, 0f, z + 200f);
+		GameObject bar = obj("Slider", controls, 300f, z);
 		bar.AddComponent<BoxCollider>().size = new Vector3(20f, 1f, 460f);
 		controlsMenu.controlsSlider = bar.AddComponent<ControlsSlider>();
 		controlsMenu.controlsSlider.button = obj("Button", bar).transform;
 		controlsMenu.controlsSlider.inputs = controlsMenu.inputs.transform;
-		controlsMenu.relativeControlsBtn = button("RelativeControls", controls, "switchRelativeControls", x, z - 260f).GetComponent<tk2dTextMesh>();
-		button("RevertControls", controls, "revertControls", x, z - 300f);
+		controlsMenu.relativeControlsBtn = button("RelativeControls", controls, "switchRelativeControls", 0f, z - 260f).GetComponent<tk2dTextMesh>();
+		button("RevertControls", controls, "revertControls", 0f, z - 300f);
 
 		menu.profilesMenu = obj("ProfilesMenu", go, x, z, false);
 		button("Back", menu.profilesMenu, "gameProfilesBack", 0f, -300f);

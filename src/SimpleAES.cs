@@ -4,7 +4,8 @@ using System.Text;
 
 /// <summary>
 /// Encryption of the save and profile files: AES (CBC, PKCS7) with a fixed key and IV, the
-/// cipher text carried as base64. A decrypt that fails gives an empty result.
+/// cipher text carried as base64. A text that fails to decrypt throws (the profiles loader
+/// catches it); bytes that fail give an empty result.
 /// </summary>
 public class SimpleAES
 {
@@ -21,14 +22,7 @@ public class SimpleAES
 
 	public string Decrypt(string cipherText)
 	{
-		try
-		{
-			return Encoding.UTF8.GetString(transform(Convert.FromBase64String(cipherText), false));
-		}
-		catch (Exception)
-		{
-			return string.Empty;
-		}
+		return Encoding.UTF8.GetString(transform(Convert.FromBase64String(cipherText), false));
 	}
 
 	public byte[] Decrypt(byte[] cipherBytes)

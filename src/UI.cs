@@ -264,7 +264,7 @@ public class UI : MonoBehaviour
 	{
 		// Captured before the level load because these values have to be restored on Core after
 		// loading the new scene.
-		bool skipTutorial = Core.Controller.skipTutorial;
+		bool skipTutorial = Core.skipTutorial;
 		bool smallWorld = Core.smallWorld;
 		GameProfile currentProfile = Core.currentProfile;
 		System.Collections.Generic.List<GameProfile> profiles = new System.Collections.Generic.List<GameProfile>(Core.profiles);

@@ -101,11 +101,11 @@ public class UIInvItem : MonoBehaviour
 			{
 				ammoIndicator._clipBottomLeft = new Vector2(0f, 1f);
 			}
-			if (item.slot.inventory.invType == Inventory.InvType.crafting)
+			if (item.slot.inventory.invType == Inventory.InvType.crafting || Core.Player.inLevelingMenu)
 			{
-				// Crafting slots always show a full indicator, replacing the ammo or durability
-				// fill.
-				ammoIndicator._clipBottomLeft = new Vector2(0f, 1f);
+				// Crafting slots and the leveling menu keep the clip set above, replacing the ammo or
+				// durability fill.
+				ammoIndicator._clipBottomLeft = new Vector2(0f, spriteClip);
 			}
 		}
 		ammoIndicator.Build();

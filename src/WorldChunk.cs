@@ -233,7 +233,11 @@ public class WorldChunk : MonoBehaviour {
 			lm.isPlayerBaseMarker = true;
 		}
 		else {
-			locationPreset = LocationPreset.getPreset(locationName);
+			// An empty name takes a random biome preset first (getLocationName sets locationPreset).
+			if (locationName == string.Empty)
+				locationName = getLocationName();
+			else
+				locationPreset = LocationPreset.getPreset(locationName);
 			float distanceFromBorder = 0;
 			// Larger locations keep farther from the chunk border so their footprint stays inside;
 			// an unlisted type uses distance 0.

@@ -1381,7 +1381,7 @@ public class WorldGenerator : MonoBehaviour {
 
                 for (int j = 0; j < dp.permittedItems.Count; j++) {
                     PermittedItem pi = dp.permittedItems[j];
-                    if (pi.mustSpawnAmount > 0) {
+                    for (int a = 0; a < pi.mustSpawnAmount; a++) {
                         itemTypes.Add(pi.type);
                     }
                 }
@@ -1420,8 +1420,9 @@ public class WorldGenerator : MonoBehaviour {
                             }
                         }
                     }
-                    // Each must-spawn item type places one item per active difficulty preset. Its
-                    // chance of being picked is weighted by how many containers can hold it.
+                    // Each entry places one item: mustSpawnAmount items of a type per active
+                    // difficulty preset. Its chance of being picked is weighted by how many
+                    // containers can hold it.
                     Inventory _container = getMustSpawnItemContainer(containers);
                     if (_container != null) {
                         // Uses getNextFreeSlot, while the selection step checks

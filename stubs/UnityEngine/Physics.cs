@@ -24,14 +24,21 @@ namespace UnityEngine
         public const int DefaultRaycastLayers = ~(1 << 2);
         internal static readonly HashSet<(Collider, Collider)> ignored = new HashSet<(Collider, Collider)>();
 
-        static IEnumerable<Collider> Colliders(int mask) =>
-            EngineLoop.colliders.Where(c => c.enabled && !c.destroyed && (mask & (1 << c.gameObject.layer)) != 0 && c.gameObject.activeInHierarchy);
+        static IEnumerable<Collider> Colliders(int mask)
+        {
+            foreach (Collider c in EngineLoop.colliders)
+                if (c.enabled && !c.destroyed && (mask & (1 << c.gameObject.layer)) != 0 && c.gameObject.activeInHierarchy) yield return c;
+        }
 
+        /// A ray starting inside a collider does not hit it.
         public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
         {
             var hits = new List<RaycastHit>();
             foreach (Collider c in Colliders(layerMask))
-                if (!c.bounds.Contains(ray.origin) && c.Raycast(ray, out RaycastHit h, maxDistance)) hits.Add(h);
+            {
+                Bounds b = c.bounds;
+                if (!b.Contains(ray.origin) && c.Raycast(b, ray, out RaycastHit h, maxDistance)) hits.Add(h);
+            }
             return hits.OrderBy(h => h.distance).ToArray();
         }
         public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) =>
@@ -66,23 +73,24 @@ namespace UnityEngine
         public bool isTrigger;
         internal virtual Bounds local => new Bounds(Vector3.zero, Vector3.zero);
 
+        /// World box around the local shape: its centre moved, its half-axes turned and scaled.
         public Bounds bounds
         {
             get
             {
                 Bounds l = local;
-                Vector3 mn = l.min, mx = l.max;
-                var b = new Bounds(transform.TransformPoint(mn), Vector3.zero);
-                for (int i = 1; i < 8; i++)
-                    b.Encapsulate(transform.TransformPoint(new Vector3((i & 1) != 0 ? mx.x : mn.x, (i & 2) != 0 ? mx.y : mn.y, (i & 4) != 0 ? mx.z : mn.z)));
-                return b;
+                Transform t = transform;
+                Vector3 o = t.TransformPoint(Vector3.zero), e = l.extents;
+                Vector3 ax = t.TransformPoint(new Vector3(e.x, 0, 0)) - o, ay = t.TransformPoint(new Vector3(0, e.y, 0)) - o, az = t.TransformPoint(new Vector3(0, 0, e.z)) - o;
+                return new Bounds(t.TransformPoint(l.center), new Vector3(abs(ax.x) + abs(ay.x) + abs(az.x), abs(ax.y) + abs(ay.y) + abs(az.y), abs(ax.z) + abs(ay.z) + abs(az.z)) * 2f);
             }
         }
+        static float abs(float f) => System.Math.Abs(f);
 
-        public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
+        public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance) => Raycast(bounds, ray, out hitInfo, maxDistance);
+        internal bool Raycast(Bounds b, Ray ray, out RaycastHit hitInfo, float maxDistance)
         {
             hitInfo = default;
-            Bounds b = bounds;
             if (!b.IntersectRay(ray, out float d) || d > maxDistance) return false;
             Vector3 p = ray.GetPoint(d), rel = p - b.center, e = b.extents;
             int axis = 0;

@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using Newtonsoft.Json.Linq;
 
 namespace UnityEngine
@@ -28,11 +29,13 @@ namespace UnityEngine
         {
             string env = Environment.GetEnvironmentVariable("GAME_RESOURCES_PATH");
             if (!string.IsNullOrEmpty(env)) return env;
-            foreach (string start in new[] { Directory.GetCurrentDirectory(), AppContext.BaseDirectory })
+            foreach (string start in new[] { Directory.GetCurrentDirectory(), AppContext.BaseDirectory, Path.GetDirectoryName(SourceFile()) })
                 for (var d = new DirectoryInfo(start); d != null; d = d.Parent)
                     if (Directory.Exists(Path.Combine(d.FullName, "Resources"))) return Path.Combine(d.FullName, "Resources");
             return null;
         }
+
+        static string SourceFile([CallerFilePath] string path = "") => path;
 
         /// Data files by lower-case path without extension (.json wins over .txt).
         static Dictionary<string, string> Index()
@@ -134,18 +137,17 @@ namespace UnityEngine
             return g;
         }
 
-        /// A component type by full or simple name, across the loaded assemblies (the game's "Game" too).
+        /// A component type by full or simple name, across the loaded assemblies that build on the engine (the game's "Game" too).
         internal static Type FindType(string name)
         {
             if (types.TryGetValue(name, out Type t)) return t;
             try { Assembly.Load("Game"); } catch (Exception) { }
-            IEnumerable<Type> all = AppDomain.CurrentDomain.GetAssemblies().SelectMany(a =>
-            {
-                try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(x => x != null); }
-            }).Where(x => typeof(Component).IsAssignableFrom(x));
-            t = all.FirstOrDefault(x => x.FullName == name) ?? all.FirstOrDefault(x => x.Name == name);
-            if (t != null) types[name] = t;
-            return t;
+            Assembly engine = typeof(Component).Assembly;
+            foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies())
+                if (a == engine || a.GetReferencedAssemblies().Any(r => r.Name == engine.GetName().Name))
+                    foreach (Type x in a.GetTypes())
+                        if (typeof(Component).IsAssignableFrom(x)) { types[x.FullName] = x; types.TryAdd(x.Name, x); }
+            return types.TryGetValue(name, out t) ? t : null;
         }
 
         static void SetMember(object target, string name, JToken value, GameObject root)

@@ -22,7 +22,12 @@ namespace UnityEngine
             if (w <= 0 || h <= 0) return;
             width = w; height = h; fullScreen = full;
         }
-        internal static void Reset() { width = 1920; height = 1080; fullScreen = true; }
+        internal static void Reset()
+        {
+            width = 1920; height = 1080; fullScreen = true;
+            QualitySettings.vSyncCount = 1; QualitySettings.level = 0;
+            Cursor.visible = true; Cursor.lockState = CursorLockMode.None;
+        }
     }
 
     public static class QualitySettings

@@ -87,6 +87,7 @@ namespace UnityEngine
         /// Instantiate: clones a GameObject (or a component's GameObject) with children and components.
         internal static Object Clone(Object original, Vector3? position, Quaternion? rotation)
         {
+            if ((object)original == null) throw new ArgumentException("The Object you want to instantiate is null.");
             GameObject src = original as GameObject ?? (original as Component)?.gameObject;
             if (src == null) return original.CloneAsset();
             var map = new Dictionary<Object, Object>(ReferenceEqualityComparer.Instance);

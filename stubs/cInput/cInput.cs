@@ -18,7 +18,7 @@ public static class cInput
 	static readonly List<string> forbidden = new List<string>();
 	static Binding scanAction;
 	static int scanSlot;
-	static bool scanArmed;
+	static bool scanArmed, scanEnded;
 
 	public static event Action onInputChange;
 
@@ -28,7 +28,7 @@ public static class cInput
 	static cInput()
 	{
 		EngineLoop.addFrameCallback(scan);
-		EngineLoop.onReset += () => { bindings.Clear(); axes.Clear(); forbidden.Clear(); scanAction = null; onInputChange = null; };
+		EngineLoop.onReset += () => { bindings.Clear(); axes.Clear(); forbidden.Clear(); scanAction = null; scanEnded = false; onInputChange = null; };
 	}
 
 	static Binding find(string action)
@@ -121,10 +121,13 @@ public static class cInput
 		scanAction = find(action);
 		scanSlot = which;
 		scanArmed = true;
+		scanEnded = false;
 	}
 
+	// A scan that took a key ends at the next frame, so this frame's LateUpdate still sees scanning.
 	static void scan()
 	{
+		if (scanEnded) { scanAction = null; scanEnded = false; }
 		if (scanAction == null) return;
 		// The press that started the scan is not taken as the new key.
 		if (scanArmed) { scanArmed = false; return; }
@@ -133,7 +136,7 @@ public static class cInput
 			string key = code.ToString();
 			if (key == "None" || !pressed(key, 1)) continue;
 			Binding b = scanAction;
-			scanAction = null;
+			scanEnded = true;
 			if (forbidden.Contains(key)) return;
 			b.keys[scanSlot - 1] = key;
 			save(b);

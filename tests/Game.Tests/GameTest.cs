@@ -43,6 +43,31 @@ public abstract class GameTest : IDisposable
 		runUntil(() => Core.UI != null && Core.UI.mainMenu != null && Core.UI.mainMenu.gameObject.activeInHierarchy && !Core.forbidInputs);
 	}
 
+	/// <summary>
+	/// Starts at the menu and plays a new game in the first profile slot (empty in the test's fresh data
+	/// folder) as a user does, through the Buttons' functions: Play, the slot, the skip-prologue switch
+	/// (when asked), Play. Runs until the world is generated, the player is active at his spawn and
+	/// inputs are released.
+	/// </summary>
+	protected static void startNewGame(bool skipTutorial = true)
+	{
+		startMenu();
+		MainMenu menu = Core.UI.mainMenu;
+		press(menu.playBtn);
+		press(menu.profilesMenu.GetComponentInChildren<GameProfileBtn>().gameObject);
+		if (skipTutorial)
+			press(menu.gameProfileAdvanced.transform.Find("SkipPrologueBtn").gameObject);
+		press(menu.gameProfileAdvanced.transform.Find("Play").gameObject);
+		runUntil(() => Core.WorldGenerator != null && Core.WorldGenerator.finished && !Core.forbidInputs && Time.timeScale == 1f, skipTutorial ? 30f : 120f);
+	}
+
+	/// <summary>A click on a menu button: the function Button.Update sends on a click, then one frame.</summary>
+	protected static void press(GameObject button)
+	{
+		button.SendMessage(button.GetComponent<Button>().function, false);
+		EngineLoop.Step();
+	}
+
 	public void Dispose()
 	{
 		EngineLoop.Reset();
