@@ -213,9 +213,7 @@ public class CamMain : MonoBehaviour
 			
 			if (Application.isPlaying)
 			{
-				// Adding half the screen size mixes pixel values into world coordinates. This
-				// value is recomputed every physics step, overwriting the one set in Update.
-				center = new Vector3( _transform.position.x, 0, _transform.position.z) + new Vector3(Screen.width / 2, 0, Screen.height / 2);
+				center = new Vector3( _transform.position.x, 0, _transform.position.z);
 				
 				// Lower dampFactor means a stronger lean. A zoomed item divides it, so zoom 3
 				// turns 1.5 into 0.5, and the clamp then raises that to 1.

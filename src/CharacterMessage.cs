@@ -94,7 +94,7 @@ public class CharacterMessage : MonoBehaviour
 			{
 				this.textMesh.text = Language.Get(this.texts[this.currentText], "Dialogue");
 				this.textMesh.Commit();
-				this.getLongevity();
+				this.waitAndDie.longevity = this.getLongevity();
 				this.waitAndDie.waitForDeath();
 			}
 			else

@@ -389,9 +389,12 @@ public class Player : CharBase
 			|| Core.UI.journal.opened || Core.Map.opened || Core.SkillsMenu.opened || Core.UI.currentInteractiveItem != null;
 	}
 
+	/// <summary>
+	/// The dialogue holds performingAction while its shop is open, and the shop is worked from the inventory.
+	/// </summary>
 	public bool performingNonInventoryAction()
 	{
-		return performingAction || placingItem || constructing || disarmingTrap || dying;
+		return (performingAction && !inShop) || placingItem || constructing || disarmingTrap || dying;
 	}
 
 	public bool withinReach()
@@ -1159,6 +1162,7 @@ public class Player : CharBase
 		stopRoutine(waitToHungerDamage, true);
 		playAnim("Death");
 		skills.onPlayerDeath();
+		Core.SkillPointsMenu.onPlayerDeath();
 		if (onPlayerDeathDelegate != null)
 			onPlayerDeathDelegate();
 		Core.UI.tweenBlackScreenTop(new Color(0f, 0f, 0f, 1f), 3f);

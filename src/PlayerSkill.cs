@@ -99,7 +99,6 @@ public class PlayerSkill : MonoBehaviour {
 	/// </summary>
 	public void choose(){
 		if(chosen == false){
-			chosen = true;
 			Core.SkillsMenu.chosenSkills.Add(this);
 			Core.SkillsMenu.randomSkills.Remove(this);
 			Core.Player.skills.SkillPoints--;

@@ -418,7 +418,7 @@ public class PlayerSkills : MonoBehaviour {
 	/// </summary>
 	public void deactivateSkills(){
 		List<InvItemClass> itemsBeforeReset = Core.Inventory.getAllItemsInPlayer();
-		for(int i=0; i<skills.Count; i++){
+		for(int i=skills.Count-1; i>=0; i--){
 			if(skills[i] != null){
 				skills[i].initialize(false);
 			}
@@ -543,6 +543,7 @@ public class PlayerSkills : MonoBehaviour {
 			}
 			skills.availableSkills.Clear();
 			for(int i=0; i<availableSkillsStates.Count; i++){
+				addSkill(skills.availableSkills, availableSkillsStates[i].type);
 			}
 			skills.initialized = false;
 			skills.initialize();

@@ -220,7 +220,7 @@ public class Rain : MonoBehaviour{
                 if (Core.Player.whereAmI.inUndergroundLocation == false) {
                     if (Core.time == lightningTime) {
                         Core.Lightning.strike();
-                        lightningTime = Core.time + Random.Range(10, 50);
+                        lightningTime = (Core.time + Random.Range(10, 50)) % 1440;
                     }
                     if ((Core.time - timeToStart) > duration) {
                         Raining = false;
@@ -241,7 +241,7 @@ public class Rain : MonoBehaviour{
                 }
                 raining = true;
                 timeToStart = Core.time;
-                lightningTime = timeToStart + Random.Range(10, 50);
+                lightningTime = (timeToStart + Random.Range(10, 50)) % 1440;
                 resumeRain();
     
 
@@ -324,6 +324,7 @@ public class Rain : MonoBehaviour{
         public bool preRainLightning;
         public float preRainLightningTime;
         public float duration;
+        public float lightningTime;
 
         public SaveState() {
         }
@@ -334,6 +335,7 @@ public class Rain : MonoBehaviour{
             preRainLightning = rain.preRainLightning;
             preRainLightningTime = rain.preRainLightningTime;
             duration = rain.duration;
+            lightningTime = rain.lightningTime;
         }
 
         public void loadValues(Rain rain) {
@@ -343,8 +345,10 @@ public class Rain : MonoBehaviour{
             rain.preRainLightning = preRainLightning;
             rain.preRainLightningTime = preRainLightningTime;
             rain.duration = duration;
+            rain.lightningTime = lightningTime;
 
             if (raining == true) {
+                rain.fadeInClouds();
                 rain.resumeRain();
             }
 

@@ -408,7 +408,7 @@ public class SaveManager : MonoBehaviour {
         public string Name;
 
         public int ID;
-        public int pID;
+        public int pID = -1;
 
         public bool Active;
         public bool rendererDisabled;
@@ -507,8 +507,7 @@ public class SaveManager : MonoBehaviour {
 
         /// <summary>
         /// Captures id, parent id, transform and each supported component's state. A parent without
-        /// SaveableObject leaves pID at 0, not -1; with no SaveableObject, the Active read below
-        /// throws.
+        /// SaveableObject leaves pID at -1; with no SaveableObject, the Active read below throws.
         /// </summary>
         public void StoreObject(GameObject Obj)
         {
@@ -599,9 +598,8 @@ public class SaveManager : MonoBehaviour {
             Location location = Obj.GetComponent<Location>();
             if (location != null)
             {
-                // A box collider is saved only for Locations that have a collider, and
-                // GetComponent<BoxCollider> may return null if that collider is another type.
-                if (location.GetComponent<Collider>() != null)
+                // A box collider is saved only for Locations that have one.
+                if (location.GetComponent<BoxCollider>() != null)
                 {
                     goHasCollider = true;
                 }
@@ -1890,13 +1888,13 @@ public class SaveManager : MonoBehaviour {
 
         if (Core.initializedSteam)
         {
-            if (Steamworks.SteamRemoteStorage.FileExists("/prof" + profileId + "/sav.dat"))
+            if (Steamworks.SteamRemoteStorage.FileExists("prof" + profileId + "/sav.dat"))
             {
-                Steamworks.SteamRemoteStorage.FileDelete("/prof" + profileId + "/sav.dat");
+                Steamworks.SteamRemoteStorage.FileDelete("prof" + profileId + "/sav.dat");
             }
-            if (Steamworks.SteamRemoteStorage.FileExists("/prof" + profileId + "/savs.dat"))
+            if (Steamworks.SteamRemoteStorage.FileExists("prof" + profileId + "/savs.dat"))
             {
-                Steamworks.SteamRemoteStorage.FileDelete("/prof" + profileId + "/savs.dat");
+                Steamworks.SteamRemoteStorage.FileDelete("prof" + profileId + "/savs.dat");
             }
         }
     }

@@ -21,9 +21,16 @@ public static class Scenes
 		bool world = name == "nowySwiat_zborderami_2" || name.EndsWith("_randomWorld");
 		buildCore(world);
 		SaveManager saveManager = obj("SaveManager").AddComponent<SaveManager>();
-		// The prefab registry: saved objects named on the left are rebuilt from Resources/prefabs/<right>.
-		saveManager.prefabNames.Add("DroppedItem");
-		saveManager.prefabPaths.Add("Objects/DroppedItem");
+		// The prefab registry: a saved object named like a prefab is rebuilt from Resources/prefabs/<path>.
+		if (world) {
+			foreach (string folder in new[] { "Characters", "Events", "Ground", "Objects", "Roads", "Traps", "Trees", "Waypoints" })
+				foreach (Object prefab in Resources.LoadAll("prefabs/" + folder, typeof(GameObject))) {
+					saveManager.prefabNames.Add(prefab.name);
+					saveManager.prefabPaths.Add(folder + "/" + prefab.name);
+				}
+			saveManager.prefabNames.Add("WorldChunk");
+			saveManager.prefabPaths.Add("WorldChunk");
+		}
 		saveManager.currentUniqueID = 1;  // id 0 reads as "none" (SaveableObject, Helpers)
 		obj("InputScript").AddComponent<InputScript>();
 		buildCameras(world);
@@ -121,6 +128,8 @@ public static class Scenes
 		Location location = go.AddComponent<Location>();
 		location.playerSpawn = obj("PlayerSpawn", go, preset != null ? preset.playerSpawnPosition.x : 0f, preset != null ? preset.playerSpawnPosition.z : 0f);
 		location.playerSpawn.AddComponent<PlayerSpawn>();
+		// Where the night-survival gift appears at dawn: beside the player spawn.
+		location.nightGiftLocation = obj("NightGiftLocation", go, location.playerSpawn.transform.localPosition.x + 100f, location.playerSpawn.transform.localPosition.z);
 		// Forest roads run between the preset locations' connectors: one on the area's near edge.
 		if (preset != null) {
 			GameObject connector = obj("RoadConnector", obj("RoadConnectors", go), area.center.x, area.center.z - area.size.z / 2f);
@@ -154,7 +163,7 @@ public static class Scenes
 				dreams.presetList.Add(((GameObject)preset).GetComponent<DreamPreset>());
 			scripts.AddComponent<RandomNumberGenerator>();
 			scripts.AddComponent<RandomWorldObjects>();
-			scripts.AddComponent<CharacterSpawner>().spawnInterval = 4f;
+			scripts.AddComponent<CharacterSpawner>().spawnInterval = 2f;
 			Flags flags = scripts.AddComponent<Flags>();
 			flags.database = instance("WorldFlagsDatabase", scripts.transform).GetComponent<WorldFlagsDatabase>();
 		}
@@ -304,11 +313,13 @@ public static class Scenes
 		levelingMenu.Dose = text("Dose", leveling);
 		levelingMenu.Ml = text("Ml", leveling);
 		sprite("BackgroundTop", leveling, Color.white);
+		button("Close", leveling, "closeLevelingScreen", 300f, -300f);
 
 		GameObject skills = obj("SkillsMenu", go, w / 2f, h / 2f, false);
 		SkillsMenu skillsMenu = skills.AddComponent<SkillsMenu>();
 		skillsMenu.thisUI = skills;
-		skillsMenu.skillTiers = skills.AddComponent<SkillTiers>();
+		skillsMenu.skillTiers = instance("SkillTiers", skills.transform).GetComponent<SkillTiers>();
+		button("Confirm", skills, "closeSkillsScreen", 0f, -400f);
 		ui.skillsMenu = skills.transform;
 		SkillPointsMenu skillPoints = obj("SkillPointsMenu", go, w / 2f, h / 2f).AddComponent<SkillPointsMenu>();
 		skillPoints.skillPointsText = text("SkillPoints", skillPoints.gameObject);
@@ -316,7 +327,8 @@ public static class Scenes
 
 		obj("Map", go, w / 2f, h / 2f, false).AddComponent<Map>();
 		obj("ItemMenu", go).AddComponent<ItemMenu>();
-		obj("ConstructionMenu", go).AddComponent<ConstructionMenu>();
+		ConstructionMenu constructionMenu = obj("ConstructionMenu", go).AddComponent<ConstructionMenu>();
+		constructionMenu.currentConstruction = obj("CurrentConstruction", constructionMenu.gameObject).AddComponent<ConstructionIcon>();
 		GameObject constructionPopup = obj("ConstructionPopup", go);
 		constructionPopup.AddComponent<ConstructionPopup>();
 		text("Title", obj("Upperbar", constructionPopup));
@@ -347,10 +359,19 @@ public static class Scenes
 		go.AddComponent<tk2dSprite>();
 		go.AddComponent<tk2dSpriteAnimator>();
 		go.AddComponent<Rigidbody>();
-		go.AddComponent<CapsuleCollider>();
+		CapsuleCollider body = go.AddComponent<CapsuleCollider>();
+		body.radius = 15f;  // a creature's size: their shots and strikes reach it
+		body.height = 30f;
 		Player player = go.AddComponent<Player>();
 		player.effects = go.AddComponent<CharacterEffects>();
 		player.skills = go.AddComponent<PlayerSkills>();
+		// Every skill under Resources/Skills is offered and can be restored from a save.
+		foreach (Object skill in Resources.LoadAll("Skills", typeof(PlayerSkill))) {
+			player.skills.availableSkills.Add((PlayerSkill)skill);
+			player.skills.progressionSkills.Add((PlayerSkill)skill);
+		}
+		player.skills.thirdEyeActiveTime = 10f;
+		player.skills.thirdEyeRegenTime = 60f;
 		player.maxHealth = player.health = 100f;
 		player.maxStamina = player.stamina = 100f;
 		sprite("CursorTopMask", go, Color.white);

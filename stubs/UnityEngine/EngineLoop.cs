@@ -16,6 +16,9 @@ namespace UnityEngine
         internal static readonly List<GameObject> objects = new List<GameObject>();
         internal static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
         internal static readonly List<Collider> colliders = new List<Collider>();
+        // behaviours not started yet, those with FixedUpdate / Update / LateUpdate, those with coroutines or Invokes
+        static readonly List<MonoBehaviour> unstarted = new List<MonoBehaviour>(), busy = new List<MonoBehaviour>();
+        static readonly List<MonoBehaviour>[] updaters = { new List<MonoBehaviour>(), new List<MonoBehaviour>(), new List<MonoBehaviour>() };
         internal static int templating, defer;
         internal static readonly List<(string name, bool additive, AsyncOperation op)> loads = new List<(string, bool, AsyncOperation)>();
         static readonly List<MonoBehaviour> pending = new List<MonoBehaviour>();
@@ -35,21 +38,22 @@ namespace UnityEngine
         {
             LoadScenes();
             Time.Advance(frameTime);
-            for (int i = 0; i < behaviours.Count; i++)
+            for (int i = 0; i < unstarted.Count; i++)
             {
-                MonoBehaviour b = behaviours[i];
+                MonoBehaviour b = unstarted[i];
                 if (!b.started && b.awoken && !b.destroyed && b.isActiveAndEnabled) { b.started = true; Call(b, "Start", null); }
             }
-            Each("FixedUpdate");
-            Each("Update");
+            unstarted.RemoveAll(b => b.started || b.destroyed);
+            Each(0);
+            Each(1);
             Routines(false);
-            int n = behaviours.Count;
-            for (int i = 0; i < n; i++) Invokes(behaviours[i]);
+            int n = busy.Count;
+            for (int i = 0; i < n; i++) Invokes(busy[i]);
             foreach (Action cb in callbacks.ToArray())
             {
                 try { cb(); } catch (Exception e) { Debug.LogException(e); }
             }
-            Each("LateUpdate");
+            Each(2);
             inEndOfFrame = true;
             Routines(true);
             inEndOfFrame = false;
@@ -57,6 +61,8 @@ namespace UnityEngine
             LoadScenes();
             objects.RemoveAll(g => g.destroyed);
             behaviours.RemoveAll(b => b.destroyed);
+            foreach (List<MonoBehaviour> l in updaters) l.RemoveAll(b => b.destroyed);
+            busy.RemoveAll(b => !(b.busy = !b.destroyed && (b.routines.Count > 0 || b.invokes.Count > 0)));
             colliders.RemoveAll(c => c.destroyed);
         }
 
@@ -68,19 +74,38 @@ namespace UnityEngine
                 foreach (Component c in g.comps) c.destroyed = true;
             }
             objects.Clear(); behaviours.Clear(); colliders.Clear(); pending.Clear(); destroyQueue.Clear(); loads.Clear();
+            unstarted.Clear(); busy.Clear(); foreach (List<MonoBehaviour> l in updaters) l.Clear();
             Physics.ignored.Clear(); Shader.globals.Clear();
             defer = templating = 0;
             Time.Reset(); Input.Reset(); Resources.Reset(); PlayerPrefs.Load(); Application.Reset(); Screen.Reset();
             onReset?.Invoke();
         }
 
-        static void Each(string message)
+        static readonly string[] hotNames = { "FixedUpdate", "Update", "LateUpdate" };
+        static readonly Dictionary<Type, MethodInfo[]> hot = new Dictionary<Type, MethodInfo[]>();
+
+        internal static void Register(MonoBehaviour b)
         {
-            int n = behaviours.Count;
+            behaviours.Add(b);
+            unstarted.Add(b);
+            if (!hot.TryGetValue(b.GetType(), out b.hot))
+                hot[b.GetType()] = b.hot = Array.ConvertAll(hotNames, h => Pick(b.GetType(), h, null, out bool arg) is MethodInfo m && !arg ? m : null);
+            for (int k = 0; k < 3; k++) if (b.hot[k] != null) updaters[k].Add(b);
+        }
+        internal static void Busy(MonoBehaviour b)
+        {
+            if (!b.busy && b.gameObject.inScene) { b.busy = true; busy.Add(b); }
+        }
+
+        /// Sends FixedUpdate (0), Update (1) or LateUpdate (2) to the started, active and enabled behaviours that have it.
+        static void Each(int message)
+        {
+            List<MonoBehaviour> list = updaters[message];
+            int n = list.Count;
             for (int i = 0; i < n; i++)
             {
-                MonoBehaviour b = behaviours[i];
-                if (b.started && !b.destroyed && b.isActiveAndEnabled) Call(b, message, null);
+                MonoBehaviour b = list[i];
+                if (b.started && !b.destroyed && b.isActiveAndEnabled) Run(b, b.hot[message], false, null);
             }
         }
 
@@ -204,10 +229,10 @@ namespace UnityEngine
         // ---- coroutines and timers ----
         static void Routines(bool endOfFrame)
         {
-            int n = behaviours.Count;
+            int n = busy.Count;
             for (int i = 0; i < n; i++)
             {
-                MonoBehaviour b = behaviours[i];
+                MonoBehaviour b = busy[i];
                 if (b.destroyed || b.routines.Count == 0) continue;
                 foreach (Coroutine c in b.routines.ToArray())
                     if (!c.done && Ready(c, endOfFrame)) Advance(b, c);
@@ -238,8 +263,13 @@ namespace UnityEngine
                 if (!more)
                 {
                     c.stack.Pop();
-                    if (c.stack.Count == 0) c.done = true;
-                    continue;
+                    if (c.stack.Count > 0) continue;
+                    c.done = true;
+                    // A coroutine waiting on this one resumes in the same frame, as in the engine.
+                    foreach (MonoBehaviour o in busy.ToArray())
+                        foreach (Coroutine r in o.routines.ToArray())
+                            if (!r.done && r.wait == c) Advance(o, r);
+                    return;
                 }
                 object y = e.Current;
                 if (y is IEnumerator inner) { c.stack.Push(inner); continue; }

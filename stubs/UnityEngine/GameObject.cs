@@ -49,7 +49,7 @@ namespace UnityEngine
             if (c is Collider col && inScene) EngineLoop.colliders.Add(col);
             if (c is MonoBehaviour b && inScene)
             {
-                EngineLoop.behaviours.Add(b);
+                EngineLoop.Register(b);
                 if (activeInHierarchy) EngineLoop.Activate(b);
             }
             return c;

@@ -25,7 +25,8 @@ namespace UnityEngine
 
     public class MonoBehaviour : Behaviour
     {
-        internal bool awoken, started, onEnabled, pendingWake;
+        internal bool awoken, started, onEnabled, pendingWake, busy;
+        internal System.Reflection.MethodInfo[] hot;
         internal readonly List<Coroutine> routines = new List<Coroutine>();
         internal readonly List<(string method, double due, float repeat)> invokes = new List<(string, double, float)>();
 
@@ -44,6 +45,7 @@ namespace UnityEngine
             var c = new Coroutine { methodName = methodName };
             c.stack.Push(routine);
             routines.Add(c);
+            EngineLoop.Busy(this);
             EngineLoop.Advance(this, c);
             return c;
         }
@@ -52,8 +54,12 @@ namespace UnityEngine
         public void StopCoroutine(Coroutine routine) { if (routine != null) routine.done = true; }
         public void StopAllCoroutines() { foreach (Coroutine c in routines) c.done = true; }
 
-        public void Invoke(string methodName, float time) => invokes.Add((methodName, Time.t + time, -1f));
-        public void InvokeRepeating(string methodName, float time, float repeatRate) => invokes.Add((methodName, Time.t + time, repeatRate));
+        public void Invoke(string methodName, float time) => InvokeRepeating(methodName, time, -1f);
+        public void InvokeRepeating(string methodName, float time, float repeatRate)
+        {
+            invokes.Add((methodName, Time.t + time, repeatRate));
+            EngineLoop.Busy(this);
+        }
         public void CancelInvoke() => invokes.Clear();
         public void CancelInvoke(string methodName) => invokes.RemoveAll(i => i.method == methodName);
         public bool IsInvoking(string methodName) => invokes.Exists(i => i.method == methodName);

@@ -153,7 +153,14 @@ namespace UnityEngine
     public class HingeJoint : Component
     {
         public Rigidbody connectedBody;
-        public Vector3 anchor, connectedAnchor;
-        public bool useLimits, enablePreprocessing = true;
+        public Vector3 anchor;
+        public bool useLimits, enablePreprocessing = true, autoConfigureConnectedAnchor = true;
+        [SerializeField] Vector3 connected;
+        /// Like the engine: with no connected body an auto-configured connected anchor is the anchor's world point.
+        public Vector3 connectedAnchor
+        {
+            get => autoConfigureConnectedAnchor && connectedBody == null ? transform.TransformPoint(anchor) : connected;
+            set => connected = value;
+        }
     }
 }

@@ -1,17 +1,16 @@
-using System;
 using System.Linq;
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
 
 /// <summary>Creatures, damage and effects, projectiles and night spawning (J24-J27).</summary>
 public class CreatureTests : GameTest
 {
-	readonly ITestOutputHelper output;
-	public CreatureTests(ITestOutputHelper o) { output = o; }
-
 	static Character spawn(string type, Vector3 offset, float yaw = 0f) =>
 		Core.AddPrefab("Characters/" + type, Core.Player.transform.position + offset, Quaternion.Euler(90f, yaw, 0f)).GetComponent<Character>();
+
+	static string clip(Character c) => c.animator.CurrentClip.name;
+
+	static T first<T>() where T : Component => Object.FindObjectsOfType<T>().FirstOrDefault();
 
 	/// <summary>The engine's part for a trigger: OnTriggerEnter on it for every collider within its reach.</summary>
 	static void touch(Component trigger)
@@ -22,7 +21,7 @@ public class CreatureTests : GameTest
 				trigger.gameObject.SendMessage("OnTriggerEnter", c);
 	}
 
-	/// <summary>The mouse over a world point (the main camera looks straight down), then a click.</summary>
+	/// <summary>The player's strike: the mouse over the target (the main camera looks straight down), then a click.</summary>
 	static void strike(Transform target)
 	{
 		Camera cam = Core.CamMain.GetComponent<Camera>();
@@ -36,30 +35,38 @@ public class CreatureTests : GameTest
 		run(0.6f);
 	}
 
+	/// <summary>The engine's physics moving a fast body along its heading, frame by frame, while it is out.</summary>
+	static void fly(Transform bullet, float seconds)
+	{
+		for (float t = 0f; t < seconds && bullet.gameObject.activeSelf; t += EngineLoop.frameTime) {
+			bullet.position += bullet.up * 1200f * EngineLoop.frameTime;
+			EngineLoop.Step();
+		}
+	}
+
 	[Fact]
-	public void J24_aZombieSeesChasesAndHitsThePlayer()
+	public void J24_aZombieSeesChasesAndHitsThePlayerWhoStrikesItDead()
 	{
 		startNewGame();
 		Player player = Core.Player;
 		Character zombie = spawn("Zombie", new Vector3(0f, 0f, 400f), 180f);
-		runUntil(() => zombie.behaviour == Character.Behaviour.chasingTarget, 10f);
+		Character chomper = spawn("ChomperBlue", new Vector3(300f, 0f, 400f), 90f);
+		runUntil(() => zombie.behaviour == Character.Behaviour.listening, 5f);
+		runUntil(() => zombie.behaviour == Character.Behaviour.chasingTarget, 5f);
 		Assert.Same(player.transform, zombie.target);
 		Assert.Contains(zombie, player.charactersAttackingMe);
-		float start = Core.trueDistance(zombie.transform, player.transform);
+		// Its growl calls the aggressive creatures around to it.
+		Assert.Equal(Character.Behaviour.running, chomper.behaviour);
 		MeleeSensor sensor = null;
-		runUntil(() => (sensor = UnityEngine.Object.FindObjectsOfType<MeleeSensor>().FirstOrDefault()) != null, 10f);
-		Assert.True(Core.trueDistance(zombie.transform, player.transform) < 70f && start > 300f);
-		Assert.Equal("Attack1", zombie.animator.CurrentClip.name);
+		runUntil(() => (sensor = first<MeleeSensor>()) != null, 10f);
+		Assert.Equal("Attack1", clip(zombie));
+		Assert.True(Core.trueDistance(zombie.transform, player.transform) < 70f);
 		touch(sensor);
 		Assert.Equal(90f, player.health);
-		output.WriteLine("pos " + zombie.transform.position + " " + player.transform.position);
 		while (zombie.alive)
 			strike(zombie.transform);
-		output.WriteLine("php " + player.health + " clip " + zombie.animator?.CurrentClip?.name);
-		run(1f);
-		Assert.NotNull(zombie.GetComponent<Item>());
-		Assert.Equal("zombie", zombie.GetComponent<Item>().name);
-		Assert.Empty(player.charactersAttackingMe);
+		Assert.Equal("Death1", clip(zombie));
+		Assert.DoesNotContain(zombie, player.charactersAttackingMe);
 	}
 
 	[Fact]
@@ -72,37 +79,42 @@ public class CreatureTests : GameTest
 		zombie.getHit(20f, player.transform, false, true, true);
 		Assert.Equal(40f, zombie.health);
 		EngineLoop.Step();
-		Assert.Equal("Hit1", zombie.animator.CurrentClip.name);
-		Assert.Same(player.transform, zombie.target);
+		Assert.Equal("Hit1", clip(zombie));
 		Assert.Equal(Character.Behaviour.chasingTarget, zombie.behaviour);
+		Assert.Same(player.transform, zombie.target);
 		EnemyHealthBar bar = Core.UI.enemyHealthBar;
 		Assert.Same(zombie.gameObject, bar.currentObj);
 		Assert.Equal(40f / 60f, bar.full.clipTopRight.x, 3);
+		// A killing blow: the death clip, then a corpse to search with the creature's loot.
 		zombie.getHit(40f, player.transform, false, true, true);
 		Assert.False(zombie.alive);
+		runUntil(() => clip(zombie) == "Death1", 1f);
 		runUntil(() => zombie.GetComponent<Item>() != null, 5f);
-		Assert.Equal("Death1", zombie.animator == null ? "Death1" : zombie.animator.CurrentClip.name);
-		output.WriteLine("corpse " + zombie.name + " " + zombie.GetComponent<Item>().name + " trig " + zombie.GetComponent<Collider>().isTrigger + " inv " + zombie.GetComponent<Inventory>().invType + " y " + zombie.transform.position.y + " aipath " + (zombie.GetComponent<AIPath>() != null));
+		Assert.Equal("zombie", zombie.GetComponent<Item>().name);
+		Assert.True(zombie.GetComponent<Collider>().isTrigger);
+		Assert.Null(zombie.GetComponent<AIPath>());
+		Inventory loot = zombie.GetComponent<Inventory>();
+		Assert.Equal(Inventory.InvType.itemInv, loot.invType);
+		Assert.Equal(2, loot.slots[0].invItem.amount);
 
+		// Bleeding on the player ticks with its icon and splats until it runs out; the bars follow.
 		tk2dSprite overlay = Core.UI.transform.Find("LowHealthOverlay").GetComponent<tk2dSprite>();
 		player.effects.activate(CharacterEffectType.bleeding, 1f, 5f);
 		Assert.True(player.bleeding);
 		Assert.Single(Core.Skillbar.effectIcons);
 		run(0.5f);
-		output.WriteLine("health " + player.health + " bar " + Core.UI.healthBarFull.scale + " overlay " + overlay.color.a);
-		runUntil(() => !player.effects.hasEffectType(CharacterEffectType.bleeding), 2f);
+		Assert.InRange(player.health, 70f, 85f);
+		Assert.Equal(player.health / 100f, Core.UI.healthBarFull.scale.x, 3);
+		Assert.Contains(Object.FindObjectsOfType<tk2dSprite>(), s => s.name == "BleedSplat");
+		Assert.Equal(0f, overlay.color.a);
+		runUntil(() => !player.effects.hasEffectType(CharacterEffectType.bleeding), 1f);
+		Assert.False(player.bleeding);
+		Assert.Empty(Core.Skillbar.effectIcons);
 		float health = player.health;
+		Assert.True(health < 66f);
 		run(0.5f);
-		output.WriteLine("health " + player.health + " was " + health + " bar " + Core.UI.healthBarFull.scale + " overlay " + overlay.color.a + " bleeding " + player.bleeding + " icons " + Core.Skillbar.effectIcons.Count);
-	}
-
-	/// <summary>The engine's physics moving a fast body: one frame at a time along its heading.</summary>
-	static void fly(Transform bullet, float seconds)
-	{
-		for (float t = 0f; t < seconds && bullet.gameObject.activeSelf; t += EngineLoop.frameTime) {
-			bullet.position += bullet.up * 1200f * EngineLoop.frameTime;
-			EngineLoop.Step();
-		}
+		Assert.Equal(health, player.health);
+		Assert.True(overlay.color.a > 0f);
 	}
 
 	[Fact]
@@ -111,13 +123,33 @@ public class CreatureTests : GameTest
 		startNewGame();
 		Player player = Core.Player;
 		Character lizard = spawn("Lizard", new Vector3(0f, 0f, 400f), 180f);
-		Bullet bullet = null;
-		runUntil(() => (bullet = UnityEngine.Object.FindObjectsOfType<Bullet>().FirstOrDefault()) != null, 10f);
-		output.WriteLine("clip " + lizard.animator.CurrentClip.name + " dist " + Core.trueDistance(lizard.transform, player.transform) + " bullet " + bullet.transform.position + " up " + bullet.transform.up);
-		Assert.Same(lizard.transform, bullet.objectThatSpawnedMe);
-		fly(bullet.transform, 1f);
-		output.WriteLine("php " + player.health + " active " + bullet.gameObject.activeSelf);
-		Assert.False(bullet.gameObject.activeSelf);
+		Bullet spit = null;
+		runUntil(() => (spit = first<Bullet>()) != null, 10f);
+		Assert.Equal("Attack2", clip(lizard));
+		Assert.Same(lizard.transform, spit.objectThatSpawnedMe);
+		fly(spit.transform, 1f);
+		Assert.Equal(94f, player.health);
+		Assert.False(spit.gameObject.activeSelf);
+		Assert.Contains(Object.FindObjectsOfType<tk2dSprite>(), s => s.name == "Shotsplat1");
+
+		// The pool gives the same bullet again: a wall stops it with an impact.
+		GameObject wall = new GameObject("Wall");
+		wall.layer = 15;
+		wall.transform.position = player.transform.position + new Vector3(0f, 0f, -300f);
+		wall.AddComponent<BoxCollider>().size = new Vector3(200f, 50f, 20f);
+		Transform shot = Core.AddPooledPrefab("FX", "bullet", player.transform.position + new Vector3(0f, 4f, -100f), Quaternion.Euler(90f, 180f, 0f));
+		Assert.Same(spit.transform, shot);
+		fly(shot, 1f);
+		Assert.False(shot.gameObject.activeSelf);
+		Assert.Contains(Object.FindObjectsOfType<tk2dSprite>(), s => s.name == "bullet_hit_1");
+		Assert.True(Core.trueDistance(shot.position, wall.transform.position) < 60f);
+		// One that hits nothing is taken back after its longevity.
+		shot = Core.AddPooledPrefab("FX", "bullet", player.transform.position + new Vector3(0f, 4f, 100f), Quaternion.Euler(90f, 0f, 0f));
+		run(0.9f);
+		Assert.True(shot.gameObject.activeSelf);
+		run(0.2f);
+		Assert.False(shot.gameObject.activeSelf);
+		Assert.Equal(94f, player.health);
 	}
 
 	[Fact]
@@ -126,13 +158,198 @@ public class CreatureTests : GameTest
 		startNewGame();
 		Player player = Core.Player;
 		CharacterSpawner spawner = Core.CharacterSpawner;
-		output.WriteLine("where " + player.whereAmI.location + " time " + Core.Controller.CurrentTime + " hard " + Core.Controller.isHardNight + " spawn " + Core.spawnCharactersAtNight);
+		Location home = player.whereAmI.location;
+		Assert.NotNull(home);
 		Core.Controller.CurrentTime = (int)Core.Controller.nightTime - 1;
-		run(10f);
-		output.WriteLine("time " + Core.Controller.CurrentTime + " spawned " + spawner.spawnedCharacters.Count + " noct " + spawner.nocturnalCharacters.Count + " names " + string.Join(",", spawner.nocturnalCharacters.Select(g => g.name + Core.trueDistance(g.transform, player.transform))));
-		output.WriteLine("scenario " + Core.nightScenarios.currentScenario?.name + " " + Core.nightScenarios.currentScenario?.characters[0].spawned);
+		runUntil(() => spawner.nocturnalCharacters.Count == 2, 10f);
+		NightScenarios.NightCharacter slot = Core.nightScenarios.currentScenario.characters[0];
+		Assert.Equal(2, slot.spawned);
+		foreach (GameObject go in spawner.nocturnalCharacters) {
+			Character c = go.GetComponent<Character>();
+			Assert.Equal("ChomperBlue", go.name);
+			Assert.True(c.nocturnal && c.temporarySpawned);
+			Assert.Equal(1500f, Core.trueDistance(go.transform, player.transform), 0);
+		}
+		Assert.Equal(2, spawner.spawnedCharacters.Count);
+		// The scenario's amount is the most at once; one that dies and is removed frees one place.
+		Core.Controller.CurrentTime = (int)Core.Controller.nightTime + 1;
+		run(spawner.spawnInterval + 0.5f);
+		Assert.Equal(2, spawner.nocturnalCharacters.Count);
+		spawner.nocturnalCharacters[0].GetComponent<Character>().onExitPlayerTrigger2();
+		run(0.1f);
+		Assert.Equal(1, slot.spawned);
+		run(spawner.spawnInterval + 0.5f);
+		Assert.Equal(2, slot.spawned);
+		Assert.Equal(2, spawner.nocturnalCharacters.Count(g => g != null));
+		// Dawn clears them.
+		GameObject[] night = spawner.nocturnalCharacters.Where(g => g != null).ToArray();
 		Core.Controller.CurrentTime = (int)Core.Controller.dayTime - 2;
+		run(0.2f);
+		Assert.Empty(spawner.nocturnalCharacters);
+		Assert.All(night, g => Assert.True(g == null));
+
+		// "In front of" a target: along its heading, at the distance.
+		Transform mark = Core.AddPrefab("Waypoints/Waypoint", player.transform.position, Quaternion.Euler(90f, 30f, 0f)).transform;
+		Character front = spawner.spawnCharacterAround(mark.gameObject, mark.up, 300f, "Zombie", false, false, false, true);
+		Assert.Equal(mark.position + mark.up * 300f, front.transform.position);
+		// A spawn point rolls once a call: a sure one spawns once each time, a hopeless one never.
+		GameObject holder = new GameObject("Spawns");
+		CharacterSpawnPoint sure = new GameObject("Sure").AddComponent<CharacterSpawnPoint>();
+		CharacterSpawnPoint never = new GameObject("Never").AddComponent<CharacterSpawnPoint>();
+		sure.transform.parent = never.transform.parent = holder.transform;
+		sure.type = never.type = CharacterType.ChomperBlue;
+		sure.spawnChance = 1f;
+		int before = home.charactersList.Count;
+		sure.spawnCharacter(home);
+		sure.spawnCharacter(home);
+		never.spawnCharacter(home);
+		run(1.1f);
+		Assert.Equal(2, holder.GetComponentsInChildren<Chomper>().Length);
+		Assert.Equal(before + 2, home.charactersList.Count);
+	}
+
+	/// <summary>
+	/// Every kind starts up as a Character; sounds draw or scare them; they are culled and woken; one that
+	/// teleports while chasing faces its target; a cut-in-half night creature leaves its tracked half; a
+	/// creature with a hiding place patrols its waypoints, then flees into it and disappears.
+	/// </summary>
+	[Fact]
+	public void creaturesStartHearTeleportSplitAndHide()
+	{
+		startNewGame();
+		Player player = Core.Player;
+		string[] kinds = { "Banshee", "ChomperBlue", "Dog", "Lizard", "Pig", "Rabbit", "Zombie" };
+		System.Type[] classes = { typeof(Banshee), typeof(Chomper), typeof(Dog), typeof(Lizard), typeof(Pig), typeof(Rabbit), typeof(Character) };
+		// Facing away from the player, out of his sight and theirs.
+		Character[] all = kinds.Select((k, i) => spawn(k, new Vector3(i * 200f - 600f, 0f, -1000f), 180f)).ToArray();
+		run(0.5f);
+		for (int i = 0; i < all.Length; i++) {
+			Assert.Equal(classes[i], all[i].GetType());
+			Assert.Equal(kinds[i], all[i].name);
+			Assert.True(all[i].alive && all[i].isActive && all[i].isRoutineActive("canSeeEnemy") && all[i].isRoutineActive("checkStuff"));
+			Assert.Equal(Character.Behaviour.walking, all[i].behaviour);
+		}
+		Character dog = all[2], pig = all[4], rabbit = all[5];
+		// A dangerous sound: the defensive dog runs to it, the rabbit flees, the neutral pig goes on.
+		Vector3 noise = dog.transform.position + new Vector3(300f, 0f, -150f);
+		Character.alertInArea(noise, 500f, true, 1f);
+		Assert.Equal(Character.Behaviour.running, dog.behaviour);
+		Assert.Equal(noise, dog.lastKnownTargetPosition);
+		Assert.Equal(Character.Behaviour.escaping, rabbit.behaviour);
+		Assert.Equal(Character.Behaviour.walking, pig.behaviour);
+		// Culled out of the player's range, woken in it.
+		pig.onExitPlayerTrigger2();
+		Assert.False(pig.isActive || pig.enabled || pig.AIpath.enabled || pig.animator.enabled);
+		pig.onEnterPlayerTrigger2();
+		Assert.True(pig.isActive && pig.enabled && pig.AIpath.enabled && pig.animator.enabled);
+
+		Character zombie = all[6];
+		zombie.attackPlayer();
+		zombie.teleport(player.transform.position + new Vector3(300f, 0f, 0f));
+		Assert.True(Vector3.Angle(player.transform.position - zombie.transform.position, zombie.transform.up) < 1f);
+
+		Character chomper = all[1];
+		chomper.nocturnal = true;
+		chomper.getHit(100f, player.transform, true, true, true);
+		Character half = Object.FindObjectsOfType<Chomper>().Single(c => c.name == "ChomperHalf");
+		Assert.True(half.alive && half.nocturnal);
+		Assert.Contains(half.gameObject, Core.CharacterSpawner.spawnedCharacters);
+		Assert.DoesNotContain(chomper.gameObject, Core.CharacterSpawner.spawnedCharacters);
+		runUntil(() => chomper.animator == null, 2f);
+		Assert.Equal("carrot", half.GetComponent<Inventory>().slots[0].invItem.type);
+		Assert.Null(chomper.GetComponent<Inventory>());
+
+		GameObject den = new GameObject("Den");
+		den.transform.position = player.transform.position + new Vector3(0f, 0f, 600f);
+		HidingPlace place = den.AddComponent<HidingPlace>();
+		place.characterType = CharacterType.ChomperBlue;
+		run(0.1f);
+		Character hider = den.GetComponentInChildren<Chomper>();
+		Assert.Same(den, hider.hidingPlace);
+		Assert.Equal(place.waypoints, hider.waypoints);
+		Assert.Contains(hider.AIpath.target, place.waypoints.Select(w => w.transform));
+		runUntil(() => hider.behaviour == Character.Behaviour.idle, 10f);
+		Assert.True(hider.isRoutineActive("waitAfterReachingWaypoint"));
+		hider.runAway(player.transform.position);
+		Assert.Same(den.transform, hider.AIpath.target);
+		runUntil(() => !hider.gameObject.activeSelf, 5f);
+		Assert.True(hider.hiding);
+	}
+
+	/// <summary>
+	/// One effect a type, each undoing only its own share; an immobilised player is held half the time, once,
+	/// also across a save and load; protection keeps poison off and an endless effect stays; fire burns its
+	/// time, sets a flammable liquid alight and clears the infection it reaches; a patch spreads around it;
+	/// walking out onto outside ground is being outside.
+	/// </summary>
+	[Fact]
+	public void effectsKeepOneATypeAndFireBurnsItsTime()
+	{
+		startNewGame();
+		Player player = Core.Player;
+		CharacterEffects effects = player.effects;
+		player.skills.Strong = true;
+		effects.activate(CharacterEffectType.strength, 0.5f, 1.5f);
+		Assert.Equal(1.8f, player.strengthModifier, 3);
+		effects.activate(CharacterEffectType.strength, 0.5f, 1.2f);
+		Assert.Single(effects.activeEffects);
+		Assert.Equal(1.5f, player.strengthModifier, 3);
+		runUntil(() => effects.activeEffects.Count == 0, 1f);
+		Assert.Equal(1.3f, player.strengthModifier, 3);
+
+		effects.activate(CharacterEffectType.immobilise, 10f, 0f);
+		Assert.True(player.immobilised);
+		run(0.5f);
+		new CharacterEffects.SaveState(effects).loadValues(effects);
+		CharacterEffect held = effects.activeEffects.Single();
+		Assert.Equal(5f, held.duration);
+		Assert.True(held.timeElapsed >= 0.5f);
+		effects.deleteThisTypeOfEffect(CharacterEffectType.immobilise);
+		Assert.False(player.immobilised);
+
+		effects.activate(CharacterEffectType.protectionFromPoison, 0f, 0f);
+		effects.activate(CharacterEffectType.poison, 1f, 2f);
+		run(1.5f);
+		Assert.False(player.poisoned);
+		Assert.Equal(100f, player.health);
+		Assert.True(effects.hasEffectType(CharacterEffectType.protectionFromPoison));
+
+		Character zombie = spawn("Zombie", new Vector3(0f, 0f, 300f));
+		zombie.effects.activate(CharacterEffectType.burn, 1f, 5f, 0.25f, 0f);
+		Burn burn = zombie.GetComponent<Burn>();
+		run(0.6f);
+		Assert.Contains(zombie.GetComponentsInChildren<ParticleSystem>(), p => p.name == "fire_flamesV2_burningEnemy_01");
+		Assert.True(zombie.health < 60f);
+		GameObject puddle = new GameObject("Puddle");
+		puddle.AddComponent<CapsuleCollider>();
+		Liquid oil = puddle.AddComponent<Liquid>();
+		oil.flammable = true;
+		oil.burnPrefab = Resources.Load("Pools/FX/fire_v1");
+		burn.SendMessage("OnTriggerEnter", puddle.GetComponent<Collider>());
+		Assert.True(oil.burning);
+		runUntil(() => burn == null, 1.5f);
+		float health = zombie.health;
+		Assert.InRange(health, 35f, 50f);
+		run(0.5f);
+		Assert.Equal(health, zombie.health);
+
+		Location home = player.whereAmI.location;
+		Vector3 at = player.transform.position + new Vector3(500f, 0f, 0f);
+		Infection seed = Core.AddPrefab("Traps/infection_splat", Core.getYPos(at, PosType.decal1), Quaternion.Euler(90f, 0f, 0f), home.gameObject, true).GetComponent<Infection>();
+		seed.spreadOnStart = true;
+		run(2.5f);
+		Infection[] patches = Object.FindObjectsOfType<Infection>().Where(i => i != seed).ToArray();
+		Assert.NotEmpty(patches);
+		Assert.All(patches, i => Assert.Equal(70f, Core.trueDistance(i.transform.position, at), 0));
+		Assert.All(patches, i => Assert.Equal(0, i.timesToSpread));
+		seed.gameObject.AddComponent<Burn>();
 		run(1f);
-		output.WriteLine("time " + Core.Controller.CurrentTime + " spawned " + spawner.spawnedCharacters.Count + " noct " + spawner.nocturnalCharacters.Count);
+		Assert.True(seed == null);
+		Assert.All(patches, i => Assert.True(i != null));
+
+		player.isInside = true;
+		player.checkGround();
+		Assert.NotNull(player.ground);
+		Assert.False(player.isInside);
 	}
 }

@@ -61,6 +61,25 @@ public abstract class GameTest : IDisposable
 		runUntil(() => Core.WorldGenerator != null && Core.WorldGenerator.finished && !Core.forbidInputs && Time.timeScale == 1f, skipTutorial ? 30f : 120f);
 	}
 
+	/// <summary>
+	/// Restarts the program on the same data folder (engine reset, then the menu) and plays the first profile
+	/// slot as a user does: Play, the slot, Play. The slot must hold a saved game: the profile turns active on a
+	/// save that writes it (Save(true, true, false), as dawn does), not on the new game's first save. Runs
+	/// until the load is finished: loadingGame cleared, the player active, inputs released.
+	/// </summary>
+	protected static void loadGame()
+	{
+		EngineLoop.Reset();
+		startMenu();
+		MainMenu menu = Core.UI.mainMenu;
+		press(menu.playBtn);
+		GameProfileBtn slot = menu.profilesMenu.GetComponentInChildren<GameProfileBtn>();
+		Assert.True(slot.profile.Active, "no saved game in the first profile");
+		press(slot.gameObject);
+		press(menu.gameProfileAdvanced.transform.Find("Play").gameObject);
+		runUntil(() => Core.WorldGenerator != null && Core.WorldGenerator.finished && !Core.loadingGame && Core.Player.gameObject.activeSelf && !Core.forbidInputs && Time.timeScale == 1f);
+	}
+
 	/// <summary>A click on a menu button: the function Button.Update sends on a click, then one frame.</summary>
 	protected static void press(GameObject button)
 	{

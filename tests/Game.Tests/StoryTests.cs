@@ -102,9 +102,12 @@ public class StoryTests : GameTest
 		return events;
 	}
 
-	static EventTrigger onTime(int time, GameEvents events, bool multipleFire) =>
-		new EventTrigger { type = EventTrigger.Type.onTime, gameEvents = events, multipleFire = multipleFire,
+	static EventTrigger onTime(int time, GameEvents events, bool multipleFire)
+	{
+		events.multipleFire = multipleFire;
+		return new EventTrigger { type = EventTrigger.Type.onTime, gameEvents = events, multipleFire = multipleFire,
 			timeAndDay = new TimeAndDay(time, -1), timeOfDay = new TimeOfDay(Daytime.none, 0) };
+	}
 
 	[Fact]
 	public void J29_timedEventsAndTimeTriggersFireOnceAtTheirOwnMinute_aFailedSpawnStopsNoOtherSpawn()
@@ -187,14 +190,20 @@ public class StoryTests : GameTest
 		key(KeyCode.Escape);
 		Assert.False(journal.opened);
 		Assert.Equal(1f, Time.timeScale);
+		saveAndLoad();
+		Assert.True(Core.UI.journal.notesDict.ContainsKey("note_firstDay"));
+		Assert.Equal(day + 2, Core.UI.journal.journalEntriesDict["entry_metWolf"].day);
 	}
 
 	static void fire(GameEvent e) => Core.Controller.StartCoroutine(e.fire(null));
 
-	/// <summary>Ends the running dream as its events do, through its transition (2 s of video).</summary>
+	/// <summary>
+	/// Ends the running dream as its events do, through its transition (2 s of video); the outcome
+	/// named is not in the preset, so its "default" outcome applies.
+	/// </summary>
 	static void endDream()
 	{
-		fire(new GameEvent { type = GameEvent.Type.endDream });
+		fire(new GameEvent { type = GameEvent.Type.endDream, Value = "woke_up" });
 		run(1f);
 		Assert.True(Core.dreams.dreaming);
 		runUntil(() => !Core.dreams.dreaming);
@@ -269,5 +278,86 @@ public class StoryTests : GameTest
 		Assert.True(Core.flags.isFlagTrue("player_metWolf"));
 		Assert.True(Core.flags.isFlagTrue("wolf_favours", 4));
 		Assert.Equal(karma + 20, Core.flags.karmaPoints);
+	}
+
+	static InvSlot slotWith(Inventory inv, string type) => inv.slots.Find(slot => !InvItemClass.isNull(slot.invItem) && slot.invItem.type == type);
+
+	[Fact]
+	public void J35_theDeliveryBoxAsksForItemsAndRewardsADeliveryTheNextDay()
+	{
+		startNewGame();
+		GameObject box = Core.AddPrefab("Objects/DeliveryBox", nearPlayer(40f), Quaternion.Euler(90f, 0f, 0f));
+		QuestRandomizer quest = box.GetComponent<QuestRandomizer>();
+		Inventory boxInventory = box.GetComponent<Inventory>();
+		run(0.1f);
+		box.transform.Find("Area").SendMessage("OnTriggerEnter", Core.Player.GetComponent<Collider>());
+		run(0.2f);
+		Assert.Contains(quest.itemType, new[] { "wood", "nail" });
+		Assert.InRange(quest.itemAmount, 2, 3);
+		Assert.Contains(Object.FindObjectsOfType<CharacterMessage>(), m => m.parentTransform == box.transform);
+
+		// One short of the amount does not complete it when the box is closed; the rest does.
+		Core.Inventory.addItemTypeToPlayer(quest.itemType, quest.itemAmount - 1);
+		box.GetComponent<Item>().activate();
+		Assert.Equal(boxInventory, Core.Player.openedItemInventory);
+		slotWith(Core.Inventory, quest.itemType).transferItemAll();
+		boxInventory.hide();
+		run(0.2f);
+		Assert.False(quest.questComplete);
+		Core.Inventory.addItemTypeToPlayer(quest.itemType, 1);
+		box.GetComponent<Item>().activate();
+		slotWith(Core.Inventory, quest.itemType).transferItemAll();
+		boxInventory.hide();
+		run(0.2f);
+		Assert.True(quest.questComplete);
+
+		Core.Controller.onNewDay();
+		Assert.Equal(0, boxInventory.haveItemAmount(quest.itemType));
+		Assert.Equal(1, boxInventory.haveItemAmount("weapon_rifle_01_boltAction"));
+		Assert.Equal(5, boxInventory.haveItemAmount("ammo_single_mediumCal"));
+		Assert.False(box.transform.Find("OnEnter").GetComponent<GameEvents>().fired);
+	}
+
+	[Fact]
+	public void J36_aLocationIsEnteredAndLeft_answersEvents_namesItsDirection_andTheMapShowsItOnceRevealed()
+	{
+		startNewGame();
+		Location hut = Core.WorldGenerator.getLocation("forest_hut_01");
+		Assert.False(hut.entered);
+		Core.Player.teleportTo(hut.playerSpawn.transform.position);
+		runUntil(() => hut.initialized);
+		Assert.True(hut.entered);
+		Assert.Equal(hut, Core.Player.whereAmI.bigLocation);
+
+		// An event outside any location asks the player's location for its root and marks it on the map.
+		GameEvent mark = new GameEvent { type = GameEvent.Type.runFunction, Value = "markOnMap" };
+		mark.locationObjects.Add(new Location.GetObject { type = Location.GetObject.Type.root, getAll = true });
+		Core.Controller.StartCoroutine(mark.fire(Core.Player.gameObject));
+		run(0.1f);
+		Assert.True(Core.Map.elements.Find(e => e.elementName == "forest_hut_01").shown);
+
+		// The journal names the hut's direction from the middle of its biome.
+		Vector3 d = hut.transform.position - Helpers.getCentroid(Core.WorldGenerator.getChunksOfBiome(Biome.getBiomeAtPos(hut.transform.position).type));
+		string[] compass = { "north", "northEast", "east", "southEast", "south", "southWest", "west", "northWest" };
+		string direction = compass[(int)Mathf.Repeat(Mathf.Round(Mathf.Atan2(d.x, d.z) * Mathf.Rad2Deg / 45f), 8f)];
+		Core.Inventory.addJournalItem("entry_metWolf", false);
+		key(KeyCode.J);
+		clickAt(Core.UI.journal.transform.Find("JournalBtn"));
+		Assert.True(shows(Core.UI.journal.journalEntries, "The trader's hut lies " + direction + "_od, in the forest_od."));
+		key(KeyCode.J);
+
+		int leftAt = Core.Controller.CurrentTime;
+		Core.Player.teleportTo(Core.WorldGenerator.playerBase.GetComponent<Location>().playerSpawn.transform.position);
+		runUntil(() => !hut.entered);
+		Assert.InRange(hut.timeLeft.time, leftAt, Core.Controller.CurrentTime);
+
+		// Revealing a name no map element has changes nothing shown.
+		Core.Map.showElement("no_such_place");
+		key(KeyCode.M);
+		Assert.True(Core.Map.opened);
+		Assert.Equal(0f, Time.timeScale);
+		key(KeyCode.M);
+		Assert.False(Core.Map.opened);
+		Assert.Equal(1f, Time.timeScale);
 	}
 }

@@ -1,0 +1,86 @@
+using UnityEngine;
+using Xunit;
+
+public class PlayerTests : GameTest
+{
+	static void hold(float seconds, params KeyCode[] keys)
+	{
+		foreach (KeyCode k in keys)
+			Input.SetKey(k, true);
+		run(seconds);
+		foreach (KeyCode k in keys)
+			Input.SetKey(k, false);
+		EngineLoop.Step();
+	}
+
+	/// <summary>From a new game the player walks and runs on the bound keys, takes a hit, dies and wakes up again.</summary>
+	[Fact]
+	public void J11_thePlayerMovesRunsGetsHitAndDies()
+	{
+		startNewGame();
+		Player p = Core.Player;
+		runUntil(() => !p.performingAction);
+		Vector3 start = p.transform.position;
+		hold(1f, KeyCode.W);
+		float walked = p.transform.position.z - start.z;
+		Assert.InRange(walked, 100f, 150f);
+		Assert.Equal(start.x, p.transform.position.x, 3);
+		Assert.Equal(p.maxStamina, p.stamina);
+
+		start = p.transform.position;
+		Input.SetKey(KeyCode.LeftShift, true);
+		hold(1f, KeyCode.A);
+		Input.SetKey(KeyCode.LeftShift, false);
+		Assert.InRange(start.x - p.transform.position.x, walked * 1.5f, walked * 2f);
+		Assert.InRange(p.stamina, p.maxStamina - 12f, p.maxStamina - 8f);
+
+		float health = p.health;
+		p.getHit(30f);
+		Assert.Equal(health - 30f, p.health);
+		bool died = false;
+		p.onPlayerDeathDelegate += () => died = true;
+		p.getHit(1000f);
+		Assert.True(died && !p.alive && p.dying);
+		runUntil(() => p.alive && !p.performingAction);
+		Assert.Equal(p.maxHealth, p.health);
+	}
+
+	/// <summary>The debug fast mode (F5) runs without stamina drain and makes a lethal hit (F3) leave 1 health;
+	/// without it a run empties the stamina and the player runs again only with a quarter back; relative
+	/// controls walk where the player faces.</summary>
+	[Fact]
+	public void playerRules_fastModeExhaustionAndRelativeControls()
+	{
+		startNewGame();
+		Player p = Core.Player;
+		runUntil(() => !p.performingAction);
+		Core.debugKeys = true;
+		hold(0f, KeyCode.F5);
+		Vector3 start = p.transform.position;
+		Input.SetKey(KeyCode.LeftShift, true);
+		hold(0.5f, KeyCode.S);
+		Assert.InRange(start.z - p.transform.position.z, 280f, 320f);
+		Assert.Equal(p.maxStamina, p.stamina);
+		hold(0f, KeyCode.F3);
+		Assert.True(p.alive);
+		Assert.Equal(1f, p.health);
+
+		hold(0f, KeyCode.F5);
+		Input.SetKey(KeyCode.S, true);
+		runUntil(() => p.stamina == 0f);
+		EngineLoop.Step();
+		Assert.False(p.running);
+		runUntil(() => p.running);
+		Assert.InRange(p.stamina, p.maxStamina / 4f, p.maxStamina / 4f + 1f);
+		Input.SetKey(KeyCode.S, false);
+		Input.SetKey(KeyCode.LeftShift, false);
+
+		// Facing the mouse on the right of the screen, Up walks right.
+		p.relativeControls = true;
+		Input.mousePosition = new Vector3(Screen.width - 10f, Screen.height / 2f, 0f);
+		start = p.transform.position;
+		hold(0.5f, KeyCode.W);
+		Assert.True(p.transform.position.x - start.x > 50f);
+		Assert.Equal(start.z, p.transform.position.z, 0);
+	}
+}
