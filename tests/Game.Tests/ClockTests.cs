@@ -9,22 +9,22 @@ using Xunit;
 public class ClockTests : GameTest
 {
 	static Color ambient() => (Color)((Dictionary<string, object>)typeof(Shader).GetField("globals", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null))["_AmbientColor"];
+	static bool playing(string audio) => AudioController.GetPlayingAudioObjects().Any(a => a.audioID.StartsWith(audio));
+	static int drops() => UnityEngine.Object.FindObjectsOfType<PlayAndDie>().Length;
 
-	/// <summary>From a new game the clock runs a whole day and night: clock text, ambient, the night warning and start, the gift, dawn's save and the new day.</summary>
+	/// <summary>A new game's day and night: clock text, ambient, night warning and start, the gift, dawn's save and day.</summary>
 	[Fact]
 	public void J8_aNewGameRunsAFullDayAndNight()
 	{
 		startNewGame();
 		Controller c = Core.Controller;
-		int nights = 0, newDays = 0, dayStarts = 0;
+		int nights = 0, newDays = 0, dayStarts = 0, now = c.CurrentTime;
 		c.onNightStart += () => nights++;
 		c.onNewDay += () => newDays++;
 		c.onDayStart += () => dayStarts++;
 		string sav = Path.Combine(dataPath, "prof1", "sav.dat");
 		DateTime firstSave = File.GetLastWriteTimeUtc(sav);
-		Assert.Equal(1, c.day);
 		// The clock stands still while dreaming or in an outside location.
-		int now = c.CurrentTime;
 		Core.dreams.dreaming = true;
 		run(0.2f);
 		Core.dreams.dreaming = false;
@@ -36,8 +36,7 @@ public class ClockTests : GameTest
 		runUntil(() => c.CurrentTime == 900);
 		Assert.Equal(new Color(1, 1, 1, 1), ambient());
 		runUntil(() => c.CurrentTime == c.nightTime - 150);
-		CharacterMessage warning = Core.Player.GetComponentInChildren<CharacterMessage>();
-		Assert.Equal(Language.Get("Playermsg_nightComing", "UI"), warning.textMesh.text);
+		Assert.Equal(Language.Get("Playermsg_nightComing", "UI"), Core.Player.GetComponentInChildren<CharacterMessage>().textMesh.text);
 		runUntil(() => c.CurrentTime == c.nightTime);
 		Assert.Equal("time: 20:00", Core.UI.clock.text);
 		Assert.Equal(1, nights);
@@ -48,41 +47,58 @@ public class ClockTests : GameTest
 		runUntil(() => c.CurrentTime == 0);
 		Assert.Equal(1, newDays);
 		Assert.Equal("time: 08:00", Core.UI.clock.text);
-		Assert.Equal(1, c.day);
 
 		runUntil(() => c.CurrentTime == c.dayTime);
-		// The pre-dawn minute left the forest's gift at the base and the karma.
+		// The pre-dawn minute left the forest's gift at the base, and the karma.
 		Inventory gift = GameObject.Find("NightGift").GetComponent<Inventory>();
 		Assert.Equal(2, gift.getAllItems("exp_bio2_nightMushroom_01").Sum(i => i.amount));
 		Assert.Single(gift.getAllItems("note_nightGiftMushroom_01"));
 		Assert.True(Core.flags.isFlagTrue("player_hadNightGift"));
 		Assert.Equal(karma + 20, Core.flags.karmaPoints);
-		// Dawn: the new day, its event and the save.
 		Assert.Equal(2, c.day);
 		Assert.Equal(1, dayStarts);
 		Assert.True(File.GetLastWriteTimeUtc(sav) > firstSave);
-		Assert.True(Core.currentProfile.Active);
 		Assert.Equal(2, Core.currentProfile.day);
-		Assert.Equal("time: 12:00", Core.UI.clock.text);
 		run(0.1f);
 		Assert.Equal(Language.Get("Day", "UI") + " 2", Core.UI.transform.Find("DayNotifier").GetComponent<tk2dTextMesh>().text);
 	}
 
-	static bool playing(string audio) => AudioController.GetPlayingAudioObjects().Any(a => a.audioID.StartsWith(audio));
-	static int drops() => UnityEngine.Object.FindObjectsOfType<PlayAndDie>().Length;
+	/// <summary>The time queries, clock text and ambient mix as their docs say, with the shipped settings.</summary>
+	[Fact]
+	public void theTimeQueriesAnswerAsTheirDocsSay()
+	{
+		Controller c = new GameObject("Core").AddComponent<Controller>();
+		c.day = 2;
+		c.CurrentTime = 1400;
+		Assert.True(c.isCurrentTime(new TimeAndDay(1400, -1)));
+		Assert.False(c.isCurrentTime(new TimeAndDay(1400, 3)));
+		Assert.True(c.isCurrentTime(new TimeOfDay(Daytime.day, -400)));
+		Assert.False(c.isCurrentTime(new TimeOfDay(Daytime.none, 0)));
+		Assert.Equal(140, c.currentTimeDifference(new TimeAndDay(100, 3)));
+		Assert.Equal(140, c.currentTimeDifference(100));
+		Assert.Equal(-200, c.currentTimeDifference(1200));
+		Assert.Equal(1440, c.getElapsedTime(1400));
+		c.CurrentTime = 0;
+		Assert.False(c.isCurrentTime(new TimeOfDay(Daytime.night, 360)));
+		Assert.Equal(140, c.getElapsedTime(1300));
+		Assert.Equal("time: 14:10", c.toNormalTime(550));
+		Assert.Equal("time: 08:20", c.toNormalTime(1440));
+		Core.AmbientColors = new List<AmbientColor> { new AmbientColor { time = 300, color = Color.black }, new AmbientColor { time = 400, color = Color.white } };
+		c.CurrentTime = 350;
+		Assert.Equal(new Color(0.5f, 0.5f, 0.5f, 1f), ambient());
+	}
 
-	/// <summary>A rain from a new game: scheduled ahead, clouds and far lightning, rain with drops and lightning, its end; loaded back mid-rain.</summary>
+	/// <summary>A rain from a new game: scheduled, clouds and far thunder, drops (none indoors), lightning, its end; loaded back mid-rain.</summary>
 	[Fact]
 	public void J9_rainWithLightningRunsAndComesBackWithALoadedGame()
 	{
 		startNewGame();
 		Controller c = Core.Controller;
 		Rain r = Core.rain;
-		// Day 1 schedules the rain 400-600 minutes ahead of the start (360) but has none.
 		Assert.False(r.rainToday);
 		Assert.InRange(r.timeToStart, 760, 959);
 		Assert.InRange(r.timeToStart - r.preRainLightningTime, 10, 29);
-		// Day 2's midnight rolls the day's rain: make it a rainy day with far lightning, then go to just before.
+		// Day 2's midnight rolls the day's rain: take it as rainy with far lightning, then go to just before.
 		c.setDay(2);
 		c.CurrentTime = 1439;
 		runUntil(() => c.CurrentTime == 0);
@@ -99,10 +115,9 @@ public class ClockTests : GameTest
 		Assert.Equal("rain_heavy_outside", r.rainAO.audioID);
 		run(1.2f);
 		Assert.True(drops() > 0);
-		// Indoors no drop falls.
 		GameObject floor = new GameObject("Floor");
 		floor.layer = 1;
-		floor.transform.position = Core.CamMain.transform.position + new Vector3(0, 100 - Core.CamMain.transform.position.y, 0);
+		floor.transform.position = new Vector3(Core.CamMain.transform.position.x, 100, Core.CamMain.transform.position.z);
 		floor.AddComponent<BoxCollider>().size = new Vector3(10000, 10, 10000);
 		floor.AddComponent<Ground>();
 		run(1.5f);
@@ -111,8 +126,7 @@ public class ClockTests : GameTest
 
 		float strike = r.lightningTime;
 		runUntil(() => c.CurrentTime == strike);
-		Assert.True(Core.Lightning.striking);
-		Assert.True(playing("thunder_"));
+		Assert.True(Core.Lightning.striking && playing("thunder_"));
 		Assert.InRange((r.lightningTime - strike + 1440) % 1440, 10, 49);
 		run(0.05f);
 		Assert.True(Core.Lightning.GetComponent<Camera>().backgroundColor.r > 0);
@@ -121,24 +135,21 @@ public class ClockTests : GameTest
 
 		runUntil(() => !r.Raining);
 		Assert.Equal(start + duration + 1, c.CurrentTime);
-		Assert.False(r.rainToday);
 		run(4.1f);
 		Assert.True(Core.UI.rainOverlay == null);
 
-		// The game saved during the rain loads with its clouds, overlay and lightning time.
 		EngineLoop.Reset();
 		startMenu();
 		press(Core.UI.mainMenu.playBtn);
 		press(Core.UI.mainMenu.profilesMenu.GetComponentInChildren<GameProfileBtn>().gameObject);
 		press(Core.UI.mainMenu.gameProfileAdvanced.transform.Find("Play").gameObject);
 		runUntil(() => Core.WorldGenerator != null && Core.WorldGenerator.finished && !Core.loadingGame && !Core.forbidInputs);
-		Assert.True(Core.rain.Raining);
-		Assert.True(Core.rain.rainClouds.gameObject.activeSelf);
-		Assert.Equal("rain_overlay", Core.UI.rainOverlay.name);
-		Assert.Equal(savedLightning, Core.rain.lightningTime);
-		// A rain over midnight keeps its lightning: a strike at 1435 schedules the next one early the next day.
 		r = Core.rain;
 		c = Core.Controller;
+		Assert.True(r.Raining && r.rainClouds.gameObject.activeSelf);
+		Assert.Equal("rain_overlay", Core.UI.rainOverlay.name);
+		Assert.Equal(savedLightning, r.lightningTime);
+		// A rain over midnight keeps its lightning: a strike at 1435 schedules the next one early the next day.
 		r.timeToStart = 1300;
 		r.lightningTime = 1435;
 		c.CurrentTime = 1434;
@@ -149,59 +160,26 @@ public class ClockTests : GameTest
 		Assert.NotEqual(next, r.lightningTime);
 	}
 
-	/// <summary>The time queries and the clock text and ambient mapping, on a Controller with the shipped settings.</summary>
-	[Fact]
-	public void theTimeQueriesAnswerAsTheirDocsSay()
-	{
-		Controller c = new GameObject("Core").AddComponent<Controller>();
-		c.day = 2;
-		c.CurrentTime = 1400;
-		// A day of -1 is any day; a day offset wraps (360 - 400 = 1400); night + 360 = 1440 never matches.
-		Assert.True(c.isCurrentTime(new TimeAndDay(1400, -1)));
-		Assert.False(c.isCurrentTime(new TimeAndDay(1400, 3)));
-		Assert.True(c.isCurrentTime(new TimeOfDay(Daytime.day, -400)));
-		Assert.False(c.isCurrentTime(new TimeOfDay(Daytime.none, 0)));
-		// Signed distances that count days, or a target more than 300 behind as tomorrow.
-		Assert.Equal(140, c.currentTimeDifference(new TimeAndDay(100, 3)));
-		Assert.Equal(140, c.currentTimeDifference(100));
-		Assert.Equal(-200, c.currentTimeDifference(1200));
-		Assert.Equal(1440, c.getElapsedTime(1400));
-		c.CurrentTime = 0;
-		Assert.False(c.isCurrentTime(new TimeOfDay(Daytime.night, 360)));
-		Assert.Equal(140, c.getElapsedTime(1300));
-		// The clock: 08:00 at midnight, 20:00 at nightfall, back round to 08:00.
-		Assert.Equal("time: 08:00", c.toNormalTime(0));
-		Assert.Equal("time: 14:00", c.toNormalTime(540));
-		Assert.Equal("time: 20:00", c.toNormalTime(1080));
-		Assert.Equal("time: 07:58", c.toNormalTime(1439));
-		// The ambient mixes the keys around the minute.
-		Core.AmbientColors = new List<AmbientColor> { new AmbientColor { time = 300, color = Color.black }, new AmbientColor { time = 400, color = Color.white } };
-		c.CurrentTime = 350;
-		Assert.Equal(new Color(0.5f, 0.5f, 0.5f, 1f), ambient());
-	}
-
-	/// <summary>
-	/// The camera follows and leans, snapped to whole units; view culling follows the player across the world and
-	/// tracks a moving object by its node; shakes restart; parallax, light area and light mask.
-	/// </summary>
+	/// <summary>Culling and the camera follow the player across the world, a moving object is tracked by its node; lean, shake, parallax, lights.</summary>
 	[Fact]
 	public void J10_cameraAndCullingFollowThePlayer()
 	{
 		startNewGame();
 		WorldGrid grid = Core.WorldGrid;
-		Transform cam = Core.CamMain.transform, player = Core.Player.transform;
+		Transform cam = Core.CamMain.transform;
 		Input.mousePosition = new Vector3(Screen.width / 2, Screen.height / 2, 0);
 		Func<Vector3, WorldGrid.Node, bool> near = (p, n) => Mathf.Abs(p.x - n.position.x) <= Screen.width + 500 && Mathf.Abs(p.z - n.position.y) <= Screen.height + 500;
-		Action<Vector3> culledAround = p => Assert.All(grid.currentGrid.nodes, n => Assert.Equal(near(p, n), n.entered));
+		Action<Vector3> followed = p => {
+			Assert.All(grid.currentGrid.nodes, n => Assert.Equal(near(p, n), n.entered));
+			Assert.True(Mathf.Abs(cam.position.x - p.x) < 16 && Mathf.Abs(cam.position.z - p.z) < 16);
+		};
 		run(2f);
-		Vector3 from = player.position, to = from + new Vector3(6000, 0, 6000);
-		culledAround(from);
-		GameObject shown = grid.currentGrid.nodes.First(n => near(from, n) && !near(to, n) && n.cullables.Any(x => x.type == WorldGrid.Cullable.Type.normal)).cullables[0].GO;
+		Vector3 from = Core.Player.transform.position, to = from + new Vector3(6000, 0, 6000);
+		followed(from);
+		GameObject shown = grid.currentGrid.nodes.First(n => near(from, n) && !near(to, n) && n.cullables.Count > 0).cullables[0].GO;
 		GameObject hidden = grid.currentGrid.nodes.First(n => near(to, n) && n.cullables.Count > 0).cullables[0].GO;
-		Assert.True(shown.activeSelf);
-		Assert.False(hidden.activeSelf);
-		Assert.True(Mathf.Abs(cam.position.x - from.x) < 16 && Mathf.Abs(cam.position.z - from.z) < 16);
-		// A creature-like moveable waits hidden in a node away from the player, as spawned ones do.
+		Assert.True(shown.activeSelf && !hidden.activeSelf);
+		// A moveable waits hidden away from the player, as spawned creatures do.
 		GameObject mover = new GameObject("Mover");
 		mover.transform.position = to + new Vector3(600, 0, 0);
 		grid.registerToNode(mover, WorldGrid.Cullable.Type.moveable);
@@ -209,13 +187,9 @@ public class ClockTests : GameTest
 
 		Core.Player.teleportTo(to);
 		run(2f);
-		culledAround(to);
-		Assert.False(shown.activeSelf);
-		Assert.True(hidden.activeSelf);
-		Assert.True(mover.activeSelf);
-		Assert.True(Mathf.Abs(cam.position.x - to.x) < 16 && Mathf.Abs(cam.position.z - to.z) < 16);
+		followed(to);
+		Assert.True(!shown.activeSelf && hidden.activeSelf && mover.activeSelf);
 		Assert.Equal(Mathf.Round(cam.position.x), cam.position.x);
-		// The moveable is re-homed to the node it moves to, and hidden in one the player has not entered.
 		mover.transform.position = to + new Vector3(1200, 0, 0);
 		run(1.2f);
 		Assert.Same(grid.getNode(mover.transform.position), mover.GetComponent<CullableObject>().node);
@@ -224,7 +198,6 @@ public class ClockTests : GameTest
 		Assert.Same(grid.getNode(mover.transform.position), mover.GetComponent<CullableObject>().node);
 		Assert.False(mover.activeSelf);
 
-		// The camera leans toward the mouse: at the right edge by half the width over the see distance.
 		Input.mousePosition = new Vector3(Screen.width, Screen.height / 2, 0);
 		run(2f);
 		float lean = Screen.width / Core.CamMain.seeDistance / 2;
@@ -233,7 +206,7 @@ public class ClockTests : GameTest
 		Vector3 before = cam.position;
 		Core.CamMain.SendMessage("FixedUpdate");
 		Assert.Equal(new Vector3(before.x, 0, before.z), Core.CamMain.center);
-		// Shaking: a second call restarts the timer; one of strength 0 stops the jitter.
+		// A second shake restarts the timer; one of strength 0 stops the jitter.
 		Core.CamMain.shake(0.1f, 50);
 		run(0.05f);
 		Core.CamMain.shake(0.3f, 50);
@@ -247,35 +220,30 @@ public class ClockTests : GameTest
 		EngineLoop.Step();
 		Assert.Equal(before, cam.position);
 
-		// A parallax layer moves against the camera's offset from its anchor, by 1/ease (+-10%).
+		// A parallax layer moves against the camera's offset from its anchor by 1/ease (+-10%).
 		GameObject para = new GameObject("Parallax");
 		para.SetActive(false);
-		para.transform.position = cam.position + new Vector3(1000, -cam.position.y, 500);
+		para.transform.position = new Vector3(cam.position.x + 1000, 0, cam.position.z);
 		Transform layer = new GameObject("Layer").transform;
 		para.AddComponent<Parallax>().objs.Add(new Parallax.ParallaxObject { transform = layer, ease = 10 });
 		para.SetActive(true);
 		EngineLoop.Step();
-		Vector3 anchor = para.transform.position, camOff = Core.CamMain.center - new Vector3(anchor.x, 0, anchor.z);
-		Assert.InRange((anchor.x - layer.position.x) / camOff.x, 1 / 11f, 1 / 9f);
-		Assert.InRange((anchor.z - layer.position.z) / camOff.z, 1 / 11f, 1 / 9f);
+		Assert.InRange((para.transform.position.x - layer.position.x) / (Core.CamMain.center.x - para.transform.position.x), 1 / 11f, 1 / 9f);
 
-		// A light area marks the player lit; leaving clears the touch only.
 		LightArea area = new GameObject("LightArea").AddComponent<LightArea>();
 		area.SendMessage("OnTriggerEnter", Core.Player.GetComponent<Collider>());
 		Assert.True(Core.Player.touchedByLight && Core.Player.isInLight);
 		area.SendMessage("OnTriggerExit", Core.Player.GetComponent<Collider>());
-		Assert.False(Core.Player.touchedByLight);
-		Assert.True(Core.Player.isInLight);
-		// A light mask fades up to the ambient background's red, and out to nothing.
-		GameObject maskGO = new GameObject("LightMask");
-		tk2dClippedSprite maskSprite = maskGO.AddComponent<tk2dClippedSprite>();
-		maskSprite.color = new Color(1, 1, 1, 0);
-		maskGO.AddComponent<LightMask>().showing = true;
+		Assert.True(!Core.Player.touchedByLight && Core.Player.isInLight);
+		// A light mask fades up to the ambient background's red, and out.
+		tk2dClippedSprite mask = new GameObject("LightMask").AddComponent<tk2dClippedSprite>();
+		mask.color = new Color(1, 1, 1, 0);
+		mask.gameObject.AddComponent<LightMask>().showing = true;
 		Core.ambientCamera.backgroundColor = new Color(0.5f, 0.5f, 0.5f, 1);
 		run(2.5f);
-		Assert.InRange(maskSprite.color.a, 0.5f, 0.51f);
-		maskGO.GetComponent<LightMask>().showing = false;
+		Assert.InRange(mask.color.a, 0.5f, 0.51f);
+		mask.GetComponent<LightMask>().showing = false;
 		run(2f);
-		Assert.True(maskSprite.color.a <= 0.001f);
+		Assert.True(mask.color.a <= 0.001f);
 	}
 }

@@ -51,7 +51,6 @@ public class ObjectTests : GameTest
 	static void menu(Transform target, string icon)
 	{
 		point(target.position);
-		System.Console.WriteLine("DBG sel=" + Core.Player.selectedObject + " menu=" + Core.Player.cursor.hasItemMenu + " mouse=" + Core.mouseWorldPosition() + " t=" + target.position + " p=" + Core.Player.transform.position + " perf=" + Core.Player.performingAction + " inMenu=" + Core.Player.inMenu()+ " inv=" + Core.Inventory.open);
 		Input.SetMouseButton(0, true);
 		runUntil(() => Core.Player.inItemMenu, 2f);
 		Transform chosen = Core.ItemMenu.icons.First(i => i.type == icon).transform;
@@ -87,10 +86,12 @@ public class ObjectTests : GameTest
 	}
 
 	[Fact]
-	public void J19_doorsOpenCloseTakeDamageAndLockedOnesOpenOnlyWithTheirKeyOrALockpick()
+	public void J19_doorsOpenCloseBreakAndUnlockWithTheirKeyOrALockpickAndKeepTheirStateThroughALoad()
 	{
 		startGame();
-		Door door = spawn("Door", new Vector3(60f, 0f, 0f)).GetComponent<Door>();
+		Door door = spawn("Door", new Vector3(0f, 0f, 80f)).GetComponent<Door>();
+		Door metal = spawn("Door", new Vector3(0f, 0f, -300f)).GetComponent<Door>();
+		metal.type = Door.Type.metal;
 		run(0.1f);
 		Assert.Equal(7, door.graphUpdateScene.setTag);
 		use(door.transform);
@@ -100,19 +101,15 @@ public class ObjectTests : GameTest
 		Assert.False(door.opened);
 		Assert.Equal(7, door.graphUpdateScene.setTag);
 
-		// Blows take its health until it breaks into a doorway; a metal door shrugs off what may not damage metal.
+		// Blows take a door's health until it breaks into a doorway; a metal one shrugs off what may not damage metal.
 		door.getHit(60, Core.Player.transform);
 		Assert.Equal(40, door.health);
-		door.getHit(60, Core.Player.transform);
-		Assert.True(door.destroyed && !door.sprite1.gameObject.activeSelf);
-		Assert.Equal(0, door.graphUpdateScene.setTag);
-		door.type = Door.Type.metal;
-		door.health = 100;
-		door.getHit(60, Core.Player.transform);
-		Assert.Equal(100, door.health);
-		door.getHit(60, Core.Player.transform, true, true);
-		Assert.Equal(40, door.health);
-		Object.Destroy(door.gameObject);
+		metal.getHit(60, Core.Player.transform);
+		Assert.Equal(100, metal.health);
+		metal.getHit(60, Core.Player.transform, true, true);
+		metal.getHit(60, Core.Player.transform, true, true);
+		Assert.True(metal.destroyed && !metal.sprite1.gameObject.activeSelf);
+		Assert.Equal(0, metal.graphUpdateScene.setTag);
 
 		// Locked: a click only says so; the key icon needs the key in the journal, a lock without key type takes a lockpick.
 		Door locked = spawn("LockedDoor", new Vector3(60f, 0f, 0f)).GetComponent<Door>();
@@ -141,5 +138,17 @@ public class ObjectTests : GameTest
 		menu(picklock.transform, "Lockpick");
 		Assert.False(picklock.locked);
 		Assert.Equal(1, Core.Inventory.haveItemAmountInPlayer("lockpick"));
+
+		foreach (Door d in new Door[] { door, metal, locked, picklock.GetComponent<Door>() })
+			Core.addToSaveable(d.gameObject, true);
+		Core.saveManager.Save(true, true, false);
+		loadGame();
+		Door[] doors = Object.FindObjectsOfType<Door>();
+		Assert.Equal(4, doors.Length);
+		Assert.Equal(40, doors.Single(d => d.gameObject.name == "Door" && d.type == Door.Type.wooden).health);
+		Assert.True(doors.Single(d => d.type == Door.Type.metal).destroyed);
+		Door unlocked = doors.Single(d => d.opened);
+		Assert.Equal("LockedDoor", unlocked.gameObject.name);
+		Assert.False(unlocked.GetComponent<Locked>().locked);
 	}
 }

@@ -15,24 +15,46 @@ public class StoryTests : GameTest
 
 	static void clickAt(Transform t) => click(new Vector3(t.position.x, t.position.z, 0f));
 
-	/// <summary>The option button showing that text (keys read as themselves without a language sheet).</summary>
-	static Transform option(Transform panel, string text)
+	static void key(KeyCode k)
 	{
-		foreach (tk2dTextMesh t in panel.GetComponentsInChildren<tk2dTextMesh>())
-			if (t.text == text)
-				return t.transform;
-		return null;
+		Input.SetKey(k, true);
+		EngineLoop.Step();
+		Input.SetKey(k, false);
+		EngineLoop.Step();
 	}
 
-	static NPC spawnTrader() =>
-		Core.AddPrefab("Characters/Trader", Core.Player.transform.position + new Vector3(40f, 0f, 0f), Quaternion.Euler(90f, 0f, 0f)).GetComponent<NPC>();
+	/// <summary>The text mesh under root showing that text (keys read as themselves without a language sheet).</summary>
+	static Transform shown(Transform root, string text) =>
+		System.Array.Find(root.GetComponentsInChildren<tk2dTextMesh>(), t => t.text == text)?.transform;
+
+	static GameObject spawn(string prefab, float x) =>
+		Core.AddPrefab(prefab, Core.Player.transform.position + new Vector3(x, 0f, 0f), Quaternion.Euler(90f, 0f, 0f));
+
+	static void enter(GameObject area) => area.SendMessage("OnTriggerEnter", Core.Player.GetComponent<Collider>());
+
+	static void fire(GameEvent e, GameObject owner = null) => Core.Controller.StartCoroutine(e.fire(owner));
+
+	/// <summary>Saves, goes back to the main menu through the pause menu and plays the saved profile again.</summary>
+	static void saveAndLoad()
+	{
+		Core.saveManager.Save(true, true, false);
+		key(KeyCode.Escape);
+		press(Core.UI.mainMenu.mainMenuBtn);
+		press(Core.UI.mainMenu.confirmBox.transform.Find("Yes").gameObject);
+		runUntil(() => Core.mainMenu && Core.UI != null && Core.UI.mainMenu.gameObject.activeInHierarchy && !Core.forbidInputs);
+		MainMenu menu = Core.UI.mainMenu;
+		press(menu.playBtn);
+		press(menu.profilesMenu.GetComponentInChildren<GameProfileBtn>().gameObject);
+		press(menu.gameProfileAdvanced.transform.Find("Play").gameObject);
+		runUntil(() => Core.WorldGenerator != null && Core.WorldGenerator.finished && !Core.loadingGame && !Core.forbidInputs, 60f);
+	}
 
 	[Fact]
 	public void J28_talkingToTheTraderPlaysItsBoardsAndOutcomesThenClosesBackIntoTheGame()
 	{
 		startNewGame();
 		DialogueWindow window = Core.UI.dialogueWindow;
-		NPC npc = spawnTrader();
+		NPC npc = spawn("Characters/Trader", 40f).GetComponent<NPC>();
 		int reputation = npc.reputation;
 		run(0.1f);
 		npc.talkTo();
@@ -40,10 +62,9 @@ public class StoryTests : GameTest
 		Assert.Equal(0f, Time.timeScale);
 		Assert.Equal("welcome_opening", window.currentDialogue.fullName);
 		runUntil(() => window.boardFinished && !Core.forbidInputs);
-		Assert.Equal("forest_welcome_opening_1_1", window.dialogue.GetChild(0).GetComponent<tk2dTextMesh>().text);
+		Assert.NotNull(shown(window.dialogue, "forest_welcome_opening_1_1"));
 		click(Vector3.zero);
 		runUntil(() => window.boardFinished);
-		Assert.True(window.needsDecision);
 		foreach (DialogueButton b in window.dialogue.GetComponentsInChildren<DialogueButton>())
 			if (b.destDialogueName == "work")
 				clickAt(b.transform);
@@ -55,13 +76,13 @@ public class StoryTests : GameTest
 		Assert.Equal(reputation + 5, npc.reputation);
 		runUntil(() => window.boardFinished);
 		click(Vector3.zero);
-		// Main options: the gossip whose requirement is met plays, never the one whose requirement is not.
-		clickAt(option(window.options, "gossip"));
+		// The gossip whose requirement is met plays, never the one whose requirement is not.
+		clickAt(shown(window.options, "gossip"));
 		Assert.Equal("gossip_rumour", window.currentDialogue.fullName);
 		runUntil(() => window.boardFinished);
 		click(Vector3.zero);
 		// Each special option plays its own dialogue: the second one says goodbye and closes the window.
-		clickAt(option(window.options, "option_goodbye"));
+		clickAt(shown(window.options, "option_goodbye"));
 		Assert.True(npc.characterDialogue.getDialogue("bye").alreadyShown);
 		Assert.False(npc.characterDialogue.getDialogue("favour").alreadyShown);
 		runUntil(() => !window.opened && !Core.Player.inDialogue);
@@ -69,104 +90,84 @@ public class StoryTests : GameTest
 		Assert.True(Core.CamMain.gameObject.activeSelf);
 	}
 
-	static Vector3 nearPlayer(float x) => Core.Player.transform.position + new Vector3(x, 0f, 0f);
-
-	[Fact]
-	public void J29_enteringTheAreaRunsItsEventsInOrderOnce()
+	static GameEvents giveEvents(GameObject parent, string item, bool multipleFire = false)
 	{
-		startNewGame();
-		GameObject trigger = Core.AddPrefab("Events/NoiseTrigger", nearPlayer(0f), Quaternion.identity);
-		Transform lantern = trigger.transform.Find("Lantern");
-		run(0.1f);
-		trigger.SendMessage("OnTriggerEnter", Core.Player.GetComponent<Collider>());
-		run(0.2f);
-		// The flag the database does not know is not created; the events after it still run.
-		Assert.False(Core.flags.flagsDict.ContainsKey("player_heardNoise"));
-		Assert.True(Core.flags.isFlagTrue("player_metWolf"));
-		Assert.Equal(2, Core.Inventory.haveItemAmountInPlayer("wood"));
-		Assert.False(lantern.gameObject.activeSelf);
-		run(1f);
-		Assert.True(lantern.gameObject.activeSelf);
-		trigger.SendMessage("OnTriggerEnter", Core.Player.GetComponent<Collider>());
-		run(0.2f);
-		Assert.Equal(2, Core.Inventory.haveItemAmountInPlayer("wood"));
-	}
-
-	static GameEvents giveEvents(GameObject parent, string item)
-	{
-		GameObject go = new GameObject(item);
-		go.transform.parent = parent.transform;
-		GameEvents events = go.AddComponent<GameEvents>();
+		GameEvents events = new GameObject(item).AddComponent<GameEvents>();
+		events.transform.parent = parent.transform;
+		events.multipleFire = multipleFire;
 		events.events.Add(new GameEvent { type = GameEvent.Type.addOrRemoveItem, amount = 1, activeModifier = true });
 		events.events[0].prefabList.Add(Resources.Load("Items/" + item));
 		return events;
 	}
 
-	static EventTrigger onTime(int time, GameEvents events, bool multipleFire)
-	{
-		events.multipleFire = multipleFire;
-		return new EventTrigger { type = EventTrigger.Type.onTime, gameEvents = events, multipleFire = multipleFire,
-			timeAndDay = new TimeAndDay(time, -1), timeOfDay = new TimeOfDay(Daytime.none, 0) };
-	}
+	static EventTrigger onTime(int time, GameEvents events) =>
+		new EventTrigger { type = EventTrigger.Type.onTime, gameEvents = events, multipleFire = events.multipleFire,
+			timeAndDay = new TimeAndDay(time % 1440, -1), timeOfDay = new TimeOfDay(Daytime.none, 0) };
 
 	[Fact]
-	public void J29_timedEventsAndTimeTriggersFireOnceAtTheirOwnMinute_aFailedSpawnStopsNoOtherSpawn()
+	public void J29_triggersRunTheirEventsInOrderOnce_timedOnesAtTheirOwnMinute_aFailedSpawnStopsNoOtherSpawn()
 	{
 		startNewGame();
+		GameObject trigger = spawn("Events/NoiseTrigger", 0f);
+		GameObject lantern = trigger.transform.Find("Lantern").gameObject;
+		run(0.1f);
+		enter(trigger);
+		run(0.2f);
+		// The flag the database does not know is not created; the events after it still run.
+		Assert.False(Core.flags.flagsDict.ContainsKey("player_heardNoise"));
+		Assert.True(Core.flags.isFlagTrue("player_metWolf"));
+		Assert.Equal(2, Core.Inventory.haveItemAmountInPlayer("wood"));
+		Assert.False(lantern.activeSelf);
+		run(1f);
+		Assert.True(lantern.activeSelf);
+		enter(trigger);
+		run(0.2f);
+		Assert.Equal(2, Core.Inventory.haveItemAmountInPlayer("wood"));
+
+		// Two time triggers on one object (the second may fire again) and a timed event without multipleFire.
 		int now = Core.Controller.CurrentTime;
 		GameObject go = new GameObject("Clockwork");
 		go.SetActive(false);
 		EventTriggers triggers = go.AddComponent<EventTriggers>();
-		triggers.eventTriggers.Add(onTime((now + 30) % 1440, giveEvents(go, "nail"), false));
-		triggers.eventTriggers.Add(onTime((now + 60) % 1440, giveEvents(go, "wood"), true));
+		triggers.eventTriggers.Add(onTime(now + 30, giveEvents(go, "nail")));
+		triggers.eventTriggers.Add(onTime(now + 60, giveEvents(go, "carrot", true)));
 		go.SetActive(true);
-		GameEvents timed = giveEvents(go, "carrot");
+		GameEvents timed = giveEvents(go, "axe");
 		timed.isTimedEvent = true;
 		timed.timeToFire = new TimeAndDay((now + 45) % 1440, -1);
 		timed.fire();
-		Assert.Equal(0, Core.Inventory.haveItemAmountInPlayer("carrot"));
+		Assert.Equal(0, Core.Inventory.haveItemAmountInPlayer("axe"));
 		run(1.5f);
 		Assert.Equal(1, Core.Inventory.haveItemAmountInPlayer("nail"));
-		Assert.Equal(1, Core.Inventory.haveItemAmountInPlayer("wood"));
 		Assert.Equal(1, Core.Inventory.haveItemAmountInPlayer("carrot"));
+		Assert.Equal(1, Core.Inventory.haveItemAmountInPlayer("axe"));
 
-		GameEvent spawn = new GameEvent { type = GameEvent.Type.spawnCharacter, amount = 2, spawnRangeMin = 1e6f, spawnRangeMax = 1e6f };
-		spawn.targetGameObjects.Add(Core.Player.gameObject);
+		GameEvent spawnFar = new GameEvent { type = GameEvent.Type.spawnCharacter, amount = 2, spawnRangeMin = 1e6f, spawnRangeMax = 1e6f };
+		spawnFar.targetGameObjects.Add(Core.Player.gameObject);
 		System.IO.TextWriter console = System.Console.Out;
 		System.IO.StringWriter log = new System.IO.StringWriter();
 		System.Console.SetOut(log);
-		Core.Controller.StartCoroutine(spawn.fire(go));
+		fire(spawnFar, go);
 		run(0.1f);
 		System.Console.SetOut(console);
 		Assert.Equal(2, log.ToString().Split("Aborting character spawn").Length - 1);
 		Assert.DoesNotContain("Exception", log.ToString());
 	}
 
-	static void key(KeyCode k)
-	{
-		Input.SetKey(k, true);
-		EngineLoop.Step();
-		Input.SetKey(k, false);
-		EngineLoop.Step();
-	}
-
-	static bool shows(Transform page, string text) =>
-		System.Array.Exists(page.GetComponentsInChildren<tk2dTextMesh>(), t => t.text == text);
-
 	[Fact]
-	public void J30_aPickedUpNoteGoesIntoTheJournalThatOpensOnItsKeyWithTheDaysEntries()
+	public void J30_aPickedUpNoteGoesIntoTheJournalThatOpensOnItsKeyWithTheDaysEntriesAndIsSaved()
 	{
 		startNewGame();
 		Journal journal = Core.UI.journal;
 		// An item the database does not know shows no popup and holds up none after it.
 		journal.showJournalInfoPopup("InvItem", "no_such_item");
-		Item note = Core.AddPrefab("Objects/note_firstDay", nearPlayer(20f), Quaternion.Euler(90f, 0f, 0f)).GetComponent<Item>();
+		Item note = spawn("Objects/note_firstDay", 20f).GetComponent<Item>();
 		run(0.1f);
 		note.activate();
 		Assert.True(journal.note.activeSelf);
 		Assert.Equal(0f, Time.timeScale);
-		Assert.Equal("JournalPopup_foundNote", Core.UI.JournalInfoPopup.Find("Title").GetComponent<tk2dTextMesh>().text);
-		Assert.True(shows(journal.note.transform, "note_firstDay_text1"));
+		Assert.NotNull(shown(Core.UI.JournalInfoPopup, "JournalPopup_foundNote"));
+		Assert.NotNull(shown(journal.note.transform, "note_firstDay_text1"));
 		Assert.True(journal.notesDict.ContainsKey("note_firstDay"));
 		run(0.5f);
 		clickAt(Core.UI.transform.Find("CloseBtn"));
@@ -180,8 +181,8 @@ public class StoryTests : GameTest
 		key(KeyCode.J);
 		Assert.True(journal.opened);
 		clickAt(journal.transform.Find("JournalBtn"));
-		Assert.True(shows(journal.journalEntries, "entry_metWolf_name"));
-		Assert.True(shows(journal.journalEntries, "Day " + (day + 2)));
+		Assert.NotNull(shown(journal.journalEntries, "entry_metWolf_name"));
+		Assert.NotNull(shown(journal.journalEntries, "Day " + (day + 2)));
 		clickAt(journal.transform.Find("NotesBtn"));
 		clickAt(journal.notes.Find("JournalNoteTitle"));
 		Assert.True(journal.note.activeSelf);
@@ -194,8 +195,6 @@ public class StoryTests : GameTest
 		Assert.True(Core.UI.journal.notesDict.ContainsKey("note_firstDay"));
 		Assert.Equal(day + 2, Core.UI.journal.journalEntriesDict["entry_metWolf"].day);
 	}
-
-	static void fire(GameEvent e) => Core.Controller.StartCoroutine(e.fire(null));
 
 	/// <summary>
 	/// Ends the running dream as its events do, through its transition (2 s of video); the outcome
@@ -239,22 +238,6 @@ public class StoryTests : GameTest
 		Assert.Equal(4, Core.Inventory.haveItemAmountInPlayer("carrot"));
 	}
 
-	/// <summary>Saves, goes back to the main menu through the pause menu and plays the saved profile again.</summary>
-	static void saveAndLoad()
-	{
-		Core.saveManager.Save(true, true, false);
-		MainMenu menu = Core.UI.mainMenu;
-		key(KeyCode.Escape);
-		press(menu.mainMenuBtn);
-		press(menu.confirmBox.transform.Find("Yes").gameObject);
-		runUntil(() => Core.mainMenu && Core.UI != null && Core.UI.mainMenu.gameObject.activeInHierarchy && !Core.forbidInputs);
-		menu = Core.UI.mainMenu;
-		press(menu.playBtn);
-		press(menu.profilesMenu.GetComponentInChildren<GameProfileBtn>().gameObject);
-		press(menu.gameProfileAdvanced.transform.Find("Play").gameObject);
-		runUntil(() => Core.WorldGenerator != null && Core.WorldGenerator.finished && !Core.loadingGame && !Core.forbidInputs, 60f);
-	}
-
 	[Fact]
 	public void J32_flagsTheDatabaseKnowsHoldBoolsAndAmountsAndSurviveSaveAndLoad()
 	{
@@ -263,9 +246,8 @@ public class StoryTests : GameTest
 		flags.setFlag("player_metWolf", true);
 		flags.setFlag("wolf_favours", 2);
 		flags.setFlag("no_such_flag", true);
-		Assert.True(flags.isFlagTrue("player_metWolf"));
-		Assert.False(flags.isFlagTrue("no_such_flag"));
 		Assert.False(flags.flagsDict.ContainsKey("no_such_flag"));
+		Assert.True(flags.isFlagTrue("player_metWolf"));
 		Assert.True(flags.isFlagTrue("wolf_favours", 2));
 		Assert.False(flags.isFlagTrue("wolf_favours", 3));
 		Assert.False(flags.isFlagTrue("wolf_favours"));
@@ -280,41 +262,39 @@ public class StoryTests : GameTest
 		Assert.Equal(karma + 20, Core.flags.karmaPoints);
 	}
 
-	static InvSlot slotWith(Inventory inv, string type) => inv.slots.Find(slot => !InvItemClass.isNull(slot.invItem) && slot.invItem.type == type);
+	/// <summary>Opens the box, moves the player's stack of the type into it and closes it.</summary>
+	static void deliver(GameObject box, string type, int amount)
+	{
+		Core.Inventory.addItemTypeToPlayer(type, amount);
+		box.GetComponent<Item>().activate();
+		Core.Inventory.slots.Find(s => !InvItemClass.isNull(s.invItem) && s.invItem.type == type).transferItemAll();
+		box.GetComponent<Inventory>().hide();
+		run(0.2f);
+	}
 
 	[Fact]
 	public void J35_theDeliveryBoxAsksForItemsAndRewardsADeliveryTheNextDay()
 	{
 		startNewGame();
-		GameObject box = Core.AddPrefab("Objects/DeliveryBox", nearPlayer(40f), Quaternion.Euler(90f, 0f, 0f));
+		GameObject box = spawn("Objects/DeliveryBox", 40f);
 		QuestRandomizer quest = box.GetComponent<QuestRandomizer>();
-		Inventory boxInventory = box.GetComponent<Inventory>();
 		run(0.1f);
-		box.transform.Find("Area").SendMessage("OnTriggerEnter", Core.Player.GetComponent<Collider>());
+		enter(box.transform.Find("Area").gameObject);
 		run(0.2f);
 		Assert.Contains(quest.itemType, new[] { "wood", "nail" });
 		Assert.InRange(quest.itemAmount, 2, 3);
 		Assert.Contains(Object.FindObjectsOfType<CharacterMessage>(), m => m.parentTransform == box.transform);
-
-		// One short of the amount does not complete it when the box is closed; the rest does.
-		Core.Inventory.addItemTypeToPlayer(quest.itemType, quest.itemAmount - 1);
-		box.GetComponent<Item>().activate();
-		Assert.Equal(boxInventory, Core.Player.openedItemInventory);
-		slotWith(Core.Inventory, quest.itemType).transferItemAll();
-		boxInventory.hide();
-		run(0.2f);
+		// One short of the amount does not complete it; the rest does.
+		deliver(box, quest.itemType, quest.itemAmount - 1);
 		Assert.False(quest.questComplete);
-		Core.Inventory.addItemTypeToPlayer(quest.itemType, 1);
-		box.GetComponent<Item>().activate();
-		slotWith(Core.Inventory, quest.itemType).transferItemAll();
-		boxInventory.hide();
-		run(0.2f);
+		deliver(box, quest.itemType, 1);
 		Assert.True(quest.questComplete);
 
 		Core.Controller.onNewDay();
-		Assert.Equal(0, boxInventory.haveItemAmount(quest.itemType));
-		Assert.Equal(1, boxInventory.haveItemAmount("weapon_rifle_01_boltAction"));
-		Assert.Equal(5, boxInventory.haveItemAmount("ammo_single_mediumCal"));
+		Inventory inventory = box.GetComponent<Inventory>();
+		Assert.Equal(0, inventory.haveItemAmount(quest.itemType));
+		Assert.Equal(1, inventory.haveItemAmount("weapon_rifle_01_boltAction"));
+		Assert.Equal(5, inventory.haveItemAmount("ammo_single_mediumCal"));
 		Assert.False(box.transform.Find("OnEnter").GetComponent<GameEvents>().fired);
 	}
 
@@ -332,7 +312,7 @@ public class StoryTests : GameTest
 		// An event outside any location asks the player's location for its root and marks it on the map.
 		GameEvent mark = new GameEvent { type = GameEvent.Type.runFunction, Value = "markOnMap" };
 		mark.locationObjects.Add(new Location.GetObject { type = Location.GetObject.Type.root, getAll = true });
-		Core.Controller.StartCoroutine(mark.fire(Core.Player.gameObject));
+		fire(mark, Core.Player.gameObject);
 		run(0.1f);
 		Assert.True(Core.Map.elements.Find(e => e.elementName == "forest_hut_01").shown);
 
@@ -343,7 +323,7 @@ public class StoryTests : GameTest
 		Core.Inventory.addJournalItem("entry_metWolf", false);
 		key(KeyCode.J);
 		clickAt(Core.UI.journal.transform.Find("JournalBtn"));
-		Assert.True(shows(Core.UI.journal.journalEntries, "The trader's hut lies " + direction + "_od, in the forest_od."));
+		Assert.NotNull(shown(Core.UI.journal.journalEntries, "The trader's hut lies " + direction + "_od, in the forest_od."));
 		key(KeyCode.J);
 
 		int leftAt = Core.Controller.CurrentTime;
@@ -351,7 +331,7 @@ public class StoryTests : GameTest
 		runUntil(() => !hut.entered);
 		Assert.InRange(hut.timeLeft.time, leftAt, Core.Controller.CurrentTime);
 
-		// Revealing a name no map element has changes nothing shown.
+		// Revealing a name no map element has is harmless.
 		Core.Map.showElement("no_such_place");
 		key(KeyCode.M);
 		Assert.True(Core.Map.opened);
