@@ -501,6 +501,8 @@ public class Controller : MonoBehaviour {
 
     public void initialize() {
         toggleMusic();
+        // The night track starts with the night.
+        onNightStart += startNightMusic;
 
         if (DoUpdateTime) {
             StartCoroutine(updateTime());

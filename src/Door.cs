@@ -384,6 +384,7 @@ public partial class Door : MonoBehaviour {
 			// left without a door standing out at an angle.
 			body.RotateAround(body.GetComponent<HingeJoint>().connectedAnchor,  Vector3.up,  body.localRotation.eulerAngles.z );
 			body.GetComponent<Rigidbody>().constraints = RigidbodyConstraints.FreezeAll;
+			opened = false;
 		}
 		body.GetComponent<Rigidbody>().isKinematic = true;
 		destroyed = true;

@@ -195,11 +195,10 @@ public class GameEvent : Copyable
 	}
 	 
 	/// <summary>
-	/// This appends to targetGameObjects itself, not to a copy. Each fire with
-	/// getTargetGameObjectsFromParent set adds the same characters again. Only transforms with a
+	/// Adds the characters under targetParents to this fire's targets. Only transforms with a
 	/// CharBase component are collected, and that includes the parent itself.
 	/// </summary>
-	void getTargetGOsFromParent () {
+	void getTargetGOsFromParent (List<GameObject> targets) {
 		for (int i = 0; i < targetParents.Count; i++) {
 			if (targetParents[i] != null) {
 				Transform[] ts = targetParents[i].GetComponentsInChildren<Transform>();
@@ -207,7 +206,7 @@ public class GameEvent : Copyable
 					if (ts[j] != null) {
 						CharBase cB =  ts[j].GetComponent<CharBase>();
 						if (cB) {
-							targetGameObjects.Add(ts[j].gameObject);
+							targets.Add(ts[j].gameObject);
 						}
 					}
 				}
@@ -235,7 +234,7 @@ public class GameEvent : Copyable
 		// entirely.
 		if (type != Type.modifyMainScript) {
 			if (getTargetGameObjectsFromParent) {
-				getTargetGOsFromParent ();
+				getTargetGOsFromParent (trueTargets);
 			}
 			for (int i = 0; i < targetGameObjects.Count; i++) {
 				if (targetGameObjects[i] != null) {

@@ -158,6 +158,7 @@ public class ItemLight : MonoBehaviourExt
         }
         else
         {
+            lowPower = false;
             stopFlickering();
         }
         lowPower = destBool;
@@ -219,7 +220,10 @@ public class ItemLight : MonoBehaviourExt
             flare.color = flareOriginalColor;
         }
         if (lowPower)
+        {
+            lowPower = false;
             setLowPower(true);
+        }
         // The light graph is updated again only after the flicker is over; turnOnFlicker disables
         // it while flickering.
         light.updateGraph = true;

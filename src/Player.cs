@@ -26,6 +26,7 @@ public class Player : CharBase
 	public ProgressBar progressBar;
 	public Collider flashlightCollider;
 	public tk2dSpriteAnimator animator;
+	public CharacterSounds sounds;
 	public WhereAmI whereAmI = new WhereAmI();
 
 	// MOVEMENT (speeds are units per second divided by 15, as for creatures)
@@ -122,6 +123,10 @@ public class Player : CharBase
 			effects = GetComponent<CharacterEffects>();
 		if (animator == null)
 			animator = GetComponent<tk2dSpriteAnimator>();
+		if (sounds == null)
+			sounds = GetComponent<CharacterSounds>();
+		if (animator != null)
+			animator.AnimationEventTriggered += animationTriggerListener;
 		if (cursor == null)
 			cursor = Core.UI.cursor;
 		// The in-game cursor is marked here rather than in its inspector.
@@ -290,6 +295,16 @@ public class Player : CharBase
 	{
 		if (animator != null && animator.Library != null && animator.Library.GetClipByName(clip) != null && (animator.CurrentClip == null || animator.CurrentClip.name != clip))
 			animator.Play(clip);
+	}
+
+	// The walk and run clips step with their frame events, as the creatures' do.
+	void animationTriggerListener(tk2dSpriteAnimator a, tk2dSpriteAnimationClip clip, int frame)
+	{
+		string e = clip.GetFrame(frame).eventInfo;
+		if (sounds != null && e == "FootHitGround")
+			sounds.playFootHitGround(1f);
+		else if (sounds != null && e == "FootHitGroundRun")
+			sounds.playFootHitGroundRun();
 	}
 
 	void endSleep()
@@ -526,7 +541,10 @@ public class Player : CharBase
 		if (door != null)
 		{
 			Core.sendTriggerInfo(selectedObject.gameObject, EventTrigger.Type.onActivate, false);
-			if (door.GetComponent<Locked>().isLocked())
+			// A barricade is dismantled and a doorway rebuilt from the construction menu.
+			if (door.barricaded || door.destroyed)
+				Core.ConstructionMenu.initialize(door.transform);
+			else if (door.GetComponent<Locked>().isLocked())
 				tryToOpenLockedObject();
 			else
 				openCloseDoor(door);
@@ -1023,7 +1041,7 @@ public class Player : CharBase
 	void placeItem()
 	{
 		Transform proxy = proxyItem.transform;
-		GameObject placed = (GameObject)Instantiate(currentItem.baseClass.item, proxy.position, proxy.rotation);
+		GameObject placed = Core.AddPrefab(currentItem.baseClass.item, proxy.position, proxy.rotation);
 		Core.addToSaveable(placed, true);
 		InvItemClass item = currentItem;
 		removeProxyItem();

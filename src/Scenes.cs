@@ -149,6 +149,9 @@ public static class Scenes
 			serialized(controller, "doUpdateTime", true);
 			serialized(controller, "playMusic", true);
 			serialized(controller, "currentTime", 360);
+			// The world's music: the playlist toggleMusic plays, and the night track with its layers (_1, _2, _3).
+			AudioController.Instance.musicPlaylist = new string[] { "music_world_01", "music_world_02" };
+			controller.musicTrack = "music_night";
 		}
 		instance("ItemsDatabase", core.transform);
 		instance("JournalDatabase", core.transform);
@@ -161,7 +164,7 @@ public static class Scenes
 			Dreams dreams = scripts.AddComponent<Dreams>();
 			foreach (Object preset in Resources.LoadAll("DreamPresets", typeof(GameObject)))
 				dreams.presetList.Add(((GameObject)preset).GetComponent<DreamPreset>());
-			scripts.AddComponent<RandomNumberGenerator>();
+			instance("RandomNumberGenerator", scripts.transform);
 			scripts.AddComponent<RandomWorldObjects>();
 			scripts.AddComponent<CharacterSpawner>().spawnInterval = 2f;
 			Flags flags = scripts.AddComponent<Flags>();
@@ -357,7 +360,7 @@ public static class Scenes
 		GameObject go = obj("Player", null, false);
 		go.layer = 11;
 		go.AddComponent<tk2dSprite>();
-		go.AddComponent<tk2dSpriteAnimator>();
+		go.AddComponent<tk2dSpriteAnimator>().Library = Resources.Load("PlayerNoneAnims", typeof(tk2dSpriteAnimation)) as tk2dSpriteAnimation;
 		go.AddComponent<Rigidbody>();
 		CapsuleCollider body = go.AddComponent<CapsuleCollider>();
 		body.radius = 15f;  // a creature's size: their shots and strikes reach it
@@ -374,6 +377,14 @@ public static class Scenes
 		player.skills.thirdEyeRegenTime = 60f;
 		player.maxHealth = player.health = 100f;
 		player.maxStamina = player.stamina = 100f;
+		CharacterSounds sounds = player.sounds = go.AddComponent<CharacterSounds>();
+		sounds.isPlayer = true;
+		sounds.character = player;
+		sounds.footstepVolume = 0.5f;
+		sounds.footstepGrass = "footsteps_grass";
+		sounds.footstepWater = "footsteps_water";
+		sounds.footstepTiles = "footsteps_tiles";
+		sounds.footstepWood = "footsteps_wood";
 		sprite("CursorTopMask", go, Color.white);
 		player.MouseText = obj("MouseText", go);
 		GameObject flashlight = obj("Flashlight", go);

@@ -91,13 +91,15 @@ public class AudioController : MonoBehaviour
 		foreach (AudioObject ao in GetPlayingAudioObjects()) ao.Stop(fadeOutLength);
 	}
 
-	// Plays the next id of the controller's playlist as the music (none if the playlist is empty).
+	// Plays the next id of the controller's playlist as the music (none if the playlist is empty); the next
+	// follows when one has played to its end, until StopMusic.
 	public static AudioObject PlayMusicPlaylist()
 	{
 		string[] list = Instance.musicPlaylist;
 		if (list.Length == 0) return null;
 		StopMusic();
 		music = Play(list[playlistIndex++ % list.Length]);
+		music.completelyPlayedDelegate = a => { if (music == a) PlayMusicPlaylist(); };
 		return music;
 	}
 

@@ -63,7 +63,7 @@ public class AudioObject : MonoBehaviour
 
 	public void Stop(float fadeOutTime)
 	{
-		if (fadeOutTime <= 0f) { Stop(); return; }
+		if (fadeOutTime <= 0f || fade == 0f) { Stop(); return; }
 		FadeOut(fadeOutTime);
 		stopWhenFaded = true;
 	}

@@ -9,10 +9,12 @@ public class ObjectTests : GameTest
 	{
 		startNewGame();
 		runUntil(() => !Core.Player.performingAction);
+		// A day passes in seconds: the tests start in the morning.
+		Core.Controller.CurrentTime = 400;
 	}
 
-	static GameObject spawn(string prefab, Vector3 offset, float yaw = 0f) =>
-		Core.AddPrefab("Objects/" + prefab, Core.Player.transform.position + offset, Quaternion.Euler(90f, yaw, 0f));
+	static GameObject spawn(string prefab, Vector3 offset) =>
+		Core.AddPrefab("Objects/" + prefab, Core.Player.transform.position + offset, Quaternion.Euler(90f, 0f, 0f));
 
 	/// <summary>The mouse over a world point (the main camera looks straight down), kept there while the camera leans toward it.</summary>
 	static void point(Vector3 world)
@@ -26,26 +28,34 @@ public class ObjectTests : GameTest
 		}
 	}
 
+	/// <summary>A click where the mouse is, then time for the click to settle.</summary>
+	static void press(float settle = 0.4f)
+	{
+		Input.SetMouseButton(0, true);
+		EngineLoop.Step();
+		Input.SetMouseButton(0, false);
+		EngineLoop.Step();
+		if (settle > 0f)
+			run(settle);
+	}
+
 	/// <summary>A click at a UI point (screen x, y are UI world x, z).</summary>
-	static void click(Vector3 ui)
+	static void click(Vector3 ui, float settle = 0.4f)
 	{
 		Input.mousePosition = new Vector3(ui.x, ui.z, 0f);
 		EngineLoop.Step();
-		Input.SetMouseButton(0, true);
-		EngineLoop.Step();
-		Input.SetMouseButton(0, false);
-		run(0.4f);
+		press(settle);
 	}
 
-	/// <summary>A short click on a world object.</summary>
-	static void use(Transform target)
+	/// <summary>A short click on a world point or object.</summary>
+	static void use(Vector3 at)
 	{
-		point(target.position);
-		Input.SetMouseButton(0, true);
-		EngineLoop.Step();
-		Input.SetMouseButton(0, false);
-		run(0.4f);
+		point(at);
+		press();
 	}
+
+	static void use(Component target) => use(target.transform.position);
+	static void use(GameObject target) => use(target.transform.position);
 
 	/// <summary>Holds the mouse on the object until its item menu opens, then lets go over the icon of that type.</summary>
 	static void menu(Transform target, string icon)
@@ -72,20 +82,6 @@ public class ObjectTests : GameTest
 		Core.Player.GetComponentsInChildren<CharacterMessage>().Any(m => m.textMesh.text == text);
 
 	[Fact]
-	public void J18_theItemMenuShowsTheObjectsIconsAndRunsTheOneLetGoOn()
-	{
-		startGame();
-		GameObject cupboard = spawn("Cupboard", new Vector3(60f, 0f, 0f));
-		run(0.1f);
-		menu(cupboard.transform, "Eye");
-		Assert.True(said("cupboard_examine"));
-		Assert.False(Core.Player.inItemMenu);
-		runUntil(() => Core.ItemMenu.icons.Count == 0, 2f);
-		menu(cupboard.transform, "Container");
-		Assert.True(cupboard.GetComponent<Inventory>().open);
-	}
-
-	[Fact]
 	public void J19_doorsOpenCloseBreakAndUnlockWithTheirKeyOrALockpickAndKeepTheirStateThroughALoad()
 	{
 		startGame();
@@ -94,10 +90,10 @@ public class ObjectTests : GameTest
 		metal.type = Door.Type.metal;
 		run(0.1f);
 		Assert.Equal(7, door.graphUpdateScene.setTag);
-		use(door.transform);
+		use(door);
 		Assert.True(door.opened);
 		Assert.Equal(0, door.graphUpdateScene.setTag);
-		use(door.transform);
+		use(door);
 		Assert.False(door.opened);
 		Assert.Equal(7, door.graphUpdateScene.setTag);
 
@@ -114,7 +110,7 @@ public class ObjectTests : GameTest
 		// Locked: a click only says so; the key icon needs the key in the journal, a lock without key type takes a lockpick.
 		Door locked = spawn("LockedDoor", new Vector3(60f, 0f, 0f)).GetComponent<Door>();
 		run(0.1f);
-		use(locked.transform);
+		use(locked);
 		Assert.False(locked.opened);
 		Assert.True(said("Playermsg_locked"));
 		menu(locked.transform, "Key");
@@ -126,7 +122,7 @@ public class ObjectTests : GameTest
 		Assert.True(Core.UI.journal.keysDict.ContainsKey("key_shed"));
 		menu(locked.transform, "Key");
 		Assert.False(locked.GetComponent<Locked>().locked);
-		use(locked.transform);
+		use(locked);
 		Assert.True(locked.opened);
 
 		Locked picklock = spawn("LockedDoor", new Vector3(-60f, 0f, 0f)).GetComponent<Locked>();
@@ -150,5 +146,212 @@ public class ObjectTests : GameTest
 		Door unlocked = doors.Single(d => d.opened);
 		Assert.Equal("LockedDoor", unlocked.gameObject.name);
 		Assert.False(unlocked.GetComponent<Locked>().locked);
+	}
+
+	[Fact]
+	public void J18_J20_theItemMenuRunsTheIconLetGoOnAndAPadlockOpensOnlyOnTheCodeFromTheGamesRandomNumbers()
+	{
+		startGame();
+		GameObject cupboard = spawn("Cupboard", new Vector3(60f, 0f, 0f));
+		GameObject chest = spawn("PadlockedChest", new Vector3(-60f, 0f, 0f));
+		run(0.1f);
+		menu(cupboard.transform, "Eye");
+		Assert.True(said("cupboard_examine"));
+		Assert.False(Core.Player.inItemMenu);
+		runUntil(() => Core.ItemMenu.icons.Count == 0, 2f);
+		menu(cupboard.transform, "Container");
+		Assert.True(cupboard.GetComponent<Inventory>().open);
+
+		Padlock padlock = chest.GetComponent<Padlock>();
+		var numbers = Core.randomNumberGenerator.numbersDict;
+		Assert.Equal("" + numbers["padlock_shed_a"].number + numbers["padlock_shed_b"].number, padlock.combination);
+		Assert.Equal(4, padlock.combination.Length);
+		// 1000 is never the code: the second number has two digits.
+		use(chest);
+		Transform wheels = Core.UI.padlock.transform;
+		click(wheels.Find("Number0").position, 0f);
+		click(wheels.Find("Confirm").position);
+		Assert.True(said("Playermsg_padlockFail"));
+		Assert.True(Core.UI.padlock == null && padlock != null);
+		Assert.Equal("0000", padlock.currentCombination);
+		use(chest);
+		wheels = Core.UI.padlock.transform;
+		// A click above a wheel's middle turns it down, on or below the middle up.
+		for (int i = 0; i < 4; i++) {
+			int digit = padlock.combination[i] - '0';
+			Vector3 wheel = wheels.Find("Number" + i).position + new Vector3(0f, 0f, digit > 5 ? 20f : 0f);
+			for (int n = 0; n < (digit > 5 ? 10 - digit : digit); n++)
+				click(wheel, 0f);
+		}
+		click(wheels.Find("Confirm").position);
+		Assert.True(said("Playermsg_padlockSuccess"));
+		Assert.True(padlock == null && Core.Player.itemInteractingWith == null);
+		use(chest);
+		Assert.True(chest.GetComponent<Inventory>().open);
+	}
+
+	[Fact]
+	public void J21_theConstructionMenuBuildsWithTheItemsItListsAndADismantledBarricadeGivesSomeBack()
+	{
+		startGame();
+		Feeder feeder = spawn("Feeder", new Vector3(60f, 0f, 0f)).GetComponent<Feeder>();
+		run(0.1f);
+		Core.Inventory.slots[0].createItem("wood", 1);
+		use(feeder);
+		Assert.True(Core.ConstructionMenu.open);
+		ConstructionIcon icon = Core.ConstructionMenu.icons.Single();
+		Input.mousePosition = new Vector3(icon.transform.position.x, icon.transform.position.z, 0f);
+		run(0.1f);
+		ConstructionPopupItem[] rows = Core.ConstructionPopup.items.ToArray();
+		Assert.Equal(new[] { "needs: 2", "needs: 3" }, rows.Select(r => r.needResources.text));
+		Assert.Equal("youHave: 1", rows[0].haveResources.text);
+		// Short of items: nothing starts, nothing is spent.
+		click(icon.transform.position);
+		Assert.True(said("Playermsg_noResources"));
+		Assert.False(Core.Player.constructing);
+		key(KeyCode.Escape);
+		Assert.False(Core.ConstructionMenu.open);
+
+		Core.Inventory.slots[0].createItem("wood", 3);
+		Core.Inventory.slots[1].createItem("nail", 10);
+		use(feeder);
+		click(Core.ConstructionMenu.icons.Single().transform.position);
+		Assert.True(Core.Player.constructing && Core.Player.progressBar != null);
+		runUntil(() => !Core.Player.constructing, 5f);
+		Assert.Null(feeder.GetComponent<Constructible>());
+		Assert.True(feeder.isEnabled);
+		Assert.Equal(1, Core.Inventory.haveItemAmountInPlayer("wood"));
+		Assert.Equal(7, Core.Inventory.haveItemAmountInPlayer("nail"));
+
+		// A door: barricading costs 3 wood and 7 nails; dismantling a whole barricade gives back 40 %, rounded down.
+		Door door = spawn("Door", new Vector3(-60f, 0f, 0f)).GetComponent<Door>();
+		Core.Inventory.slots[2].createItem("wood", 2);
+		run(0.1f);
+		menu(door.transform, "Hammer");
+		click(Core.ConstructionMenu.icons.Single().transform.position);
+		runUntil(() => door.barricaded, 5f);
+		Assert.Equal(0, Core.Inventory.haveItemAmountInPlayer("wood") + Core.Inventory.haveItemAmountInPlayer("nail"));
+		use(door);
+		Assert.False(door.opened);
+		Assert.Equal("dismantle", Core.ConstructionMenu.icons.Single().type);
+		click(Core.ConstructionMenu.icons.Single().transform.position);
+		runUntil(() => !door.barricaded, 5f);
+		Assert.Equal(1, Core.Inventory.haveItemAmountInPlayer("wood"));
+		Assert.Equal(2, Core.Inventory.haveItemAmountInPlayer("nail"));
+
+		// A door broken while open is rebuilt from 5 wood and 9 nails and then opens at the first click.
+		use(door);
+		door.getHit(200, Core.Player.transform);
+		Core.Inventory.slots[3].createItem("wood", 4);
+		Core.Inventory.slots[4].createItem("nail", 7);
+		use(door);
+		Assert.Equal("door", Core.ConstructionMenu.icons.Single().type);
+		click(Core.ConstructionMenu.icons.Single().transform.position);
+		runUntil(() => !door.destroyed, 5f);
+		Assert.Equal(0, Core.Inventory.haveItemAmountInPlayer("wood") + Core.Inventory.haveItemAmountInPlayer("nail"));
+		use(door);
+		Assert.True(door.opened);
+	}
+
+	[Fact]
+	public void J22_fuelPowersTheGeneratorsLampWhichLightsThePathNodesUntilTheFuelRunsOutAndAFlareBurnsOut()
+	{
+		startGame();
+		GameObject go = spawn("Generator", new Vector3(60f, 0f, 0f));
+		Generator generator = go.GetComponent<Generator>();
+		Item lamp = go.transform.Find("Lamp").GetComponent<Item>();
+		Light2D light = lamp.itemLight.light;
+		run(0.1f);
+		use(go);
+		Assert.False(generator.isOn || light.gameObject.activeSelf);
+		uint unlit = node(lamp.transform.position).penalty;
+
+		generator.addFuel(20.9f);
+		Assert.Equal(20f, generator.fuel);
+		use(go);
+		Assert.True(generator.isOn && lamp.hasPower && light.gameObject.activeSelf);
+		runUntil(() => node(lamp.transform.position).penalty >= unlit + light.litPenalty, 5f);
+		// Under a tenth of the tank the lamp flickers on low power; empty, it fades out and its nodes are unlit.
+		runUntil(() => generator.lowPower, 5f);
+		Assert.True(lamp.itemLight.lowPower);
+		runUntil(() => !generator.isOn, 5f);
+		Assert.False(lamp.hasPower);
+		runUntil(() => !light.gameObject.activeSelf, 5f);
+		Assert.Equal(unlit, node(lamp.transform.position).penalty);
+
+		Flare flare = spawn("Flare", new Vector3(0f, 0f, -60f)).GetComponent<Flare>();
+		run(1f);
+		Assert.Contains(flare.light2D, Core.Controller.logicLights);
+		run(5f);
+		Assert.True(flare.light2D == null && flare.lightFlare == null);
+	}
+
+	static Pathfinding.GraphNode node(Vector3 at)
+	{
+		foreach (Pathfinding.NavGraph graph in AstarPath.active.graphs) {
+			Pathfinding.GridGraph grid = graph as Pathfinding.GridGraph;
+			if (grid != null)
+				foreach (Pathfinding.GraphNode n in grid.GetNodesInArea(new Bounds(at, new Vector3(40f, 40f, 40f))))
+					return n;
+		}
+		return null;
+	}
+
+	[Fact]
+	public void J23_theFeederServesOnceAFeedTimeAnItemIsPlacedOnlyWhereItMayStandALureIsEatenAndLiquidBurnsAndSpreads()
+	{
+		startGame();
+		Player player = Core.Player;
+		Feeder feeder = spawn("Feeder", new Vector3(60f, 0f, 0f)).GetComponent<Feeder>();
+		run(0.1f);
+		// Built, it serves from the feed time before night, once.
+		feeder.enable();
+		use(feeder);
+		Assert.True(said("Playermsg_feederInactive"));
+		Core.Controller.CurrentTime = (int)Core.Controller.nightTime - 35;
+		runUntil(() => feeder.Active, 5f);
+		player.health = 20f;
+		use(feeder);
+		Assert.Equal(player.maxHealth, player.health);
+		Assert.False(feeder.Active);
+		Core.Controller.CurrentTime = 400;
+
+		// Placing: the lure's preview follows the mouse, red over the door, green on clear ground within reach.
+		Door door = spawn("Door", new Vector3(0f, 0f, 80f)).GetComponent<Door>();
+		Core.Hotbar.slots[1].createItem("lure_meat", 2);
+		key(KeyCode.Alpha2);
+		ProxyItem proxy = Object.FindObjectOfType<ProxyItem>();
+		point(door.transform.position);
+		Assert.False(proxy.canPlace);
+		press(1.5f);
+		Assert.Null(Object.FindObjectsOfType<Lure>().FirstOrDefault(l => l.GetComponent<ProxyItem>() == null));
+		Vector3 spot = player.transform.position + new Vector3(-80f, 0f, 0f);
+		point(spot);
+		Assert.True(proxy.canPlace);
+		press(1.5f);
+		Lure placed = Object.FindObjectsOfType<Lure>().Single(l => l.GetComponent<ProxyItem>() == null);
+		Assert.True(Vector3.Distance(spot, placed.transform.position) < 5f);
+		Assert.Equal(1, Core.Hotbar.slots[1].invItem.amount);
+
+		// A lure draws a creature that does not see the player; it eats the lure up and goes on.
+		Vector3 at = player.transform.position;
+		Character pig = Core.AddPrefab("Characters/Pig", at + new Vector3(0f, 0f, -500f), Quaternion.Euler(90f, 180f, 0f)).GetComponent<Character>();
+		GameObject lure = spawn("Lure", new Vector3(0f, 0f, -650f));
+
+		// A fire touching spilled liquid sets it alight; the fire spreads to liquid within reach, weighs on the path nodes, and dies down after 20 s.
+		Liquid near = spawn("Liquid", new Vector3(0f, 0f, 200f)).GetComponent<Liquid>();
+		Liquid next = spawn("Liquid", new Vector3(50f, 0f, 200f)).GetComponent<Liquid>();
+		Liquid far = spawn("Liquid", new Vector3(200f, 0f, 200f)).GetComponent<Liquid>();
+		GameObject fire = new GameObject("fire");
+		fire.AddComponent<Burn>();
+		run(0.1f);
+		fire.SendMessage("OnTriggerEnter", near.GetComponent<Collider>());
+		runUntil(() => node(near.transform.position).penalty == 10000u, 2f);
+		Assert.True(near.burning && next.burning && !far.burning);
+		runUntil(() => pig.eating, 15f);
+		run(20f);
+		Assert.False(next.burning);
+		runUntil(() => node(near.transform.position).penalty == 1u, 2f);
+		Assert.True(lure == null && !pig.eating);
 	}
 }

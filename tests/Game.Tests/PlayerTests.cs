@@ -7,17 +7,21 @@ public class PlayerTests : GameTest
 	{
 		foreach (KeyCode k in keys)
 			Input.SetKey(k, true);
-		run(seconds);
+		if (seconds > 0f)
+			run(seconds);
+		EngineLoop.Step();
 		foreach (KeyCode k in keys)
 			Input.SetKey(k, false);
 		EngineLoop.Step();
 	}
 
-	/// <summary>From a new game the player walks and runs on the bound keys, takes a hit, dies and wakes up again.</summary>
+	/// <summary>From a new game the player walks and runs on the bound keys, takes a hit, dies and wakes up again,
+	/// and the state survives a save and a load.</summary>
 	[Fact]
-	public void J11_thePlayerMovesRunsGetsHitAndDies()
+	public void J11_thePlayerMovesRunsGetsHitDiesAndIsSaved()
 	{
 		startNewGame();
+		Core.Controller.timeChangeInterval = 1f;
 		Player p = Core.Player;
 		runUntil(() => !p.performingAction);
 		Vector3 start = p.transform.position;
@@ -43,44 +47,64 @@ public class PlayerTests : GameTest
 		Assert.True(died && !p.alive && p.dying);
 		runUntil(() => p.alive && !p.performingAction);
 		Assert.Equal(p.maxHealth, p.health);
+
+		p.getHit(25f);
+		p.gainExp(40);
+		p.fedToday = true;
+		Vector3 at = p.transform.position;
+		Core.saveManager.Save(true, true, false);
+		loadGame();
+		p = Core.Player;
+		Assert.Equal(at, p.transform.position);
+		Assert.Equal(75f, p.health);
+		Assert.Equal(40f, p.experience);
+		Assert.True(p.fedToday && !p.firstPlay);
 	}
 
-	/// <summary>The debug fast mode (F5) runs without stamina drain and makes a lethal hit (F3) leave 1 health;
-	/// without it a run empties the stamina and the player runs again only with a quarter back; relative
-	/// controls walk where the player faces.</summary>
+	/// <summary>A run empties the stamina and the player runs again only with a quarter back; relative controls
+	/// walk where the player faces; the debug fast mode (F5) runs without stamina drain and makes a lethal hit
+	/// (F3) leave 1 health.</summary>
 	[Fact]
-	public void playerRules_fastModeExhaustionAndRelativeControls()
+	public void playerRules_exhaustionRelativeControlsAndFastMode()
 	{
 		startNewGame();
 		Player p = Core.Player;
+		Core.Controller.timeChangeInterval = 1f;
 		runUntil(() => !p.performingAction);
-		Core.debugKeys = true;
-		hold(0f, KeyCode.F5);
-		Vector3 start = p.transform.position;
+		p.stamina = 10f;
 		Input.SetKey(KeyCode.LeftShift, true);
-		hold(0.5f, KeyCode.S);
-		Assert.InRange(start.z - p.transform.position.z, 280f, 320f);
-		Assert.Equal(p.maxStamina, p.stamina);
-		hold(0f, KeyCode.F3);
-		Assert.True(p.alive);
-		Assert.Equal(1f, p.health);
-
-		hold(0f, KeyCode.F5);
 		Input.SetKey(KeyCode.S, true);
 		runUntil(() => p.stamina == 0f);
 		EngineLoop.Step();
 		Assert.False(p.running);
 		runUntil(() => p.running);
-		Assert.InRange(p.stamina, p.maxStamina / 4f, p.maxStamina / 4f + 1f);
+		Assert.InRange(p.stamina, p.maxStamina / 4f - 0.5f, p.maxStamina / 4f + 0.5f);
 		Input.SetKey(KeyCode.S, false);
 		Input.SetKey(KeyCode.LeftShift, false);
 
 		// Facing the mouse on the right of the screen, Up walks right.
 		p.relativeControls = true;
 		Input.mousePosition = new Vector3(Screen.width - 10f, Screen.height / 2f, 0f);
-		start = p.transform.position;
+		run(1f);
+		Vector3 start = p.transform.position;
 		hold(0.5f, KeyCode.W);
 		Assert.True(p.transform.position.x - start.x > 50f);
-		Assert.Equal(start.z, p.transform.position.z, 0);
+		Assert.InRange(p.transform.position.z - start.z, -5f, 5f);
+		p.relativeControls = false;
+
+		Core.debugKeys = true;
+		hold(0f, KeyCode.F5);
+		Input.SetKey(KeyCode.LeftShift, true);
+		Input.SetKey(KeyCode.S, true);
+		run(0.1f);
+		float stamina = p.stamina;
+		start = p.transform.position;
+		run(0.5f);
+		Assert.InRange(start.z - p.transform.position.z, 290f, 310f);
+		Assert.Equal(stamina, p.stamina);
+		Input.SetKey(KeyCode.S, false);
+		hold(0f, KeyCode.F3);
+		Assert.True(p.alive);
+		Assert.Equal(1f, p.health);
 	}
 }

@@ -67,19 +67,26 @@ public class SkillTests : GameTest
 	}
 
 	[Fact]
-	public void J17_deathTurnsEverySkillOff()
+	public void J17_chosenSkillsComeBackWithALoadTheMenusStillOfferTheirSkillsAndDeathTurnsEverySkillOff()
 	{
 		openMachine(5);
-		Player player = Core.Player;
 		for (int i = 0; i < 5; i++)
 			click(Core.Inventory.slots[0].UIInvSlot.transform.position);
 		runUntil(() => Core.SkillsMenu.opened);
 		chooseSkill("moreHealth");
 		runUntil(() => Core.SkillsMenu.opened);
 		chooseSkill("runner");
-		Assert.Equal(150f, player.maxHealth);
+		click(Core.UI.LevelingMenu.transform.Find("Close").position);
+		runUntil(() => !Core.Player.inLevelingMenu && !Core.forbidInputs && Time.timeScale == 1f);
+
+		loadGame();
+		Player player = Core.Player;
 		Assert.Equal(2, player.currentLevel);
+		Assert.Equal(150f, player.maxHealth);
 		Assert.Equal(15f * 1.08f, player.runSpeed, 3);
+		Core.SkillPointsMenu.open();
+		Assert.Equal(4, Core.SkillPointsMenu.UISkills.Count);
+		Core.SkillPointsMenu.close();
 		player.getHit(1000f);
 		Assert.Empty(player.skills.skills);
 		Assert.Equal(100f, player.maxHealth);

@@ -142,6 +142,16 @@ public class StoryTests : GameTest
 		Assert.Equal(1, Core.Inventory.haveItemAmountInPlayer("carrot"));
 		Assert.Equal(1, Core.Inventory.haveItemAmountInPlayer("axe"));
 
+		// Targets taken from a parent count once per fire, however often the event fires.
+		GameEvent exp = new GameEvent { type = GameEvent.Type.modifyComponent, Value = "Player", Value2 = "experience",
+			activeModifier = true, intValue = 10, getTargetGameObjectsFromParent = true };
+		exp.targetParents.Add(Core.Player.transform);
+		float experience = Core.Player.experience;
+		fire(exp);
+		fire(exp);
+		run(0.1f);
+		Assert.Equal(experience + 20f, Core.Player.experience);
+
 		GameEvent spawnFar = new GameEvent { type = GameEvent.Type.spawnCharacter, amount = 2, spawnRangeMin = 1e6f, spawnRangeMax = 1e6f };
 		spawnFar.targetGameObjects.Add(Core.Player.gameObject);
 		System.IO.TextWriter console = System.Console.Out;

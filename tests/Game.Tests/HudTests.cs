@@ -1,0 +1,240 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+/// <summary>Messages and HUD (J33), sound (J34).</summary>
+public class HudTests : GameTest
+{
+	static AudioObject[] playing(string id) => AudioController.GetPlayingAudioObjects().Where(a => a.audioID == id).ToArray();
+	static float alpha(GameObject go) => go.GetComponentInChildren<tk2dBaseSprite>().color.a;
+
+	/// <summary>From a new game: a bubble follows its speaker through its texts, a help message fades in and out,
+	/// a hit flashes the blood overlay, the black screen fades, the save shows its indicator, the HUD hides and shows.</summary>
+	[Fact]
+	public void J33_messagesOverlaysFadesAndTheHud()
+	{
+		startNewGame();
+		Core.Controller.timeChangeInterval = 1f;
+		UI ui = Core.UI;
+		Transform box = new GameObject("Box").transform;
+		box.position = Core.Player.transform.position + new Vector3(200f, 0f, 0f);
+		CharacterMessage m = Core.displayMessage("first", box);
+		string second = new string('x', 78);
+		m.texts = new List<string> { "first", second };
+		HelpMessage help = Core.displayHelpMessage("help");
+		help.longevity = 2f;
+		Assert.Equal(0f, help.textMesh.color.a);
+		box.position += new Vector3(50f, 0f, 0f);
+		run(1.1f);
+		Assert.True(m.transform.position == box.position + m.offset && help.textMesh.color.a == 1f);
+
+		Core.Player.getHit(10f);
+		Assert.True(ui.transform.Find("BloodOverlay") != null && Core.CamMain.GetComponent<MotionBlur>().enabled);
+		ui.hidePlayerUI();
+		Assert.False(ui.bars.activeSelf || Core.Hotbar.thisUI.activeSelf);
+		ui.showPlayerUI();
+		Assert.True(ui.bars.activeSelf && Core.Hotbar.thisUI.activeSelf);
+		ui.tweenBlackScreen(Color.black, 0.5f);
+		Core.saveManager.Save(true, true, false);
+		run(1.1f);
+		Assert.True(ui.transform.Find("BloodOverlay") == null && Core.helpMessage == null);
+		Assert.True(alpha(ui.blackScreen) == 1f && alpha(ui.savingIndicator) == 1f);
+		ui.tweenBlackScreen(new Color(0f, 0f, 0f, 0f), 0.5f);
+		run(2f);
+		Assert.False(ui.blackScreen.activeSelf || alpha(ui.savingIndicator) > 0f || help != null || Core.CamMain.GetComponent<MotionBlur>().enabled);
+		Assert.Equal(second, m.textMesh.text);
+		Assert.Equal(7f, m.waitAndDie.longevity);
+		run(7f);
+		Assert.True(m == null);
+
+		// Poison sounds and flashes two overlays a second while it lasts; the banshee overlay goes once clear.
+		Core.Player.startPoison(1f, 1f);
+		Assert.Single(playing("poison_nois"));
+		Assert.Equal(2, ui.poisonOverlay.childCount);
+		ui.initBansheeOverlay();
+		Core.tweenAlpha(ui.bansheeOverlay.gameObject, 0.5f, 0.5f);
+		ui.wantToRemoveBansheeOverlay();
+		run(1.1f);
+		Assert.True(ui.poisonOverlay.childCount == 4 && ui.bansheeOverlay != null);
+		Core.Player.stopPoison();
+		Core.tweenAlpha(ui.bansheeOverlay.gameObject, 0f, 0.5f);
+		run(1f);
+		Assert.False(ui.poisonOverlayOn || ui.bansheeOverlay != null);
+		// The end screen: black, then paused with inputs locked.
+		ui.showEndGame();
+		Assert.True(ui.EarlyAccessEndScreen.activeSelf);
+		run(1.1f);
+		Assert.True(alpha(ui.blackScreenTop) == 1f && Time.timeScale == 0f && Core.forbidInputs);
+	}
+
+	/// <summary>In the menu scene: a looping bubble starts over after its last text, a writing bubble types its text,
+	/// a help message without longevity waits for its key or its action, a label follows the language.</summary>
+	[Fact]
+	public void J33_rules_bubblesHelpMessagesAndLanguage()
+	{
+		startMenu();
+		CharacterMessage m = Core.displayMessage("one", new GameObject("Box").transform);
+		m.texts = new List<string> { "one" };
+		m.looping = true;
+		CharacterMessage w = Core.AddPrefab("UI/TraderMessage", Vector3.zero, Quaternion.identity).GetComponent<CharacterMessage>();
+		w.destWriteText = "hello";
+		w.initialize();
+		HelpMessage help = Core.displayHelpMessage("help");
+		help.keyToHide = "Inventory";
+		run(0.1f);
+		Assert.Contains(w.textMesh.text, new[] { "h", "he", "hel" });
+		run(4.1f);
+		Assert.True(w.textMesh.text == "hello" && m.textMesh.text == "one" && m.currentText == 0 && Core.helpMessage == help);
+		key(KeyCode.Tab);
+		Assert.Null(Core.helpMessage);
+		help = Core.displayHelpMessage("menu");
+		help.actionToDisable = HelpMessage.ActionToDisable.openContextMenu;
+		help.SendMessage("tryToDisable", HelpMessage.ActionToDisable.transferItem);
+		Assert.Same(help, Core.helpMessage);
+		help.SendMessage("tryToDisable", HelpMessage.ActionToDisable.openContextMenu);
+		Assert.Null(Core.helpMessage);
+
+		PlayerPrefs.SetString("LanguageCode", "PL");
+		tk2dTextMesh label = Core.UI.mainMenu.VideoMenu.PostFXQualityText;
+		label.text = "High";
+		label.GetComponent<LocalizedText>().refresh();
+		Assert.Equal("Wysoka", label.text);
+	}
+
+	static void key(KeyCode k)
+	{
+		Input.SetKey(k, true);
+		EngineLoop.Step();
+		Input.SetKey(k, false);
+		EngineLoop.Step();
+	}
+
+	/// <summary>From a new game: the playlist plays, steps sound by ground and pace, a creature's idle loop and
+	/// hit play and the one-shot dies, a generator plays its start, loop (muffled behind a wall) and stop, the
+	/// night track starts with the night and a chase adds its combat layer, the pause menu resumes its music.</summary>
+	[Fact]
+	public void J34_musicStepsCreaturesAndItemsSound()
+	{
+		startNewGame();
+		Controller c = Core.Controller;
+		c.timeChangeInterval = 1f;
+		Player p = Core.Player;
+		Assert.Single(AudioController.GetPlayingAudioObjects(), a => a.audioID.StartsWith("music_world_0"));
+		runUntil(() => !p.performingAction);
+		Input.SetKey(KeyCode.W, true);
+		run(0.3f);
+		Assert.True(playing("footsteps_grass").All(a => a.volume == 0.5f) && playing("walk_clothes_noises").Length > 0);
+		Input.SetKey(KeyCode.LeftShift, true);
+		run(1.1f);
+		Assert.True(playing("footsteps_grass").All(a => a.volume == 1f) && playing("footsteps_grass").Length > 0);
+		Input.SetKey(KeyCode.LeftShift, false);
+		Input.SetKey(KeyCode.W, false);
+
+		Vector3 at = p.transform.position;
+		GameObject generator = Core.AddPrefab("Objects/Generator", at + new Vector3(100f, 0f, 0f), Quaternion.Euler(90f, 0f, 0f));
+		GameObject wall = new GameObject("Wall");
+		wall.transform.position = at + new Vector3(50f, 0f, 0f);
+		wall.AddComponent<BoxCollider>().size = new Vector3(10f, 100f, 100f);
+		run(0.1f);
+		generator.GetComponent<Generator>().addFuel(50f);
+		generator.GetComponent<Item>().switchMe();
+		Assert.Single(playing("generator_start"));
+		AudioObject loop = playing("generator_loop").Single();
+		run(0.5f);
+		Assert.True(loop.GetComponent<AudioLowPassFilter>() != null && loop.volumeItem == 0.85f);
+		generator.GetComponent<Item>().switchMe();
+		Assert.True(playing("generator_stop").Length == 1 && !loop.IsPlaying());
+
+		c.CurrentTime = (int)c.nightTime - 1;
+		runUntil(() => playing("music_night_1").Length > 0, 2f);
+		Character zombie = Core.AddPrefab("Characters/Zombie", at + new Vector3(0f, 0f, 400f), Quaternion.Euler(90f, 180f, 0f)).GetComponent<Character>();
+		run(0.1f);
+		Assert.NotNull(playing("zombie_idle").Single().GetComponent<LoopingAudioObject>());
+		runUntil(() => zombie.behaviour == Character.Behaviour.chasingTarget, 5f);
+		Assert.True(playing("music_night_3").Length == 1 && playing("zombie_aggressive").Length == 1);
+		zombie.getHit(10f, p.transform, false, true, true);
+		AudioObject hit = playing("zombie_hit").Single();
+		run(1.1f);
+		Assert.True(hit == null);
+
+		key(KeyCode.Escape);
+		run(0.5f);
+		key(KeyCode.Escape);
+		Assert.Empty(playing("DW1"));
+		key(KeyCode.Escape);
+		Assert.InRange(playing("DW1").Single().audioTime, 0.5f, 0.6f);
+	}
+
+	/// <summary>Idle loops keep, crossfade or fade out and follow the sound object's enabling; a loop behind a wall is
+	/// muffled until the wall goes; steps inside sound only on tiles and wood, running twice as loud and on water
+	/// as on grass; music layers join track 1 in time, fade out and need track 1; the night track loops.</summary>
+	[Fact]
+	public void J34_rules_loopsStepsAndMusicLayers()
+	{
+		startNewGame();
+		Controller c = Core.Controller;
+		c.timeChangeInterval = 1f;
+		Player p = Core.Player;
+		GameObject wall = new GameObject("Wall");
+		wall.transform.position = p.transform.position + new Vector3(30f, 0f, 0f);
+		wall.AddComponent<BoxCollider>().size = new Vector3(10f, 100f, 100f);
+		GameObject source = new GameObject("Stream");
+		source.SetActive(false);
+		source.transform.position = p.transform.position + new Vector3(60f, 0f, 0f);
+		CharacterSounds s = source.AddComponent<CharacterSounds>();
+		s.idleLoop = "stream";
+		source.SetActive(true);
+		AudioObject stream = playing("stream").Single();
+		s.playIdleLoop("stream");
+		Assert.Same(stream, s.idleAudioObject);
+		run(0.35f);
+		Assert.NotNull(stream.GetComponent<AudioLowPassFilter>());
+		Object.Destroy(wall);
+		run(0.35f);
+		Assert.True(stream.GetComponent<AudioLowPassFilter>() == null && stream.volumeItem == 1f);
+		s.playIdleLoop("river");
+		Assert.True(stream.isFadingOut);
+		AudioObject river = playing("river").Single();
+		s.playIdleLoop(null);
+		Assert.True(!river.IsPlaying() && s.idleAudioObject == null);
+		s.playIdleLoop("stream");
+		source.SetActive(false);
+		Assert.DoesNotContain(playing("stream"), a => !a.isFadingOut);
+
+		CharacterSounds steps = p.sounds;
+		p.isInside = true;
+		p.groundType = GroundType.grass;
+		steps.playFootHitGround();
+		Assert.Empty(playing("footsteps_grass"));
+		p.groundType = GroundType.wood;
+		steps.playFootHitGroundRun();
+		Assert.Equal(1f, playing("footsteps_wood").Single().volume);
+		p.isInside = false;
+		p.groundType = GroundType.water;
+		steps.playFootHitGround();
+		Assert.Single(playing("footsteps_water"));
+		steps.playFootHitGroundRun();
+		Assert.Single(playing("footsteps_grass"));
+
+		c.startMusic(0.8f);
+		run(0.2f);
+		c.enterSecondMusicTrack();
+		AudioObject track2 = playing("music_night_2").Single();
+		Assert.True(track2.audioTime == c.musicTrack1.audioTime && track2.volume == 0.8f);
+		run(0.2f);
+		c.leaveSecondMusicTrack();
+		Assert.True(track2.isFadingOut);
+		c.enterCombatMusic();
+		run(0.2f);
+		AudioObject track1 = c.musicTrack1, track3 = c.musicTrack3;
+		c.stopMusic();
+		Assert.True(track1.isFadingOut && track3.isFadingOut && !c.isPlayingMusic());
+		c.enterCombatMusic();
+		Assert.Null(c.musicTrack3);
+		c.startNightMusic();
+		track1 = c.musicTrack1;
+		run(1.1f);
+		Assert.True(track1 == null && c.isPlayingMusic());
+	}
+}
