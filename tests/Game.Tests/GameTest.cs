@@ -87,6 +87,26 @@ public abstract class GameTest : IDisposable
 		EngineLoop.Step();
 	}
 
+	/// <summary>The mouse moves over a UI point (screen x, y are UI world x, z), a frame for the hover, then a short click.</summary>
+	protected static void click(Vector3 at)
+	{
+		Input.mousePosition = new Vector3(at.x, at.z, 0f);
+		EngineLoop.Step();
+		Input.SetMouseButton(0, true);
+		EngineLoop.Step();
+		Input.SetMouseButton(0, false);
+		EngineLoop.Step();
+	}
+
+	/// <summary>A key pressed for one frame and let go.</summary>
+	protected static void key(KeyCode k)
+	{
+		Input.SetKey(k, true);
+		EngineLoop.Step();
+		Input.SetKey(k, false);
+		EngineLoop.Step();
+	}
+
 	public void Dispose()
 	{
 		EngineLoop.Reset();

@@ -102,14 +102,6 @@ public class HudTests : GameTest
 		Assert.Equal("Wysoka", label.text);
 	}
 
-	static void key(KeyCode k)
-	{
-		Input.SetKey(k, true);
-		EngineLoop.Step();
-		Input.SetKey(k, false);
-		EngineLoop.Step();
-	}
-
 	/// <summary>From a new game: the playlist plays, steps sound by ground and pace, a creature's idle loop and
 	/// hit play and the one-shot dies, a generator plays its start, loop (muffled behind a wall) and stop, the
 	/// night track starts with the night and a chase adds its combat layer, the pause menu resumes its music.</summary>

@@ -11,31 +11,12 @@ public class InventoryTests : GameTest
 		runUntil(() => !Core.Player.performingAction);
 	}
 
-	/// <summary>The mouse moves over a UI point (screen x, y are UI world x, z), a frame for the hover, then a short click.</summary>
-	static void click(Vector3 at)
-	{
-		Input.mousePosition = new Vector3(at.x, at.z, 0f);
-		EngineLoop.Step();
-		Input.SetMouseButton(0, true);
-		EngineLoop.Step();
-		Input.SetMouseButton(0, false);
-		EngineLoop.Step();
-	}
-
 	static void click(InvSlot slot, KeyCode held = KeyCode.None)
 	{
 		if (held != KeyCode.None)
 			Input.SetKey(held, true);
 		click(slot.UIInvSlot.transform.position);
 		Input.SetKey(held, false);
-	}
-
-	static void key(KeyCode k)
-	{
-		Input.SetKey(k, true);
-		EngineLoop.Step();
-		Input.SetKey(k, false);
-		EngineLoop.Step();
 	}
 
 	static InvSlot slot(int i) => Core.Inventory.slots[i];

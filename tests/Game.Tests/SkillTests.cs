@@ -5,16 +5,6 @@ using Xunit;
 /// <summary>Levelling at the experience machine and the skills (J17).</summary>
 public class SkillTests : GameTest
 {
-	static void click(Vector3 at)
-	{
-		Input.mousePosition = new Vector3(at.x, at.z, 0f);
-		EngineLoop.Step();
-		Input.SetMouseButton(0, true);
-		EngineLoop.Step();
-		Input.SetMouseButton(0, false);
-		EngineLoop.Step();
-	}
-
 	static PlayerSkill skill(string name) => Core.Player.skills.progressionSkills.First(s => s.name == name);
 
 	/// <summary>A new game, the player awake, exp items in his backpack and the machine opened.</summary>

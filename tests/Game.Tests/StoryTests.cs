@@ -4,24 +4,7 @@ using Xunit;
 /// <summary>Dialogue, scripted events, journal, dreams, world flags, the delivery quest, locations and the map.</summary>
 public class StoryTests : GameTest
 {
-	static void click(Vector3 screen)
-	{
-		Input.mousePosition = screen;
-		Input.SetMouseButton(0, true);
-		EngineLoop.Step();
-		Input.SetMouseButton(0, false);
-		EngineLoop.Step();
-	}
-
-	static void clickAt(Transform t) => click(new Vector3(t.position.x, t.position.z, 0f));
-
-	static void key(KeyCode k)
-	{
-		Input.SetKey(k, true);
-		EngineLoop.Step();
-		Input.SetKey(k, false);
-		EngineLoop.Step();
-	}
+	static void clickAt(Transform t) => click(t.position);
 
 	/// <summary>The text mesh under root showing that text (keys read as themselves without a language sheet).</summary>
 	static Transform shown(Transform root, string text) =>
