@@ -53,7 +53,6 @@ public class Core : MonoBehaviour
 
 	static Core()
 	{
-		EngineLoop.onReset += firstLaunch;
 		firstLaunch();
 	}
 

@@ -25,7 +25,6 @@ public class AudioObject : MonoBehaviour
 	}
 
 	// What would be heard: script volume, item volume and the current fade.
-	public float volumeTotal { get { return _volumeFromScriptCall * volumeItem * fade; } }
 
 	public bool isFadingOut { get { return fadeSpeed < 0f; } }
 

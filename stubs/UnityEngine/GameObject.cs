@@ -125,6 +125,5 @@ namespace UnityEngine
         public static GameObject[] FindGameObjectsWithTag(string tag) =>
             EngineLoop.objects.Where(g => !g.destroyed && g.tag == tag && g.activeInHierarchy).ToArray();
         public static GameObject FindGameObjectWithTag(string tag) => FindGameObjectsWithTag(tag).FirstOrDefault();
-        public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
     }
 }

@@ -24,12 +24,8 @@ namespace UnityEngine
         static readonly HashSet<KeyCode> held = new HashSet<KeyCode>();
         static readonly Dictionary<KeyCode, int> downAt = new Dictionary<KeyCode, int>(), upAt = new Dictionary<KeyCode, int>();
         static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
-        static string typed = "";
-        static int typedAt;
 
         public static Vector3 mousePosition { get; set; }
-        /// Text typed: read during the frame after it was set.
-        public static string inputString { get => Time.frameCount <= typedAt ? typed : ""; set { typed = value ?? ""; typedAt = Time.frameCount + 1; } }
 
         public static void SetKey(KeyCode key, bool pressed)
         {
@@ -50,7 +46,7 @@ namespace UnityEngine
         internal static void Reset()
         {
             held.Clear(); downAt.Clear(); upAt.Clear(); axes.Clear();
-            typed = ""; mousePosition = Vector3.zero;
+            mousePosition = Vector3.zero;
         }
     }
 }

@@ -60,10 +60,6 @@ namespace UnityEngine
             invokes.Add((methodName, Time.t + time, repeatRate));
             EngineLoop.Busy(this);
         }
-        public void CancelInvoke() => invokes.Clear();
-        public void CancelInvoke(string methodName) => invokes.RemoveAll(i => i.method == methodName);
-        public bool IsInvoking(string methodName) => invokes.Exists(i => i.method == methodName);
-        public bool IsInvoking() => invokes.Count > 0;
 
         public static void print(object message) => Debug.Log(message);
     }

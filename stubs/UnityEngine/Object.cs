@@ -14,7 +14,6 @@ namespace UnityEngine
         string _name = "";
 
         public virtual string name { get => _name; set => _name = value; }
-        public int GetInstanceID() => id;
         public override int GetHashCode() => id;
         public override bool Equals(object o) => o is Object x ? this == x : o == null && destroyed;
         public override string ToString() => name + " (" + GetType().Name + ")";

@@ -141,7 +141,7 @@ namespace UnityEngine
     public class Rigidbody : Component
     {
         public Vector3 velocity, angularVelocity;
-        public bool isKinematic, useGravity = true;
+        public bool isKinematic;
         public float mass = 1f, drag, angularDrag = 0.05f;
         public RigidbodyConstraints constraints;
         public void AddForce(Vector3 force) => velocity += force / mass * Time.fixedDeltaTime;

@@ -35,6 +35,5 @@ namespace UnityEngine
         public static string GetString(string key, string defaultValue = "") => s.strings.TryGetValue(key, out string v) ? v : defaultValue;
         public static bool HasKey(string key) => s.ints.ContainsKey(key) || s.floats.ContainsKey(key) || s.strings.ContainsKey(key);
         public static void DeleteKey(string key) { s.ints.Remove(key); s.floats.Remove(key); s.strings.Remove(key); }
-        public static void DeleteAll() { store = new Store(); Save(); }
     }
 }

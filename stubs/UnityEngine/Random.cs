@@ -1,10 +1,9 @@
-// Stand-in for the Unity engine: Random, a seedable random source.
+// Stand-in for the Unity engine: Random.
 namespace UnityEngine
 {
     public static class Random
     {
         static System.Random rng = new System.Random();
-        public static void InitState(int seed) => rng = new System.Random(seed);
         public static float value => (float)rng.NextDouble();
         /// Float range: min and max both possible.
         public static float Range(float min, float max) => min + (max - min) * (float)rng.NextDouble();

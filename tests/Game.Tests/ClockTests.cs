@@ -138,7 +138,7 @@ public class ClockTests : GameTest
 		run(4.1f);
 		Assert.True(Core.UI.rainOverlay == null);
 
-		EngineLoop.Reset();
+		restart();
 		startMenu();
 		press(Core.UI.mainMenu.playBtn);
 		press(Core.UI.mainMenu.profilesMenu.GetComponentInChildren<GameProfileBtn>().gameObject);

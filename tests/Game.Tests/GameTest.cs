@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -7,8 +8,8 @@ using Xunit;
 
 /// <summary>
 /// Base of the tests: each test gets its own data folder and a fresh engine and game state, then starts
-/// the game as the host does (Application.sceneBuilder = Scenes.build; LoadLevel(0)). The engine reset
-/// also puts the game's statics back to their first-launch values (Core hooks EngineLoop.onReset).
+/// the game as the host does (Application.sceneBuilder = Scenes.build; LoadLevel(0)). Core's statics go
+/// back to their first-launch values, as in a new run of the program.
 /// </summary>
 public abstract class GameTest : IDisposable
 {
@@ -19,7 +20,14 @@ public abstract class GameTest : IDisposable
 		dataPath = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
 		Directory.CreateDirectory(dataPath);
 		Environment.SetEnvironmentVariable("GAME_DATA_PATH", dataPath);
+		restart();
+	}
+
+	/// <summary>A new run of the program on the same data folder: a fresh engine, Core's first-launch statics.</summary>
+	protected static void restart()
+	{
 		EngineLoop.Reset();
+		typeof(Core).GetMethod("firstLaunch", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
 		Application.sceneBuilder = Scenes.build;
 	}
 
@@ -69,7 +77,7 @@ public abstract class GameTest : IDisposable
 	/// </summary>
 	protected static void loadGame()
 	{
-		EngineLoop.Reset();
+		restart();
 		startMenu();
 		MainMenu menu = Core.UI.mainMenu;
 		press(menu.playBtn);

@@ -105,7 +105,7 @@ public class SaveTests : GameTest
 			File.WriteAllText(sav, damaged);
 			StringWriter log = captureLog();
 			try {
-				EngineLoop.Reset();
+				restart();
 				startMenu();
 				MainMenu menu = Core.UI.mainMenu;
 				press(menu.playBtn);
