@@ -70,11 +70,10 @@ public class ObjectTests : GameTest
 		run(0.4f);
 	}
 
-	static void key(KeyCode k)
+	/// <summary>A key press, then time for the game to react.</summary>
+	new static void key(KeyCode k)
 	{
-		Input.SetKey(k, true);
-		EngineLoop.Step();
-		Input.SetKey(k, false);
+		GameTest.key(k);
 		run(0.3f);
 	}
 
