@@ -291,8 +291,8 @@ public class CamMain : MonoBehaviour
 					_transform.position += shakeOffset;
 				}
 				
-				// Truncation toward zero snaps the camera to whole units. Positive values round
-				// down and negative ones round up, so 2.7 becomes 2 and -2.7 becomes -2.
+				// Rounding snaps the camera to the nearest whole unit, so 2.7 becomes 3 and -2.7
+				// becomes -3.
 				_transform.position = new Vector3(RoundToNearestPixel(_transform.position.x + offset.x),RoundToNearestPixel(cameraHeight),RoundToNearestPixel(_transform.position.z + offset.z));
 				
 			}
@@ -317,12 +317,12 @@ public class CamMain : MonoBehaviour
 
 
 		/// <summary>
-		/// This casts to int, which drops the fraction rather than rounding to the nearest value.
+		/// Rounds to the nearest whole unit.
 		/// </summary>
 		public float RoundToNearestPixel(float unityUnits)
 		{
 		    float uf = unityUnits; 
-			int up = (int)uf;
+			int up = Mathf.RoundToInt(uf);
 			
 			return up;
 		}

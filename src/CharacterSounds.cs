@@ -161,8 +161,8 @@ public class CharacterSounds : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Running plays at twice footstepVolume. Outdoors water is treated as grass, and the sound
-	/// name is not checked for empty.
+	/// Running plays at twice footstepVolume. Outdoors the grass sound name is not checked for
+	/// empty.
 	/// </summary>
 	public void playFootHitGroundRun()
 	{
@@ -183,6 +183,13 @@ public class CharacterSounds : MonoBehaviour
 				{
 					AudioController.Play("footsteps_wood_add", this.transform, this.footstepVolume * 2f, 0f, 0f);
 				}
+			}
+		}
+		else if (this.character.groundType == GroundType.water)
+		{
+			if (this.footstepWater != string.Empty)
+			{
+				AudioController.Play(this.footstepWater, this.transform, this.footstepVolume * 2f, 0f, 0f);
 			}
 		}
 		else

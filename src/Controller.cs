@@ -244,8 +244,8 @@ public class Controller : MonoBehaviour {
     }
 
     /// <summary>
-    /// Matches only the exact minute. The base time plus offset is wrapped into 0..1440, so dayTime
-    /// 360 with offset -400 gives 1400. A result of exactly 1440 is kept and can never match.
+    /// Matches only the exact minute. The base time plus offset is wrapped into 0..1439, so dayTime
+    /// 360 with offset -400 gives 1400.
     /// </summary>
     public bool isCurrentTime(TimeOfDay _timeOfDay) {
         if (_timeOfDay.daytime == Daytime.none)
@@ -262,7 +262,7 @@ public class Controller : MonoBehaviour {
 
         if (inTime < 0)
             inTime = 1440 + inTime;
-        if (inTime > 1440)
+        if (inTime >= 1440)
             inTime -= 1440;
 
         if (CurrentTime == (int)inTime)
@@ -776,23 +776,18 @@ public class Controller : MonoBehaviour {
 
     /// <summary>
     /// Maps game minutes onto a displayed clock. The day part (0..nightTime) is stretched over
-    /// 08:00 onward, and night (nightTime..1440) starts at 20:00. With nightTime 1100, the day
-    /// factor is 740/1100 ≈ 0.673, so minute 550 shows 480 + 370 = 850, which is 14:10. The night
-    /// factor is 740/340 ≈ 2.18, so minute 1440 shows 1200 + 740 = 1940, which wraps to 500, or
-    /// 08:20.
+    /// the 12 hours from 08:00, and night (nightTime..1440) over the 12 hours from 20:00. With
+    /// nightTime 1100, minute 550 shows 480 + 550 * 720 / 1100 = 840, which is 14:00, and minute
+    /// 1440 shows 1200 + 720 = 1920, which wraps to 480, or 08:00.
     /// </summary>
     public string toNormalTime(int theTime) {
-        int dayTimeBackwards = 360;
-        float multiplicateDay = (nightTime - dayTimeBackwards) / nightTime;
-        float multiplicateNight = (nightTime - dayTimeBackwards) / (1440 - nightTime);
-
         StringBuilder sb = new StringBuilder();
 
         int timeInHours = 0;
         if (theTime < nightTime) {
-            timeInHours = 480 + (int) (theTime * multiplicateDay);
+            timeInHours = 480 + (int) (theTime * 720 / nightTime);
         } else {
-            timeInHours = 1200 + (int) ((theTime - nightTime) * multiplicateNight); 
+            timeInHours = 1200 + (int) ((theTime - nightTime) * 720 / (1440 - nightTime)); 
         }
         // A value of exactly 1440 is not wrapped, and would print as 24:00.
         if (timeInHours > 1440)

@@ -109,9 +109,7 @@ public class ItemSounds : MonoBehaviour {
 					}
 				}
 			}
-			// This checks startSoundAO rather than loopSoundAO, so it can run when no loop was
-			// queued.
-			if(startSoundAO != null && fadeInOverride != 0f){
+			if(startSoundAO != null && loopSoundAO != null && fadeInOverride != 0f){
 				loopSoundAO.FadeIn(fadeInOverride);
 			}
 		}else if(!string.IsNullOrEmpty(loopSound)){

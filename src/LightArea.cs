@@ -1,7 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// Marks the player as lit on entry. isInLight is never cleared here on exit.
+/// Marks the player as lit on entry and clears it on exit.
 /// </summary>
 public class LightArea : MonoBehaviour {
 
@@ -17,6 +17,7 @@ public class LightArea : MonoBehaviour {
 		Player player = other.GetComponent<Player>();
 		if(player != null) {
 			player.touchedByLight = false;
+			player.isInLight = false;
 		}
 	}
 }

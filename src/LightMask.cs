@@ -6,9 +6,9 @@ public class LightMask : MonoBehaviour {
 	
 	tk2dClippedSprite sprite ;
 	/// <summary>
-	/// Per-frame step: alpha 0 to 1 takes 200 frames, so fade speed follows frame rate.
+	/// Alpha step per second: alpha 0 to 1 takes about 3.3 seconds.
 	/// </summary>
-	float interval = 0.005f;
+	float interval = 0.3f;
 	// Use this for initialization
 	void Start () {
 		
@@ -22,14 +22,14 @@ public class LightMask : MonoBehaviour {
 			
 			// Alpha target is the ambient background's red channel.
 			if (sprite.color.a < Core.ambientCamera.backgroundColor.r) {
-			sprite.color = sprite.color + new Color(interval,interval,interval,interval);
+			sprite.color = sprite.color + new Color(interval,interval,interval,interval) * Time.deltaTime;
 			}
 		}
 		
 		if (!showing) {
 		
 			if (sprite.color.a > 0) {
-			sprite.color = sprite.color - new Color(interval,interval,interval,interval);
+			sprite.color = sprite.color - new Color(interval,interval,interval,interval) * Time.deltaTime;
 			}
 		}
 	}

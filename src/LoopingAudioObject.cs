@@ -29,14 +29,18 @@ public class LoopingAudioObject : MonoBehaviour
     void checkGround()
     {
         RaycastHit hit;
-        // Casts down from 300 units above; a hit only sets isInside to true on inside ground,
-        // while a miss sets it false.
+        // Casts down from 300 units above; a hit takes isInside from the ground, while a miss sets
+        // it false.
         if (Physics.Raycast(transform.position + new Vector3(0, 300, 0), new Vector3(0, -1, 0), out hit, 1000, 2))
         {
             var ground = hit.collider.GetComponent<Ground>();
             if (ground != null && ground.isInside == true)
             {
                 isInside = true;
+            }
+            else
+            {
+                isInside = false;
             }
         }
         else

@@ -208,6 +208,7 @@ public class Rain : MonoBehaviour{
                 if (Core.Player.whereAmI.inUndergroundLocation == false) {
                     if (preRainLightning == true && rainToday == true) {
                         Core.Lightning.strikeVeryFar();
+                        Core.Lightning.striking = true;
                     }
                     if (rainToday == true) {
                         fadeInClouds();

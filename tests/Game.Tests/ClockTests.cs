@@ -80,9 +80,10 @@ public class ClockTests : GameTest
 		Assert.Equal(1440, c.getElapsedTime(1400));
 		c.CurrentTime = 0;
 		Assert.False(c.isCurrentTime(new TimeOfDay(Daytime.night, 360)));
+		Assert.True(c.isCurrentTime(new TimeOfDay(Daytime.night, 340)));
 		Assert.Equal(140, c.getElapsedTime(1300));
-		Assert.Equal("time: 14:10", c.toNormalTime(550));
-		Assert.Equal("time: 08:20", c.toNormalTime(1440));
+		Assert.Equal("time: 14:00", c.toNormalTime(550));
+		Assert.Equal("time: 08:00", c.toNormalTime(1440));
 		Core.AmbientColors = new List<AmbientColor> { new AmbientColor { time = 300, color = Color.black }, new AmbientColor { time = 400, color = Color.white } };
 		c.CurrentTime = 350;
 		Assert.Equal(new Color(0.5f, 0.5f, 0.5f, 1f), ambient());
@@ -106,7 +107,7 @@ public class ClockTests : GameTest
 		c.CurrentTime = (int)r.preRainLightningTime - 1;
 		runUntil(() => c.CurrentTime == r.preRainLightningTime);
 		Assert.True(r.rainClouds.gameObject.activeSelf);
-		Assert.True(playing("thunder_veryFar"));
+		Assert.True(playing("thunder_veryFar") && (Core.Lightning.striking || Core.Lightning.strength > 0));
 
 		runUntil(() => r.Raining);
 		int start = c.CurrentTime, duration = (int)r.duration;
@@ -234,7 +235,7 @@ public class ClockTests : GameTest
 		area.SendMessage("OnTriggerEnter", Core.Player.GetComponent<Collider>());
 		Assert.True(Core.Player.touchedByLight && Core.Player.isInLight);
 		area.SendMessage("OnTriggerExit", Core.Player.GetComponent<Collider>());
-		Assert.True(!Core.Player.touchedByLight && Core.Player.isInLight);
+		Assert.True(!Core.Player.touchedByLight && !Core.Player.isInLight);
 		// A light mask fades up to the ambient background's red, and out.
 		tk2dClippedSprite mask = new GameObject("LightMask").AddComponent<tk2dClippedSprite>();
 		mask.color = new Color(1, 1, 1, 0);

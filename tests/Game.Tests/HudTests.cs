@@ -159,8 +159,8 @@ public class HudTests : GameTest
 	}
 
 	/// <summary>Idle loops keep, crossfade or fade out and follow the sound object's enabling; a loop behind a wall is
-	/// muffled until the wall goes; steps inside sound only on tiles and wood, running twice as loud and on water
-	/// as on grass; music layers join track 1 in time, fade out and need track 1; the night track loops.</summary>
+	/// muffled until the wall goes; steps inside sound only on tiles and wood, running twice as loud, and on water
+	/// walking or running; music layers join track 1 in time, fade out and need track 1; the night track loops.</summary>
 	[Fact]
 	public void J34_rules_loopsStepsAndMusicLayers()
 	{
@@ -207,7 +207,7 @@ public class HudTests : GameTest
 		steps.playFootHitGround();
 		Assert.Single(playing("footsteps_water"));
 		steps.playFootHitGroundRun();
-		Assert.Single(playing("footsteps_grass"));
+		Assert.True(playing("footsteps_water").Length == 2 && playing("footsteps_grass").Length == 0);
 
 		c.startMusic(0.8f);
 		run(0.2f);
