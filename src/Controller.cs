@@ -759,11 +759,11 @@ public class Controller : MonoBehaviour {
     }
 
     /// <summary>
-    /// Minutes since a source time, wrapping over midnight. A source equal to CurrentTime counts as
-    /// a full day (1440). The days argument is ignored.
+    /// Minutes since a source time, wrapping over midnight. A source equal to CurrentTime gives 0.
+    /// The days argument is ignored.
     /// </summary>
     public int getElapsedTime(int _sourceTime, int days = 0) {
-        if (_sourceTime < CurrentTime) {
+        if (_sourceTime <= CurrentTime) {
             return CurrentTime - _sourceTime;
         } else {
             return 1440 - _sourceTime + CurrentTime;

@@ -77,7 +77,7 @@ public class ClockTests : GameTest
 		Assert.Equal(140, c.currentTimeDifference(new TimeAndDay(100, 3)));
 		Assert.Equal(140, c.currentTimeDifference(100));
 		Assert.Equal(-200, c.currentTimeDifference(1200));
-		Assert.Equal(1440, c.getElapsedTime(1400));
+		Assert.Equal(0, c.getElapsedTime(1400));
 		c.CurrentTime = 0;
 		Assert.False(c.isCurrentTime(new TimeOfDay(Daytime.night, 360)));
 		Assert.True(c.isCurrentTime(new TimeOfDay(Daytime.night, 340)));
