@@ -733,8 +733,8 @@ public class Core : MonoBehaviour
 	{
 		if (list.Count == 0)
 			return null;
-		GameObject closest = list[0];
-		float closestDistance = 10000f;
+		GameObject closest = null;
+		float closestDistance = float.MaxValue;
 		for (int i = 0; i < list.Count; i++) {
 			if (list[i] != null) {
 				float distance = trueDistance(pos, list[i].transform.position);

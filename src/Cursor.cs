@@ -150,8 +150,8 @@ public class Cursor : MonoBehaviour
     {
 		if (!InvItemClass.isNull(_slot.invItem)) 
 		{
-			// The plus hint needs an item with a menu use, in a hotbar, item inventory or hand
-			// slot, with nothing picked up and no shop or leveling menu open.
+			// The plus hint needs an item with a menu use, in a hotbar, item inventory or player
+			// inventory slot, with nothing picked up and no shop or leveling menu open.
 			if ((_slot.invItem.baseClass.useable == true || _slot.invItem.baseClass.examinable == true || _slot.invItem.baseClass.repairable == true || _slot.invItem.isRecipe == true)
 			    && (_slot.inventory.invType == Inventory.InvType.hotbar || _slot.inventory.invType == Inventory.InvType.itemInv || _slot.inventory.invType == Inventory.InvType.playerInv) && Core.pickedUpItem == null && Core.Player.inShop == false && Core.Player.inLevelingMenu == false) 
 			{

@@ -939,7 +939,7 @@ public class DialogueWindow : MonoBehaviour
     }
 
     /// <summary>
-    /// Lists showItem dialogues for items the player carries, or has in the journal items or notes.
+    /// Lists item dialogues for items the player carries, or has in the journal items or notes.
     /// Items already shown are greyed out.
     /// </summary>
     void populateShowItems()

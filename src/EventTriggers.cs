@@ -293,8 +293,8 @@ public class EventTrigger
 	}
 
 	/// <summary>
-	/// The delay comes first and fired is checked after it, so two events arriving during the delay
-	/// can both pass for a trigger that fires only once.
+	/// The delay comes first; fired is then checked and set with no wait between, so of several
+	/// events arriving during the delay only one fires a trigger that fires only once.
 	/// </summary>
 	public IEnumerator fire(Type TriggerType , string Value, bool force=false)
     {
