@@ -235,7 +235,7 @@ public class InvSlot
 			Core.helpMessage.gameObject.SendMessage ("tryToDisable", HelpMessage.ActionToDisable.transferItem);
 		}
 
-		// Items in containers and death drops go to the player. Loot and hotbar items go to the
+		// Items in containers and death drops go to the player. Backpack and hotbar items go to the
 		// opened container.
 		if (inventory.invType == Inventory.InvType.itemInv || inventory.invType == Inventory.InvType.deathDrop) {
 			transferItemToPlayer ();
@@ -379,6 +379,7 @@ public class InvSlot
 
 					//planned amount is not going to exceed maxAmount
 					if (itemInv.baseClass.maxAmount >= invItem.amount + itemInv.amount) {
+						Core.sendTriggerInfo (Core.Player.openedItemInventory.gameObject, EventTrigger.Type.onPlaceItem, invItem.type);
 						itemInv.durability = InvItemClass.getStackedDurability (itemInv, invItem);
 						itemInv.amount += invItem.amount;
 						itemInv.refresh ();
@@ -389,6 +390,7 @@ public class InvSlot
 
 					//or will anyway exceed
 					else {
+						Core.sendTriggerInfo (Core.Player.openedItemInventory.gameObject, EventTrigger.Type.onPlaceItem, invItem.type);
 						invItem.removeAmount (itemInv.baseClass.maxAmount - itemInv.amount);
 						amountCanBeTransferred = itemInv.baseClass.maxAmount - itemInv.amount;
 						itemInv.durability = InvItemClass.getStackedDurability (itemInv, invItem, amountCanBeTransferred);
@@ -424,7 +426,7 @@ public class InvSlot
 					var itemInv = allItems [i];
 
 					if (!InvItemClass.isNull (itemInv) && itemInv.baseClass.stackable && itemInv.amount < itemInv.baseClass.maxAmount) {
-						Core.sendTriggerInfo (inventory.gameObject, EventTrigger.Type.onPlaceItem, invItem.type);
+						Core.sendTriggerInfo (Core.Player.openedItemInventory.gameObject, EventTrigger.Type.onPlaceItem, invItem.type);
 						itemInv.durability = InvItemClass.getStackedDurability (itemInv, invItem, 1);
 						itemInv.amount++;
 						itemInv.refresh ();

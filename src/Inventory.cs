@@ -1072,7 +1072,9 @@ public class Inventory : MonoBehaviour
 					// once the count catches up with slotCount.
 					for (int a = 0; a <= slotCount; a++) {
 						if (inv.slots.Count < a) {
-							inv.slots.Add (new InvSlot ());
+							InvSlot slot = new InvSlot ();
+							slot.inventory = inv;
+							inv.slots.Add (slot);
 						}
 					}
 				}

@@ -88,9 +88,9 @@ public class LevelingMenu : MonoBehaviour {
 	}
 	
 	public void hide(bool forceHide = true) {
-		// && binds tighter than ||, so forceHide alone always closes the menu regardless of the
-		// other checks.
-		if(!Core.SkillsMenu.opened && !wantToLevel && gameObject.activeInHierarchy && openedAndTweened || forceHide) {
+		// forceHide closes the menu before its opening tween has finished, but never while a skill
+		// point is pending or the skills screen is open.
+		if(!Core.SkillsMenu.opened && !wantToLevel && gameObject.activeInHierarchy && (openedAndTweened || forceHide)) {
 			Core.forbidInputs = true;
 			openedAndTweened = false;
 			Core.Player.inLevelingMenu = false;

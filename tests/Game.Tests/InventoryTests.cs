@@ -146,6 +146,17 @@ public class InventoryTests : GameTest
 		click(slot(0), KeyCode.LeftControl);
 		Assert.Equal(wood - 1, have("wood"));
 		Assert.Equal(1, amount(chest.slots[0]));
+		// Onto the chest's stack too, one or all, what is put in tells the chest's place trigger.
+		EventTrigger placed = new EventTrigger { type = EventTrigger.Type.onPlaceItem, multipleFire = true, reactsToItemType = "" };
+		chest.gameObject.AddComponent<EventTriggers>().eventTriggers.Add(placed);
+		slot(0).createItem("wood", 3);
+		click(slot(0), KeyCode.LeftControl);
+		run(0.1f);
+		Assert.True(placed.fired && amount(chest.slots[0]) == 2);
+		placed.fired = false;
+		click(slot(0), KeyCode.LeftShift);
+		run(0.1f);
+		Assert.True(placed.fired && amount(chest.slots[0]) == 4);
 
 		// A death drop is take-only: neither a swap nor a place puts anything into it.
 		GameObject dropGO = spawn("Objects/Chest");

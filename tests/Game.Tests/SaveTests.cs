@@ -84,6 +84,9 @@ public class SaveTests : GameTest
 			// Saved again at once, every part is as it was: player, inventory, clock, weather, flags, journal, objects...
 			Core.saveManager.Save(true, true, false);
 			Assert.Equal(save, savedWorld());
+			// The loaded carrots are picked up like any others.
+			UnityEngine.Object.FindObjectsOfType<Item>().Single(i => i.isDroppedItem).activate();
+			Assert.Equal(2, Core.Inventory.haveItemAmountInPlayer("carrot"));
 		} finally {
 			Console.SetOut(console);
 		}

@@ -38,6 +38,9 @@ public class SkillTests : GameTest
 		Assert.False(Core.SkillsMenu.opened);
 		click(Core.Inventory.slots[0].UIInvSlot.transform.position);
 		runUntil(() => Core.SkillsMenu.opened);
+		// The machine is not left while a skill is to be chosen.
+		click(Core.UI.LevelingMenu.transform.Find("Close").position);
+		Assert.True(player.inLevelingMenu && Core.SkillsMenu.opened);
 		Assert.Equal(1, player.skills.SkillPoints);
 		chooseSkill("thirdEye");
 		Assert.True(player.skills.ThirdEye && skill("thirdEye").chosen);
