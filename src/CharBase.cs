@@ -379,8 +379,8 @@ public partial class CharBase : MonoBehaviourExt
 
     protected void switchJumpableObjectsCollision(bool destActive)
     {
-        // Ignoring collision covers a radius of 1000. Turning it back on only covers 500, so
-        // jumpable objects between those distances stay ignored.
+        // Ignoring collision covers a radius of 500. Turning it back on covers 1000, so every
+        // jumpable object ignored before is restored.
         int range = 1000;
 
         if (destActive)

@@ -251,10 +251,6 @@ public class CharacterSpawner : MonoBehaviour
 			if(c != null)
 			{
 				c.noWaypoints = true;
-				// spawnCharacterAround already added it when not dreaming, so this can list the
-				// same object twice; despawnCharacters tolerates that.
-				if(c.gameObject != null)
-					spawnedCharacters.Add(c.gameObject);
 			}
 		}
 	}

@@ -347,7 +347,7 @@ public class Location : MonoBehaviour
 	public void assignDifficulty()
 	{
 		for (int i = 0; i < Core.WorldGenerator.locationPresets.Count; i++) {
-			if (name.Substring (0, name.Length - 5) == Core.WorldGenerator.locationPresets [i].name) { //5 representing the number appended by unity
+			if (name.Substring (0, name.Length - 5) == Core.WorldGenerator.locationPresets [i].name) { //5 representing the "_done" appended by LocationMarker
 				difficulty = Core.WorldGenerator.locationPresets [i].difficulty;
 
 				if (Core.WorldGenerator.locationPresets [i].markedOnMap)
@@ -357,7 +357,7 @@ public class Location : MonoBehaviour
 			}
 		}
 		for (int i = 0; i < Core.WorldGenerator.mustSpawnLocations.Count; i++) {
-			if (name.Substring (0, name.Length - 5) == Core.WorldGenerator.mustSpawnLocations [i].name) { //5 representing the number appended by unity
+			if (name.Substring (0, name.Length - 5) == Core.WorldGenerator.mustSpawnLocations [i].name) { //5 representing the "_done" appended by LocationMarker
 				difficulty = Core.WorldGenerator.mustSpawnLocations [i].difficulty;
 				if (Core.WorldGenerator.mustSpawnLocations [i].markedOnMap)
 					markOnMap ();

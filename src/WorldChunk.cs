@@ -252,14 +252,8 @@ public class WorldChunk : MonoBehaviour {
 			}
 			lm = Core.AddPrefab("LocationMarker", Core.getPointWithinBounds(GetComponent<Collider>(), distanceFromBorder), Quaternion.identity, Locations, true).GetComponent<LocationMarker>();
 			lm.centerOffset = locationPreset.center;
-			// An empty name picks a random biome preset; the player base name also marks this
-			// chunk as central.
-			if (locationName != string.Empty) {
-				lm.locationName = locationName;
-			}
-			else {
-				lm.locationName = getLocationName();
-			}
+			lm.locationName = locationName;
+			// The player base name also marks this chunk as central.
 			if (locationName == "med_cottage_tree_01") {
 				lm.isPlayerBaseMarker = true;
 				centralChunk = true;
@@ -317,7 +311,7 @@ public class WorldChunk : MonoBehaviour {
 	}
 
 	void tryToSpawnInChunk(GameObject prefab, int retry = 0) {
-		// Gives up after 12 rejected positions (retry 0 through 11), so an object may not spawn at
+		// Gives up after 11 rejected positions (retry 0 through 10), so an object may not spawn at
 		// all.
 		if (retry > 10) {
 			return;

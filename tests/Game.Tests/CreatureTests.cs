@@ -200,6 +200,14 @@ public class CreatureTests : GameTest
 		run(1.1f);
 		Assert.Equal(2, holder.GetComponentsInChildren<Chomper>().Length);
 		Assert.Equal(before + 2, home.charactersList.Count);
+
+		// Outdoors at night a pursuing chomper comes instead, listed once.
+		player.transform.position += new Vector3(2500f, 0f, 0f);
+		run(0.6f);
+		Core.Controller.CurrentTime = (int)Core.Controller.nightTime + 1;
+		runUntil(() => spawner.nocturnalCharacters.Count == 1, 10f);
+		Assert.Equal("ChomperBlack_night", spawner.nocturnalCharacters[0].name);
+		Assert.Single(spawner.spawnedCharacters, spawner.nocturnalCharacters[0]);
 	}
 
 	/// <summary>Every kind starts as a Character; sounds, culling, teleport, cut in half, patrol and hiding.</summary>
