@@ -47,7 +47,7 @@ public class BloodOverlay : MonoBehaviour {
 				destAlpha = 0f;
 			}else{
 				// Dividing by health makes the change faster at lower health.
-				currentAlpha = currentAlpha + (0.8f/Core.Player.health)*Time.deltaTime;
+				currentAlpha = currentAlpha + (0.8f/Mathf.Max(Core.Player.health, 1f))*Time.deltaTime;
 			}
 		}else{
 			if(currentAlpha <= 0f){
@@ -57,7 +57,7 @@ public class BloodOverlay : MonoBehaviour {
 					rising = true;
 				}
 			}else{
-				currentAlpha = currentAlpha - (0.8f/Core.Player.health)*Time.deltaTime;
+				currentAlpha = currentAlpha - (0.8f/Mathf.Max(Core.Player.health, 1f))*Time.deltaTime;
 			}
 		}
 

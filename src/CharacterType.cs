@@ -5,4 +5,13 @@
 public enum CharacterType
 {
 	ChomperBlue = 1,
+	ChomperHalf,
+	ChomperRed,
+	ChomperBlack_night,
+	Zombie,
+	Banshee,
+	Dog,
+	Lizard,
+	Pig,
+	Rabbit,
 }

@@ -18,7 +18,7 @@ public class Infection : MonoBehaviourExt
 
 		// Patches set to spread on start go after 1–2 s. Patches spawned through init wait 25–30
 		// s.
-		if (spreadOnStart)
+		if (spreadOnStart && timesToSpread > 0)
 		{
 			startRoutine(waitToSpread, UnityEngine.Random.Range(1.0f, 2.0f), false);
 		}
@@ -119,6 +119,7 @@ public class Infection : MonoBehaviourExt
 			}
 			Infection nextInfection = Core.AddPrefab(infectionPrefab as UnityEngine.Object, Core.getYPos(position, PosType.decal1), Quaternion.Euler(90, 0, 0), transform.parent.gameObject, true).GetComponent<Infection>();
 			nextInfection.infectionOrigin = this.infectionOrigin;
+			nextInfection.spreadOnStart = false;
 			// Each generation lowers the count. At zero, init schedules nothing and the spreading
 			// stops.
 			nextInfection.timesToSpread = this.timesToSpread - 1;

@@ -808,7 +808,8 @@ public class Player : CharBase
 		List<GameObject> hitObjects = new List<GameObject>();
 		for (int i = 0; i < cols.Length; i++)
 		{
-			GameObject go = cols[i].gameObject;
+			Door door = Door.getDoorScript(cols[i].transform);
+			GameObject go = door != null ? door.gameObject : cols[i].gameObject;
 			if (go == gameObject || hitObjects.Contains(go))
 				continue;
 			hitObjects.Add(go);

@@ -127,7 +127,8 @@ public static class Scenes
 		}
 		Location location = go.AddComponent<Location>();
 		location.playerSpawn = obj("PlayerSpawn", go, preset != null ? preset.playerSpawnPosition.x : 0f, preset != null ? preset.playerSpawnPosition.z : 0f);
-		location.playerSpawn.AddComponent<PlayerSpawn>();
+		// A respawn tent's spawn is where the player wakes after death.
+		location.playerSpawn.AddComponent<PlayerSpawn>().isRandomRespawn = name == "gridObj_tent_respawn_01";
 		// Where the night-survival gift appears at dawn: beside the player spawn.
 		location.nightGiftLocation = obj("NightGiftLocation", go, location.playerSpawn.transform.localPosition.x + 100f, location.playerSpawn.transform.localPosition.z);
 		// Forest roads run between the preset locations' connectors: one on the area's near edge.

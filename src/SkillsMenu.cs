@@ -91,6 +91,7 @@ public class SkillsMenu : MonoBehaviour
 		opened = false;
 		thisUI.SetActive(false);
 		Core.Player.currentLevel++;
+		Core.UI.LevelingMenu.Dose.text = Language.Get("Dose", "UI") + ": " + (Core.Player.currentLevel + 1);
 		Core.UI.LevelingMenu.resetLiquid();
 	}
 

@@ -21,14 +21,20 @@ public class CreatureTests : GameTest
 				trigger.gameObject.SendMessage("OnTriggerEnter", c);
 	}
 
-	/// <summary>The player's strike: the mouse over the target (the main camera looks straight down), then a click.</summary>
-	static void strike(Transform target)
+	/// <summary>The mouse over the target (the main camera looks straight down) for a frame.</summary>
+	static void point(Transform target)
 	{
 		Camera cam = Core.CamMain.GetComponent<Camera>();
 		Vector3 local = Quaternion.Inverse(cam.transform.rotation) * (target.position - cam.transform.position);
 		float aspect = (float)Screen.width / Screen.height;
 		Input.mousePosition = new Vector3((local.x / (cam.orthographicSize * aspect) + 1f) / 2f * Screen.width, (local.y / cam.orthographicSize + 1f) / 2f * Screen.height, 0f);
 		EngineLoop.Step();
+	}
+
+	/// <summary>The player's strike: the mouse over the target, then a click.</summary>
+	static void strike(Transform target)
+	{
+		point(target);
 		Input.SetMouseButton(0, true);
 		EngineLoop.Step();
 		Input.SetMouseButton(0, false);
@@ -91,6 +97,7 @@ public class CreatureTests : GameTest
 		runUntil(() => clip(zombie) == "Death1", 1f);
 		runUntil(() => zombie.GetComponent<Item>() != null, 5f);
 		Assert.Equal("zombie", zombie.GetComponent<Item>().name);
+		Assert.True(zombie.GetComponent<Item>().isSelectable && zombie.GetComponent<Selectable>().selectable);
 		Assert.True(zombie.GetComponent<Collider>().isTrigger);
 		Assert.Null(zombie.GetComponent<AIPath>());
 		Inventory loot = zombie.GetComponent<Inventory>();
@@ -115,6 +122,36 @@ public class CreatureTests : GameTest
 		run(0.5f);
 		Assert.Equal(health, player.health);
 		Assert.True(overlay.color.a > 0f);
+	}
+
+	/// <summary>The rifle from the hotbar: reloaded from the backpack's ammo, fired only while aimed, one shot a click.</summary>
+	[Fact]
+	public void J11_theRifleReloadsAimsAndShootsACreature()
+	{
+		startNewGame();
+		Player player = Core.Player;
+		runUntil(() => !player.performingAction);
+		Core.Hotbar.slots[1].createItem("weapon_rifle_01_boltAction", 1);
+		Core.Inventory.slots[0].createItem("ammo_single_mediumCal", 7);
+		key(KeyCode.Alpha2);
+		key(KeyCode.R);
+		run(2f);
+		InvItemClass rifle = player.currentItem;
+		Assert.Equal(5, rifle.ammo);
+		Assert.Equal(2, Core.Inventory.haveItemAmountInPlayer("ammo_single_mediumCal"));
+		Character zombie = spawn("Zombie", new Vector3(0f, 0f, 250f));
+		strike(zombie.transform);
+		Assert.Equal(5, rifle.ammo);
+		// Aimed at it while the camera leans toward the mouse, the spread narrows to the rifle's least.
+		Input.SetMouseButton(1, true);
+		for (int i = 0; i < 60; i++)
+			point(zombie.transform);
+		Assert.True(player.aiming);
+		Assert.Equal(1f, player.currentAim);
+		strike(zombie.transform);
+		Input.SetMouseButton(1, false);
+		Assert.Equal(4, rifle.ammo);
+		Assert.Equal(10f, zombie.health);
 	}
 
 	[Fact]
@@ -191,14 +228,14 @@ public class CreatureTests : GameTest
 		CharacterSpawnPoint sure = new GameObject("Sure").AddComponent<CharacterSpawnPoint>();
 		CharacterSpawnPoint never = new GameObject("Never").AddComponent<CharacterSpawnPoint>();
 		sure.transform.parent = never.transform.parent = holder.transform;
-		sure.type = never.type = CharacterType.ChomperBlue;
+		sure.type = never.type = CharacterType.Zombie;
 		sure.spawnChance = 1f;
 		int before = home.charactersList.Count;
 		sure.spawnCharacter(home);
 		sure.spawnCharacter(home);
 		never.spawnCharacter(home);
 		run(1.1f);
-		Assert.Equal(2, holder.GetComponentsInChildren<Chomper>().Length);
+		Assert.Equal(2, holder.GetComponentsInChildren<Zombie>().Length);
 		Assert.Equal(before + 2, home.charactersList.Count);
 	}
 
@@ -319,10 +356,9 @@ public class CreatureTests : GameTest
 		Location home = player.whereAmI.location;
 		Vector3 at = player.transform.position + new Vector3(500f, 0f, 0f);
 		Infection seed = Core.AddPrefab("Traps/infection_splat", Core.getYPos(at, PosType.decal1), Quaternion.Euler(90f, 0f, 0f), home.gameObject, true).GetComponent<Infection>();
-		// As a patch placed in a level: it spreads at once, into patches of the prefab.
+		// As a patch placed in a level: it spreads at once, once, into copies of itself that do not spread.
 		seed.spreadOnStart = true;
-		seed.infectionPrefab = Resources.Load("prefabs/Traps/infection_splat");
-		run(2.5f);
+		run(4.5f);
 		Infection[] patches = Object.FindObjectsOfType<Infection>().Where(i => i != seed).ToArray();
 		Assert.NotEmpty(patches);
 		Assert.All(patches, i => Assert.Equal(70f, Core.trueDistance(i.transform.position, at), 0));

@@ -99,6 +99,9 @@ public class ObjectTests : GameTest
 		// Blows take a door's health until it breaks into a doorway; a metal one shrugs off what may not damage metal.
 		door.getHit(60, Core.Player.transform);
 		Assert.Equal(40, door.health);
+		// A punch past it reaches the door and its body at once: the fists' damage, once.
+		use(door.transform.position + new Vector3(0f, 0f, 200f));
+		Assert.Equal(35, door.health);
 		metal.getHit(60, Core.Player.transform);
 		Assert.Equal(100, metal.health);
 		metal.getHit(60, Core.Player.transform, true, true);
@@ -140,7 +143,7 @@ public class ObjectTests : GameTest
 		loadGame();
 		Door[] doors = Object.FindObjectsOfType<Door>();
 		Assert.Equal(4, doors.Length);
-		Assert.Equal(40, doors.Single(d => d.gameObject.name == "Door" && d.type == Door.Type.wooden).health);
+		Assert.Equal(35, doors.Single(d => d.gameObject.name == "Door" && d.type == Door.Type.wooden).health);
 		Assert.True(doors.Single(d => d.type == Door.Type.metal).destroyed);
 		Door unlocked = doors.Single(d => d.opened);
 		Assert.Equal("LockedDoor", unlocked.gameObject.name);

@@ -15,7 +15,7 @@ public class PlayerTests : GameTest
 		EngineLoop.Step();
 	}
 
-	/// <summary>From a new game the player walks and runs on the bound keys, takes a hit, dies and wakes up again,
+	/// <summary>From a new game the player walks and runs on the bound keys, takes a hit, dies and wakes up at a respawn tent,
 	/// and the state survives a save and a load.</summary>
 	[Fact]
 	public void J11_thePlayerMovesRunsGetsHitDiesAndIsSaved()
@@ -47,6 +47,8 @@ public class PlayerTests : GameTest
 		Assert.True(died && !p.alive && p.dying);
 		runUntil(() => p.alive && !p.performingAction);
 		Assert.Equal(p.maxHealth, p.health);
+		Assert.Contains(Core.WorldGenerator.playerRespawnPoints, s => Core.trueDistance(s.transform.position, p.transform.position) < 1f);
+		Assert.InRange(Core.UI.transform.Find("LowHealthOverlay").GetComponent<tk2dSprite>().color.a, 0f, 0.5f);
 
 		p.getHit(25f);
 		p.gainExp(40);

@@ -42,6 +42,7 @@ public class SkillTests : GameTest
 		chooseSkill("thirdEye");
 		Assert.True(player.skills.ThirdEye && skill("thirdEye").chosen);
 		Assert.Equal(1, player.currentLevel);
+		Assert.Equal("Dose: 2", Core.UI.LevelingMenu.Dose.text);
 		Assert.Equal(0, player.skills.SkillPoints);
 		Assert.False(Core.SkillsMenu.opened);
 

@@ -29,6 +29,7 @@ public class WorldTests : GameTest
 			Console.SetOut(console);
 		}
 		Assert.DoesNotContain("Exception:", log.ToString());
+		Assert.DoesNotContain("No possible respawn locations", log.ToString());
 		WorldGenerator gen = Core.WorldGenerator;
 		Assert.False(Core.Player.firstPlay);
 
@@ -36,8 +37,9 @@ public class WorldTests : GameTest
 		Assert.Equal(4, gen.worldChunks.Count(c => !c.isBorderChunk));
 		Assert.Contains(gen.worldChunks, c => c.isBorderChunk);
 		Assert.All(gen.worldChunks.Where(c => c.isBorderChunk), c => Assert.Equal(3000f, Mathf.Min(c.GetComponent<BoxCollider>().size.x, c.GetComponent<BoxCollider>().size.z)));
-		// The preset chunks' locations and the biome's grid object, each at its marker.
-		Assert.Equal(new[] { "forest_hut_01_done", "gridObj_forest_camp_01_done", "med_cottage_tree_01_done" }, gen.locations.Select(l => l.name).OrderBy(n => n));
+		// The preset chunks' locations, the biome's grid object and three respawn tents, each at its marker.
+		Assert.Equal(new[] { "forest_hut_01_done", "gridObj_forest_camp_01_done", "gridObj_tent_respawn_01_done", "gridObj_tent_respawn_01_done", "gridObj_tent_respawn_01_done", "med_cottage_tree_01_done" }, gen.locations.Select(l => l.name).OrderBy(n => n));
+		Assert.All(gen.locations.Where(l => l.name == "gridObj_tent_respawn_01_done"), l => Assert.False(WorldChunk.getChunkAtPos(l.transform.position).isBorderChunk));
 		assertLocationsAtTheirMarkers();
 		// Forest road tiles between them, each typed like the tile it is.
 		RoadTile[] tiles = gen.RoadsGO.GetComponentsInChildren<RoadTile>(true);
