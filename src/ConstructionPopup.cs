@@ -19,7 +19,7 @@ public class ConstructionPopup : MonoBehaviour
 	{
         gameObject.SetActive(true);
         transform.position = Core.ConstructionMenu.selectedIcon.transform.position + new Vector3(97, 0, -80);
-        title.text = Language.Get(Core.ConstructionMenu.selectedIcon.title, "UI");
+        title.text = Core.ConstructionMenu.selectedIcon.title;
 		title.Commit();
 		
 		tk2dClippedSprite popupBackground = Core.AddPooledPrefab("UI", "PopupBackground_small", transform.position + new Vector3(0, 0, -300), Quaternion.Euler(90, 0, 0), transform).GetComponent<tk2dClippedSprite>();

@@ -362,8 +362,9 @@ public class Controller : MonoBehaviour {
     float musicFadeInOutLength = 8;
 
     /// <summary>
-    /// Reschedules itself 0.01 s after the clip ends to loop the night track. The call only
-    /// restarts the track if track 1 is no longer playing, so an extra pending call is harmless.
+    /// Stops the day playlist and reschedules itself 0.01 s after the clip ends to loop the night
+    /// track until dawn. The call only restarts the track if track 1 is no longer playing, so an
+    /// extra pending call is harmless.
     /// </summary>
     public void startNightMusic() {
         if (Core.dreams.dreaming)
@@ -371,11 +372,13 @@ public class Controller : MonoBehaviour {
         
         if (musicTrack1 == null || (musicTrack1 != null && !musicTrack1.IsPlaying())) {
             stopMusic();
+            AudioController.StopMusic(musicFadeInOutLength);
             musicTrack1 = AudioController.Play(musicTrack + "_1", 1, 0, 0);
             if (musicTrack1 != null) {
                 musicTrack1.FadeIn(musicFadeInOutLength);
                 Invoke(()=> {
-                    startNightMusic();
+                    if (!Core.isDay())
+                        startNightMusic();
                 }, musicTrack1.clipLength + 0.01f, true);
             }
         }
@@ -501,8 +504,9 @@ public class Controller : MonoBehaviour {
 
     public void initialize() {
         toggleMusic();
-        // The night track starts with the night.
+        // The night track starts with the night; dawn stops it and brings the day playlist back.
         onNightStart += startNightMusic;
+        onDayStart += () => { stopMusic(); toggleMusic(); };
 
         if (DoUpdateTime) {
             StartCoroutine(updateTime());

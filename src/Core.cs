@@ -224,11 +224,18 @@ public class Core : MonoBehaviour
 	void Start()
 	{
 		coreStarted = true;
-		// The first launch keeps the screen size it started with as the applied resolution.
+		// The first launch keeps the screen size it started with as the applied resolution, stores the
+		// default language and volumes, and has the main menu offer the gamma box.
 		if (!PlayerPrefs.HasKey("ScreenWidth")) {
 			PlayerPrefs.SetInt("ScreenWidth", Screen.width);
 			PlayerPrefs.SetInt("ScreenHeight", Screen.height);
+			PlayerPrefs.SetString("LanguageCode", "EN");
+			PlayerPrefs.SetFloat("MusicVolume", 1f);
+			PlayerPrefs.SetFloat("SoundVolume", 1f);
+			UI.mainMenu.firstStart = true;
 		}
+		// The stored volumes reach the mixer.
+		Controller.fadeAudio(false, 0f, true);
 		if (mainMenu)
 			UI.StartCoroutine(UI.initBuild());
 	}

@@ -4,13 +4,6 @@ public class CustomCursorAction : MonoBehaviour {
     public string cursorType;
     public string actionText;
 
-	// Use this for initialization
-	public void Start () 
-    {
-        // Replaces the key with its "UI" translation, so Start must run only once.
-        actionText = Language.Get(actionText, "UI");
-	}
-	
     public void show()
     {
         if (cursorType == "holdLMB")

@@ -418,6 +418,12 @@ public class InputScript : MonoBehaviour
                             }
                         }
                     }
+                    // A custom icon (ItemMenu offers a CustomCursorAction's) carries out its action.
+                    CustomCursorAction customAction = Core.ItemMenu.selectedObject.GetComponent<CustomCursorAction>();
+                    if (customAction != null && Core.ItemMenu.selectedIcon.type == customAction.cursorType)
+                    {
+                        customAction.activate();
+                    }
 
                     if (Core.ItemMenu.selectedIcon.type == "Hand")
                     {

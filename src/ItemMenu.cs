@@ -227,21 +227,13 @@ public class ItemMenu : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Only 2 or 3 icons get a layout, 60 units apart in a row; any other count keeps the prefab's
-	/// local position.
+	/// The icons are laid out 60 units apart in a row centred on the menu.
 	/// </summary>
 	private void positionIcons(int iconCount)
 	{
-		if (iconCount == 2)
+		for (int i = 0; i < iconCount; i++)
 		{
-			this.icons[0].transform.localPosition = new Vector3(-30f, 0f, 0f);
-			this.icons[1].transform.localPosition = new Vector3(30f, 0f, 0f);
-		}
-		if (iconCount == 3)
-		{
-			this.icons[0].transform.localPosition = new Vector3(-60f, 0f, 0f);
-			this.icons[1].transform.localPosition = new Vector3(0f, 0f, 0f);
-			this.icons[2].transform.localPosition = new Vector3(60f, 0f, 0f);
+			this.icons[i].transform.localPosition = new Vector3((i - (iconCount - 1) / 2f) * 60f, 0f, 0f);
 		}
 	}
 

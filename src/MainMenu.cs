@@ -523,13 +523,10 @@ public class MainMenu : MonoBehaviour
         confirmBox.transform.Find("Title").GetComponent<tk2dTextMesh>().text = Language.Get ("QuitBox_title", "UI");
 
         if (Core.saveManager.haveSaved) {
-            // Only the hour, minute and second parts of the TimeSpan are used. Whole days are
-            // dropped, so 1 day and 2 hours since the last save displays as "2 hours".
             TimeSpan t = DateTime.Now - Core.saveManager.lastTimeSaved;
             string sec = string.Empty;
-            // A part that is zero is left out entirely. At exactly 0 seconds with nothing else,
-            // the text ends with ": ." and no number.
-            if (t.Seconds != 0) {
+            // A part that is zero is left out, unless nothing else is left: then "0 seconds".
+            if (t.Seconds != 0 || t.TotalSeconds < 1) {
                 if (t.Seconds == 1) {
                     sec = t.Seconds + " " + Language.Get ("second", "UI");
                 }
@@ -555,10 +552,19 @@ public class MainMenu : MonoBehaviour
                     hrs = t.Hours + " " + Language.Get ("hours", "UI") + " ";
                 }
             }
+            string days = string.Empty;
+            if (t.Days != 0) {
+                if (t.Days == 1) {
+                    days = t.Days + " " + Language.Get ("day", "UI") + " ";
+                }
+                else {
+                    days = t.Days + " " + Language.Get ("days", "UI") + " ";
+                }
+            }
 
             confirmBox.transform.Find("Title2").gameObject.SetActive(true);
             confirmBox.transform.Find("Title2").GetComponent<tk2dTextMesh>().text = Language.Get ("loseProgressSinceLastSave", "UI");
-            confirmBox.transform.Find("Title").GetComponent<tk2dTextMesh>().text = Language.Get ("timeSinceLastSave", "UI") + ": " + hrs + min + sec + ".";
+            confirmBox.transform.Find("Title").GetComponent<tk2dTextMesh>().text = Language.Get ("timeSinceLastSave", "UI") + ": " + (days + hrs + min + sec).TrimEnd() + ".";
         }
         else {
             confirmBox.transform.Find("Title").GetComponent<tk2dTextMesh>().text = Language.Get ("noSaveDuringPrologue", "UI");

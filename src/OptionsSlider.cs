@@ -3,12 +3,14 @@ using UnityEngine;
 /// <summary>
 /// Horizontal options slider: holding the left button over its collider moves the knob and sets
 /// Magnitude between 0 (left end) and 1 (right end). With playerPrefsKey set (the gamma box) the
-/// value is stored at once; the volume sliders wait for Apply.
+/// value is stored at once; the volume sliders wait for Apply, but set their mixer volume (mixerVolume)
+/// as they move and when reverted.
 /// </summary>
 public class OptionsSlider : MonoBehaviour
 {
 	public Transform button;
 	public string playerPrefsKey;
+	public string mixerVolume;
 
 	float magnitude;
 
@@ -20,6 +22,8 @@ public class OptionsSlider : MonoBehaviour
 			magnitude = Mathf.Clamp01(value);
 			float width = GetComponent<Collider>().bounds.size.x;
 			button.localPosition = new Vector3((magnitude - 0.5f) * width, button.localPosition.y, button.localPosition.z);
+			if (!string.IsNullOrEmpty(mixerVolume))
+				Core.Controller.masterMixer.SetFloat(mixerVolume, magnitude);
 		}
 	}
 

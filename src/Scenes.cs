@@ -184,6 +184,8 @@ public static class Scenes
 		CamMain camMain = camMainGO.AddComponent<CamMain>();
 		camMain.FOVCam = camera("FOVCam", camMainGO.transform);
 		camMain.AmbientCam = camera("AmbientCam", camMainGO.transform);
+		// The flat grey ambient (CamMain.setEditorColors): LightMask fades up to its red.
+		camMain.AmbientCam.backgroundColor = new Color(0.7f, 0.7f, 0.7f, 0.8f);
 		camMain.LightCam = camera("LightCam", camMainGO.transform);
 		camMain.LightningCam = camera("LightningCam", camMainGO.transform);
 		camMain.TopMaskCam = camera("TopMaskCam", camMainGO.transform);
@@ -247,7 +249,10 @@ public static class Scenes
 		ui.videoOverlay.AddComponent<MeshRenderer>();
 		ui.biomeMessage = text("BiomeMessage", go, "", w / 2f, h - 150f).gameObject;
 		ui.simpleVignette = obj("SimpleVignette", go);
-		obj("InteractiveItem", go, w / 2f, h / 2f, false).AddComponent<MeshRenderer>();
+		GameObject interactiveItem = obj("InteractiveItem", go, w / 2f, h / 2f, false);
+		interactiveItem.AddComponent<MeshRenderer>();
+		interactiveItem.AddComponent<PositionMe>().screenAnchor = ScreenAnchor.MiddleCenter;
+		interactiveItem.AddComponent<Button>().function = "interactiveItemClick";
 
 		GameObject cursorGO = obj("Cursor", go);
 		cursorGO.AddComponent<tk2dSprite>();
@@ -282,6 +287,11 @@ public static class Scenes
 		journal.keys = obj("Keys", journalGO).transform;
 		journal.items = obj("Items", journalGO).transform;
 		journal.locations = obj("Locations", journalGO).transform;
+		// The pages lay their lines out from the screen centre along local y, turned to run up the screen.
+		foreach (Transform page in new Transform[] { journal.me, journal.journalEntries, journal.notes, journal.keys, journal.items, journal.locations }) {
+			page.localPosition = new Vector3(w / 2f, 0f, h / 2f);
+			page.localRotation = Quaternion.Euler(90f, 0f, 0f);
+		}
 		// The journal's tabs and page buttons: colliders on layer 17 that Journal.Update raycasts.
 		string[] tabs = { "MeBtn", "JournalBtn", "NotesBtn", "KeysBtn", "ItemsBtn", "PreviousPageBtn", "NextPageBtn" };
 		for (int i = 0; i < tabs.Length; i++) {
@@ -444,11 +454,14 @@ public static class Scenes
 		videoMenu.FullscreenText = button("Fullscreen", video, "switchFullscreen", x, z).GetComponent<tk2dTextMesh>();
 		videoMenu.currentResolutionText = button("Resolution", video, "setResolution", x, z - 40f);
 		videoMenu.resolutionsMenu = obj("Resolutions", video, x + 250f, z);
+		button("Gamma", video, "displayGammaBox", x, z - 80f);
 
 		GameObject audio = obj("AudioMenu", options, 0f, 0f, false);
 		AudioMenu audioMenu = menu.AudioMenu = audio.AddComponent<AudioMenu>();
 		audioMenu.musicSlider = slider("Music", audio, z + 80f);
 		audioMenu.soundSlider = slider("Sound", audio, z + 40f);
+		audioMenu.musicSlider.mixerVolume = "musicVol";
+		audioMenu.soundSlider.mixerVolume = "soundVol";
 		audioMenu.musicSlider.transform.localPosition += new Vector3(x, 0f, 0f);
 		audioMenu.soundSlider.transform.localPosition += new Vector3(x, 0f, 0f);
 

@@ -461,7 +461,12 @@ public class UI : MonoBehaviour
 	public void tweenHealthBar()
 	{
 		// Pulses alpha between 0.4 and 1 every 0.4 s while bleeding, poisoned or hungry; each
-		// completion schedules the next step, and otherwise it settles at full alpha.
+		// completion schedules the next step, and otherwise it settles at full alpha. The loop ends
+		// with its scene: a scene load destroys the bar.
+		if (healthBarFull == null)
+		{
+			return;
+		}
 		if (Core.Player.bleeding || Core.Player.poisoned || Core.Player.hungry)
 		{
 			if (healthBarFull.color.a <= 0.5f)

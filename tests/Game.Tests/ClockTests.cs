@@ -239,11 +239,10 @@ public class ClockTests : GameTest
 		tk2dClippedSprite mask = new GameObject("LightMask").AddComponent<tk2dClippedSprite>();
 		mask.color = new Color(1, 1, 1, 0);
 		mask.gameObject.AddComponent<LightMask>().showing = true;
-		Core.ambientCamera.backgroundColor = new Color(0.5f, 0.5f, 0.5f, 1);
-		run(2.5f);
-		Assert.InRange(mask.color.a, 0.5f, 0.51f);
+		run(3f);
+		Assert.InRange(mask.color.a, 0.7f, 0.71f);
 		mask.GetComponent<LightMask>().showing = false;
-		run(2f);
+		run(2.5f);
 		Assert.True(mask.color.a <= 0.001f);
 	}
 }

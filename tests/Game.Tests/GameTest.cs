@@ -44,11 +44,17 @@ public abstract class GameTest : IDisposable
 
 	protected static void run(float seconds) => EngineLoop.Run(seconds);
 
-	/// <summary>Starts the game at the menu scene and waits for the intro to open the main menu.</summary>
+	/// <summary>
+	/// Starts the game at the menu scene and waits for the intro to open the main menu. On a first launch
+	/// the menu opens the gamma box, which is closed as a user does.
+	/// </summary>
 	protected static void startMenu()
 	{
 		Application.LoadLevel(0);
 		runUntil(() => Core.UI != null && Core.UI.mainMenu != null && Core.UI.mainMenu.gameObject.activeInHierarchy && !Core.forbidInputs);
+		EngineLoop.Step();
+		if (Core.UI.mainMenu.gammaBox.activeSelf)
+			press(Core.UI.mainMenu.gammaBox.transform.Find("Yes").gameObject);
 	}
 
 	/// <summary>

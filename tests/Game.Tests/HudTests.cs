@@ -10,7 +10,8 @@ public class HudTests : GameTest
 	static float alpha(GameObject go) => go.GetComponentInChildren<tk2dBaseSprite>().color.a;
 
 	/// <summary>From a new game: a bubble follows its speaker through its texts, a help message fades in and out,
-	/// a hit flashes the blood overlay, the black screen fades, the save shows its indicator, the HUD hides and shows.</summary>
+	/// a hit flashes the blood overlay, the black screen fades, the save shows its indicator, the HUD hides and shows,
+	/// the quit box tells the time since the save, a hungry player goes back to the main menu.</summary>
 	[Fact]
 	public void J33_messagesOverlaysFadesAndTheHud()
 	{
@@ -66,6 +67,31 @@ public class HudTests : GameTest
 		Assert.True(ui.EarlyAccessEndScreen.activeSelf);
 		run(1.1f);
 		Assert.True(alpha(ui.blackScreenTop) == 1f && Time.timeScale == 0f && Core.forbidInputs);
+
+		// From the pause menu: the quit box tells the time since the last save, whole days too; hungry, back to the
+		// main menu, the health bar's pulse ends with its scene.
+		Core.showHidePauseMenu();
+		MainMenu menu = ui.mainMenu;
+		tk2dTextMesh title = menu.confirmBox.transform.Find("Title").GetComponent<tk2dTextMesh>();
+		foreach ((System.TimeSpan ago, string text) in new[] { (System.TimeSpan.Zero, "0 seconds"), (new System.TimeSpan(1, 2, 0, 0), "1 day 2 hours") }) {
+			Core.saveManager.lastTimeSaved = System.DateTime.Now - ago;
+			press(menu.quitBtn);
+			Assert.Equal("timeSinceLastSave: " + text + ".", title.text);
+			press(menu.confirmBox.transform.Find("No").gameObject);
+		}
+		Core.Controller.tryToActivateHunger();
+		System.IO.TextWriter console = System.Console.Out;
+		System.IO.StringWriter log = new System.IO.StringWriter();
+		System.Console.SetOut(log);
+		try {
+			press(menu.mainMenuBtn);
+			press(menu.confirmBox.transform.Find("Yes").gameObject);
+			run(2f);
+		} finally {
+			System.Console.SetOut(console);
+		}
+		Assert.True(Core.mainMenu && Core.UI.mainMenu.gameObject.activeSelf);
+		Assert.DoesNotContain("tweenHealthBar", log.ToString());
 	}
 
 	/// <summary>In the menu scene: a looping bubble starts over after its last text, a writing bubble types its text,
@@ -140,6 +166,7 @@ public class HudTests : GameTest
 
 		c.CurrentTime = (int)c.nightTime - 1;
 		runUntil(() => playing("music_night_1").Length > 0, 2f);
+		Assert.DoesNotContain(AudioController.GetPlayingAudioObjects(), a => a.audioID.StartsWith("music_world_0") && !a.isFadingOut);
 		Character zombie = Core.AddPrefab("Characters/Zombie", at + new Vector3(0f, 0f, 400f), Quaternion.Euler(90f, 180f, 0f)).GetComponent<Character>();
 		run(0.1f);
 		Assert.NotNull(playing("zombie_idle").Single().GetComponent<LoopingAudioObject>());
@@ -156,6 +183,14 @@ public class HudTests : GameTest
 		Assert.Empty(playing("DW1"));
 		key(KeyCode.Escape);
 		Assert.InRange(playing("DW1").Single().audioTime, 0.5f, 0.6f);
+
+		// Dawn stops the night track for good and brings the day playlist back.
+		key(KeyCode.Escape);
+		c.CurrentTime = (int)c.dayTime - 1;
+		runUntil(() => c.CurrentTime == (int)c.dayTime, 2f);
+		run(1.5f);
+		Assert.DoesNotContain(AudioController.GetPlayingAudioObjects(), a => a.audioID.StartsWith("music_night") && !a.isFadingOut);
+		Assert.Single(AudioController.GetPlayingAudioObjects(), a => a.audioID.StartsWith("music_world_0"));
 	}
 
 	/// <summary>Idle loops keep, crossfade or fade out and follow the sound object's enabling; a loop behind a wall is
@@ -224,6 +259,7 @@ public class HudTests : GameTest
 		Assert.True(track1.isFadingOut && track3.isFadingOut && !c.isPlayingMusic());
 		c.enterCombatMusic();
 		Assert.Null(c.musicTrack3);
+		c.CurrentTime = (int)c.nightTime;
 		c.startNightMusic();
 		track1 = c.musicTrack1;
 		run(1.1f);

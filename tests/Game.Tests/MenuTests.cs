@@ -104,8 +104,14 @@ public class MenuTests : GameTest
 		Assert.Equal(1, PlayerPrefs.GetInt("Vsync"));
 		Assert.Equal(1, QualitySettings.vSyncCount);
 		Assert.False(menu.ApplyOptionsBtn.activeSelf);
+		// The gamma box opens from the video options and closes back to them.
+		press(find("OptionsMenu/VideoMenu/Gamma"));
+		Assert.True(menu.gammaBox.activeSelf && !menu.OptionsMenu.activeSelf);
+		press(find("GammaBox/Yes"));
+		Assert.True(menu.VideoMenu.gameObject.activeInHierarchy && !menu.gammaBox.activeSelf);
 
-		// The music slider, dragged with the mouse, then the video tab with the change unapplied.
+		// The music slider, dragged with the mouse, sets the mixer at once; the video tab with the change unapplied.
+		float musicVol() { Core.Controller.masterMixer.GetFloat("musicVol", out float v); return v; }
 		press(find("OptionsMenu/Audio"));
 		Vector3 p = menu.AudioMenu.musicSlider.transform.position;
 		Input.mousePosition = new Vector3(p.x + 50f, p.z, 0f);
@@ -113,12 +119,14 @@ public class MenuTests : GameTest
 		EngineLoop.Step();
 		Input.SetMouseButton(0, false);
 		Assert.Equal(0.75f, menu.AudioMenu.musicSlider.Magnitude, 2);
+		Assert.Equal(0.75f, musicVol(), 2);
 		Assert.True(menu.ApplyOptionsBtn.activeSelf);
 		press(find("OptionsMenu/Video"));
 		Assert.True(menu.applySettingsBox.activeSelf);
 		press(find("ApplySettingsBox/No"));
-		Assert.Equal(0f, menu.AudioMenu.musicSlider.Magnitude);
-		Assert.Equal(0f, PlayerPrefs.GetFloat("MusicVolume"));
+		Assert.Equal(1f, menu.AudioMenu.musicSlider.Magnitude);
+		Assert.Equal(1f, PlayerPrefs.GetFloat("MusicVolume"));
+		Assert.Equal(1f, musicVol());
 		Assert.True(menu.VideoMenu.gameObject.activeInHierarchy);
 
 		// Back with nothing changed goes straight to the menu.
@@ -133,13 +141,18 @@ public class MenuTests : GameTest
 		startMenu();
 		MainMenu menu = Core.UI.mainMenu;
 		press(find("Menu0/Options"));
-		press(find("OptionsMenu/VideoMenu/Language"));
+		// English, stored on the first launch, picked again is no change.
 		Assert.Equal("English", menu.VideoMenu.LanguageText.text);
+		press(find("OptionsMenu/VideoMenu/Language"));
+		press(find("OptionsMenu/VideoMenu/Language"));
+		Assert.False(menu.ApplyOptionsBtn.activeSelf);
+		press(find("OptionsMenu/VideoMenu/Language"));
+		Assert.Equal("Polski", menu.VideoMenu.LanguageText.text);
 		press(menu.ApplyOptionsBtn);
 		Assert.True(menu.restartBox.activeSelf);
-		Assert.Equal("", PlayerPrefs.GetString("LanguageCode"));
+		Assert.Equal("EN", PlayerPrefs.GetString("LanguageCode"));
 		press(find("RestartBox/No"));
-		Assert.Equal("", menu.VideoMenu.destLanguageCode);
+		Assert.Equal("EN", menu.VideoMenu.destLanguageCode);
 		Assert.False(menu.ApplyOptionsBtn.activeSelf);
 
 		// The window resized to another height only: Apply stores the new size.

@@ -119,6 +119,10 @@ public class ObjectTests : GameTest
 		click(Core.Inventory.slots[0].UIInvSlot.transform.position);
 		key(KeyCode.Tab);
 		Assert.True(Core.UI.journal.keysDict.ContainsKey("key_shed"));
+		key(KeyCode.J);
+		click(Core.UI.journal.transform.Find("KeysBtn").position);
+		Assert.Contains(Core.UI.journal.keys.GetComponentsInChildren<tk2dTextMesh>(), t => t.text == "key_shed_name");
+		key(KeyCode.J);
 		menu(locked.transform, "Key");
 		Assert.False(locked.GetComponent<Locked>().locked);
 		use(locked);
@@ -187,6 +191,32 @@ public class ObjectTests : GameTest
 		Assert.True(padlock == null && Core.Player.itemInteractingWith == null);
 		use(chest);
 		Assert.True(chest.GetComponent<Inventory>().open);
+
+		// Four icons, a custom one among them, sit apart; the custom one runs its action (an onActivate trigger giving a nail).
+		GameObject crate = spawn("Cupboard", new Vector3(0f, 0f, -60f));
+		crate.GetComponent<Item>().draggable = true;
+		CustomCursorAction knock = crate.AddComponent<CustomCursorAction>();
+		knock.cursorType = "Talk";
+		knock.actionText = "Knock";
+		GameEvents give = new GameObject("Give").AddComponent<GameEvents>();
+		give.events.Add(new GameEvent { type = GameEvent.Type.addOrRemoveItem, amount = 1, activeModifier = true });
+		give.events[0].prefabList.Add(Resources.Load("Items/nail"));
+		EventTriggers triggers = crate.AddComponent<EventTriggers>();
+		triggers.eventTriggers.Add(new EventTrigger { type = EventTrigger.Type.onActivate, gameEvents = give });
+		run(0.1f);
+		menu(crate.transform, "Talk");
+		Assert.Equal(1, Core.Inventory.haveItemAmountInPlayer("nail"));
+
+		// An interactive picture opens over the paused game; a click on it switches it, Escape closes it.
+		InteractiveItem picture = crate.AddComponent<InteractiveItem>();
+		picture.onTrigger = picture.offTrigger = triggers;
+		picture.open();
+		Transform shown = Core.UI.transform.Find("InteractiveItem");
+		Assert.True(shown.gameObject.activeSelf && Time.timeScale == 0f);
+		click(shown.position);
+		Assert.True(picture.isOn);
+		key(KeyCode.Escape);
+		Assert.True(!shown.gameObject.activeSelf && Time.timeScale == 1f);
 	}
 
 	[Fact]

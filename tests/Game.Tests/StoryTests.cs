@@ -171,14 +171,16 @@ public class StoryTests : GameTest
 		Core.Inventory.addJournalItem("entry_tutorialDream", false);
 		Core.Controller.setDay(day + 2);
 		Core.Inventory.addJournalItem("entry_metWolf", false);
+		journal.addNote(new Journal.Note { type = "note_wolfLetter" });
 		key(KeyCode.J);
 		Assert.True(journal.opened);
 		clickAt(journal.transform.Find("JournalBtn"));
 		Assert.NotNull(shown(journal.journalEntries, "entry_metWolf_name"));
 		Assert.NotNull(shown(journal.journalEntries, "Day " + (day + 2)));
 		clickAt(journal.transform.Find("NotesBtn"));
-		clickAt(journal.notes.Find("JournalNoteTitle"));
-		Assert.True(journal.note.activeSelf);
+		// Each note's title has its own line: the second opens the second note.
+		clickAt(journal.notes.GetChild(1));
+		Assert.NotNull(shown(journal.note.transform, "note_wolfLetter_text1"));
 		key(KeyCode.Escape);
 		Assert.False(journal.note.activeSelf);
 		key(KeyCode.Escape);
