@@ -204,7 +204,15 @@ public class ObjectTests : GameTest
 		EventTriggers triggers = crate.AddComponent<EventTriggers>();
 		triggers.eventTriggers.Add(new EventTrigger { type = EventTrigger.Type.onActivate, gameEvents = give });
 		run(0.1f);
-		menu(crate.transform, "Talk");
+		point(crate.transform.position);
+		Input.SetMouseButton(0, true);
+		runUntil(() => Core.Player.inItemMenu, 2f);
+		Assert.Equal(new[] { -90f, -30f, 30f, 90f }, Core.ItemMenu.icons.Select(i => i.transform.localPosition.x));
+		Transform talk = Core.ItemMenu.icons.Single(i => i.type == "Talk").transform;
+		Input.mousePosition = new Vector3(talk.position.x, talk.position.z, 0f);
+		run(0.1f);
+		Input.SetMouseButton(0, false);
+		run(0.4f);
 		Assert.Equal(1, Core.Inventory.haveItemAmountInPlayer("nail"));
 
 		// An interactive picture opens over the paused game; a click on it switches it, Escape closes it.
