@@ -130,7 +130,8 @@ public class HudTests : GameTest
 
 	/// <summary>From a new game: the playlist plays, steps sound by ground and pace, a creature's idle loop and
 	/// hit play and the one-shot dies, a generator plays its start, loop (muffled behind a wall) and stop, the
-	/// night track starts with the night and a chase adds its combat layer, the pause menu resumes its music.</summary>
+	/// night track starts with the night and a chase adds its combat layer, the pause menu resumes its music, dawn brings
+	/// the day playlist back.</summary>
 	[Fact]
 	public void J34_musicStepsCreaturesAndItemsSound()
 	{
@@ -195,7 +196,7 @@ public class HudTests : GameTest
 
 	/// <summary>Idle loops keep, crossfade or fade out and follow the sound object's enabling; a loop behind a wall is
 	/// muffled until the wall goes; steps inside sound only on tiles and wood, running twice as loud and on water
-	/// as on grass; music layers join track 1 in time, fade out and need track 1; the night track loops.</summary>
+	/// as on grass; music layers join track 1 in time, fade out and need track 1; the night track loops through the night.</summary>
 	[Fact]
 	public void J34_rules_loopsStepsAndMusicLayers()
 	{
