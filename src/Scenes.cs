@@ -180,7 +180,8 @@ public static class Scenes
 	static void buildCameras(bool world)
 	{
 		GameObject camMainGO = obj("CamMain");
-		camMainGO.AddComponent<Camera>();
+		// Like the UI camera, one world unit a pixel: the game's distances are in screen pixels.
+		camMainGO.AddComponent<Camera>().orthographicSize = h / 2f;
 		CamMain camMain = camMainGO.AddComponent<CamMain>();
 		camMain.FOVCam = camera("FOVCam", camMainGO.transform);
 		camMain.AmbientCam = camera("AmbientCam", camMainGO.transform);
@@ -389,11 +390,34 @@ public static class Scenes
 		player.MouseText = obj("MouseText", go);
 		GameObject flashlight = obj("Flashlight", go);
 		flashlight.layer = 2;  // only its bounds are used (lit path nodes): rays and sight pass through
-		flashlight.AddComponent<BoxCollider>().size = new Vector3(300f, 10f, 600f);
-		player.flashlightCollider = flashlight.GetComponent<Collider>();
+		BoxCollider beam = flashlight.AddComponent<BoxCollider>();
+		beam.size = new Vector3(300f, 10f, 600f);
+		beam.isTrigger = true;
+		player.flashlightCollider = beam;
+		// The player's triggers (layer 2, like the flashlight): PlayerTrigger over the view reveals map
+		// elements and enters locations; PlayerTrigger2 wakes the free creatures within 2000 (night
+		// spawns come 1500 away) and lets go of those that leave.
+		trigger("PlayerTrigger", go, w).AddComponent<PlayerTrigger>();
+		trigger("PlayerTrigger2", go, 4000f).AddComponent<PlayerTrigger2>();
+		Crosshair crosshair = obj("Crosshair", go).AddComponent<Crosshair>();
+		crosshair.line1Sprite = sprite("Line1", crosshair.gameObject, Color.white);
+		crosshair.line2Sprite = sprite("Line2", crosshair.gameObject, Color.white);
+		crosshair.line1 = crosshair.line1Sprite.transform;
+		crosshair.line2 = crosshair.line2Sprite.transform;
 		inventory("Inventory", go, Inventory.InvType.playerInv, 8);
 		inventory("Hotbar", go, Inventory.InvType.hotbar, 5);
 		inventory("Crafting", go, Inventory.InvType.crafting, 8);
+	}
+
+	/// <summary>A trigger on the player, square in his sprite's plane: he turns about the vertical, so it reaches about as far whichever way he faces.</summary>
+	static GameObject trigger(string name, GameObject parent, float side)
+	{
+		GameObject go = obj(name, parent);
+		go.layer = 2;
+		BoxCollider area = go.AddComponent<BoxCollider>();
+		area.size = new Vector3(side, side, 100f);
+		area.isTrigger = true;
+		return go;
 	}
 
 	static void inventory(string name, GameObject player, Inventory.InvType type, int slots)

@@ -4,7 +4,8 @@ using UnityEngine;
 using Pathfinding;
 
 // Follows Seeker paths to target (or a point set with setTarget(Vector3), target then null) at speed,
-// in the XZ plane, facing its way (rotation (90, yaw, 0): transform.up points ahead). Re-plans every
+// in the XZ plane (through its Rigidbody's velocity, which the engine's physics step applies, when it has
+// a free one), facing its way (rotation (90, yaw, 0): transform.up points ahead). Re-plans every
 // repathRate while canSearch. On reaching a path's end it calls OnTargetReached(Transform target), and when
 // no path is found onPathFailed(), on the components of its object.
 public class AIPath : MonoBehaviour {
@@ -65,8 +66,8 @@ public class AIPath : MonoBehaviour {
 		Vector3 d;
 		if (canSearch && Time.time >= nextRepath && destination(out d))
 			SearchPath();
-		bool moving = false;
-		Vector3 dir = Vector3.zero;
+		bool moving = false, free = body != null && !body.isKinematic;
+		Vector3 dir = Vector3.zero, velocity = Vector3.zero;
 		if (path != null && !done) {
 			Vector3 pos = transform.position;
 			float step = speed * Time.deltaTime;
@@ -80,7 +81,8 @@ public class AIPath : MonoBehaviour {
 			}
 			moving = pos != transform.position;
 			if (moving) {
-				transform.position = pos;
+				velocity = free ? (pos - transform.position) / Time.deltaTime : dir * speed;
+				if (!free) transform.position = pos;
 				Vector3 up = transform.up;
 				float yaw = Mathf.Atan2(up.x, up.z) * Mathf.Rad2Deg, turn = Mathf.Repeat(Mathf.Atan2(dir.x, dir.z) * Mathf.Rad2Deg - yaw + 180, 360) - 180;
 				transform.rotation = Quaternion.Euler(90, yaw + Mathf.Clamp(turn, -turningSpeed * Time.deltaTime, turningSpeed * Time.deltaTime), 0);
@@ -90,7 +92,7 @@ public class AIPath : MonoBehaviour {
 				SendMessage("OnTargetReached", target, SendMessageOptions.DontRequireReceiver);
 			}
 		}
-		if (body != null && (moving || wasMoving)) body.velocity = moving ? dir * speed : Vector3.zero;
+		if (body != null && (moving || wasMoving)) body.velocity = velocity;
 		wasMoving = moving;
 	}
 }

@@ -1,5 +1,6 @@
-// Stand-in for the Unity engine: the frame loop that plays the engine's part (stand-in only API, see
-// the contracts): lifecycle messages, coroutines, Invoke timers, end-of-frame destruction, scene loads.
+// Stand-in for the Unity engine: the frame loop that plays the engine's part (stand-in only API: Step, Run,
+// Reset, see the README): lifecycle messages, the physics step (contacts and moving bodies, see Physics),
+// coroutines, Invoke timers, end-of-frame destruction, scene loads.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -45,6 +46,7 @@ namespace UnityEngine
             }
             unstarted.RemoveAll(b => b.started || b.destroyed);
             Each(0);
+            Physics.Step(Time.deltaTime);
             Each(1);
             Routines(false);
             int n = busy.Count;
@@ -64,6 +66,7 @@ namespace UnityEngine
             foreach (List<MonoBehaviour> l in updaters) l.RemoveAll(b => b.destroyed);
             busy.RemoveAll(b => !(b.busy = !b.destroyed && (b.routines.Count > 0 || b.invokes.Count > 0)));
             colliders.RemoveAll(c => c.destroyed);
+            Physics.bodies.RemoveAll(r => r.destroyed);
         }
 
         public static void Reset()
@@ -75,7 +78,7 @@ namespace UnityEngine
             }
             objects.Clear(); behaviours.Clear(); colliders.Clear(); pending.Clear(); destroyQueue.Clear(); loads.Clear();
             unstarted.Clear(); busy.Clear(); foreach (List<MonoBehaviour> l in updaters) l.Clear();
-            Physics.ignored.Clear(); Shader.globals.Clear();
+            Physics.Reset(); Shader.globals.Clear();
             defer = templating = 0;
             Time.Reset(); Input.Reset(); Resources.Reset(); PlayerPrefs.Load(); Application.Reset(); Screen.Reset();
             onReset?.Invoke();

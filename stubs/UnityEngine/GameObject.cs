@@ -47,6 +47,7 @@ namespace UnityEngine
             comps.Add(c);
             Serialization.CopyFields(c, c, null);
             if (c is Collider col && inScene) EngineLoop.colliders.Add(col);
+            if (c is Rigidbody body && inScene) Physics.bodies.Add(body);
             if (c is MonoBehaviour b && inScene)
             {
                 EngineLoop.Register(b);
@@ -99,7 +100,7 @@ namespace UnityEngine
             foreach (GameObject g in Tree(false)) got |= g.Receive(methodName, value);
             if (!got && options == SendMessageOptions.RequireReceiver) Debug.LogError("BroadcastMessage " + methodName + " has no receiver!");
         }
-        bool Receive(string methodName, object value)
+        internal bool Receive(string methodName, object value)
         {
             bool got = false;
             foreach (MonoBehaviour b in comps.OfType<MonoBehaviour>().ToArray())

@@ -1,5 +1,7 @@
-// Stand-in for the Unity engine: physics queries without bodies. Raycasts and overlaps test the world
-// bounds (axis-aligned boxes) of the enabled colliders on active objects; nothing is simulated.
+// Stand-in for the Unity engine: physics over collider bounds. Raycasts and overlaps test the world
+// bounds (axis-aligned boxes) of the enabled colliders on active objects. Each physics step (EngineLoop)
+// moves the free rigidbodies by their velocity and sends the contact messages for pairs of colliders
+// whose bounds start or stop overlapping; there is no collision response, no gravity and no joint.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -60,10 +62,83 @@ namespace UnityEngine
         public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = ~0) =>
             Colliders(layerMask).Where(c => c.bounds.SqrDistance(position) <= radius * radius).ToArray();
 
-        /// Recorded only: nothing collides here.
+        /// The pair gets no more contact messages.
         public static void IgnoreCollision(Collider a, Collider b, bool ignore = true)
         {
             if (ignore) ignored.Add((a, b)); else ignored.Remove((a, b));
+        }
+
+        // ---- the engine's physics step ----
+        internal static readonly List<Rigidbody> bodies = new List<Rigidbody>();
+        static Dictionary<(Collider, Collider), bool> touching = new Dictionary<(Collider, Collider), bool>();
+
+        internal static void Reset() { ignored.Clear(); bodies.Clear(); touching.Clear(); }
+
+        /// Moves the free bodies (not kinematic, not held by a joint) by their velocity, pushed by their
+        /// ConstantForce, slowed by their drag and kept on their frozen axes (a deactivated body stops), then sends OnTriggerEnter/Exit for pairs where one collider is a
+        /// trigger and one side has a Rigidbody (on its object or a parent), and OnCollisionEnter/Exit for two
+        /// solid colliders where one side's Rigidbody is not kinematic. A contact ends with its Exit message
+        /// when the bounds part or a collider is disabled or destroyed; when an object is deactivated its
+        /// contacts end without one, as in the engine, and start again with an Enter when it is back.
+        internal static void Step(float dt)
+        {
+            if (dt <= 0) return;
+            foreach (Rigidbody r in bodies)
+            {
+                if (r.destroyed || r.isKinematic || r.GetComponent<HingeJoint>() != null) continue;
+                if (!r.gameObject.activeInHierarchy) { r.velocity = Vector3.zero; continue; }
+                ConstantForce f = r.GetComponent<ConstantForce>();
+                if (f != null) r.velocity += r.transform.rotation * f.relativeForce / r.mass * dt;
+                r.velocity *= Mathf.Clamp01(1f - r.drag * dt);
+                Vector3 v = r.velocity * dt;
+                if ((r.constraints & RigidbodyConstraints.FreezePositionX) != 0) v.x = 0;
+                if ((r.constraints & RigidbodyConstraints.FreezePositionY) != 0) v.y = 0;
+                if ((r.constraints & RigidbodyConstraints.FreezePositionZ) != 0) v.z = 0;
+                if (v != Vector3.zero) r.transform.position += v;
+            }
+            var live = new List<(Collider c, Bounds b, Rigidbody r)>();
+            foreach (Collider c in Colliders(~0))
+            {
+                Rigidbody r = null;
+                for (Transform t = c.transform; r == null && t != null; t = t._parent) r = t.gameObject.GetComponent<Rigidbody>();
+                live.Add((c, c.bounds, r));
+            }
+            var now = new Dictionary<(Collider, Collider), bool>();
+            for (int i = 0; i < live.Count; i++)
+            {
+                var a = live[i];
+                if (a.r == null) continue;
+                for (int j = 0; j < live.Count; j++)
+                {
+                    var b = live[j];
+                    if (j == i || b.r != null && j < i || a.r == b.r || !Overlap(a.b, b.b)) continue;
+                    if (!(a.c.isTrigger || b.c.isTrigger) && a.r.isKinematic && (b.r == null || b.r.isKinematic)) continue;
+                    if (ignored.Contains((a.c, b.c)) || ignored.Contains((b.c, a.c))) continue;
+                    var p = a.c.GetHashCode() < b.c.GetHashCode() ? (a.c, b.c) : (b.c, a.c);
+                    now[p] = touching.TryGetValue(p, out bool was) ? was : a.c.isTrigger || b.c.isTrigger;
+                }
+            }
+            var before = touching;
+            touching = now;
+            foreach (var p in before) if (!now.ContainsKey(p.Key) && !Asleep(p.Key.Item1) && !Asleep(p.Key.Item2)) Contact(p.Key, p.Value, "Exit");
+            foreach (var p in now) if (!before.ContainsKey(p.Key)) Contact(p.Key, p.Value, "Enter");
+        }
+
+        static bool Asleep(Collider c) => !c.destroyed && !c.gameObject.activeInHierarchy;
+        static bool Overlap(Bounds a, Bounds b) =>
+            a.min.x <= b.max.x && b.min.x <= a.max.x && a.min.y <= b.max.y && b.min.y <= a.max.y && a.min.z <= b.max.z && b.min.z <= a.max.z;
+
+        static void Contact((Collider a, Collider b) p, bool trigger, string phase)
+        {
+            Send(p.a, p.b, trigger, phase);
+            Send(p.b, p.a, trigger, phase);
+        }
+        static void Send(Collider to, Collider other, bool trigger, string phase)
+        {
+            GameObject g = to.gameObject;
+            if (g.destroyed || !g.activeInHierarchy) return;
+            if (trigger) g.Receive("OnTrigger" + phase, other);
+            else g.Receive("OnCollision" + phase, new Collision { collider = other });
         }
     }
 
@@ -137,7 +212,7 @@ namespace UnityEngine
         FreezePosition = 14, FreezeRotation = 112, FreezeAll = 126
     }
 
-    /// Holds what is set; a force only changes the recorded velocity.
+    /// A force changes the velocity, which the physics step applies.
     public class Rigidbody : Component
     {
         public Vector3 velocity, angularVelocity;
@@ -148,6 +223,12 @@ namespace UnityEngine
         public void AddTorque(Vector3 torque) => angularVelocity += torque / mass * Time.fixedDeltaTime;
         public void AddTorque(float x, float y, float z) => AddTorque(new Vector3(x, y, z));
         public bool IsSleeping() => velocity.sqrMagnitude < 1e-4f && angularVelocity.sqrMagnitude < 1e-4f;
+    }
+
+    /// Pushes its Rigidbody each physics step by a force in the object's own axes.
+    public class ConstantForce : Component
+    {
+        public Vector3 relativeForce;
     }
 
     public class HingeJoint : Component

@@ -230,10 +230,14 @@ public class ClockTests : GameTest
 		EngineLoop.Step();
 		Assert.InRange((para.transform.position.x - layer.position.x) / (Core.CamMain.center.x - para.transform.position.x), 1 / 11f, 1 / 9f);
 
-		LightArea area = new GameObject("LightArea").AddComponent<LightArea>();
-		area.SendMessage("OnTriggerEnter", Core.Player.GetComponent<Collider>());
+		GameObject area = new GameObject("LightArea");
+		area.transform.position = Core.Player.transform.position;
+		area.AddComponent<BoxCollider>().isTrigger = true;
+		area.AddComponent<LightArea>();
+		EngineLoop.Step();
 		Assert.True(Core.Player.touchedByLight && Core.Player.isInLight);
-		area.SendMessage("OnTriggerExit", Core.Player.GetComponent<Collider>());
+		area.transform.position += new Vector3(500f, 0f, 0f);
+		EngineLoop.Step();
 		Assert.True(!Core.Player.touchedByLight && Core.Player.isInLight);
 		// A light mask fades up to the ambient background's red, and out.
 		tk2dClippedSprite mask = new GameObject("LightMask").AddComponent<tk2dClippedSprite>();

@@ -12,15 +12,6 @@ public class CreatureTests : GameTest
 
 	static T first<T>() where T : Component => Object.FindObjectsOfType<T>().FirstOrDefault();
 
-	/// <summary>The engine's part for a trigger: OnTriggerEnter on it for every collider within its reach.</summary>
-	static void touch(Component trigger)
-	{
-		Bounds b = trigger.GetComponent<Collider>().bounds;
-		foreach (Collider c in Physics.OverlapSphere(b.center, b.extents.x))
-			if (c.gameObject != trigger.gameObject)
-				trigger.gameObject.SendMessage("OnTriggerEnter", c);
-	}
-
 	/// <summary>The player's strike: the mouse over the target (the main camera looks straight down), then a click.</summary>
 	static void strike(Transform target)
 	{
@@ -33,15 +24,6 @@ public class CreatureTests : GameTest
 		EngineLoop.Step();
 		Input.SetMouseButton(0, false);
 		run(0.6f);
-	}
-
-	/// <summary>The engine's physics moving a fast body along its heading, frame by frame, while it is out.</summary>
-	static void fly(Transform bullet, float seconds)
-	{
-		for (float t = 0f; t < seconds && bullet.gameObject.activeSelf; t += EngineLoop.frameTime) {
-			bullet.position += bullet.up * 1200f * EngineLoop.frameTime;
-			EngineLoop.Step();
-		}
 	}
 
 	[Fact]
@@ -61,7 +43,7 @@ public class CreatureTests : GameTest
 		runUntil(() => (sensor = first<MeleeSensor>()) != null, 10f);
 		Assert.Equal("Attack1", clip(zombie));
 		Assert.True(Core.trueDistance(zombie.transform, player.transform) < 70f);
-		touch(sensor);
+		runUntil(() => player.health < 100f, 1f);
 		Assert.Equal(90f, player.health);
 		while (zombie.alive)
 			strike(zombie.transform);
@@ -126,9 +108,8 @@ public class CreatureTests : GameTest
 		Bullet spit = null;
 		runUntil(() => (spit = first<Bullet>()) != null, 10f);
 		Assert.Equal("Attack2", clip(lizard));
-		fly(spit.transform, 1f);
+		runUntil(() => !spit.gameObject.activeSelf, 1.5f);
 		Assert.Equal(94f, player.health);
-		Assert.False(spit.gameObject.activeSelf);
 		Assert.Contains(Object.FindObjectsOfType<tk2dSprite>(), s => s.name == "Shotsplat1");
 
 		// The pool gives the same bullet again: a wall stops it with an impact.
@@ -138,8 +119,7 @@ public class CreatureTests : GameTest
 		wall.AddComponent<BoxCollider>().size = new Vector3(200f, 50f, 20f);
 		Transform shot = Core.AddPooledPrefab("FX", "bullet", player.transform.position + new Vector3(0f, 4f, -100f), Quaternion.Euler(90f, 180f, 0f));
 		Assert.Same(spit.transform, shot);
-		fly(shot, 1f);
-		Assert.False(shot.gameObject.activeSelf);
+		runUntil(() => !shot.gameObject.activeSelf, 1.5f);
 		Assert.Contains(Object.FindObjectsOfType<tk2dSprite>(), s => s.name == "bullet_hit_1");
 		// One that hits nothing is taken back after its longevity.
 		shot = Core.AddPooledPrefab("FX", "bullet", player.transform.position + new Vector3(0f, 4f, 100f), Quaternion.Euler(90f, 0f, 0f));
@@ -303,13 +283,8 @@ public class CreatureTests : GameTest
 		run(0.6f);
 		Assert.Contains(zombie.GetComponentsInChildren<ParticleSystem>(), p => p.name == "fire_flamesV2_burningEnemy_01");
 		Assert.True(zombie.health < 60f);
-		GameObject puddle = new GameObject("Puddle");
-		puddle.AddComponent<CapsuleCollider>();
-		Liquid oil = puddle.AddComponent<Liquid>();
-		oil.flammable = true;
-		oil.burnPrefab = Resources.Load("Pools/FX/fire_v1");
-		burn.SendMessage("OnTriggerEnter", puddle.GetComponent<Collider>());
-		Assert.True(oil.burning);
+		Liquid oil = Core.AddPrefab("Objects/Liquid", zombie.transform.position, Quaternion.Euler(90f, 0f, 0f)).GetComponent<Liquid>();
+		runUntil(() => oil.burning, 0.5f);
 		runUntil(() => burn == null, 1.5f);
 		float health = zombie.health;
 		Assert.InRange(health, 30f, 40f);

@@ -106,6 +106,23 @@ public abstract class GameTest : IDisposable
 		EngineLoop.Step();
 	}
 
+	/// <summary>
+	/// The mouse moves over a world point: frame by frame it is put back over the point while the main
+	/// camera (looking straight down) leans toward it, until it stays there.
+	/// </summary>
+	protected static void point(Vector3 world)
+	{
+		Camera cam = Core.CamMain.GetComponent<Camera>();
+		float aspect = (float)Screen.width / Screen.height;
+		runUntil(() => {
+			Vector3 local = Quaternion.Inverse(cam.transform.rotation) * (world - cam.transform.position);
+			Vector3 to = new Vector3((local.x / (cam.orthographicSize * aspect) + 1f) / 2f * Screen.width, (local.y / cam.orthographicSize + 1f) / 2f * Screen.height, 0f);
+			bool still = (to - Input.mousePosition).sqrMagnitude < 1f;
+			Input.mousePosition = to;
+			return still;
+		}, 5f);
+	}
+
 	/// <summary>A key pressed for one frame and let go.</summary>
 	protected static void key(KeyCode k)
 	{

@@ -16,18 +16,6 @@ public class ObjectTests : GameTest
 	static GameObject spawn(string prefab, Vector3 offset) =>
 		Core.AddPrefab("Objects/" + prefab, Core.Player.transform.position + offset, Quaternion.Euler(90f, 0f, 0f));
 
-	/// <summary>The mouse over a world point (the main camera looks straight down), kept there while the camera leans toward it.</summary>
-	static void point(Vector3 world)
-	{
-		Camera cam = Core.CamMain.GetComponent<Camera>();
-		float aspect = (float)Screen.width / Screen.height;
-		for (int i = 0; i < 30; i++) {
-			Vector3 local = Quaternion.Inverse(cam.transform.rotation) * (world - cam.transform.position);
-			Input.mousePosition = new Vector3((local.x / (cam.orthographicSize * aspect) + 1f) / 2f * Screen.width, (local.y / cam.orthographicSize + 1f) / 2f * Screen.height, 0f);
-			EngineLoop.Step();
-		}
-	}
-
 	/// <summary>A click where the mouse is, then time for the click to settle.</summary>
 	static void press(float settle = 0.4f)
 	{
@@ -148,11 +136,10 @@ public class ObjectTests : GameTest
 	}
 
 	[Fact]
-	public void J18_J20_theItemMenuRunsTheIconLetGoOnAndAPadlockOpensOnlyOnTheCodeFromTheGamesRandomNumbers()
+	public void J18_theItemMenuRunsTheIconLetGoOn()
 	{
 		startGame();
 		GameObject cupboard = spawn("Cupboard", new Vector3(60f, 0f, 0f));
-		GameObject chest = spawn("PadlockedChest", new Vector3(-60f, 0f, 0f));
 		run(0.1f);
 		menu(cupboard.transform, "Eye");
 		Assert.True(said("cupboard_examine"));
@@ -160,7 +147,14 @@ public class ObjectTests : GameTest
 		runUntil(() => Core.ItemMenu.icons.Count == 0, 2f);
 		menu(cupboard.transform, "Container");
 		Assert.True(cupboard.GetComponent<Inventory>().open);
+	}
 
+	[Fact]
+	public void J20_aPadlockOpensOnlyOnTheCodeFromTheGamesRandomNumbers()
+	{
+		startGame();
+		GameObject chest = spawn("PadlockedChest", new Vector3(-60f, 0f, 0f));
+		run(0.1f);
 		Padlock padlock = chest.GetComponent<Padlock>();
 		var numbers = Core.randomNumberGenerator.numbersDict;
 		Assert.Equal("" + numbers["padlock_shed_a"].number + numbers["padlock_shed_b"].number, padlock.combination);
@@ -342,11 +336,16 @@ public class ObjectTests : GameTest
 		Liquid next = spawn("Liquid", new Vector3(50f, 0f, 200f)).GetComponent<Liquid>();
 		Liquid far = spawn("Liquid", new Vector3(200f, 0f, 200f)).GetComponent<Liquid>();
 		GameObject fire = new GameObject("fire");
+		fire.transform.position = near.transform.position;
+		fire.AddComponent<Rigidbody>();
+		fire.AddComponent<BoxCollider>();
 		fire.AddComponent<Burn>();
-		run(0.1f);
-		fire.SendMessage("OnTriggerEnter", near.GetComponent<Collider>());
 		runUntil(() => node(near.transform.position).penalty == 10000u, 2f);
 		Assert.True(near.burning && next.burning && !far.burning);
+		// The player walking into it catches fire.
+		Input.SetKey(KeyCode.W, true);
+		runUntil(() => player.effects.hasEffectType(CharacterEffectType.burn), 3f);
+		Input.SetKey(KeyCode.W, false);
 		runUntil(() => pig.eating, 15f);
 		run(20f);
 		Assert.False(next.burning);

@@ -13,7 +13,16 @@ public class StoryTests : GameTest
 	static GameObject spawn(string prefab, float x) =>
 		Core.AddPrefab(prefab, Core.Player.transform.position + new Vector3(x, 0f, 0f), Quaternion.Euler(90f, 0f, 0f));
 
-	static void enter(GameObject area) => area.SendMessage("OnTriggerEnter", Core.Player.GetComponent<Collider>());
+	/// <summary>The player walks along x (D held, or A for a negative distance) until he has come that far.</summary>
+	static void walk(float dx)
+	{
+		KeyCode k = dx > 0f ? KeyCode.D : KeyCode.A;
+		float to = Core.Player.transform.position.x + dx;
+		Input.SetKey(k, true);
+		runUntil(() => dx > 0f ? Core.Player.transform.position.x >= to : Core.Player.transform.position.x <= to, 10f);
+		Input.SetKey(k, false);
+		EngineLoop.Step();
+	}
 
 	static void fire(GameEvent e, GameObject owner = null) => Core.Controller.StartCoroutine(e.fire(owner));
 
@@ -39,8 +48,12 @@ public class StoryTests : GameTest
 		DialogueWindow window = Core.UI.dialogueWindow;
 		NPC npc = spawn("Characters/Trader", 40f).GetComponent<NPC>();
 		int reputation = npc.reputation;
-		run(0.1f);
-		npc.talkTo();
+		runUntil(() => !Core.Player.performingAction);
+		point(npc.transform.position);
+		Assert.Same(npc.transform, Core.Player.selectedObject);
+		Input.SetMouseButton(0, true);
+		EngineLoop.Step();
+		Input.SetMouseButton(0, false);
 		runUntil(() => window.displayingDialogue);
 		Assert.Equal(0f, Time.timeScale);
 		Assert.Equal("welcome_opening", window.currentDialogue.fullName);
@@ -91,10 +104,11 @@ public class StoryTests : GameTest
 	public void J29_triggersRunTheirEventsInOrderOnce_timedOnesAtTheirOwnMinute_aFailedSpawnStopsNoOtherSpawn()
 	{
 		startNewGame();
-		GameObject trigger = spawn("Events/NoiseTrigger", 0f);
+		GameObject trigger = spawn("Events/NoiseTrigger", 300f);
 		GameObject lantern = trigger.transform.Find("Lantern").gameObject;
 		run(0.1f);
-		enter(trigger);
+		Assert.False(Core.flags.isFlagTrue("player_metWolf"));
+		walk(200f);
 		run(0.2f);
 		// The flag the database does not know is not created; the events after it still run.
 		Assert.False(Core.flags.flagsDict.ContainsKey("player_heardNoise"));
@@ -103,7 +117,8 @@ public class StoryTests : GameTest
 		Assert.False(lantern.activeSelf);
 		run(1f);
 		Assert.True(lantern.activeSelf);
-		enter(trigger);
+		walk(-300f);
+		walk(300f);
 		run(0.2f);
 		Assert.Equal(2, Core.Inventory.haveItemAmountInPlayer("wood"));
 
@@ -269,10 +284,11 @@ public class StoryTests : GameTest
 	public void J35_theDeliveryBoxAsksForItemsAndRewardsADeliveryTheNextDay()
 	{
 		startNewGame();
-		GameObject box = spawn("Objects/DeliveryBox", 40f);
+		GameObject box = spawn("Objects/DeliveryBox", 400f);
 		QuestRandomizer quest = box.GetComponent<QuestRandomizer>();
 		run(0.1f);
-		enter(box.transform.Find("Area").gameObject);
+		Assert.DoesNotContain(Object.FindObjectsOfType<CharacterMessage>(), m => m.parentTransform == box.transform);
+		walk(360f);
 		run(0.2f);
 		Assert.Contains(quest.itemType, new[] { "wood", "nail" });
 		Assert.InRange(quest.itemAmount, 2, 3);
@@ -296,10 +312,14 @@ public class StoryTests : GameTest
 	{
 		startNewGame();
 		Location hut = Core.WorldGenerator.getLocation("forest_hut_01");
+		Bounds area = hut.GetComponent<Collider>().bounds;
+		Core.Player.teleportTo(new Vector3(area.min.x - 1500f, 0f, area.center.z));
+		run(0.5f);
 		Assert.False(hut.entered);
+		walk(600f);
+		Assert.True(hut.entered);
 		Core.Player.teleportTo(hut.playerSpawn.transform.position);
 		runUntil(() => hut.initialized);
-		Assert.True(hut.entered);
 		Assert.Equal(hut, Core.Player.whereAmI.bigLocation);
 
 		// An event outside any location asks the player's location for its root and marks it on the map.
