@@ -1,6 +1,8 @@
 // Stand-in for the audio toolkit's AudioController: made on first use, it plays audio items by id as AudioObjects
-// (any id exists; items have no data, each lasts AudioObject.clipLength) and keeps the list of what plays.
+// (the items are the ids listed in Resources/AudioItems.json; they have no data, each lasts AudioObject.clipLength)
+// and keeps the list of what plays. As in the toolkit, an id with no item plays nothing: Play warns and gives null.
 using System.Collections.Generic;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 
 public class AudioItem
@@ -13,6 +15,7 @@ public class AudioController : MonoBehaviour
 	static AudioController instance;
 	static readonly List<AudioObject> audioObjects = new List<AudioObject>();
 	static AudioObject music;
+	static HashSet<string> audioItems;
 	static int playlistIndex;
 
 	public string[] musicPlaylist = new string[0];
@@ -44,12 +47,17 @@ public class AudioController : MonoBehaviour
 	public static AudioObject Play(string audioID, Vector3 worldPosition)
 	{
 		AudioObject ao = Play(audioID, Instance.transform);
-		ao.transform.position = worldPosition;
+		if (ao != null) ao.transform.position = worldPosition;
 		return ao;
 	}
 
 	public static AudioObject Play(string audioID, Transform parentObj, float volume = 1f, float delay = 0f, float startTime = 0f)
 	{
+		if (GetAudioItem(audioID) == null)
+		{
+			Debug.LogWarning("Audio item with name '" + audioID + "' does not exist");
+			return null;
+		}
 		GameObject go = new GameObject("AudioObject " + audioID);
 		go.transform.SetParent(parentObj != null ? parentObj : Instance.transform, false);
 		AudioObject ao = go.AddComponent<AudioObject>();
@@ -71,7 +79,9 @@ public class AudioController : MonoBehaviour
 
 	public static AudioItem GetAudioItem(string audioID)
 	{
-		return new AudioItem { Name = audioID };
+		if (audioItems == null)
+			audioItems = new HashSet<string>(JArray.Parse(Resources.Load<TextAsset>("AudioItems").text).Values<string>());
+		return audioItems.Contains(audioID) ? new AudioItem { Name = audioID } : null;
 	}
 
 	public static AudioObject[] GetPlayingAudioObjects(bool includePausedAudio = false)
@@ -99,7 +109,7 @@ public class AudioController : MonoBehaviour
 		if (list.Length == 0) return null;
 		StopMusic();
 		music = Play(list[playlistIndex++ % list.Length]);
-		music.completelyPlayedDelegate = a => { if (music == a) PlayMusicPlaylist(); };
+		if (music != null) music.completelyPlayedDelegate = a => { if (music == a) PlayMusicPlaylist(); };
 		return music;
 	}
 

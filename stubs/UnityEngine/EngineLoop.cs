@@ -25,7 +25,6 @@ namespace UnityEngine
         static readonly List<MonoBehaviour> pending = new List<MonoBehaviour>();
         static readonly List<(Object obj, double due)> destroyQueue = new List<(Object, double)>();
         static readonly List<Action> callbacks = new List<Action>();
-        static bool inEndOfFrame;
 
         public static void addFrameCallback(Action callback) => callbacks.Add(callback);
 
@@ -48,7 +47,7 @@ namespace UnityEngine
             Each(0);
             Physics.Step(Time.deltaTime);
             Each(1);
-            Routines(false);
+            Routines();
             int n = busy.Count;
             for (int i = 0; i < n; i++) Invokes(busy[i]);
             foreach (Action cb in callbacks.ToArray())
@@ -56,9 +55,6 @@ namespace UnityEngine
                 try { cb(); } catch (Exception e) { Debug.LogException(e); }
             }
             Each(2);
-            inEndOfFrame = true;
-            Routines(true);
-            inEndOfFrame = false;
             for (var due = DueDestroys(); due.Count > 0; due = DueDestroys()) foreach (Object o in due) DestroyNow(o);
             LoadScenes();
             objects.RemoveAll(g => g.destroyed);
@@ -230,7 +226,7 @@ namespace UnityEngine
         }
 
         // ---- coroutines and timers ----
-        static void Routines(bool endOfFrame)
+        static void Routines()
         {
             int n = busy.Count;
             for (int i = 0; i < n; i++)
@@ -238,16 +234,14 @@ namespace UnityEngine
                 MonoBehaviour b = busy[i];
                 if (b.destroyed || b.routines.Count == 0) continue;
                 foreach (Coroutine c in b.routines.ToArray())
-                    if (!c.done && Ready(c, endOfFrame)) Advance(b, c);
+                    if (!c.done && Ready(c)) Advance(b, c);
                 b.routines.RemoveAll(c => c.done);
             }
         }
 
-        static bool Ready(Coroutine c, bool endOfFrame)
+        static bool Ready(Coroutine c)
         {
             object w = c.wait;
-            if (w is WaitForEndOfFrame) return endOfFrame && c.waitFrame < Time.frameCount;
-            if (endOfFrame) return false;
             if (w is Coroutine co) return co.done;
             if (w is AsyncOperation op) return op.isDone;
             if (c.waitFrame >= Time.frameCount) return false;
@@ -277,7 +271,7 @@ namespace UnityEngine
                 object y = e.Current;
                 if (y is IEnumerator inner) { c.stack.Push(inner); continue; }
                 c.wait = y;
-                c.waitFrame = y is WaitForEndOfFrame && !inEndOfFrame ? Time.frameCount - 1 : Time.frameCount;
+                c.waitFrame = Time.frameCount;
                 c.waitUntil = y is WaitForSeconds w ? Time.t + w.seconds : 0;
                 return;
             }

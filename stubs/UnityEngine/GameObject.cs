@@ -62,7 +62,6 @@ namespace UnityEngine
         public T GetComponent<T>() { foreach (Component c in comps) if (c is T t && !c.destroyed) return t; return default; }
         public Component GetComponent(string type) => comps.FirstOrDefault(c => !c.destroyed && c.GetType().Name == type);
         public T[] GetComponents<T>() => comps.Where(c => !c.destroyed).OfType<T>().ToArray();
-        public Component[] GetComponents(Type type) => comps.Where(c => !c.destroyed && type.IsInstanceOfType(c)).ToArray();
 
         internal IEnumerable<GameObject> Tree(bool includeInactive)
         {
@@ -86,19 +85,6 @@ namespace UnityEngine
             if (!activeInHierarchy) return;
             if (!Receive(methodName, value) && options == SendMessageOptions.RequireReceiver)
                 Debug.LogError("SendMessage " + methodName + " has no receiver!");
-        }
-        public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            bool got = false;
-            for (Transform t = _transform; t != null; t = t._parent)
-                if (t.gameObject.activeInHierarchy) got |= t.gameObject.Receive(methodName, value);
-            if (!got && options == SendMessageOptions.RequireReceiver) Debug.LogError("SendMessage " + methodName + " has no receiver!");
-        }
-        public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            bool got = false;
-            foreach (GameObject g in Tree(false)) got |= g.Receive(methodName, value);
-            if (!got && options == SendMessageOptions.RequireReceiver) Debug.LogError("BroadcastMessage " + methodName + " has no receiver!");
         }
         internal bool Receive(string methodName, object value)
         {

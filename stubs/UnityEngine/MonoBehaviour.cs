@@ -6,7 +6,6 @@ using System.Collections.Generic;
 namespace UnityEngine
 {
     public class YieldInstruction { }
-    public sealed class WaitForEndOfFrame : YieldInstruction { }
     public sealed class WaitForSeconds : YieldInstruction
     {
         internal float seconds;
@@ -50,8 +49,6 @@ namespace UnityEngine
             return c;
         }
         public void StopCoroutine(string methodName) { foreach (Coroutine c in routines) if (c.methodName == methodName) c.done = true; }
-        public void StopCoroutine(IEnumerator routine) { foreach (Coroutine c in routines) if (c.stack.Contains(routine)) c.done = true; }
-        public void StopCoroutine(Coroutine routine) { if (routine != null) routine.done = true; }
         public void StopAllCoroutines() { foreach (Coroutine c in routines) c.done = true; }
 
         public void Invoke(string methodName, float time) => InvokeRepeating(methodName, time, -1f);
@@ -60,7 +57,5 @@ namespace UnityEngine
             invokes.Add((methodName, Time.t + time, repeatRate));
             EngineLoop.Busy(this);
         }
-
-        public static void print(object message) => Debug.Log(message);
     }
 }

@@ -111,7 +111,6 @@ namespace UnityEngine
             props = new Dictionary<string, object>(source.props);
         }
         public void SetFloat(string name, float value) => props[name] = value;
-        public float GetFloat(string name) => props.TryGetValue(name, out object v) && v is float f ? f : 0f;
         public void SetVector(string name, Vector4 value) => props[name] = value;
     }
 
@@ -122,6 +121,7 @@ namespace UnityEngine
         public static void SetGlobalTexture(string name, Texture value) => globals[name] = value;
         public static void SetGlobalFloat(string name, float value) => globals[name] = value;
         public static void SetGlobalColor(string name, Color value) => globals[name] = value;
+        public static Color GetGlobalColor(string name) => globals.TryGetValue(name, out object v) && v is Color c ? c : default;
     }
 
     public class Texture : Object
@@ -131,7 +131,6 @@ namespace UnityEngine
     public class Texture2D : Texture
     {
         internal Texture2D() { }
-        public Texture2D(int width, int height) { this.width = width; this.height = height; }
     }
     public class RenderTexture : Texture
     {

@@ -1,5 +1,7 @@
-// Stand-in for the Unity engine: Resources, reading prefabs from Resources/<path>.json (format in the
-// contracts), TextAssets from .json/.txt, and giving blank placeholders for art that has no data file.
+// Stand-in for the Unity engine: Resources, reading prefabs from Resources/<path>.json (an object with name, active,
+// tag, layer, position, rotation, scale, "components" as "type" and "fields", and "children"; {"ref": path} is an
+// object of the same prefab, a string in an object-reference field loads that path), TextAssets from .json/.txt,
+// and giving blank placeholders for art that has no data file.
 using System;
 using System.Collections;
 using System.Collections.Generic;

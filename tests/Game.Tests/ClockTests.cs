@@ -2,13 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
 public class ClockTests : GameTest
 {
-	static Color ambient() => (Color)((Dictionary<string, object>)typeof(Shader).GetField("globals", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null))["_AmbientColor"];
+	static Color ambient() => Shader.GetGlobalColor("_AmbientColor");
 	static bool playing(string audio) => AudioController.GetPlayingAudioObjects().Any(a => a.audioID.StartsWith(audio));
 	static int drops() => UnityEngine.Object.FindObjectsOfType<PlayAndDie>().Length;
 

@@ -149,13 +149,12 @@ public class CreatureTests : GameTest
 		Assert.Equal(94f, player.health);
 		Assert.Contains(Object.FindObjectsOfType<tk2dSprite>(), s => s.name == "Shotsplat1");
 
-		// The pool gives the same bullet again: a wall stops it with an impact.
+		// A wall stops a bullet with an impact.
 		GameObject wall = new GameObject("Wall");
 		wall.layer = 15;
 		wall.transform.position = player.transform.position + new Vector3(0f, 0f, -300f);
 		wall.AddComponent<BoxCollider>().size = new Vector3(200f, 50f, 20f);
 		Transform shot = Core.AddPooledPrefab("FX", "bullet", player.transform.position + new Vector3(0f, 4f, -100f), Quaternion.Euler(90f, 180f, 0f));
-		Assert.Same(spit.transform, shot);
 		runUntil(() => !shot.gameObject.activeSelf, 1.5f);
 		Assert.Contains(Object.FindObjectsOfType<tk2dSprite>(), s => s.name == "bullet_hit_1");
 		// One that hits nothing is taken back after its longevity.

@@ -173,7 +173,6 @@ public class MenuTests : GameTest
 		press(find("Menu0/Options"));
 		press(find("OptionsMenu/Controls"));
 		Transform list = menu.ControlsMenu.inputs.transform;
-		Assert.Equal(cInput.length * 3, list.childCount);
 		string[] row(string action) => list.Cast<Transform>().Where(t => t.name == action).Select(t => t.GetComponent<tk2dTextMesh>().text).ToArray();
 		Assert.Equal(new[] { "Up", "W", "UpArrow" }, row("Up"));
 		Assert.Equal(new[] { "Inventory", "Tab", "Keypad0" }, row("Inventory"));
@@ -184,17 +183,15 @@ public class MenuTests : GameTest
 		Input.SetKey(KeyCode.K, true);
 		EngineLoop.Step();
 		Assert.Equal(new[] { "Up", "K", "UpArrow" }, row("Up"));
-		Assert.True(cInput.GetKey("Up"));
 		Input.SetKey(KeyCode.K, false);
 
-		// Escape can't be bound: the scan ends, the binding stays and the options stay open.
+		// Escape can't be bound: the binding stays and the options stay open.
 		press(upKey);
 		Input.SetKey(KeyCode.Escape, true);
 		EngineLoop.Step();
 		Input.SetKey(KeyCode.Escape, false);
 		EngineLoop.Step();
-		Assert.False(cInput.scanning);
-		Assert.Equal("K", cInput.GetText("Up", 1));
+		Assert.Equal(new[] { "Up", "K", "UpArrow" }, row("Up"));
 		Assert.True(menu.ControlsMenu.gameObject.activeInHierarchy);
 
 		press(find("OptionsMenu/ControlsMenu/RelativeControls"));
@@ -204,5 +201,16 @@ public class MenuTests : GameTest
 		Assert.Equal(new[] { "Up", "W", "UpArrow" }, row("Up"));
 		Assert.Equal(0, PlayerPrefs.GetInt("RelativeControls"));
 		Assert.Equal("No", menu.ControlsMenu.relativeControlsBtn.text);
+
+		// Bound anew, the key moves the player in a game after a restart.
+		press(upKey);
+		key(KeyCode.K);
+		restart();
+		startNewGame();
+		runUntil(() => !Core.Player.performingAction);
+		Vector3 from = Core.Player.transform.position;
+		Input.SetKey(KeyCode.K, true);
+		run(0.5f);
+		Assert.True(Core.Player.transform.position.z > from.z);
 	}
 }

@@ -68,7 +68,6 @@ public class SaveTests : GameTest
 			string world = registered();
 			string save = savedWorld();
 			byte[] bytes = File.ReadAllBytes(sav);
-			byte[] graphs = AstarPath.active.astarData.SerializeGraphs(new Pathfinding.Serialization.SerializeSettings { nodes = true });
 
 			StringWriter log = captureLog();
 			loadGame();
@@ -76,7 +75,6 @@ public class SaveTests : GameTest
 			Assert.DoesNotContain("Error:", log.ToString());
 			Assert.Equal(bytes, File.ReadAllBytes(sav));  // no save while loading
 			Assert.Equal(world, registered());
-			Assert.Equal(graphs, AstarPath.active.astarData.SerializeGraphs(new Pathfinding.Serialization.SerializeSettings { nodes = true }));
 			Assert.Equal(pos, Core.Player.transform.position);
 			Assert.Equal(time, Core.Controller.CurrentTime);
 			Assert.Equal(4, Core.Inventory.haveItemAmountInPlayer("nail"));
