@@ -1,8 +1,10 @@
 // Stand-in for the PoolManager plug-in (PathologicalGames): pools made on first use by name that reuse despawned
 // instances and send them the OnSpawned/OnDespawned messages. Pools start empty: the scene puts its prefabs in
-// `prefabs` (a prefab spawned for the first time joins it too).
+// `prefabs` (a prefab spawned for the first time joins it too). Like the plug-in's pools, each lives on an object
+// of the scene it was made in and goes with it.
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 namespace PathologicalGames
@@ -25,19 +27,26 @@ namespace PathologicalGames
 		{
 			get
 			{
+				prune();
 				SpawnPool pool;
-				if (!pools.TryGetValue(poolName, out pool)) pools[poolName] = pool = new SpawnPool { poolName = poolName };
+				if (!pools.TryGetValue(poolName, out pool)) pools[poolName] = pool = new SpawnPool { poolName = poolName, go = new GameObject("Pool " + poolName) };
 				return pool;
 			}
 		}
 
-		public IEnumerator<KeyValuePair<string, SpawnPool>> GetEnumerator() { return pools.GetEnumerator(); }
+		public IEnumerator<KeyValuePair<string, SpawnPool>> GetEnumerator() { prune(); return pools.GetEnumerator(); }
+
+		void prune()
+		{
+			foreach (string name in pools.Where(p => p.Value.go == null).Select(p => p.Key).ToList()) pools.Remove(name);
+		}
 		IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
 	}
 
 	public class SpawnPool
 	{
 		public string poolName;
+		internal GameObject go;
 		public readonly Dictionary<string, Transform> prefabs = new Dictionary<string, Transform>();
 		readonly List<Transform> spawned = new List<Transform>();
 		readonly Dictionary<Transform, List<Transform>> despawned = new Dictionary<Transform, List<Transform>>();
