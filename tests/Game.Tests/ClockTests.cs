@@ -18,21 +18,12 @@ public class ClockTests : GameTest
 	{
 		startNewGame();
 		Controller c = Core.Controller;
-		int nights = 0, newDays = 0, dayStarts = 0, now = c.CurrentTime;
+		int nights = 0, newDays = 0, dayStarts = 0;
 		c.onNightStart += () => nights++;
 		c.onNewDay += () => newDays++;
 		c.onDayStart += () => dayStarts++;
 		string sav = Path.Combine(dataPath, "prof1", "sav.dat");
 		DateTime firstSave = File.GetLastWriteTimeUtc(sav);
-		// The clock stands still while dreaming or in an outside location.
-		Core.dreams.dreaming = true;
-		run(0.2f);
-		Core.dreams.dreaming = false;
-		Core.outsideLocations.playerInOutsideLocation = true;
-		run(0.2f);
-		Core.outsideLocations.playerInOutsideLocation = false;
-		Assert.Equal(now, c.CurrentTime);
-
 		runUntil(() => c.CurrentTime == 900);
 		Assert.Equal(new Color(1, 1, 1, 1), ambient());
 		runUntil(() => c.CurrentTime == c.nightTime - 150);
@@ -89,9 +80,9 @@ public class ClockTests : GameTest
 		Assert.Equal(new Color(0.5f, 0.5f, 0.5f, 1f), ambient());
 	}
 
-	/// <summary>A rain from a new game: scheduled, clouds and far thunder, drops (none indoors), lightning, its end; loaded back mid-rain.</summary>
+	/// <summary>A rainy day from a new game: clouds and far thunder before it, the rain at its time with its overlay, sound and drops, lightning, its end.</summary>
 	[Fact]
-	public void J9_rainWithLightningRunsAndComesBackWithALoadedGame()
+	public void J9_aRainyDayBringsCloudsAndThunderThenRainAndLightningUntilItsEnd()
 	{
 		startNewGame();
 		Controller c = Core.Controller;
@@ -116,6 +107,39 @@ public class ClockTests : GameTest
 		Assert.Equal("rain_heavy_outside", r.rainAO.audioID);
 		run(1.2f);
 		Assert.True(drops() > 0);
+		float strike = r.lightningTime;
+		runUntil(() => c.CurrentTime == strike);
+		Assert.True(Core.Lightning.striking && playing("thunder_"));
+		Assert.InRange((r.lightningTime - strike + 1440) % 1440, 10, 49);
+		run(0.05f);
+		Assert.True(Core.Lightning.GetComponent<Camera>().backgroundColor.r > 0);
+
+		runUntil(() => !r.Raining);
+		Assert.Equal(start + duration + 1, c.CurrentTime);
+		run(4.1f);
+		Assert.True(Core.UI.rainOverlay == null);
+	}
+
+	/// <summary>The clock stands still while dreaming or in an outside location. A rain drops nothing under a roof,
+	/// comes back with a game loaded mid-rain, and keeps its lightning over midnight.</summary>
+	[Fact]
+	public void theClockStandsStillInDreamsAndOutsideLocations_aRainIsDryIndoorsComesBackWithALoadAndKeepsItsLightningOverMidnight()
+	{
+		startNewGame();
+		Controller c = Core.Controller;
+		int now = c.CurrentTime;
+		Core.dreams.dreaming = true;
+		run(0.2f);
+		Core.dreams.dreaming = false;
+		Core.outsideLocations.playerInOutsideLocation = true;
+		run(0.2f);
+		Core.outsideLocations.playerInOutsideLocation = false;
+		Assert.Equal(now, c.CurrentTime);
+
+		Rain r = Core.rain;
+		r.rainToday = true;
+		c.CurrentTime = (int)r.timeToStart - 1;
+		runUntil(() => r.Raining);
 		GameObject floor = new GameObject("Floor");
 		floor.layer = 1;
 		floor.transform.position = new Vector3(Core.CamMain.transform.position.x, 100, Core.CamMain.transform.position.z);
@@ -124,27 +148,10 @@ public class ClockTests : GameTest
 		run(1.5f);
 		Assert.Equal(0, drops());
 		UnityEngine.Object.Destroy(floor);
-
-		float strike = r.lightningTime;
-		runUntil(() => c.CurrentTime == strike);
-		Assert.True(Core.Lightning.striking && playing("thunder_"));
-		Assert.InRange((r.lightningTime - strike + 1440) % 1440, 10, 49);
-		run(0.05f);
-		Assert.True(Core.Lightning.GetComponent<Camera>().backgroundColor.r > 0);
 		Core.saveManager.Save(true, true, true);
 		float savedLightning = r.lightningTime;
 
-		runUntil(() => !r.Raining);
-		Assert.Equal(start + duration + 1, c.CurrentTime);
-		run(4.1f);
-		Assert.True(Core.UI.rainOverlay == null);
-
-		restart();
-		startMenu();
-		press(Core.UI.mainMenu.playBtn);
-		press(Core.UI.mainMenu.profilesMenu.GetComponentInChildren<GameProfileBtn>().gameObject);
-		press(Core.UI.mainMenu.gameProfileAdvanced.transform.Find("Play").gameObject);
-		runUntil(() => Core.WorldGenerator != null && Core.WorldGenerator.finished && !Core.loadingGame && !Core.forbidInputs);
+		loadGame();
 		r = Core.rain;
 		c = Core.Controller;
 		Assert.True(r.Raining && r.rainClouds.gameObject.activeSelf);
@@ -161,9 +168,9 @@ public class ClockTests : GameTest
 		Assert.NotEqual(next, r.lightningTime);
 	}
 
-	/// <summary>Culling and the camera follow the player across the world, a moving object is tracked by its node; lean, shake, parallax, lights.</summary>
+	/// <summary>From a new game the camera and the culling follow the player across the world: the nodes near him entered with their objects shown, the others left and hidden.</summary>
 	[Fact]
-	public void J10_cameraAndCullingFollowThePlayer()
+	public void J10_theCameraAndTheCullingFollowThePlayerAcrossTheWorld()
 	{
 		startNewGame();
 		WorldGrid grid = Core.WorldGrid;
@@ -180,6 +187,23 @@ public class ClockTests : GameTest
 		GameObject shown = grid.currentGrid.nodes.First(n => near(from, n) && !near(to, n) && n.cullables.Count > 0).cullables[0].GO;
 		GameObject hidden = grid.currentGrid.nodes.First(n => near(to, n) && n.cullables.Count > 0).cullables[0].GO;
 		Assert.True(shown.activeSelf && !hidden.activeSelf);
+
+		Core.Player.teleportTo(to);
+		run(2f);
+		followed(to);
+		Assert.True(!shown.activeSelf && hidden.activeSelf);
+	}
+
+	/// <summary>A moveable waits hidden until its node is entered, then is tracked by its node and hidden in one not entered;
+	/// the camera keeps whole units, leans toward the mouse and shakes.</summary>
+	[Fact]
+	public void aMoveableIsCulledByItsNode_theCameraKeepsWholeUnitsLeansAndShakes()
+	{
+		startNewGame();
+		WorldGrid grid = Core.WorldGrid;
+		Transform cam = Core.CamMain.transform;
+		Input.mousePosition = new Vector3(Screen.width / 2, Screen.height / 2, 0);
+		Vector3 to = Core.Player.transform.position + new Vector3(6000, 0, 6000);
 		// A moveable waits hidden away from the player, as spawned creatures do.
 		GameObject mover = new GameObject("Mover");
 		mover.transform.position = to + new Vector3(600, 0, 0);
@@ -188,8 +212,7 @@ public class ClockTests : GameTest
 
 		Core.Player.teleportTo(to);
 		run(2f);
-		followed(to);
-		Assert.True(!shown.activeSelf && hidden.activeSelf && mover.activeSelf);
+		Assert.True(mover.activeSelf);
 		Assert.Equal(Mathf.Round(cam.position.x), cam.position.x);
 		mover.transform.position = to + new Vector3(1200, 0, 0);
 		run(1.2f);
@@ -220,7 +243,14 @@ public class ClockTests : GameTest
 		before = cam.position;
 		EngineLoop.Step();
 		Assert.Equal(before, cam.position);
+	}
 
+	/// <summary>A parallax layer moves against the camera; a light area lights the player in it; a light mask fades in and out.</summary>
+	[Fact]
+	public void aParallaxLayerMovesAgainstTheCamera_lightAreasLightThePlayer_lightMasksFade()
+	{
+		startNewGame();
+		Transform cam = Core.CamMain.transform;
 		// A parallax layer moves against the camera's offset from its anchor by 1/ease (+-10%).
 		GameObject para = new GameObject("Parallax");
 		para.SetActive(false);

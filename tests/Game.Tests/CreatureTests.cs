@@ -12,26 +12,6 @@ public class CreatureTests : GameTest
 
 	static T first<T>() where T : Component => Object.FindObjectsOfType<T>().FirstOrDefault();
 
-	/// <summary>The mouse over the target (the main camera looks straight down) for a frame.</summary>
-	static void point(Transform target)
-	{
-		Camera cam = Core.CamMain.GetComponent<Camera>();
-		Vector3 local = Quaternion.Inverse(cam.transform.rotation) * (target.position - cam.transform.position);
-		float aspect = (float)Screen.width / Screen.height;
-		Input.mousePosition = new Vector3((local.x / (cam.orthographicSize * aspect) + 1f) / 2f * Screen.width, (local.y / cam.orthographicSize + 1f) / 2f * Screen.height, 0f);
-		EngineLoop.Step();
-	}
-
-	/// <summary>The player's strike: the mouse over the target, then a click.</summary>
-	static void strike(Transform target)
-	{
-		point(target);
-		Input.SetMouseButton(0, true);
-		EngineLoop.Step();
-		Input.SetMouseButton(0, false);
-		run(0.6f);
-	}
-
 	[Fact]
 	public void J24_aZombieSeesChasesAndHitsThePlayerWhoStrikesItDead()
 	{
@@ -52,13 +32,13 @@ public class CreatureTests : GameTest
 		runUntil(() => player.health < 100f, 1f);
 		Assert.Equal(90f, player.health);
 		while (zombie.alive)
-			strike(zombie.transform);
+			use(zombie.transform.position, 0.6f);
 		Assert.Equal("Death1", clip(zombie));
 		Assert.DoesNotContain(zombie, player.charactersAttackingMe);
 	}
 
 	[Fact]
-	public void J25_hitsAndEffectsLowerHealthUntilTheCreatureDiesOrTheEffectRunsOut()
+	public void J25_hitsLowerACreaturesHealthUntilItDiesIntoACorpseWithItsLoot()
 	{
 		startNewGame();
 		Player player = Core.Player;
@@ -85,55 +65,6 @@ public class CreatureTests : GameTest
 		Inventory loot = zombie.GetComponent<Inventory>();
 		Assert.Equal(Inventory.InvType.itemInv, loot.invType);
 		Assert.Equal(2, loot.slots[0].invItem.amount);
-
-		// Bleeding on the player ticks with its icon and splats until it runs out; the bars follow.
-		tk2dSprite overlay = Core.UI.transform.Find("LowHealthOverlay").GetComponent<tk2dSprite>();
-		player.effects.activate(CharacterEffectType.bleeding, 1f, 5f);
-		Assert.True(player.bleeding);
-		Assert.Single(Core.Skillbar.effectIcons);
-		run(0.5f);
-		Assert.InRange(player.health, 70f, 85f);
-		Assert.Equal(player.health / 100f, Core.UI.healthBarFull.scale.x, 3);
-		Assert.Contains(Object.FindObjectsOfType<tk2dSprite>(), s => s.name == "BleedSplat");
-		Assert.Equal(0f, overlay.color.a);
-		runUntil(() => !player.effects.hasEffectType(CharacterEffectType.bleeding), 1f);
-		Assert.False(player.bleeding);
-		Assert.Empty(Core.Skillbar.effectIcons);
-		float health = player.health;
-		Assert.True(health < 66f);
-		run(0.5f);
-		Assert.Equal(health, player.health);
-		Assert.True(overlay.color.a > 0f);
-	}
-
-	/// <summary>The rifle from the hotbar: reloaded from the backpack's ammo, fired only while aimed, one shot a click.</summary>
-	[Fact]
-	public void J11_theRifleReloadsAimsAndShootsACreature()
-	{
-		startNewGame();
-		Player player = Core.Player;
-		runUntil(() => !player.performingAction);
-		Core.Hotbar.slots[1].createItem("weapon_rifle_01_boltAction", 1);
-		Core.Inventory.slots[0].createItem("ammo_single_mediumCal", 7);
-		key(KeyCode.Alpha2);
-		key(KeyCode.R);
-		run(2f);
-		InvItemClass rifle = player.currentItem;
-		Assert.Equal(5, rifle.ammo);
-		Assert.Equal(2, Core.Inventory.haveItemAmountInPlayer("ammo_single_mediumCal"));
-		Character zombie = spawn("Zombie", new Vector3(0f, 0f, 250f));
-		strike(zombie.transform);
-		Assert.Equal(5, rifle.ammo);
-		// Aimed at it while the camera leans toward the mouse, the spread narrows to the rifle's least.
-		Input.SetMouseButton(1, true);
-		for (int i = 0; i < 60; i++)
-			point(zombie.transform);
-		Assert.True(player.aiming);
-		Assert.Equal(1f, player.currentAim);
-		strike(zombie.transform);
-		Input.SetMouseButton(1, false);
-		Assert.Equal(4, rifle.ammo);
-		Assert.Equal(10f, zombie.health);
 	}
 
 	[Fact]
@@ -168,7 +99,7 @@ public class CreatureTests : GameTest
 	}
 
 	[Fact]
-	public void J27_aHardNightSpawnsItsNocturnalsAroundThePlayerUntilDawnClearsThem()
+	public void J27_aHardNightSpawnsItsNocturnalsAroundThePlayerAtMostItsAmountUntilDawnClearsThem()
 	{
 		startNewGame();
 		Player player = Core.Player;
@@ -198,7 +129,16 @@ public class CreatureTests : GameTest
 		run(0.2f);
 		Assert.Empty(spawner.nocturnalCharacters);
 		Assert.All(night, g => Assert.True(g == null));
+	}
 
+	/// <summary>A spawn "in front of" a target, spawn points that roll once a call, and outdoors at night a pursuing chomper.</summary>
+	[Fact]
+	public void spawnsInFrontOfATarget_spawnPointsRollOnceACall_outdoorsAtNightAChomperPursues()
+	{
+		startNewGame();
+		Player player = Core.Player;
+		CharacterSpawner spawner = Core.CharacterSpawner;
+		Location home = player.whereAmI.location;
 		// "In front of" a target: along its heading, at the distance.
 		Transform mark = Core.AddPrefab("Waypoints/Waypoint", player.transform.position, Quaternion.Euler(90f, 30f, 0f)).transform;
 		Character front = spawner.spawnCharacterAround(mark.gameObject, mark.up, 300f, "Zombie", false, false, false, true);
@@ -290,13 +230,32 @@ public class CreatureTests : GameTest
 		Assert.True(hider.hiding);
 	}
 
-	/// <summary>One effect a type undoing only its own share; immobilise, poison protection, fire, infection, ground.</summary>
+	/// <summary>One effect a type undoing only its own share; immobilise, poison protection; bleeding with its icon, splats and bars; the ground.</summary>
 	[Fact]
-	public void effectsKeepOneATypeAndFireBurnsItsTime()
+	public void effectsKeepOneATypeAndBleedingTicksWithItsIconUntilItRunsOut()
 	{
 		startNewGame();
 		Player player = Core.Player;
 		CharacterEffects effects = player.effects;
+		// Bleeding on the player ticks with its icon and splats until it runs out; the bars follow.
+		tk2dSprite overlay = Core.UI.transform.Find("LowHealthOverlay").GetComponent<tk2dSprite>();
+		effects.activate(CharacterEffectType.bleeding, 1f, 5f);
+		Assert.True(player.bleeding);
+		Assert.Single(Core.Skillbar.effectIcons);
+		run(0.5f);
+		Assert.InRange(player.health, 70f, 85f);
+		Assert.Equal(player.health / 100f, Core.UI.healthBarFull.scale.x, 3);
+		Assert.Contains(Object.FindObjectsOfType<tk2dSprite>(), s => s.name == "BleedSplat");
+		Assert.Equal(0f, overlay.color.a);
+		runUntil(() => !effects.hasEffectType(CharacterEffectType.bleeding), 1f);
+		Assert.False(player.bleeding);
+		Assert.Empty(Core.Skillbar.effectIcons);
+		float health = player.health;
+		Assert.True(health < 66f);
+		run(0.5f);
+		Assert.Equal(health, player.health);
+		Assert.True(overlay.color.a > 0f);
+
 		player.skills.Strong = true;
 		effects.activate(CharacterEffectType.strength, 0.5f, 1.5f);
 		Assert.Equal(1.8f, player.strengthModifier, 3);
@@ -319,9 +278,21 @@ public class CreatureTests : GameTest
 		effects.activate(CharacterEffectType.poison, 1f, 2f);
 		run(1.5f);
 		Assert.False(player.poisoned);
-		Assert.Equal(100f, player.health);
+		Assert.Equal(health, player.health);
 		Assert.True(effects.hasEffectType(CharacterEffectType.protectionFromPoison));
 
+		player.isInside = true;
+		player.checkGround();
+		Assert.NotNull(player.ground);
+		Assert.False(player.isInside);
+	}
+
+	/// <summary>A burning creature burns its time and sets the liquid under it alight; an infection patch spreads once and burns.</summary>
+	[Fact]
+	public void fireBurnsItsTimeAndLightsLiquid_anInfectionSpreadsOnceAndBurns()
+	{
+		startNewGame();
+		Player player = Core.Player;
 		Character zombie = spawn("Zombie", new Vector3(0f, 0f, 300f));
 		zombie.effects.activate(CharacterEffectType.burn, 1f, 5f, 0.25f, 0f);
 		Burn burn = zombie.GetComponent<Burn>();
@@ -350,10 +321,5 @@ public class CreatureTests : GameTest
 		run(1f);
 		Assert.True(seed == null);
 		Assert.All(patches, i => Assert.True(i != null));
-
-		player.isInside = true;
-		player.checkGround();
-		Assert.NotNull(player.ground);
-		Assert.False(player.isInside);
 	}
 }

@@ -76,15 +76,23 @@ public abstract class GameTest : IDisposable
 	}
 
 	/// <summary>
-	/// Restarts the program on the same data folder (engine reset, then the menu) and plays the first profile
-	/// slot as a user does: Play, the slot, Play. The slot must hold a saved game: the profile turns active on a
-	/// save that writes it (Save(true, true, false), as dawn does), not on the new game's first save. Runs
-	/// until the load is finished: loadingGame cleared, the player active, inputs released.
+	/// Restarts the program on the same data folder (engine reset, then the menu) and plays the saved game of the
+	/// first profile slot.
 	/// </summary>
 	protected static void loadGame()
 	{
 		restart();
 		startMenu();
+		playSavedGame();
+	}
+
+	/// <summary>
+	/// From the main menu plays the first profile slot as a user does: Play, the slot, Play. The slot must hold a
+	/// saved game: the profile turns active on a save that writes it (Save(true, true, false), as dawn does), not on
+	/// the new game's first save. Runs until the load is finished: loadingGame cleared, the player active, inputs released.
+	/// </summary>
+	protected static void playSavedGame()
+	{
 		MainMenu menu = Core.UI.mainMenu;
 		press(menu.playBtn);
 		GameProfileBtn slot = menu.profilesMenu.GetComponentInChildren<GameProfileBtn>();
@@ -127,6 +135,18 @@ public abstract class GameTest : IDisposable
 			Input.mousePosition = to;
 			return still;
 		}, 5f);
+	}
+
+	/// <summary>A short click on a world point: the mouse over it, a click, then time for the game to react.</summary>
+	protected static void use(Vector3 at, float settle = 0.4f)
+	{
+		point(at);
+		Input.SetMouseButton(0, true);
+		EngineLoop.Step();
+		Input.SetMouseButton(0, false);
+		EngineLoop.Step();
+		if (settle > 0f)
+			run(settle);
 	}
 
 	/// <summary>A key pressed for one frame and let go.</summary>

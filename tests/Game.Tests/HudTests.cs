@@ -10,10 +10,9 @@ public class HudTests : GameTest
 	static float alpha(GameObject go) => go.GetComponentInChildren<tk2dBaseSprite>().color.a;
 
 	/// <summary>From a new game: a bubble follows its speaker through its texts, a help message fades in and out,
-	/// a hit flashes the blood overlay, the black screen fades, the save shows its indicator, the HUD hides and shows,
-	/// the quit box tells the time since the save, a hungry player goes back to the main menu.</summary>
+	/// the black screen fades, the save shows its indicator.</summary>
 	[Fact]
-	public void J33_messagesOverlaysFadesAndTheHud()
+	public void J33_aBubbleFollowsItsSpeakerAHelpMessageFadesTheScreenFadesAndTheSaveShows()
 	{
 		startNewGame();
 		Core.Controller.timeChangeInterval = 1f;
@@ -30,24 +29,38 @@ public class HudTests : GameTest
 		run(1.1f);
 		Assert.True(m.transform.position == box.position + m.offset && help.textMesh.color.a == 1f);
 
+		ui.tweenBlackScreen(Color.black, 0.5f);
+		Core.saveManager.Save(true, true, false);
+		run(1.1f);
+		Assert.True(Core.helpMessage == null);
+		Assert.True(alpha(ui.blackScreen) == 1f && alpha(ui.savingIndicator) == 1f);
+		ui.tweenBlackScreen(new Color(0f, 0f, 0f, 0f), 0.5f);
+		run(2f);
+		Assert.False(ui.blackScreen.activeSelf || alpha(ui.savingIndicator) > 0f || help != null);
+		Assert.Equal(second, m.textMesh.text);
+		Assert.Equal(7f, m.waitAndDie.longevity);
+		run(7f);
+		Assert.True(m == null);
+	}
+
+	/// <summary>From a new game: a hit flashes the blood overlay and blurs the view a while, the HUD hides and shows, poison
+	/// and banshee overlays come and go, the end screen pauses.</summary>
+	[Fact]
+	public void overlaysComeAndGoTheHudHidesAndTheEndScreenPauses()
+	{
+		startNewGame();
+		Core.Controller.timeChangeInterval = 1f;
+		UI ui = Core.UI;
 		Core.Player.getHit(10f);
 		Assert.True(ui.transform.Find("BloodOverlay") != null && Core.CamMain.GetComponent<MotionBlur>().enabled);
 		ui.hidePlayerUI();
 		Assert.False(ui.bars.activeSelf || Core.Hotbar.thisUI.activeSelf);
 		ui.showPlayerUI();
 		Assert.True(ui.bars.activeSelf && Core.Hotbar.thisUI.activeSelf);
-		ui.tweenBlackScreen(Color.black, 0.5f);
-		Core.saveManager.Save(true, true, false);
 		run(1.1f);
-		Assert.True(ui.transform.Find("BloodOverlay") == null && Core.helpMessage == null);
-		Assert.True(alpha(ui.blackScreen) == 1f && alpha(ui.savingIndicator) == 1f);
-		ui.tweenBlackScreen(new Color(0f, 0f, 0f, 0f), 0.5f);
+		Assert.True(ui.transform.Find("BloodOverlay") == null);
 		run(2f);
-		Assert.False(ui.blackScreen.activeSelf || alpha(ui.savingIndicator) > 0f || help != null || Core.CamMain.GetComponent<MotionBlur>().enabled);
-		Assert.Equal(second, m.textMesh.text);
-		Assert.Equal(7f, m.waitAndDie.longevity);
-		run(7f);
-		Assert.True(m == null);
+		Assert.False(Core.CamMain.GetComponent<MotionBlur>().enabled);
 
 		// Poison sounds and flashes two overlays a second while it lasts; the banshee overlay goes once clear.
 		Core.Player.startPoison(1f, 1f);
@@ -67,11 +80,21 @@ public class HudTests : GameTest
 		Assert.True(ui.EarlyAccessEndScreen.activeSelf);
 		run(1.1f);
 		Assert.True(alpha(ui.blackScreenTop) == 1f && Time.timeScale == 0f && Core.forbidInputs);
+	}
 
-		// From the pause menu: the quit box tells the time since the last save, whole days too; hungry, back to the
-		// main menu, the health bar's pulse ends with its scene.
-		Core.showHidePauseMenu();
-		MainMenu menu = ui.mainMenu;
+	/// <summary>The pause menu's music resumes where it was left; the quit box tells the time since the last save, whole
+	/// days too; hungry, back to the main menu, the health bar's pulse ends with its scene.</summary>
+	[Fact]
+	public void thePauseMenusMusicResumes_theQuitBoxTellsTheTimeSinceTheSave_aHungryPlayerGoesBackToTheMainMenu()
+	{
+		startNewGame();
+		key(KeyCode.Escape);
+		run(0.5f);
+		key(KeyCode.Escape);
+		Assert.Empty(playing("DW1"));
+		key(KeyCode.Escape);
+		Assert.InRange(playing("DW1").Single().audioTime, 0.5f, 0.6f);
+		MainMenu menu = Core.UI.mainMenu;
 		tk2dTextMesh title = menu.confirmBox.transform.Find("Title").GetComponent<tk2dTextMesh>();
 		foreach ((System.TimeSpan ago, string text) in new[] { (System.TimeSpan.Zero, "0 seconds"), (new System.TimeSpan(1, 2, 0, 0), "1 day 2 hours") }) {
 			Core.saveManager.lastTimeSaved = System.DateTime.Now - ago;
@@ -97,7 +120,7 @@ public class HudTests : GameTest
 	/// <summary>In the menu scene: a looping bubble starts over after its last text, a writing bubble types its text,
 	/// a help message without longevity waits for its key or its action, a label follows the language.</summary>
 	[Fact]
-	public void J33_rules_bubblesHelpMessagesAndLanguage()
+	public void bubblesLoopOrTypeHelpMessagesWaitForTheirKeyOrActionLabelsFollowTheLanguage()
 	{
 		startMenu();
 		CharacterMessage m = Core.displayMessage("one", new GameObject("Box").transform);
@@ -130,8 +153,7 @@ public class HudTests : GameTest
 
 	/// <summary>From a new game: the playlist plays, steps sound by ground and pace, a creature's idle loop and
 	/// hit play and the one-shot dies, a generator plays its start, loop (muffled behind a wall) and stop, the
-	/// night track starts with the night and a chase adds its combat layer, the pause menu resumes its music, dawn brings
-	/// the day playlist back.</summary>
+	/// night track starts with the night and a chase adds its combat layer, dawn brings the day playlist back.</summary>
 	[Fact]
 	public void J34_musicStepsCreaturesAndItemsSound()
 	{
@@ -178,15 +200,7 @@ public class HudTests : GameTest
 		run(1.1f);
 		Assert.True(hit == null);
 
-		key(KeyCode.Escape);
-		run(0.5f);
-		key(KeyCode.Escape);
-		Assert.Empty(playing("DW1"));
-		key(KeyCode.Escape);
-		Assert.InRange(playing("DW1").Single().audioTime, 0.5f, 0.6f);
-
 		// Dawn stops the night track for good and brings the day playlist back.
-		key(KeyCode.Escape);
 		c.CurrentTime = (int)c.dayTime - 1;
 		runUntil(() => c.CurrentTime == (int)c.dayTime, 2f);
 		run(1.5f);
@@ -198,7 +212,7 @@ public class HudTests : GameTest
 	/// muffled until the wall goes; steps inside sound only on tiles and wood, running twice as loud, and on water
 	/// walking or running; music layers join track 1 in time, fade out and need track 1; the night track loops through the night.</summary>
 	[Fact]
-	public void J34_rules_loopsStepsAndMusicLayers()
+	public void loopsKeepCrossfadeAndMuffleStepsFollowTheGroundMusicLayersJoinTrackOne()
 	{
 		startNewGame();
 		Controller c = Core.Controller;

@@ -97,9 +97,26 @@ public class InventoryTests : GameTest
 	}
 
 	[Fact]
-	public void J13_itemsArePickedUpAndContainersLootedOrSayThereIsNoRoom()
+	public void J13_aChestFilledFromItsPresetIsLootedAndADroppedItemPickedUp()
 	{
 		startGame();
+		// The chest fills from its preset: wood always, and the lockpick as a recipe.
+		Inventory chest = spawn("Objects/Chest").GetComponent<Inventory>();
+		run(0.1f);
+		Assert.Equal("wood", type(chest.slots[0]));
+		Assert.True(chest.slots[1].invItem.isRecipe);
+		int wood = amount(chest.slots[0]);
+		chest.GetComponent<Item>().activate();
+		run(0.1f);
+		Assert.True(chest.open && Core.Player.openedItemInventory == chest);
+		click(chest.slots[0], KeyCode.LeftShift);
+		Assert.Equal(wood, have("wood"));
+		Assert.Null(type(chest.slots[0]));
+		key(KeyCode.Tab);
+		click(slot(0), KeyCode.LeftControl);
+		Assert.Equal(wood - 1, have("wood"));
+		Assert.Equal(1, amount(chest.slots[0]));
+
 		Core.Player.spawnDroppedInvItemm(false, "nail", 4);
 		Item nails = dropped();
 		run(0.1f);
@@ -107,9 +124,14 @@ public class InventoryTests : GameTest
 		run(0.1f);
 		Assert.Equal(4, have("nail"));
 		Assert.True(nails == null);
+	}
 
-		// A full backpack and hotbar: the carrot stays on the ground; what finds no room is dropped, not lost.
-		slot(0).invItem.amount = 48;
+	/// <summary>A full backpack and hotbar leave a dropped item on the ground; what is added and finds no room is dropped, not lost.</summary>
+	[Fact]
+	public void aFullBackpackLeavesAnItemOnTheGroundAndDropsWhatFindsNoRoom()
+	{
+		startGame();
+		slot(0).createItem("nail", 48);
 		fillPlayer("axe", 1);
 		Core.Player.spawnDroppedInvItemm(false, "carrot", 2);
 		Item carrot = dropped();
@@ -127,38 +149,31 @@ public class InventoryTests : GameTest
 		run(0.1f);
 		Core.Inventory.addItemTypeToPlayer("wood", 3, true);
 		Assert.Equal(3, amount(dropped().GetComponent<Inventory>().slots[0]));
-		Core.Inventory.clear();
-		Core.Hotbar.clear();
+	}
 
-		// The chest fills from its preset: wood always, and the lockpick as a recipe.
+	/// <summary>Put onto a container's stack, one or all, an item tells the container's place trigger; a death drop is take-only.</summary>
+	[Fact]
+	public void itemsPutIntoAContainerTellItsPlaceTrigger_aDeathDropIsTakeOnly()
+	{
+		startGame();
 		Inventory chest = spawn("Objects/Chest").GetComponent<Inventory>();
 		run(0.1f);
-		Assert.Equal("wood", type(chest.slots[0]));
-		Assert.True(chest.slots[1].invItem.isRecipe);
 		int wood = amount(chest.slots[0]);
 		chest.GetComponent<Item>().activate();
 		run(0.1f);
-		Assert.True(chest.open && Core.Player.openedItemInventory == chest);
-		click(chest.slots[0], KeyCode.LeftShift);
-		Assert.Equal(wood, have("wood"));
-		Assert.Null(type(chest.slots[0]));
 		key(KeyCode.Tab);
-		click(slot(0), KeyCode.LeftControl);
-		Assert.Equal(wood - 1, have("wood"));
-		Assert.Equal(1, amount(chest.slots[0]));
-		// Onto the chest's stack too, one or all, what is put in tells the chest's place trigger.
 		EventTrigger placed = new EventTrigger { type = EventTrigger.Type.onPlaceItem, multipleFire = true, reactsToItemType = "" };
 		chest.gameObject.AddComponent<EventTriggers>().eventTriggers.Add(placed);
 		slot(0).createItem("wood", 3);
 		click(slot(0), KeyCode.LeftControl);
 		run(0.1f);
-		Assert.True(placed.fired && amount(chest.slots[0]) == 2);
+		Assert.True(placed.fired && amount(chest.slots[0]) == wood + 1);
 		placed.fired = false;
 		click(slot(0), KeyCode.LeftShift);
 		run(0.1f);
-		Assert.True(placed.fired && amount(chest.slots[0]) == 4);
+		Assert.True(placed.fired && amount(chest.slots[0]) == wood + 3);
 
-		// A death drop is take-only: neither a swap nor a place puts anything into it.
+		// A death drop: neither a swap nor a place puts anything into it.
 		GameObject dropGO = spawn("Objects/Chest");
 		Inventory death = dropGO.GetComponent<Inventory>();
 		death.invType = Inventory.InvType.deathDrop;
@@ -207,15 +222,21 @@ public class InventoryTests : GameTest
 		Assert.True(said("Playermsg_brokeItem"));
 	}
 
-	[Fact]
-	public void J15_aKnownRecipeCraftsFromTheBackpackAndSpendsNothingWithoutIngredientsOrRoom()
+	/// <summary>A new game with nails in the backpack and the lockpick recipe learnt, the crafting open: its recipe slot.</summary>
+	static InvSlot craftingWithTheLockpickRecipe(int nails)
 	{
 		startGame();
-		slot(0).createItem("nail", 3);
+		slot(0).createItem("nail", nails);
 		slot(1).createItem("lockpick", 1, 1, InvItem.ModifierQuality.none, true).learnRecipe();
 		slot(1).removeItem();
 		key(KeyCode.Tab);
-		InvSlot recipe = Core.Crafting.slots[0];
+		return Core.Crafting.slots[0];
+	}
+
+	[Fact]
+	public void J15_aKnownRecipeCraftsFromTheBackpack()
+	{
+		InvSlot recipe = craftingWithTheLockpickRecipe(3);
 		Assert.Equal("lockpick", type(recipe));
 		Assert.Equal(1f, recipe.invItem.UIInvItem.ammoIndicator._clipBottomLeft.y);
 		click(recipe);
@@ -225,14 +246,19 @@ public class InventoryTests : GameTest
 		Assert.Equal(1, have("lockpick"));
 		Assert.False(Core.Player.crafting);
 		Assert.Equal(0f, recipe.invItem.UIInvItem.ammoIndicator._clipBottomLeft.y);
+	}
 
+	/// <summary>A known recipe crafts nothing one nail short, nor with every stack of its item full and no slot free.</summary>
+	[Fact]
+	public void craftingSpendsNothingWithoutIngredientsOrRoom()
+	{
+		InvSlot recipe = craftingWithTheLockpickRecipe(1);
 		// One nail short: nothing starts.
 		click(recipe);
 		Assert.False(Core.Player.crafting);
 		Assert.True(said("Playermsg_noResources"));
 		// Enough nails, but every stack of lockpicks full and no slot free: refused, nothing spent.
 		slot(0).invItem.amount = 3;
-		slot(1).invItem.amount = 5;
 		fillPlayer("lockpick", 5);
 		Core.Crafting.refreshRecipes();
 		click(recipe);
@@ -241,8 +267,8 @@ public class InventoryTests : GameTest
 		Assert.Equal(3, have("nail"));
 	}
 
-	[Fact]
-	public void J16_theTradersDialogueOpensTheShopWhereSellingAndBuyingMoveItemsForReputation()
+	/// <summary>A new game with wood and an axe in the backpack, then the trader's shop opened through his dialogue's trade option.</summary>
+	static NPC openTheTradersShop()
 	{
 		startGame();
 		NPC npc = spawn("Characters/Trader").GetComponent<NPC>();
@@ -258,38 +284,51 @@ public class InventoryTests : GameTest
 				click(t.transform.position);
 		runUntil(() => Core.Player.inShop && !Core.forbidInputs);
 		run(0.1f);
+		return npc;
+	}
+
+	[Fact]
+	public void J16_theTradersDialogueOpensTheShopWhereSellingAndBuyingMoveItemsForReputation()
+	{
+		NPC npc = openTheTradersShop();
 		Inventory shop = npc.inventory;
 		Assert.True(Core.Player.inShop && shop.open && Core.Inventory.open);
 		Assert.Equal("carrot", type(shop.slots[0]));
-
 		click(slot(0));
 		Assert.Equal(1, have("wood"));
 		Assert.Equal(1, amount(shop.slots[2]));
-		Assert.Equal(22, npc.reputation);
-		// The trader does not buy weapons: he says so and nothing moves.
-		click(slot(1));
-		Assert.Equal("axe", type(slot(1)));
-		Assert.NotNull(shop.traderMessage);
 		Assert.Equal(22, npc.reputation);
 		click(shop.slots[0]);
 		Assert.Equal(1, have("carrot"));
 		Assert.Equal(2, amount(shop.slots[0]));
 		Assert.Equal(17, npc.reputation);
-		// Too little reputation for the axe: nothing is given.
+	}
+
+	/// <summary>The trader buys no weapons and gives nothing for too little reputation; a full stack is not overfilled, and
+	/// a full trader pays nothing for what he cannot take.</summary>
+	[Fact]
+	public void theTraderRefusesWeaponsAndWhatCostsTooMuchOrFindsNoRoom()
+	{
+		NPC npc = openTheTradersShop();
+		Inventory shop = npc.inventory;
+		click(slot(1));
+		Assert.Equal("axe", type(slot(1)));
+		Assert.NotNull(shop.traderMessage);
+		Assert.Equal(20, npc.reputation);
 		click(shop.slots[1]);
 		Assert.Equal(1, have("axe"));
 
-		// A full stack is not overfilled, and a full trader pays nothing for what he cannot take.
+		slot(2).createItem("carrot", 1);
 		shop.slots[0].invItem.amount = 10;
 		click(slot(2));
 		Assert.Equal(10, amount(shop.slots[0]));
-		Assert.Equal("carrot", type(shop.slots[3]));
-		Assert.Equal(22, npc.reputation);
+		Assert.Equal("carrot", type(shop.slots[2]));
+		Assert.Equal(25, npc.reputation);
 		slot(3).createItem("nail", 1);
 		foreach (InvSlot s in shop.getFreeSlots())
 			s.createItem("carrot", 10);
 		click(slot(3));
 		Assert.Equal(1, have("nail"));
-		Assert.Equal(22, npc.reputation);
+		Assert.Equal(25, npc.reputation);
 	}
 }

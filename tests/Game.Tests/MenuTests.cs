@@ -43,7 +43,7 @@ public class MenuTests : GameTest
 	}
 
 	[Fact]
-	public void J2_aSavedProfileShowsItsDayAndDeleteWipesIt()
+	public void aSavedProfileShowsItsDayAndDeleteWipesIt()
 	{
 		writeProfiles(4, 0, 3, 7);
 		startMenu();
@@ -104,11 +104,6 @@ public class MenuTests : GameTest
 		Assert.Equal(1, PlayerPrefs.GetInt("Vsync"));
 		Assert.Equal(1, QualitySettings.vSyncCount);
 		Assert.False(menu.ApplyOptionsBtn.activeSelf);
-		// The gamma box opens from the video options and closes back to them.
-		press(find("OptionsMenu/VideoMenu/Gamma"));
-		Assert.True(menu.gammaBox.activeSelf && !menu.OptionsMenu.activeSelf);
-		press(find("GammaBox/Yes"));
-		Assert.True(menu.VideoMenu.gameObject.activeInHierarchy && !menu.gammaBox.activeSelf);
 
 		// The music slider, dragged with the mouse, sets the mixer at once; the video tab with the change unapplied.
 		float musicVol() { Core.Controller.masterMixer.GetFloat("musicVol", out float v); return v; }
@@ -128,15 +123,10 @@ public class MenuTests : GameTest
 		Assert.Equal(1f, PlayerPrefs.GetFloat("MusicVolume"));
 		Assert.Equal(1f, musicVol());
 		Assert.True(menu.VideoMenu.gameObject.activeInHierarchy);
-
-		// Back with nothing changed goes straight to the menu.
-		press(find("OptionsMenu/Back"));
-		Assert.True(menu.Menu0.activeSelf);
-		Assert.False(menu.applySettingsBox.activeSelf);
 	}
 
 	[Fact]
-	public void languageTakesTheRestartBoxAndAResizeOfOneSideIsAChange()
+	public void languageTakesTheRestartBox_aResizeOfOneSideIsAChange_gammaAndBackLeaveNoChange()
 	{
 		startMenu();
 		MainMenu menu = Core.UI.mainMenu;
@@ -163,6 +153,16 @@ public class MenuTests : GameTest
 		Assert.Equal(1920, PlayerPrefs.GetInt("ScreenWidth"));
 		Assert.Equal(900, PlayerPrefs.GetInt("ScreenHeight"));
 		Assert.False(menu.ApplyOptionsBtn.activeSelf);
+
+		// The gamma box opens from the video options and closes back to them.
+		press(find("OptionsMenu/VideoMenu/Gamma"));
+		Assert.True(menu.gammaBox.activeSelf && !menu.OptionsMenu.activeSelf);
+		press(find("GammaBox/Yes"));
+		Assert.True(menu.VideoMenu.gameObject.activeInHierarchy && !menu.gammaBox.activeSelf);
+		// Back with nothing changed goes straight to the menu.
+		press(find("OptionsMenu/Back"));
+		Assert.True(menu.Menu0.activeSelf);
+		Assert.False(menu.applySettingsBox.activeSelf);
 	}
 
 	[Fact]

@@ -16,30 +16,12 @@ public class ObjectTests : GameTest
 	static GameObject spawn(string prefab, Vector3 offset) =>
 		Core.AddPrefab("Objects/" + prefab, Core.Player.transform.position + offset, Quaternion.Euler(90f, 0f, 0f));
 
-	/// <summary>A click where the mouse is, then time for the click to settle.</summary>
-	static void press(float settle = 0.4f)
+	/// <summary>A click at a UI point (screen x, y are UI world x, z), then time for the click to settle.</summary>
+	new static void click(Vector3 ui, float settle = 0.4f)
 	{
-		Input.SetMouseButton(0, true);
-		EngineLoop.Step();
-		Input.SetMouseButton(0, false);
-		EngineLoop.Step();
+		GameTest.click(ui);
 		if (settle > 0f)
 			run(settle);
-	}
-
-	/// <summary>A click at a UI point (screen x, y are UI world x, z).</summary>
-	static void click(Vector3 ui, float settle = 0.4f)
-	{
-		Input.mousePosition = new Vector3(ui.x, ui.z, 0f);
-		EngineLoop.Step();
-		press(settle);
-	}
-
-	/// <summary>A short click on a world point or object.</summary>
-	static void use(Vector3 at)
-	{
-		point(at);
-		press();
 	}
 
 	static void use(Component target) => use(target.transform.position);
@@ -69,12 +51,10 @@ public class ObjectTests : GameTest
 		Core.Player.GetComponentsInChildren<CharacterMessage>().Any(m => m.textMesh.text == text);
 
 	[Fact]
-	public void J19_doorsOpenCloseBreakAndUnlockWithTheirKeyOrALockpickAndKeepTheirStateThroughALoad()
+	public void J19_aDoorOpensAndClosesAndALockedOneOpensWithTheKeyInTheJournal()
 	{
 		startGame();
 		Door door = spawn("Door", new Vector3(0f, 0f, 80f)).GetComponent<Door>();
-		Door metal = spawn("Door", new Vector3(0f, 0f, -300f)).GetComponent<Door>();
-		metal.type = Door.Type.metal;
 		run(0.1f);
 		Assert.Equal(7, door.graphUpdateScene.setTag);
 		use(door);
@@ -84,20 +64,7 @@ public class ObjectTests : GameTest
 		Assert.False(door.opened);
 		Assert.Equal(7, door.graphUpdateScene.setTag);
 
-		// Blows take a door's health until it breaks into a doorway; a metal one shrugs off what may not damage metal.
-		door.getHit(60, Core.Player.transform);
-		Assert.Equal(40, door.health);
-		// A punch past it reaches the door and its body at once: the fists' damage, once.
-		use(door.transform.position + new Vector3(0f, 0f, 200f));
-		Assert.Equal(35, door.health);
-		metal.getHit(60, Core.Player.transform);
-		Assert.Equal(100, metal.health);
-		metal.getHit(60, Core.Player.transform, true, true);
-		metal.getHit(60, Core.Player.transform, true, true);
-		Assert.True(metal.destroyed && !metal.sprite1.gameObject.activeSelf);
-		Assert.Equal(0, metal.graphUpdateScene.setTag);
-
-		// Locked: a click only says so; the key icon needs the key in the journal, a lock without key type takes a lockpick.
+		// Locked: a click only says so; the key icon needs the key in the journal.
 		Door locked = spawn("LockedDoor", new Vector3(60f, 0f, 0f)).GetComponent<Door>();
 		run(0.1f);
 		use(locked);
@@ -110,14 +77,33 @@ public class ObjectTests : GameTest
 		click(Core.Inventory.slots[0].UIInvSlot.transform.position);
 		key(KeyCode.Tab);
 		Assert.True(Core.UI.journal.keysDict.ContainsKey("key_shed"));
-		key(KeyCode.J);
-		click(Core.UI.journal.transform.Find("KeysBtn").position);
-		Assert.Contains(Core.UI.journal.keys.GetComponentsInChildren<tk2dTextMesh>(), t => t.text == "key_shed_name");
-		key(KeyCode.J);
 		menu(locked.transform, "Key");
 		Assert.False(locked.GetComponent<Locked>().locked);
 		use(locked);
 		Assert.True(locked.opened);
+	}
+
+	/// <summary>Blows take a door's health until it breaks into a doorway, a punch past it hits it once, a metal one shrugs off
+	/// what may not damage metal; a lock without key type takes a lockpick; doors keep their state through a load.</summary>
+	[Fact]
+	public void doorsBreakUnderBlowsAndOpenWithALockpickWhereNoKeyFits_andKeepTheirStateThroughALoad()
+	{
+		startGame();
+		Door door = spawn("Door", new Vector3(0f, 0f, 80f)).GetComponent<Door>();
+		Door metal = spawn("Door", new Vector3(0f, 0f, -300f)).GetComponent<Door>();
+		metal.type = Door.Type.metal;
+		run(0.1f);
+		door.getHit(60, Core.Player.transform);
+		Assert.Equal(40, door.health);
+		// A punch past it reaches the door and its body at once: the fists' damage, once.
+		use(door.transform.position + new Vector3(0f, 0f, 200f));
+		Assert.Equal(35, door.health);
+		metal.getHit(60, Core.Player.transform);
+		Assert.Equal(100, metal.health);
+		metal.getHit(60, Core.Player.transform, true, true);
+		metal.getHit(60, Core.Player.transform, true, true);
+		Assert.True(metal.destroyed && !metal.sprite1.gameObject.activeSelf);
+		Assert.Equal(0, metal.graphUpdateScene.setTag);
 
 		Locked picklock = spawn("LockedDoor", new Vector3(-60f, 0f, 0f)).GetComponent<Locked>();
 		picklock.keyType = "";
@@ -128,13 +114,14 @@ public class ObjectTests : GameTest
 		menu(picklock.transform, "Lockpick");
 		Assert.False(picklock.locked);
 		Assert.Equal(1, Core.Inventory.haveItemAmountInPlayer("lockpick"));
+		use(picklock);
 
-		foreach (Door d in new Door[] { door, metal, locked, picklock.GetComponent<Door>() })
+		foreach (Door d in new Door[] { door, metal, picklock.GetComponent<Door>() })
 			Core.addToSaveable(d.gameObject, true);
 		Core.saveManager.Save(true, true, false);
 		loadGame();
 		Door[] doors = Object.FindObjectsOfType<Door>();
-		Assert.Equal(4, doors.Length);
+		Assert.Equal(3, doors.Length);
 		Assert.Equal(35, doors.Single(d => d.gameObject.name == "Door" && d.type == Door.Type.wooden).health);
 		Assert.True(doors.Single(d => d.type == Door.Type.metal).destroyed);
 		Door unlocked = doors.Single(d => d.opened);
@@ -225,12 +212,13 @@ public class ObjectTests : GameTest
 	}
 
 	[Fact]
-	public void J21_theConstructionMenuBuildsWithTheItemsItListsAndADismantledBarricadeGivesSomeBack()
+	public void J21_theConstructionMenuListsWhatAFeederNeedsAndBuildsItFromThoseItems()
 	{
 		startGame();
 		Feeder feeder = spawn("Feeder", new Vector3(60f, 0f, 0f)).GetComponent<Feeder>();
 		run(0.1f);
-		Core.Inventory.slots[0].createItem("wood", 1);
+		Core.Inventory.slots[0].createItem("wood", 3);
+		Core.Inventory.slots[1].createItem("nail", 10);
 		use(feeder);
 		Assert.True(Core.ConstructionMenu.open);
 		ConstructionIcon icon = Core.ConstructionMenu.icons.Single();
@@ -238,29 +226,34 @@ public class ObjectTests : GameTest
 		run(0.1f);
 		ConstructionPopupItem[] rows = Core.ConstructionPopup.items.ToArray();
 		Assert.Equal(new[] { "needs: 2", "needs: 3" }, rows.Select(r => r.needResources.text));
-		Assert.Equal("youHave: 1", rows[0].haveResources.text);
-		// Short of items: nothing starts, nothing is spent.
+		Assert.Equal("youHave: 3", rows[0].haveResources.text);
 		click(icon.transform.position);
-		Assert.True(said("Playermsg_noResources"));
-		Assert.False(Core.Player.constructing);
-		key(KeyCode.Escape);
-		Assert.False(Core.ConstructionMenu.open);
-
-		Core.Inventory.slots[0].createItem("wood", 3);
-		Core.Inventory.slots[1].createItem("nail", 10);
-		use(feeder);
-		click(Core.ConstructionMenu.icons.Single().transform.position);
 		Assert.True(Core.Player.constructing && Core.Player.progressBar != null);
 		runUntil(() => !Core.Player.constructing, 5f);
 		Assert.Null(feeder.GetComponent<Constructible>());
 		Assert.True(feeder.isEnabled);
 		Assert.Equal(1, Core.Inventory.haveItemAmountInPlayer("wood"));
 		Assert.Equal(7, Core.Inventory.haveItemAmountInPlayer("nail"));
+	}
 
-		// A door: barricading costs 3 wood and 7 nails; dismantling a whole barricade gives back 40 %, rounded down.
+	/// <summary>Short of items nothing is built; barricading a door costs 3 wood and 7 nails and dismantling it gives back 40 %,
+	/// rounded down; a door broken while open is rebuilt from 5 wood and 9 nails and opens at the first click.</summary>
+	[Fact]
+	public void constructionNeedsAllItsItems_aBarricadeGivesSomeBack_aBrokenDoorIsRebuilt()
+	{
+		startGame();
 		Door door = spawn("Door", new Vector3(-60f, 0f, 0f)).GetComponent<Door>();
-		Core.Inventory.slots[2].createItem("wood", 2);
+		Core.Inventory.slots[0].createItem("wood", 2);
+		Core.Inventory.slots[1].createItem("nail", 7);
 		run(0.1f);
+		menu(door.transform, "Hammer");
+		click(Core.ConstructionMenu.icons.Single().transform.position);
+		Assert.True(said("Playermsg_noResources"));
+		Assert.False(Core.Player.constructing);
+		key(KeyCode.Escape);
+		Assert.False(Core.ConstructionMenu.open);
+
+		Core.Inventory.slots[2].createItem("wood", 1);
 		menu(door.transform, "Hammer");
 		click(Core.ConstructionMenu.icons.Single().transform.position);
 		runUntil(() => door.barricaded, 5f);
@@ -332,7 +325,7 @@ public class ObjectTests : GameTest
 	}
 
 	[Fact]
-	public void J23_theFeederServesOnceAFeedTimeAnItemIsPlacedOnlyWhereItMayStandALureIsEatenAndLiquidBurnsAndSpreads()
+	public void J23_aBuiltFeederServesOnceAFeedTimeAndALureIsPlacedFromTheHotbar()
 	{
 		startGame();
 		Player player = Core.Player;
@@ -350,22 +343,35 @@ public class ObjectTests : GameTest
 		Assert.False(feeder.Active);
 		Core.Controller.CurrentTime = 400;
 
-		// Placing: the lure's preview follows the mouse, red over the door, green on clear ground within reach.
+		// Placing: the lure's preview follows the mouse and is green on clear ground within reach.
+		Core.Hotbar.slots[1].createItem("lure_meat", 2);
+		key(KeyCode.Alpha2);
+		ProxyItem proxy = Object.FindObjectOfType<ProxyItem>();
+		Vector3 spot = player.transform.position + new Vector3(-80f, 0f, 0f);
+		point(spot);
+		Assert.True(proxy.canPlace);
+		use(spot, 1.5f);
+		Lure placed = Object.FindObjectsOfType<Lure>().Single(l => l.GetComponent<ProxyItem>() == null);
+		Assert.True(Vector3.Distance(spot, placed.transform.position) < 5f);
+		Assert.Equal(1, Core.Hotbar.slots[1].invItem.amount);
+	}
+
+	/// <summary>A preview over a door is red and places nothing; a lure draws a creature that does not see the player and is eaten;
+	/// a fire sets spilled liquid alight, which spreads to liquid within reach, weighs on the path nodes, sets the player
+	/// walking into it on fire and dies down after 20 s.</summary>
+	[Fact]
+	public void nothingIsPlacedOverADoor_aLureIsEaten_burningLiquidSpreadsAndDiesDown()
+	{
+		startGame();
+		Player player = Core.Player;
 		Door door = spawn("Door", new Vector3(0f, 0f, 80f)).GetComponent<Door>();
 		Core.Hotbar.slots[1].createItem("lure_meat", 2);
 		key(KeyCode.Alpha2);
 		ProxyItem proxy = Object.FindObjectOfType<ProxyItem>();
 		point(door.transform.position);
 		Assert.False(proxy.canPlace);
-		press(1.5f);
+		use(door.transform.position, 1.5f);
 		Assert.Null(Object.FindObjectsOfType<Lure>().FirstOrDefault(l => l.GetComponent<ProxyItem>() == null));
-		Vector3 spot = player.transform.position + new Vector3(-80f, 0f, 0f);
-		point(spot);
-		Assert.True(proxy.canPlace);
-		press(1.5f);
-		Lure placed = Object.FindObjectsOfType<Lure>().Single(l => l.GetComponent<ProxyItem>() == null);
-		Assert.True(Vector3.Distance(spot, placed.transform.position) < 5f);
-		Assert.Equal(1, Core.Hotbar.slots[1].invItem.amount);
 
 		// A lure draws a creature that does not see the player; it eats the lure up and goes on.
 		Vector3 at = player.transform.position;

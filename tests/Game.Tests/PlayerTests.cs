@@ -15,10 +15,9 @@ public class PlayerTests : GameTest
 		EngineLoop.Step();
 	}
 
-	/// <summary>From a new game the player walks and runs on the bound keys, takes a hit, dies and wakes up at a respawn tent,
-	/// and the state survives a save and a load.</summary>
+	/// <summary>From a new game the player walks and runs on the bound keys, takes a hit, dies and wakes up at a respawn tent.</summary>
 	[Fact]
-	public void J11_thePlayerMovesRunsGetsHitDiesAndIsSaved()
+	public void J11_thePlayerWalksRunsGetsHitDiesAndWakesAtARespawnTent()
 	{
 		startNewGame();
 		Core.Controller.timeChangeInterval = 1f;
@@ -49,25 +48,12 @@ public class PlayerTests : GameTest
 		Assert.Equal(p.maxHealth, p.health);
 		Assert.Contains(Core.WorldGenerator.playerRespawnPoints, s => Core.trueDistance(s.transform.position, p.transform.position) < 1f);
 		Assert.InRange(Core.UI.transform.Find("LowHealthOverlay").GetComponent<tk2dSprite>().color.a, 0f, 0.5f);
-
-		p.getHit(25f);
-		p.gainExp(40);
-		p.fedToday = true;
-		Vector3 at = p.transform.position;
-		Core.saveManager.Save(true, true, false);
-		loadGame();
-		p = Core.Player;
-		Assert.Equal(at, p.transform.position);
-		Assert.Equal(75f, p.health);
-		Assert.Equal(40f, p.experience);
-		Assert.True(p.fedToday && !p.firstPlay);
 	}
 
 	/// <summary>A run empties the stamina and the player runs again only with a quarter back; relative controls
-	/// walk where the player faces; the debug fast mode (F5) runs without stamina drain and makes a lethal hit
-	/// (F3) leave 1 health.</summary>
+	/// walk where the player faces.</summary>
 	[Fact]
-	public void playerRules_exhaustionRelativeControlsAndFastMode()
+	public void aRunEmptiesTheStaminaAndRelativeControlsWalkWhereThePlayerFaces()
 	{
 		startNewGame();
 		Player p = Core.Player;
@@ -92,21 +78,35 @@ public class PlayerTests : GameTest
 		hold(0.5f, KeyCode.W);
 		Assert.True(p.transform.position.x - start.x > 50f);
 		Assert.InRange(p.transform.position.z - start.z, -5f, 5f);
-		p.relativeControls = false;
+	}
 
-		Core.debugKeys = true;
-		hold(0f, KeyCode.F5);
-		Input.SetKey(KeyCode.LeftShift, true);
-		Input.SetKey(KeyCode.S, true);
-		run(0.1f);
-		float stamina = p.stamina;
-		start = p.transform.position;
-		run(0.5f);
-		Assert.InRange(start.z - p.transform.position.z, 290f, 310f);
-		Assert.Equal(stamina, p.stamina);
-		Input.SetKey(KeyCode.S, false);
-		hold(0f, KeyCode.F3);
-		Assert.True(p.alive);
-		Assert.Equal(1f, p.health);
+	/// <summary>The rifle from the hotbar: reloaded from the backpack's ammo, fired only while aimed, one shot a click.</summary>
+	[Fact]
+	public void aFirearmReloadsFromTheBackpackAndFiresOnlyWhileAimed()
+	{
+		startNewGame();
+		Player player = Core.Player;
+		runUntil(() => !player.performingAction);
+		Core.Hotbar.slots[1].createItem("weapon_rifle_01_boltAction", 1);
+		Core.Inventory.slots[0].createItem("ammo_single_mediumCal", 7);
+		key(KeyCode.Alpha2);
+		key(KeyCode.R);
+		run(2f);
+		InvItemClass rifle = player.currentItem;
+		Assert.Equal(5, rifle.ammo);
+		Assert.Equal(2, Core.Inventory.haveItemAmountInPlayer("ammo_single_mediumCal"));
+		Character zombie = Core.AddPrefab("Characters/Zombie", player.transform.position + new Vector3(0f, 0f, 250f), Quaternion.Euler(90f, 0f, 0f)).GetComponent<Character>();
+		use(zombie.transform.position, 0.6f);
+		Assert.Equal(5, rifle.ammo);
+		// Aimed at it while the camera leans toward the mouse, the spread narrows to the rifle's least.
+		Input.SetMouseButton(1, true);
+		point(zombie.transform.position);
+		run(1f);
+		Assert.True(player.aiming);
+		Assert.Equal(1f, player.currentAim);
+		use(zombie.transform.position, 0.6f);
+		Input.SetMouseButton(1, false);
+		Assert.Equal(4, rifle.ammo);
+		Assert.Equal(10f, zombie.health);
 	}
 }

@@ -29,8 +29,27 @@ public class SaveTests : GameTest
 		return log;
 	}
 
+	/// <summary>A save turns the profile active with its day and writes the world: every saved object by an id of its own, the dynamic ones with the dropped carrots in sav.dat.</summary>
 	[Fact]
-	public void J6_J7_aGamePlayedToAChangeIsSavedAndComesBackWhenItsProfileIsPlayedAfterARestart()
+	public void J6_aSaveTurnsTheProfileActiveAndWritesEverySavedObjectByItsOwnId()
+	{
+		startNewGame();
+		Assert.False(Core.saveManager.loadGameProfiles().profiles[0].Active);
+		Core.Player.spawnDroppedInvItemm(false, "carrot", 2);
+		run(0.5f);
+		Core.saveManager.Save(true, true, false);
+		GameProfile profile = Core.saveManager.loadGameProfiles().profiles[0];
+		Assert.True(profile.Active && profile.day == 1);
+		Transform[] saved = Core.saveManager.staticObjects.Concat(Core.saveManager.dynamicObjects).Where(t => t != null).ToArray();
+		Assert.Equal(saved.Length, saved.Select(t => t.GetComponent<SaveableObject>().uniqueId).Where(id => id > 0).Distinct().Count());
+		JToken objs = JObject.Parse(savedWorld())["savedObjs"];
+		Assert.Equal(Core.saveManager.dynamicObjects.Select(t => t.GetComponent<SaveableObject>().uniqueId).OrderBy(id => id), objs.Select(o => (int)o["ID"]));
+		Assert.Contains(objs, o => (string)o["Name"] == "DroppedItem");
+		Assert.True(File.Exists(sav.Replace("sav.dat", "savs.dat")));
+	}
+
+	[Fact]
+	public void J7_aGamePlayedToAChangeComesBackWhenItsProfileIsPlayedAfterARestart()
 	{
 		TextWriter console = Console.Out;
 		try {
@@ -39,19 +58,13 @@ public class SaveTests : GameTest
 			Vector3 spawn = Core.Player.transform.position;
 			int start = Core.Controller.CurrentTime;
 
-			// At night only a forced save writes.
-			byte[] firstSave = File.ReadAllBytes(sav);
-			Core.Controller.CurrentTime = (int)Core.Controller.nightTime;
-			Core.saveManager.Save(true, true, false);
-			Assert.Equal(firstSave, File.ReadAllBytes(sav));
-			Core.saveManager.Save(true, true, true);
-			Assert.NotEqual(firstSave, File.ReadAllBytes(sav));
-			Core.Controller.CurrentTime = start;
-
-			// Played to a change: a walk, nails picked up, carrots dropped, the clock on.
+			// Played to a change: a walk, a hit, some experience and a meal, nails picked up, carrots dropped, the clock on.
 			Input.SetKey(KeyCode.W, true);
 			run(1f);
 			Input.SetKey(KeyCode.W, false);
+			Core.Player.getHit(25f);
+			Core.Player.gainExp(40);
+			Core.Player.fedToday = true;
 			Core.Player.spawnDroppedInvItemm(false, "nail", 4);
 			run(0.1f);
 			UnityEngine.Object.FindObjectsOfType<Item>().Single(i => i.isDroppedItem).activate();
@@ -62,9 +75,6 @@ public class SaveTests : GameTest
 			Assert.True(Core.trueDistance(spawn, pos) > 50f && time > start);
 
 			Core.saveManager.Save(true, true, false);
-			// Every saved object has an id of its own.
-			Transform[] saved = Core.saveManager.staticObjects.Concat(Core.saveManager.dynamicObjects).Where(t => t != null).ToArray();
-			Assert.Equal(saved.Length, saved.Select(t => t.GetComponent<SaveableObject>().uniqueId).Where(id => id > 0).Distinct().Count());
 			string world = registered();
 			string save = savedWorld();
 			byte[] bytes = File.ReadAllBytes(sav);
@@ -93,12 +103,20 @@ public class SaveTests : GameTest
 	}
 
 	/// <summary>
-	/// A save that decrypts but lacks its parts is reported as corrupted, one that does not decrypt fails at the
-	/// decrypt: either way the load stops before any object is built and the files stay as they are.
+	/// At night only a forced save writes. A save that decrypts but lacks its parts is reported as corrupted, one that
+	/// does not decrypt fails at the decrypt: either way the load stops before any object is built and the files stay as they are.
 	/// </summary>
 	[Fact]
-	public void aDamagedSaveIsReportedAndNothingOfItIsLoaded()
+	public void aSaveAtNightWritesOnlyWhenForced_aDamagedSaveIsReportedAndNothingOfItIsLoaded()
 	{
+		startNewGame();
+		byte[] firstSave = File.ReadAllBytes(sav);
+		Core.Controller.CurrentTime = (int)Core.Controller.nightTime;
+		Core.saveManager.Save(true, true, false);
+		Assert.Equal(firstSave, File.ReadAllBytes(sav));
+		Core.saveManager.Save(true, true, true);
+		Assert.NotEqual(firstSave, File.ReadAllBytes(sav));
+
 		SimpleAES aes = new SimpleAES();
 		File.WriteAllText(Path.Combine(dataPath, "profs.dat"), aes.Encrypt("{\"majorVersion\":" + Core.majorVersion + ",\"minorVersion\":" + Core.minorVersion + ",\"profiles\":[{\"id\":1,\"Active\":true,\"day\":3}]}"));
 		Directory.CreateDirectory(Path.GetDirectoryName(sav));

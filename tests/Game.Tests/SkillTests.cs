@@ -61,7 +61,7 @@ public class SkillTests : GameTest
 	}
 
 	[Fact]
-	public void J17_chosenSkillsComeBackWithALoadTheMenusStillOfferTheirSkillsAndDeathTurnsEverySkillOff()
+	public void chosenSkillsComeBackWithALoad_theMenusStillOfferTheirSkills_deathTurnsEverySkillOff()
 	{
 		openMachine(5);
 		for (int i = 0; i < 5; i++)

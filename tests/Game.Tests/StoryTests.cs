@@ -34,11 +34,7 @@ public class StoryTests : GameTest
 		press(Core.UI.mainMenu.mainMenuBtn);
 		press(Core.UI.mainMenu.confirmBox.transform.Find("Yes").gameObject);
 		runUntil(() => Core.mainMenu && Core.UI != null && Core.UI.mainMenu.gameObject.activeInHierarchy && !Core.forbidInputs);
-		MainMenu menu = Core.UI.mainMenu;
-		press(menu.playBtn);
-		press(menu.profilesMenu.GetComponentInChildren<GameProfileBtn>().gameObject);
-		press(menu.gameProfileAdvanced.transform.Find("Play").gameObject);
-		runUntil(() => Core.WorldGenerator != null && Core.WorldGenerator.finished && !Core.loadingGame && !Core.forbidInputs, 60f);
+		playSavedGame();
 	}
 
 	[Fact]
@@ -51,9 +47,7 @@ public class StoryTests : GameTest
 		runUntil(() => !Core.Player.performingAction);
 		point(npc.transform.position);
 		Assert.Same(npc.transform, Core.Player.selectedObject);
-		Input.SetMouseButton(0, true);
-		EngineLoop.Step();
-		Input.SetMouseButton(0, false);
+		use(npc.transform.position, 0f);
 		runUntil(() => window.displayingDialogue);
 		Assert.Equal(0f, Time.timeScale);
 		Assert.Equal("welcome_opening", window.currentDialogue.fullName);
@@ -72,11 +66,6 @@ public class StoryTests : GameTest
 		Assert.Equal(reputation + 5, npc.reputation);
 		runUntil(() => window.boardFinished);
 		click(Vector3.zero);
-		// The gossip whose requirement is met plays, never the one whose requirement is not.
-		clickAt(shown(window.options, "gossip"));
-		Assert.Equal("gossip_rumour", window.currentDialogue.fullName);
-		runUntil(() => window.boardFinished);
-		click(Vector3.zero);
 		// Each special option plays its own dialogue: the second one says goodbye and closes the window.
 		clickAt(shown(window.options, "option_goodbye"));
 		Assert.True(npc.characterDialogue.getDialogue("bye").alreadyShown);
@@ -84,6 +73,22 @@ public class StoryTests : GameTest
 		runUntil(() => !window.opened && !Core.Player.inDialogue);
 		Assert.Equal(1f, Time.timeScale);
 		Assert.True(Core.CamMain.gameObject.activeSelf);
+	}
+
+	/// <summary>Of the trader's gossips the one whose requirement is met plays, never the one whose requirement is not.</summary>
+	[Fact]
+	public void aGossipPlaysOnlyWhenItsRequirementIsMet()
+	{
+		startNewGame();
+		NPC npc = spawn("Characters/Trader", 40f).GetComponent<NPC>();
+		npc.characterDialogue.dialogues[0].alreadyShown = true;  // met before: no welcome, the main options
+		Core.flags.setFlag("player_metWolf", true);
+		run(0.1f);
+		npc.talkTo();
+		DialogueWindow window = Core.UI.dialogueWindow;
+		runUntil(() => window.opened && !Core.forbidInputs);
+		clickAt(shown(window.options, "gossip"));
+		Assert.Equal("gossip_rumour", window.currentDialogue.fullName);
 	}
 
 	static GameEvents giveEvents(GameObject parent, string item, bool multipleFire = false)
@@ -101,7 +106,7 @@ public class StoryTests : GameTest
 			timeAndDay = new TimeAndDay(time % 1440, -1), timeOfDay = new TimeOfDay(Daytime.none, 0) };
 
 	[Fact]
-	public void J29_triggersRunTheirEventsInOrderOnce_timedOnesAtTheirOwnMinute_aFailedSpawnStopsNoOtherSpawn()
+	public void J29_walkingIntoATriggerRunsItsEventsInOrderOnce()
 	{
 		startNewGame();
 		GameObject trigger = spawn("Events/NoiseTrigger", 300f);
@@ -121,7 +126,14 @@ public class StoryTests : GameTest
 		walk(300f);
 		run(0.2f);
 		Assert.Equal(2, Core.Inventory.haveItemAmountInPlayer("wood"));
+	}
 
+	/// <summary>Time triggers fire at their own minute, once unless they may fire again, and so does a timed event; targets
+	/// taken from a parent count once per fire; a spawn that finds no place stops no other spawn.</summary>
+	[Fact]
+	public void timedTriggersAndEventsFireAtTheirMinute_parentTargetsCountOnce_aFailedSpawnStopsNoOther()
+	{
+		startNewGame();
 		// Two time triggers on one object (the second may fire again) and a timed event without multipleFire.
 		int now = Core.Controller.CurrentTime;
 		GameObject go = new GameObject("Clockwork");
@@ -167,8 +179,6 @@ public class StoryTests : GameTest
 	{
 		startNewGame();
 		Journal journal = Core.UI.journal;
-		// An item the database does not know shows no popup and holds up none after it.
-		journal.showJournalInfoPopup("InvItem", "no_such_item");
 		Item note = spawn("Objects/note_firstDay", 20f).GetComponent<Item>();
 		run(0.1f);
 		note.activate();
@@ -186,18 +196,11 @@ public class StoryTests : GameTest
 		Core.Inventory.addJournalItem("entry_tutorialDream", false);
 		Core.Controller.setDay(day + 2);
 		Core.Inventory.addJournalItem("entry_metWolf", false);
-		journal.addNote(new Journal.Note { type = "note_wolfLetter" });
 		key(KeyCode.J);
 		Assert.True(journal.opened);
 		clickAt(journal.transform.Find("JournalBtn"));
 		Assert.NotNull(shown(journal.journalEntries, "entry_metWolf_name"));
 		Assert.NotNull(shown(journal.journalEntries, "Day " + (day + 2)));
-		clickAt(journal.transform.Find("NotesBtn"));
-		// Each note's title has its own line: the second opens the second note.
-		clickAt(journal.notes.GetChild(1));
-		Assert.NotNull(shown(journal.note.transform, "note_wolfLetter_text1"));
-		key(KeyCode.Escape);
-		Assert.False(journal.note.activeSelf);
 		key(KeyCode.Escape);
 		Assert.False(journal.opened);
 		Assert.Equal(1f, Time.timeScale);
@@ -223,7 +226,7 @@ public class StoryTests : GameTest
 	{
 		startNewGame(false);
 		Dreams dreams = Core.dreams;
-		Assert.True(dreams.dreaming);
+		Assert.True(dreams.dreaming && Core.Player.firstPlay);
 		Assert.Equal(dreams.dreamLocation.playerSpawn.transform.position, Core.Player.transform.position);
 		Assert.Equal(1200, Core.Controller.CurrentTime);
 		Assert.Equal(50f, Core.Player.health);
@@ -310,7 +313,7 @@ public class StoryTests : GameTest
 	}
 
 	[Fact]
-	public void J36_aLocationIsEnteredAndLeft_answersEvents_namesItsDirection_andTheMapShowsItOnceRevealed()
+	public void J36_aLocationIsEnteredAndLeft_anEventMarksItOnTheMap_andTheMapOpens()
 	{
 		startNewGame();
 		Location hut = Core.WorldGenerator.getLocation("forest_hut_01");
@@ -331,6 +334,48 @@ public class StoryTests : GameTest
 		run(0.1f);
 		Assert.True(Core.Map.elements.Find(e => e.elementName == "forest_hut_01").shown);
 
+		int leftAt = Core.Controller.CurrentTime;
+		Core.Player.teleportTo(Core.WorldGenerator.playerBase.GetComponent<Location>().playerSpawn.transform.position);
+		runUntil(() => !hut.entered);
+		Assert.InRange(hut.timeLeft.time, leftAt, Core.Controller.CurrentTime);
+
+		key(KeyCode.M);
+		Assert.True(Core.Map.opened);
+		Assert.Equal(0f, Time.timeScale);
+		key(KeyCode.M);
+		Assert.False(Core.Map.opened);
+		Assert.Equal(1f, Time.timeScale);
+	}
+
+	/// <summary>An item the database does not know shows no popup and holds up none after it; a used key goes into the
+	/// journal's keys; each note's title opens its own note; an entry names a location's direction from the middle of its
+	/// biome; revealing a name no map element has is harmless.</summary>
+	[Fact]
+	public void theJournalListsKeysAndNotesAndNamesALocationsDirection_unknownNamesAreHarmless()
+	{
+		startNewGame();
+		runUntil(() => !Core.Player.performingAction);
+		Journal journal = Core.UI.journal;
+		journal.showJournalInfoPopup("InvItem", "no_such_item");
+		Core.Inventory.slots[0].createItem("key_shed", 1);
+		key(KeyCode.Tab);
+		click(Core.Inventory.slots[0].UIInvSlot.transform.position);
+		key(KeyCode.Tab);
+		Assert.NotNull(shown(Core.UI.JournalInfoPopup, "JournalPopup_foundKey"));
+		key(KeyCode.J);
+		clickAt(journal.transform.Find("KeysBtn"));
+		Assert.NotNull(shown(journal.keys, "key_shed_name"));
+		// Each note's title has its own line: the second opens the second note.
+		journal.addNote(new Journal.Note { type = "note_firstDay" });
+		journal.addNote(new Journal.Note { type = "note_wolfLetter" });
+		clickAt(journal.transform.Find("NotesBtn"));
+		clickAt(journal.notes.GetChild(1));
+		Assert.NotNull(shown(journal.note.transform, "note_wolfLetter_text1"));
+		key(KeyCode.Escape);
+		Assert.False(journal.note.activeSelf);
+		key(KeyCode.J);
+
+		Location hut = Core.WorldGenerator.getLocation("forest_hut_01");
 		// The journal names the hut's direction from the middle of its biome.
 		Vector3 d = hut.transform.position - Helpers.getCentroid(Core.WorldGenerator.getChunksOfBiome(Biome.getBiomeAtPos(hut.transform.position).type));
 		string[] compass = { "north", "northEast", "east", "southEast", "south", "southWest", "west", "northWest" };
@@ -340,19 +385,8 @@ public class StoryTests : GameTest
 		clickAt(Core.UI.journal.transform.Find("JournalBtn"));
 		Assert.NotNull(shown(Core.UI.journal.journalEntries, "The trader's hut lies " + direction + "_od, in the forest_od."));
 		key(KeyCode.J);
-
-		int leftAt = Core.Controller.CurrentTime;
-		Core.Player.teleportTo(Core.WorldGenerator.playerBase.GetComponent<Location>().playerSpawn.transform.position);
-		runUntil(() => !hut.entered);
-		Assert.InRange(hut.timeLeft.time, leftAt, Core.Controller.CurrentTime);
-
-		// Revealing a name no map element has is harmless.
 		Core.Map.showElement("no_such_place");
 		key(KeyCode.M);
 		Assert.True(Core.Map.opened);
-		Assert.Equal(0f, Time.timeScale);
-		key(KeyCode.M);
-		Assert.False(Core.Map.opened);
-		Assert.Equal(1f, Time.timeScale);
 	}
 }

@@ -58,20 +58,6 @@ public class WorldTests : GameTest
 		Assert.True(Core.Controller.CurrentTime > time);
 	}
 
-	/// <summary>Without the skip-prologue switch a first play turns to the tutorial dream once the chunks exist.</summary>
-	[Fact]
-	public void aNewGameWithoutSkippingThePrologueTurnsToTheTutorialDream()
-	{
-		startMenu();
-		MainMenu menu = Core.UI.mainMenu;
-		press(menu.playBtn);
-		press(menu.profilesMenu.GetComponentInChildren<GameProfileBtn>().gameObject);
-		press(menu.gameProfileAdvanced.transform.Find("Play").gameObject);
-		runUntil(() => Core.dreams != null && Core.dreams.wantToDream);
-		Assert.True(Core.Player.firstPlay);
-		Assert.Empty(Core.WorldGenerator.locations);
-	}
-
 	/// <summary>
 	/// A random grid (not the preset): the small world's 9 chunks around the base at the origin; the others take a
 	/// random biome location or a must-spawn one listed only there, and a location that keeps its own yaw still
