@@ -408,8 +408,8 @@ public static class Scenes
 		// The player's triggers (layer 2, like the flashlight): PlayerTrigger over the view reveals map
 		// elements and enters locations; PlayerTrigger2 wakes the free creatures within 2000 (night
 		// spawns come 1500 away) and lets go of those that leave.
-		trigger("PlayerTrigger", go, w).AddComponent<PlayerTrigger>();
-		trigger("PlayerTrigger2", go, 4000f).AddComponent<PlayerTrigger2>();
+		trigger("PlayerTrigger", go, w / 2f).AddComponent<PlayerTrigger>();
+		trigger("PlayerTrigger2", go, 2000f).AddComponent<PlayerTrigger2>();
 		Crosshair crosshair = obj("Crosshair", go).AddComponent<Crosshair>();
 		crosshair.line1Sprite = sprite("Line1", crosshair.gameObject, Color.white);
 		crosshair.line2Sprite = sprite("Line2", crosshair.gameObject, Color.white);
@@ -420,13 +420,13 @@ public static class Scenes
 		inventory("Crafting", go, Inventory.InvType.crafting, 8);
 	}
 
-	/// <summary>A trigger on the player, square in his sprite's plane: he turns about the vertical, so it reaches about as far whichever way he faces.</summary>
-	static GameObject trigger(string name, GameObject parent, float side)
+	/// <summary>A ball trigger on the player: it reaches as far whichever way he faces.</summary>
+	static GameObject trigger(string name, GameObject parent, float radius)
 	{
 		GameObject go = obj(name, parent);
 		go.layer = 2;
-		BoxCollider area = go.AddComponent<BoxCollider>();
-		area.size = new Vector3(side, side, 100f);
+		SphereCollider area = go.AddComponent<SphereCollider>();
+		area.radius = radius;
 		area.isTrigger = true;
 		return go;
 	}

@@ -148,13 +148,19 @@ namespace UnityEngine
         public bool isTrigger;
         internal virtual Bounds local => new Bounds(Vector3.zero, Vector3.zero);
 
-        /// World box around the local shape: its centre moved, its half-axes turned and scaled.
+        /// World box around the local shape: its centre moved, its half-axes turned and scaled (a ball's
+        /// box does not turn).
         public Bounds bounds
         {
             get
             {
                 Bounds l = local;
                 Transform t = transform;
+                if (this is SphereCollider)
+                {
+                    Vector3 s = t.lossyScale;
+                    return new Bounds(t.position, l.size * System.Math.Max(abs(s.x), System.Math.Max(abs(s.y), abs(s.z))));
+                }
                 Vector3 o = t.TransformPoint(Vector3.zero), e = l.extents;
                 Vector3 ax = t.TransformPoint(new Vector3(e.x, 0, 0)) - o, ay = t.TransformPoint(new Vector3(0, e.y, 0)) - o, az = t.TransformPoint(new Vector3(0, 0, e.z)) - o;
                 return new Bounds(t.TransformPoint(l.center), new Vector3(abs(ax.x) + abs(ay.x) + abs(az.x), abs(ax.y) + abs(ay.y) + abs(az.y), abs(ax.z) + abs(ay.z) + abs(az.z)) * 2f);
@@ -186,6 +192,12 @@ namespace UnityEngine
     {
         public Vector3 center, size = Vector3.one;
         internal override Bounds local => new Bounds(center, size);
+    }
+
+    public class SphereCollider : Collider
+    {
+        public float radius = 0.5f;
+        internal override Bounds local => new Bounds(Vector3.zero, Vector3.one * radius * 2);
     }
 
     public class CapsuleCollider : Collider
