@@ -114,7 +114,7 @@ public class HudTests : GameTest
 			System.Console.SetOut(console);
 		}
 		Assert.True(Core.mainMenu && Core.UI.mainMenu.gameObject.activeSelf);
-		Assert.DoesNotContain("tweenHealthBar", log.ToString());
+		Assert.DoesNotContain("Exception", log.ToString());
 	}
 
 	/// <summary>In the menu scene: a looping bubble starts over after its last text, a writing bubble types its text,

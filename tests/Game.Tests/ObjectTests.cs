@@ -17,7 +17,7 @@ public class ObjectTests : GameTest
 		Core.AddPrefab("Objects/" + prefab, Core.Player.transform.position + offset, Quaternion.Euler(90f, 0f, 0f));
 
 	/// <summary>A click at a UI point (screen x, y are UI world x, z), then time for the click to settle.</summary>
-	new static void click(Vector3 ui, float settle = 0.4f)
+	static void click(Vector3 ui, float settle = 0.4f)
 	{
 		GameTest.click(ui);
 		if (settle > 0f)
