@@ -75,9 +75,10 @@ namespace UnityEngine
         internal static void Reset() { ignored.Clear(); bodies.Clear(); touching.Clear(); }
 
         /// Moves the free bodies (not kinematic, not held by a joint) by their velocity, pushed by their
-        /// ConstantForce, slowed by their drag and kept on their frozen axes (a deactivated body stops), then sends OnTriggerEnter/Exit for pairs where one collider is a
-        /// trigger and one side has a Rigidbody (on its object or a parent), and OnCollisionEnter/Exit for two
-        /// solid colliders where one side's Rigidbody is not kinematic. A contact ends with its Exit message
+        /// ConstantForce, slowed by their drag and kept on their frozen axes (a deactivated body stops), then
+        /// sends OnTriggerEnter/Exit for pairs where one collider is a trigger and one side has a Rigidbody (on
+        /// its object or a parent), and OnCollisionEnter/Exit for two solid colliders where one side's
+        /// Rigidbody is not kinematic. A contact ends with its Exit message
         /// when the bounds part or a collider is disabled or destroyed; when an object is deactivated its
         /// contacts end without one, as in the engine, and start again with an Enter when it is back.
         internal static void Step(float dt)
