@@ -100,30 +100,31 @@ public class InventoryTests : GameTest
 	public void J13_aChestFilledFromItsPresetIsLootedAndADroppedItemPickedUp()
 	{
 		startGame();
+		Core.Player.spawnDroppedInvItemm(false, "nail", 4);
+		Item nails = dropped();
+		// Clicks land 10 units above the middle on screen, which a box sized in the sprite's plane takes;
+		// the drop's yaw is random, so it is laid square to the screen.
+		nails.transform.rotation = Quaternion.Euler(90f, 0f, 0f);
+		run(0.1f);
+		use(nails.transform.position + new Vector3(0f, 0f, 10f));
+		Assert.Equal(4, have("nail"));
+		Assert.True(nails == null);
+
 		// The chest fills from its preset: wood always, and the lockpick as a recipe.
 		Inventory chest = spawn("Objects/Chest").GetComponent<Inventory>();
 		run(0.1f);
 		Assert.Equal("wood", type(chest.slots[0]));
 		Assert.True(chest.slots[1].invItem.isRecipe);
 		int wood = amount(chest.slots[0]);
-		chest.GetComponent<Item>().activate();
-		run(0.1f);
+		use(chest.transform.position + new Vector3(0f, 0f, 10f));
 		Assert.True(chest.open && Core.Player.openedItemInventory == chest);
 		click(chest.slots[0], KeyCode.LeftShift);
 		Assert.Equal(wood, have("wood"));
 		Assert.Null(type(chest.slots[0]));
 		key(KeyCode.Tab);
-		click(slot(0), KeyCode.LeftControl);
+		click(Core.Inventory.slots.Find(s => type(s) == "wood"), KeyCode.LeftControl);
 		Assert.Equal(wood - 1, have("wood"));
 		Assert.Equal(1, amount(chest.slots[0]));
-
-		Core.Player.spawnDroppedInvItemm(false, "nail", 4);
-		Item nails = dropped();
-		run(0.1f);
-		nails.activate();
-		run(0.1f);
-		Assert.Equal(4, have("nail"));
-		Assert.True(nails == null);
 	}
 
 	/// <summary>A full backpack and hotbar leave a dropped item on the ground; what is added and finds no room is dropped, not lost.</summary>
