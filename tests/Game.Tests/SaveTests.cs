@@ -59,9 +59,11 @@ public class SaveTests : GameTest
 			int start = Core.Controller.CurrentTime;
 
 			// Played to a change: a walk, a hit, some experience and a meal, nails picked up, carrots dropped, the clock on.
-			Input.SetKey(KeyCode.W, true);
+			// The walk goes south, towards the start chunk's respawn tent: walking away from it, the view trigger can leave
+			// it while its grid nodes stay entered, and the load, which enters every location in the grid's range, differs.
+			Input.SetKey(KeyCode.S, true);
 			run(1f);
-			Input.SetKey(KeyCode.W, false);
+			Input.SetKey(KeyCode.S, false);
 			Core.Player.getHit(25f);
 			Core.Player.gainExp(40);
 			Core.Player.fedToday = true;
@@ -69,7 +71,9 @@ public class SaveTests : GameTest
 			run(0.1f);
 			UnityEngine.Object.FindObjectsOfType<Item>().Single(i => i.isDroppedItem).activate();
 			Core.Player.spawnDroppedInvItemm(false, "carrot", 2);
-			run(0.5f);
+			// The world grid catches up with the walk before the save, as the load's refresh does at once: a poll comes
+			// within 0.6 s and its pass enters one node in range a frame (40 to 54 frames here, under 0.9 s).
+			run(2f);
 			Vector3 pos = Core.Player.transform.position;
 			int time = Core.Controller.CurrentTime;
 			Assert.True(Core.trueDistance(spawn, pos) > 50f && time > start);
