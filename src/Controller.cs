@@ -41,7 +41,8 @@ public class Controller : MonoBehaviour {
             doUpdateTime = value;
 
             if (Application.isPlaying) {
-                StartCoroutine(updateTime());
+                StopCoroutine("updateTime");
+                StartCoroutine("updateTime");
             }
         }
     }
@@ -509,7 +510,8 @@ public class Controller : MonoBehaviour {
         onDayStart += () => { stopMusic(); toggleMusic(); };
 
         if (DoUpdateTime) {
-            StartCoroutine(updateTime());
+            StopCoroutine("updateTime");
+            StartCoroutine("updateTime");
         }
     }
 
@@ -594,8 +596,7 @@ public class Controller : MonoBehaviour {
 
     /// <summary>
     /// Time advances one minute per timeChangeInterval seconds, and is frozen while dreaming or
-    /// while the player is in an outside location. Setting DoUpdateTime again starts another loop,
-    /// and every running loop advances the clock.
+    /// while the player is in an outside location. Setting DoUpdateTime again restarts the one loop.
     /// </summary>
     IEnumerator updateTime() {
         while (DoUpdateTime) {

@@ -18,14 +18,14 @@ public class TimeAndDay {
 
     public void addMinutes(int _minutes) {
         time += _minutes;
-        // Only one day of rollover is applied per call, and exactly 1440 stays as it is, so adding
-        // 1500 to 0 gives day+1, minute 60.
-        if (time > 1440) {
+        // Every whole day rolls over, so the minute stays within 0..1439: adding 1500 to 0 gives
+        // day+1, minute 60.
+        while (time >= 1440) {
             day += 1;
             time = time - 1440;
         }
 
-        if (time < 0) {
+        while (time < 0) {
             day -= 1;
             time = 1440 + time;
         }

@@ -77,6 +77,14 @@ public class ClockTests : GameTest
 		Core.AmbientColors = new List<AmbientColor> { new AmbientColor { time = 300, color = Color.black }, new AmbientColor { time = 400, color = Color.white } };
 		c.CurrentTime = 350;
 		Assert.Equal(new Color(0.5f, 0.5f, 0.5f, 1f), ambient());
+		// Minutes added or taken roll over every whole day.
+		TimeAndDay t = new TimeAndDay(1000, 1);
+		t.addMinutes(440);
+		Assert.Equal((2, 0), (t.day, t.time));
+		t.addMinutes(2 * 1440 + 60);
+		Assert.Equal((4, 60), (t.day, t.time));
+		t.addMinutes(-1600);
+		Assert.Equal((2, 1340), (t.day, t.time));
 	}
 
 	/// <summary>A rainy day from a new game: clouds and far thunder before it, the rain at its time with its overlay, sound and drops, lightning, its end.</summary>
@@ -134,6 +142,13 @@ public class ClockTests : GameTest
 		run(0.2f);
 		Core.outsideLocations.playerInOutsideLocation = false;
 		Assert.Equal(now, c.CurrentTime);
+		// Set on again, the clock keeps its pace.
+		run(0.2f);
+		int pace = c.CurrentTime - now;
+		c.DoUpdateTime = true;
+		now = c.CurrentTime;
+		run(0.2f);
+		Assert.InRange(c.CurrentTime - now, pace - 1, pace + 1);
 
 		Rain r = Core.rain;
 		r.rainToday = true;
