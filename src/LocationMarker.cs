@@ -89,10 +89,14 @@ public class LocationMarker : MonoBehaviour
 		}
 
 		// While generation is still running the object stays inactive and is queued for the
-		// generator to reactivate.
+		// generator to reactivate; otherwise it is shown at once.
 		if (Core.WorldGenerator != null && Core.WorldGenerator.finished== false)
 		{
 			Core.WorldGenerator.objectsToReactivate.Add(go);
+		}
+		else
+		{
+			go.SetActive(true);
 		}
 	}
 	

@@ -63,9 +63,9 @@ public class WorldChunk : MonoBehaviour {
 			worldChunk.nightSpawnedObjects = Core.getGOsFromID(this.nightSpawnedObjectsIDs);
 			worldChunk.randomObjects.Clear();
 			worldChunk.randomObjects = Core.getGOsFromID(this.randomObjectsIDs);
-			// Loads the biome prefab by name before the empty-name check below, so an empty biome
-			// name still goes through this load first.
-			worldChunk.biome = (Resources.Load("BiomePresets/" + this.biomeName) as GameObject).GetComponent<Biome>();
+			// An empty biome name loads no biome prefab; the chunk's collider is disabled instead.
+			if (!string.IsNullOrEmpty(this.biomeName))
+				worldChunk.biome = (Resources.Load("BiomePresets/" + this.biomeName) as GameObject).GetComponent<Biome>();
 			if (string.IsNullOrEmpty(this.biomeName)) {
 				worldChunk.GetComponent<Collider>().enabled = false;
 			}
@@ -116,6 +116,7 @@ public class WorldChunk : MonoBehaviour {
 		if (Core.loadingGame) {
 			// These names must match the names given when the containers were created, or Find
 			// returns null and the call to gameObject throws.
+			CharactersFreeRoaming = transform.Find("CharactersFreeRoaming").gameObject;
 			Locations = transform.Find("Locations").gameObject;
 			Stuff = transform.Find("Stuff").gameObject;
 			this.Ground = Stuff.transform.Find("Ground").gameObject;
@@ -238,6 +239,11 @@ public class WorldChunk : MonoBehaviour {
 				locationName = getLocationName();
 			else
 				locationPreset = LocationPreset.getPreset(locationName);
+			// No preset left to pick: the chunk stays without a location.
+			if (locationName == string.Empty) {
+				StartCoroutine(OnSpawnLocation());
+				yield break;
+			}
 			float distanceFromBorder = 0;
 			// Larger locations keep farther from the chunk border so their footprint stays inside;
 			// an unlisted type uses distance 0.
@@ -266,10 +272,11 @@ public class WorldChunk : MonoBehaviour {
 
 	/// <summary>
 	/// Picks presets at random until one passes its random check and, if unique, has not yet
-	/// spawned. Recursion has no depth limit, so a biome where no preset can ever pass never
-	/// returns.
+	/// spawned. When every preset is unique and already spawned it returns an empty name.
 	/// </summary>
 	string getLocationName() {
+		if (!biome.locationPresets.Exists(p => !p.unique || !p.spawned))
+			return string.Empty;
 		float rngValue = UnityEngine.Random.Range(0f, 1f);
 		int rng = Random.Range(0, biome.locationPresets.Count);
 		locationPreset = biome.locationPresets[rng];

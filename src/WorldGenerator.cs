@@ -1595,9 +1595,9 @@ public class WorldGenerator : MonoBehaviour {
         if (!playingIntro) {
             return;
         }
-        // Throws if the overlay's texture is not a MovieTexture, for example when the intro video
-        // failed to load.
-        if (Core.UI.videoOverlay != null && Core.UI.videoOverlay.GetComponent<Renderer>().material != null && !(Core.UI.videoOverlay.GetComponent<Renderer>().material.mainTexture as MovieTexture).isPlaying) {
+        // An overlay texture that is not a MovieTexture, for example when the intro video failed
+        // to load, counts as finished.
+        if (Core.UI.videoOverlay != null && Core.UI.videoOverlay.GetComponent<Renderer>().material != null && !(Core.UI.videoOverlay.GetComponent<Renderer>().material.mainTexture is MovieTexture video && video.isPlaying)) {
             activatePlayer();
         } else {
             Core.Controller.Invoke(checkIfFinishedIntro, 0.1f);

@@ -1047,11 +1047,11 @@ public class WorldGrid : MonoBehaviour
         int yNodes = ((int) size.y + distance) / distance;
 
         Vector3 realPos = new Vector3(GO.transform.position.x - (size.x / 2), 0 , GO.transform.position.z - (size.y / 2));
-        // When a Collider is present, the start corner comes from its bounds, but only as a
-        // BoxCollider. The given size still sets how many sample points there are.
+        // When a Collider is present, the start corner comes from its bounds. The given size
+        // still sets how many sample points there are.
         if(GO.GetComponent<Collider>() != null)
         {
-            var collider = GO.GetComponent<BoxCollider>();
+            var collider = GO.GetComponent<Collider>();
             realPos = new Vector3(collider.bounds.center.x - collider.bounds.size.x / 2, 0, collider.bounds.center.z - collider.bounds.size.z / 2);
         }
 

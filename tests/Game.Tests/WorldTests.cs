@@ -92,6 +92,40 @@ public class WorldTests : GameTest
 		assertLocationsAtTheirMarkers();
 	}
 
+	/// <summary>A biome whose only preset is unique leaves the random chunks after the first without a location.</summary>
+	[Fact]
+	public void aUniquePresetSpawnsOnceAndTheOtherChunksStayEmpty()
+	{
+		Core.smallWorld = true;
+		Application.sceneBuilder = (name, additive) => {
+			Scenes.build(name, additive);
+			if (name == "nowySwiat_zborderami_2") {
+				Core.WorldGenerator.predefinedGrid = false;
+				Core.WorldGenerator.locationPresets.Find(p => p.name == "forest_hut_01").unique = true;
+			}
+		};
+		startNewGame();
+		Assert.Single(Core.WorldGenerator.locations, l => l.name == "forest_hut_01_done");
+		assertLocationsAtTheirMarkers();
+	}
+
+	/// <summary>After generation a marker's scene shows at once, and an object with a round collider registers on the nodes under it.</summary>
+	[Fact]
+	public void afterGenerationAMarkersSceneShows_aRoundColliderRegistersOnItsNodes()
+	{
+		startNewGame();
+		LocationMarker marker = Core.AddPrefab("LocationMarker", Core.Player.transform.position, Quaternion.identity).GetComponent<LocationMarker>();
+		marker.StartCoroutine(marker.spawnScene("border_rocks_01", null));
+		run(0.1f);
+		Assert.True(Core.Locations.transform.Find("border_rocks_01_done").gameObject.activeSelf);
+
+		GameObject rock = new GameObject("Rock");
+		rock.transform.position = Core.Player.transform.position;
+		rock.AddComponent<SphereCollider>().radius = 600f;
+		Core.WorldGrid.registerToNodes(rock, new Vector2(1200f, 1200f), WorldGrid.Cullable.Type.large);
+		Assert.NotEmpty(rock.GetComponent<CullableObject>().nodes);
+	}
+
 	/// <summary>A random object spawner places objAmount objects; one inside a location is switched off by it.</summary>
 	[Fact]
 	public void aRandomObjectSpawnerPlacesItsAmountUnlessItsLocationDisablesIt()
