@@ -234,6 +234,7 @@ public class Location : MonoBehaviour
 				for (int j = 0; j < eventTriggerArray [i].eventTriggers.Count; j++) {
 					if (eventTriggerArray [i].eventTriggers [j].type == EventTrigger.Type.onEnterLocation || eventTriggerArray [i].eventTriggers [j].type == EventTrigger.Type.onExitLocation) {
 						events.Add (eventTriggerArray [i]);
+						break;
 					}
 				}
 			}
@@ -875,7 +876,8 @@ public class Location : MonoBehaviour
 			if (location.nightMushroom != null)
 				nightMushroomName = location.nightMushroom.name;
 
-			size = new Vector2 (location.GetComponent<Collider>().bounds.size.x, location.GetComponent<Collider>().bounds.size.z);
+			if (location.GetComponent<Collider>() != null)
+				size = new Vector2 (location.GetComponent<Collider>().bounds.size.x, location.GetComponent<Collider>().bounds.size.z);
 			timeLeft = location.timeLeft;
 			playerSpawnID = Core.getIDFrom(location.playerSpawn);
 			nightGiftID = Core.getIDFrom(location.nightGiftLocation);

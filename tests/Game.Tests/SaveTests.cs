@@ -36,6 +36,7 @@ public class SaveTests : GameTest
 		startNewGame();
 		Assert.False(Core.saveManager.loadGameProfiles().profiles[0].Active);
 		Core.Player.spawnDroppedInvItemm(false, "carrot", 2);
+		new GameObject("Camp").AddComponent<Location>();
 		run(0.5f);
 		Core.saveManager.Save(true, true, false);
 		GameProfile profile = Core.saveManager.loadGameProfiles().profiles[0];
@@ -45,6 +46,8 @@ public class SaveTests : GameTest
 		JToken objs = JObject.Parse(savedWorld())["savedObjs"];
 		Assert.Equal(Core.saveManager.dynamicObjects.Select(t => t.GetComponent<SaveableObject>().uniqueId).OrderBy(id => id), objs.Select(o => (int)o["ID"]));
 		Assert.Contains(objs, o => (string)o["Name"] == "DroppedItem");
+		// A location with no collider is saved too.
+		Assert.Contains(objs, o => (string)o["Name"] == "Camp" && o["lS"] != null);
 		Assert.True(File.Exists(sav.Replace("sav.dat", "savs.dat")));
 	}
 

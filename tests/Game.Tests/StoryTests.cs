@@ -345,6 +345,14 @@ public class StoryTests : GameTest
 		key(KeyCode.M);
 		Assert.False(Core.Map.opened);
 		Assert.Equal(1f, Time.timeScale);
+
+		// Triggers on both entering and leaving are listed once.
+		EventTriggers both = new GameObject("Both").AddComponent<EventTriggers>();
+		both.transform.parent = hut.transform;
+		both.eventTriggers.Add(new EventTrigger { type = EventTrigger.Type.onEnterLocation });
+		both.eventTriggers.Add(new EventTrigger { type = EventTrigger.Type.onExitLocation });
+		hut.initializeStuff();
+		Assert.Single(hut.events, e => e == both);
 	}
 
 	/// <summary>An item the database does not know shows no popup and holds up none after it; a used key goes into the
