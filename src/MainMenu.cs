@@ -264,11 +264,11 @@ public class MainMenu : MonoBehaviour
         }
 
         if (VideoMenu.gameObject.activeInHierarchy) {
-            // A change of width or height counts. The early return skips setting restartNeeded.
+            // A change of width or height counts.
             if (Screen.width != PlayerPrefs.GetInt("ScreenWidth")
                 || Screen.height != PlayerPrefs.GetInt("ScreenHeight")) {
                 Debug.Log ("screenChanged");
-                return true;
+                changed = true;
             }
             // The enum's hash code is compared with the stored int, which assumes the hash equals
             // the underlying numeric value of the enum.
@@ -279,10 +279,8 @@ public class MainMenu : MonoBehaviour
                 restartChanged = true;
                 changed = true;
             }
-            // This returns before restartNeeded is assigned, so restartNeeded keeps whatever value
-            // the previous call left.
             if (VideoMenu.destVsync != PlayerPrefs.GetInt("Vsync")) {
-                return true;
+                changed = true;
             }
         }
         else if (AudioMenu.gameObject.activeInHierarchy) {
