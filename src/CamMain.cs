@@ -250,23 +250,25 @@ public class CamMain : MonoBehaviour
 					
 		
 				// Each step moves one smoothAmount-th of the remaining gap, so the camera eases
-				// in. With smoothAmount 15 and a 30 unit gap, the first step is 2 units.
+				// in. With smoothAmount 15 and a 30 unit gap, the first step is 2 units. While the
+				// gap is a unit or more, a step is at least one unit, so the rounding below cannot
+				// swallow it and the camera settles within a unit of the target.
 				if(_transform.position.x >= destPosition.x)
 				{
-					offset = new Vector3(-(_transform.position.x - destPosition.x)/smoothAmount,0,offset.z);
+					offset = new Vector3(-Mathf.Max((_transform.position.x - destPosition.x)/smoothAmount, Mathf.Clamp01(Mathf.FloorToInt(_transform.position.x - destPosition.x))),0,offset.z);
 				}
 				else
 				{
-					offset = new Vector3((destPosition.x - _transform.position.x)/smoothAmount,0,offset.z);
+					offset = new Vector3(Mathf.Max((destPosition.x - _transform.position.x)/smoothAmount, Mathf.Clamp01(Mathf.FloorToInt(destPosition.x - _transform.position.x))),0,offset.z);
 				}
 				
 				if(_transform.position.z >= destPosition.z)
 				{
-					offset = new Vector3(offset.x,0,-(_transform.position.z - destPosition.z)/smoothAmount);
+					offset = new Vector3(offset.x,0,-Mathf.Max((_transform.position.z - destPosition.z)/smoothAmount, Mathf.Clamp01(Mathf.FloorToInt(_transform.position.z - destPosition.z))));
 				}
 				else
 				{
-					offset = new Vector3(offset.x,0,(destPosition.z - _transform.position.z)/smoothAmount);
+					offset = new Vector3(offset.x,0,Mathf.Max((destPosition.z - _transform.position.z)/smoothAmount, Mathf.Clamp01(Mathf.FloorToInt(destPosition.z - _transform.position.z))));
 				}
 				
 				

@@ -143,6 +143,7 @@ public partial class CharBase : MonoBehaviourExt
             else
             {
                 ground = null;
+                isInside = false;
             }
         }
         else
@@ -404,7 +405,7 @@ public partial class CharBase : MonoBehaviourExt
     {
         for (int i = attachedGameObjects.Count - 1; i >= 0; i--)
         {
-            CharacterMessage charMessage = attachedGameObjects[i].GetComponent<CharacterMessage>();
+            CharacterMessage charMessage = attachedGameObjects[i] != null ? attachedGameObjects[i].GetComponent<CharacterMessage>() : null;
 
             if (charMessage)
             {

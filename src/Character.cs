@@ -714,9 +714,7 @@ public class Character : CharBase
         }
         if (damagesAroundMe)
           startRoutine(waitToDamageAroundMe, 0.9f, 1.1f, true);
-        // Banshee handling is keyed on the exact object name, so a renamed or instanced banshee
-        // (for example a "(Clone)" suffix) will not subscribe to the sight events.
-        if (name == "Banshee")
+        if (banshee)
         {
           inSightOfPlayer = GetComponent<InSightOfPlayer>();
           if (inSightOfPlayer != null)
@@ -1718,7 +1716,7 @@ public class Character : CharBase
       assignIdleClip();
       // A hit-and-run attacker flees from the target after every strike. Other attackers re-aim at
       // the target if it is still in sight.
-      if (attackType == AttackType.hitAndRun)
+      if (attackType == AttackType.hitAndRun && target != null)
         runAway(target.position);
       else
         checkIfAttackedTargetNearby();
@@ -1958,7 +1956,7 @@ public class Character : CharBase
             startRecoveringFromAttack(false, 3f);
           else
             startRecoveringFromAttack(true, 4f);
-          if (attackType == AttackType.hitAndRun)
+          if (attackType == AttackType.hitAndRun && target != null)
             runAway(target.position);
         }
         else if (eventInfo == "RangedAttack1")
@@ -2214,13 +2212,13 @@ public class Character : CharBase
     }
   }
 
-  private Vector3 getClearRunAwayPath()
+  private Vector3 getClearRunAwayPath(int tries = 20)
   {
     Vector3 vector3 = _transform.position + Core.RandomOnUnitCircle3(Random.Range(runAwayMin, runAwayMax), 0.0f, false);
     Vector3 vector1 = vector3 - _transform.position;
-    // Random flee points are retried until the straight line to one is clear. The distance is
-    // between runAwayMin and runAwayMax.
-    return Physics.Raycast(new Ray(_transform.position, vector1), Core.trueDistance(_transform.position, vector3), 32769) ? getClearRunAwayPath() : vector3;
+    // Random flee points are retried until the straight line to one is clear, at most 20 times;
+    // walled in, the last one is taken. The distance is between runAwayMin and runAwayMax.
+    return tries > 1 && Physics.Raycast(new Ray(_transform.position, vector1), Core.trueDistance(_transform.position, vector3), 32769) ? getClearRunAwayPath(tries - 1) : vector3;
   }
 
   private void checkIfBeingChased()
@@ -2573,9 +2571,9 @@ public class Character : CharBase
       return;
     if (idleAnims > 0)
     {
-      // Integer Random.Range excludes the max, so this picks 1..idleAnims. Missing clip numbers
-      // are re-rolled.
-      int num = Random.Range(1, idleAnims + 1);
+      // Integer Random.Range excludes the max, so this picks 1..3, the idle clip numbers. Missing
+      // clip numbers are re-rolled.
+      int num = Random.Range(1, 4);
       if (animator.Library.GetClipByName("Idle" + num) != null)
       {
         idleAni = "Idle" + num;

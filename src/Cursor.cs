@@ -128,9 +128,9 @@ public class Cursor : MonoBehaviour
 				activateActionText(false);
 			}
             
-			// The request is ignored when the library has no "Hit" clip, so the current animation
-			// keeps playing.
-			if (Action == "Hit" && animator.Library.GetClipByName("Hit") == null)
+			// The request is ignored when the library has no hit clip of the current type, so the
+			// current animation keeps playing.
+			if (Action == "Hit" && animator.Library.GetClipByName(type + "Hit") == null)
 			{
 				return;
 			}

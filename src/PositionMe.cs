@@ -12,8 +12,8 @@ public class PositionMe : MonoBehaviour {
 	MeshFilter meshFilter;
 
 	/// <summary>
-	/// Subscribed in Awake and unsubscribed in both OnDestroy and OnDespawned so pooled instances
-	/// don't leak handlers.
+	/// Subscribed in Awake and again on each spawn, and unsubscribed in both OnDestroy and OnDespawned
+	/// so pooled instances don't leak handlers.
 	/// </summary>
 	void Awake(){
 		if(Core.Controller != null)
@@ -26,6 +26,10 @@ public class PositionMe : MonoBehaviour {
 	}
 	
 	void OnSpawned(){
+		if(Core.Controller != null){
+			Core.Controller.onScreenSizeChanged -= onScreenSizeChanged;
+			Core.Controller.onScreenSizeChanged += onScreenSizeChanged;
+		}
 		init();
 	}
 

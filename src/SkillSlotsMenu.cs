@@ -39,6 +39,7 @@ public class SkillSlotsMenu : MonoBehaviour
                 Destroy(lockedSkills[i].gameObject);
             }
         }
+        lockedSkills.Clear();
         for (int i = 0; i < permanentSlots; i++) {
             addSlot();
         }
@@ -76,6 +77,7 @@ public class SkillSlotsMenu : MonoBehaviour
                 {
                     if (slots[j].skill.name == uiSkill.skill.name) {
                         uiSkill.inSlot = true;
+                        slots[j].uiSkill = uiSkill;
                     }
                 }
             }
@@ -94,8 +96,8 @@ public class SkillSlotsMenu : MonoBehaviour
     }
 
     /// <summary>
-    /// Every filled slot becomes locked, so removeSkill leaves it alone afterwards. Its skills are
-    /// initialized and become the player's skill list.
+    /// Every filled slot becomes locked, so removeSkill leaves it alone afterwards, and its copy tile
+    /// is kept until death. Its skills are initialized and become the player's skill list.
     /// </summary>
     public void close() {
         opened = false;
@@ -103,8 +105,9 @@ public class SkillSlotsMenu : MonoBehaviour
         List<PlayerSkill> skills = new List<PlayerSkill>();
         for (int i = 0; i < slots.Count; i++) {
             if (slots[i].skill != null) {
+                if (!slots[i].locked)
+                    lockedSkills.Add(slots[i].skillUI.GetComponent<UISkill>());
                 slots[i].locked = true;
-                lockedSkills.Add(slots[i].uiSkill);
                 slots[i].uiSkill.GetComponent<tk2dSprite>().color = new Color(0.3f, 0.3f, 0.3f, 1);
                 skills.Add(slots[i].skill);
                 slots[i].skill.initialize(true);

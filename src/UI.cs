@@ -416,7 +416,7 @@ public class UI : MonoBehaviour
 		DOTween.ToAlpha(() => _poison2.color, delegate(Color x)
 		{
 			_poison2.color = x;
-		}, 0f, 1f).SetDelay(0.7f).OnComplete(delegate
+		}, 0f, 1f).SetDelay(1.7f).OnComplete(delegate
 		{
 			Core.RemovePooledPrefab(_poison2.transform);
 		});

@@ -220,6 +220,9 @@ public class ClockTests : GameTest
 		run(1.2f);
 		Assert.Same(grid.getNode(mover.transform.position), mover.GetComponent<CullableObject>().node);
 		Assert.False(mover.activeSelf);
+		// Settled, the camera stands on the player to the unit.
+		Vector3 gap = cam.position - Core.Player.transform.position;
+		Assert.True(Mathf.Abs(gap.x) <= 1f && Mathf.Abs(gap.z) <= 1f);
 
 		Input.mousePosition = new Vector3(Screen.width, Screen.height / 2, 0);
 		run(2f);

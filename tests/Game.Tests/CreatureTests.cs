@@ -229,6 +229,52 @@ public class CreatureTests : GameTest
 		Assert.True(hider.hiding);
 	}
 
+	/// <summary>A hit-and-run strike whose target is gone ends quietly; a walled-in creature still picks a flight point;
+	/// a library with only a second idle clip plays it; a banshee under another name reacts to the player's sight.</summary>
+	[Fact]
+	public void aStrikeWithoutTarget_aWalledInFlight_aLoneSecondIdle_aRenamedBanshee()
+	{
+		startNewGame();
+		Player player = Core.Player;
+		Character zombie = spawn("Zombie", new Vector3(0f, 0f, -300f));
+		zombie.attackType = AttackType.hitAndRun;
+		zombie.attackPlayer();
+		runUntil(() => zombie.animator.CurrentClip?.name == "Attack1", 10f);
+		// As canSeeEnemy does once the target died.
+		zombie.target = null;
+		System.IO.TextWriter console = System.Console.Out;
+		System.IO.StringWriter log = new System.IO.StringWriter();
+		System.Console.SetOut(log);
+		try { run(0.5f); } finally { System.Console.SetOut(console); }
+		Assert.DoesNotContain("Exception", log.ToString());
+
+		Character rabbit = spawn("Rabbit", new Vector3(-700f, 0f, 0f));
+		rabbit.randomRunAwayPosition = true;
+		rabbit.runAwayMin = 300f;
+		rabbit.runAwayMax = 500f;
+		run(0.2f);
+		foreach (Vector3 side in new[] { Vector3.right, -Vector3.right, Vector3.forward, -Vector3.forward }) {
+			GameObject wall = new GameObject("Wall");
+			wall.layer = 15;
+			wall.transform.position = rabbit.transform.position + side * 100f;
+			wall.AddComponent<BoxCollider>().size = new Vector3(side.x == 0f ? 400f : 20f, 100f, side.z == 0f ? 400f : 20f);
+		}
+		rabbit.runAway(player.transform.position);
+		Assert.Equal(Character.Behaviour.escaping, rabbit.behaviour);
+
+		Character pig = spawn("Pig", new Vector3(1000f, 0f, 0f));
+		tk2dSpriteAnimation clips = new GameObject("Clips").AddComponent<tk2dSpriteAnimation>();
+		clips.clips = pig.animator.Library.clips.Append(new tk2dSpriteAnimationClip { name = "Idle2", frames = new[] { new tk2dSpriteAnimationFrame() } }).ToArray();
+		pig.animator.Library = clips;
+		pig.dontMove = true;
+		runUntil(() => pig.animator.CurrentClip?.name == "Idle2", 8f);
+
+		Character banshee = spawn("Banshee", new Vector3(0f, 0f, 600f), 180f);
+		banshee.name = "Banshee 2";
+		point(banshee.transform.position);
+		runUntil(() => banshee.transform.Find("SightLight").gameObject.activeSelf, 3f);
+	}
+
 	/// <summary>One effect a type undoing only its own share; immobilise, poison protection; bleeding with its icon, splats and bars; the ground.</summary>
 	[Fact]
 	public void effectsKeepOneATypeAndBleedingTicksWithItsIconUntilItRunsOut()
@@ -283,6 +329,11 @@ public class CreatureTests : GameTest
 		player.isInside = true;
 		player.checkGround();
 		Assert.NotNull(player.ground);
+		Assert.False(player.isInside);
+		// From inside onto a patch with no ground of its own: outside.
+		Core.AddPrefab("Traps/infection_splat", player.transform.position, Quaternion.Euler(90f, 0f, 0f));
+		player.isInside = true;
+		player.checkGround();
 		Assert.False(player.isInside);
 	}
 

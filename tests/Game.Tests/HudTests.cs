@@ -80,6 +80,15 @@ public class HudTests : GameTest
 		Assert.True(ui.EarlyAccessEndScreen.activeSelf);
 		run(1.1f);
 		Assert.True(alpha(ui.blackScreenTop) == 1f && Time.timeScale == 0f && Core.forbidInputs);
+		// A pooled piece placed on the screen, despawned and spawned again, follows a new screen size.
+		Transform piece = Core.AddPooledPrefab("UI", "PopupBackground", Vector3.zero, Quaternion.identity);
+		piece.gameObject.AddComponent<PositionMe>().screenAnchor = ScreenAnchor.MiddleCenter;
+		EngineLoop.Step();
+		Core.RemovePooledPrefab(piece);
+		Assert.Same(piece, Core.AddPooledPrefab("UI", "PopupBackground", Vector3.zero, Quaternion.identity));
+		Screen.SetResolution(1280, 720, true);
+		EngineLoop.Step();
+		Assert.Equal(640f, piece.position.x);
 	}
 
 	/// <summary>The pause menu's music resumes where it was left; the quit box tells the time since the last save, whole

@@ -141,6 +141,14 @@ public class ObjectTests : GameTest
 		runUntil(() => Core.ItemMenu.icons.Count == 0, 2f);
 		menu(cupboard.transform, "Container");
 		Assert.True(cupboard.GetComponent<Inventory>().open);
+		// A typed cursor plays the hit clip of its type.
+		tk2dSpriteAnimator cursor = Core.Player.cursor.GetComponent<tk2dSpriteAnimator>();
+		cursor.Library = new GameObject("CursorClips").AddComponent<tk2dSpriteAnimation>();
+		cursor.Library.clips = new[] { "HandOpen", "HandHit" }.Select(n => new tk2dSpriteAnimationClip { name = n, frames = new[] { new tk2dSpriteAnimationFrame() } }).ToArray();
+		Core.Player.cursor.doAction("Open", "Hand");
+		Core.Player.cursor.doAction("Hit");
+		EngineLoop.Step();
+		Assert.Equal("HandHit", cursor.CurrentClip.name);
 	}
 
 	[Fact]
