@@ -542,6 +542,8 @@ public class DialogueWindow : MonoBehaviour
         {
             float current = 0;
             Helpers.DestroyChildren(dialogue);
+            // Elements of the board just destroyed leave the queue with it.
+            currentBoardElements.Clear();
             CharacterDialogue.Dialogue.Board board = currentDialogue.boards[currentBoard];
 
             needsDecision = board.needsDecision;
@@ -644,13 +646,15 @@ public class DialogueWindow : MonoBehaviour
                 }
             }
 
-            // doColl stays true unless an outcome blacks the screen, swaps the portrait or closes.
+            // doColl stays true unless an outcome blacks the screen, swaps the portrait, switches the
+            // dialogue or closes.
             // When false, the first element is not started here and another path must start it or
             // close the window.
             bool doColl = true;
             if (board.hasOutcome)
             {
-                for (int i = 0; i < board.outcomes.Count; i++)
+                // An outcome that closes the window ends the list, since close clears the dialogue.
+                for (int i = 0; i < board.outcomes.Count && currentDialogue != null; i++)
                 {
                     CharacterDialogue.Dialogue.Board.Outcome outcome = board.outcomes[i];
                     // One-time outcomes only fire on the first showing, so replaying a dialogue
@@ -809,8 +813,10 @@ public class DialogueWindow : MonoBehaviour
                     {
                         currentDialogue.alreadyShown = true;
                         // Switching replaces currentDialogue and resets currentBoard mid-loop.
-                        // Outcomes later in this list then refer to the new dialogue.
+                        // Outcomes later in this list then refer to the new dialogue, whose first
+                        // board has already started its elements.
                         displayDialogue(outcome.Value);
+                        doColl = false;
 
                     }
                     if (outcome.type == CharacterDialogue.Dialogue.Board.Outcome.Type.setDontWantToTalk)

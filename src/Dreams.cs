@@ -422,8 +422,7 @@ public class Dreams : MonoBehaviour
 			// the real-world state.
 			Core.saveManager.Save(true, true, false);
 
-			// outcomePreset is read here without a null check, unlike the block above.
-			Core.Player.endDreaming(outcomePreset.dontLieDown);
+			Core.Player.endDreaming(outcomePreset != null && outcomePreset.dontLieDown);
 	    }
     }
 

@@ -25,6 +25,12 @@ public class EventTriggers : MonoBehaviour
 		}
 	}
 
+	void OnDestroy()
+	{
+		if (Core.Controller != null)
+			Core.Controller.onUpdateTime -= checkForTime;
+	}
+
 	void Start()
 	{
 		if (!Core.loadingGame) {

@@ -601,9 +601,8 @@ public class GameEvent : Copyable
 					if (texts.Count > 0) {
 						// "RANDOMNUMBER_name" is replaced by the stored number for that name, for
 						// example "RANDOMNUMBER_safe" looks up "safe". This overwrites texts[0] in
-						// place, so later fires show the number directly. A name of one character
-						// is not matched, because the length must exceed 14.
-						if (texts[0].Length > 14 && texts[0].Substring(0,13) == "RANDOMNUMBER_" ) {
+						// place, so later fires show the number directly.
+						if (texts[0].Length > 13 && texts[0].Substring(0,13) == "RANDOMNUMBER_" ) {
 							texts[0] = Core.randomNumberGenerator.numbersDict[texts[0].Substring(13,texts[0].Length-13)].number.ToString();
 						}
 						CharacterMessage charMessage = Core.displayMessage (Language.Get(texts[0],"Dialogue"), trueTargets [i].transform, 1);
@@ -1010,8 +1009,9 @@ public class GameEvent : Copyable
 
 		if (type == Type.addOrRemoveItem) {
 			for (int i=0; i < prefabList.Count; i++) {
-				// prefabList entries must be GameObjects, because a null entry or another asset
-				// type throws here.
+				// Empty slots are skipped; other entries must be GameObjects, because another
+				// asset type throws here.
+				if (prefabList[i] == null) continue;
 				InvItem invItem = (prefabList[i] as GameObject).GetComponent<InvItem>();
 				if (invItem != null) {
 					// activeModifier targets the player's inventory instead of the targets.

@@ -38,10 +38,13 @@ public class GameEvents : MonoBehaviour
 		{
 			Core.events.removeWorldEvent(worldEventType);
 		}
+		if (Core.Controller != null)
+			Core.Controller.onUpdateTime -= checkIfWantToFire;
 	}
 
 	/// <summary>
-	/// Subscribed to onUpdateTime by fire; checks once per time update.
+	/// Subscribed to onUpdateTime by fire; checks once per time update until the event has fired
+	/// for good or its object is destroyed.
 	/// </summary>
 	public void checkIfWantToFire()
 	{
@@ -70,6 +73,11 @@ public class GameEvents : MonoBehaviour
 			else
 			{
 				fired = true;
+				// A timed event that fires once needs no more time checks.
+				if (!multipleFire)
+				{
+					Core.Controller.onUpdateTime -= checkIfWantToFire;
+				}
 				float maxDelay = 0;
 				
 				for (int i = 0; i < events.Count; i++)

@@ -49,9 +49,11 @@ public class Journal : MonoBehaviour {
 		opened = true;
 		Core.UI.journal.gameObject.SetActive(true);
 
-		// Reopening returns to the last viewed tab; on the first open it starts on the skills tab.
-		if(currentPage != null) gotoPage(currentPage);
-		else gotoPage(me);
+		// Reopening returns to the last viewed tab, drawn afresh; on the first open it starts on the
+		// skills tab.
+		Transform page = currentPage != null ? currentPage : me;
+		hideCurrentPage();
+		gotoPage(page);
 	}
 
 	public void close() {
@@ -393,7 +395,7 @@ public class Journal : MonoBehaviour {
 				}
 				//if its not actually shown, destroy it
 
-				if(journalEntriesPage > countedPage)
+				if(journalEntriesPage > countedPage || countedPage > journalEntriesPage + 1)
 					Destroy(texture.gameObject);
 			}
 

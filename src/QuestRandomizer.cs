@@ -30,6 +30,7 @@ public class QuestRandomizer : MonoBehaviour {
         if (questComplete == true) {
             inventory.getNextFreeSlot().createItem("weapon_rifle_01_boltAction", 1);
             inventory.getNextFreeSlot().createItem("ammo_single_mediumCal", 5);
+            questComplete = false;
         }
         // Re-arms the activator so the next visit rolls a new request.
         activator.GetComponent<GameEvents>().fired = false;
@@ -42,7 +43,7 @@ public class QuestRandomizer : MonoBehaviour {
     }
 
     /// <summary>
-    /// Completion latches; after it is set, later checks do nothing.
+    /// Completion latches until the reward is handed out; until then, later checks do nothing.
     /// </summary>
     public void checkContents() {
         if (questComplete == false && inventory != null) {

@@ -91,6 +91,40 @@ public class StoryTests : GameTest
 		Assert.Equal("gossip_rumour", window.currentDialogue.fullName);
 	}
 
+	static void addOutcome(NPC npc, string dialogue, CharacterDialogue.Dialogue.Board.Outcome.Type type, string value = "") =>
+		npc.characterDialogue.getDialogue(dialogue).boards[0].outcomes.Add(new CharacterDialogue.Dialogue.Board.Outcome { type = type, Value = value });
+
+	/// <summary>A board that switches to another dialogue writes the new one's text to the end; an outcome listed after
+	/// the one that closes the window is harmless.</summary>
+	[Fact]
+	public void aSwitchedDialogueWritesItsBoard_anOutcomeAfterTheExitIsHarmless()
+	{
+		startNewGame();
+		NPC npc = spawn("Characters/Trader", 40f).GetComponent<NPC>();
+		npc.characterDialogue.dialogues[0].alreadyShown = true;
+		npc.characterDialogue.getDialogue("work").boards[0].hasOutcome = false;
+		addOutcome(npc, "favour", CharacterDialogue.Dialogue.Board.Outcome.Type.switchToDialogue, "work");
+		addOutcome(npc, "bye", CharacterDialogue.Dialogue.Board.Outcome.Type.markOnMap, "forest_hut_01");
+		run(0.1f);
+		npc.characterDialogue.specialOptions.Add(new CharacterDialogue.SpecialOption("option_favour", "favour"));
+		npc.characterDialogue.specialOptions.Add(new CharacterDialogue.SpecialOption("option_goodbye", "bye"));
+		npc.talkTo();
+		DialogueWindow window = Core.UI.dialogueWindow;
+		runUntil(() => window.opened && !Core.forbidInputs);
+		clickAt(shown(window.options, "option_favour"));
+		runUntil(() => window.boardFinished, 5f);
+		Assert.Equal("work", window.currentDialogue.fullName);
+		Assert.NotNull(shown(window.dialogue, "forest_work_1_1"));
+		click(Vector3.zero);
+		System.IO.TextWriter console = System.Console.Out;
+		System.IO.StringWriter log = new System.IO.StringWriter();
+		System.Console.SetOut(log);
+		clickAt(shown(window.options, "option_goodbye"));
+		runUntil(() => !window.opened);
+		System.Console.SetOut(console);
+		Assert.DoesNotContain("Exception", log.ToString());
+	}
+
 	static GameEvents giveEvents(GameObject parent, string item, bool multipleFire = false)
 	{
 		GameEvents events = new GameObject(item).AddComponent<GameEvents>();
@@ -152,6 +186,21 @@ public class StoryTests : GameTest
 		Assert.Equal(1, Core.Inventory.haveItemAmountInPlayer("carrot"));
 		Assert.Equal(1, Core.Inventory.haveItemAmountInPlayer("axe"));
 
+		// A destroyed object's time trigger and armed timed event fire no more.
+		now = Core.Controller.CurrentTime;
+		GameObject gone = new GameObject("Gone");
+		gone.SetActive(false);
+		gone.AddComponent<EventTriggers>().eventTriggers.Add(onTime(now + 30, giveEvents(go, "nail")));
+		gone.SetActive(true);
+		GameEvents goneTimed = giveEvents(gone, "axe");
+		goneTimed.isTimedEvent = true;
+		goneTimed.timeToFire = new TimeAndDay((now + 30) % 1440, -1);
+		goneTimed.fire();
+		Object.Destroy(gone);
+		run(1f);
+		Assert.Equal(1, Core.Inventory.haveItemAmountInPlayer("nail"));
+		Assert.Equal(1, Core.Inventory.haveItemAmountInPlayer("axe"));
+
 		// Targets taken from a parent count once per fire, however often the event fires.
 		GameEvent exp = new GameEvent { type = GameEvent.Type.modifyComponent, Value = "Player", Value2 = "experience",
 			activeModifier = true, intValue = 10, getTargetGameObjectsFromParent = true };
@@ -194,11 +243,14 @@ public class StoryTests : GameTest
 
 		int day = Core.Controller.day;
 		Core.Inventory.addJournalItem("entry_tutorialDream", false);
+		key(KeyCode.J);
+		clickAt(journal.transform.Find("JournalBtn"));
+		key(KeyCode.Escape);
 		Core.Controller.setDay(day + 2);
 		Core.Inventory.addJournalItem("entry_metWolf", false);
+		// Reopened on the entries tab, the journal shows the entry added since.
 		key(KeyCode.J);
 		Assert.True(journal.opened);
-		clickAt(journal.transform.Find("JournalBtn"));
 		Assert.NotNull(shown(journal.journalEntries, "entry_metWolf_name"));
 		Assert.NotNull(shown(journal.journalEntries, "Day " + (day + 2)));
 		key(KeyCode.Escape);
@@ -310,6 +362,11 @@ public class StoryTests : GameTest
 		Assert.Equal(1, inventory.haveItemAmount("weapon_rifle_01_boltAction"));
 		Assert.Equal(5, inventory.haveItemAmount("ammo_single_mediumCal"));
 		Assert.False(box.transform.Find("OnEnter").GetComponent<GameEvents>().fired);
+		// The reward comes once; the next day's box is empty and a new delivery can complete the quest again.
+		Core.Controller.onNewDay();
+		Assert.Equal(0, inventory.haveItemAmount("weapon_rifle_01_boltAction"));
+		deliver(box, quest.itemType, quest.itemAmount);
+		Assert.True(quest.questComplete);
 	}
 
 	[Fact]
