@@ -144,15 +144,15 @@ public class CraftingRecipes : MonoBehaviour {
     }
 
     /// <summary>
-    /// A slot counts as freed when an ingredient is unstackable or when its whole stack would be
-    /// used up.
+    /// A slot counts as freed when an ingredient taken by count is unstackable or when its whole
+    /// stack would be used up. A durability requirement only drains its tool, so it frees no slot.
     /// </summary>
     public bool willMakeFreeSlotAfterCrafing (Recipe recipe)
     {
         for (int i = 0; i < recipe.requirements.Count; i++)
         {
             InvItemClass itemInInventory = Core.Inventory.getItemInPlayer(recipe.requirements[i].item.type, 0);
-            if (!InvItemClass.isNull(itemInInventory))
+            if (!InvItemClass.isNull(itemInInventory) && recipe.requirements[i].durabilityAmount == 0)
             {
                 if (!itemInInventory.baseClass.stackable || itemInInventory.amount <= recipe.requirements[i].amount)
                 {
@@ -165,6 +165,12 @@ public class CraftingRecipes : MonoBehaviour {
     }
 
     public void doCraft(Recipe recipe) {
+
+        // The inventory may have filled up since the craft started; then nothing is spent.
+        if (!canCraft(recipe)) {
+            Core.Player.displayMessage(Language.Get("Playermsg_noFreeSlot", "UI"));
+            return;
+        }
 
         // Ingredients are removed first so that the slots they free can hold the crafted item.
         recipe.removeIngredients();

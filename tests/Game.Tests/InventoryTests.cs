@@ -266,6 +266,28 @@ public class InventoryTests : GameTest
 		Assert.False(Core.Player.crafting);
 		Assert.True(said("Playermsg_noFreeSlot"));
 		Assert.Equal(3, have("nail"));
+		// Nor when the recipe also wears down an axe in place of a stack: a worn tool frees no slot.
+		slot(1).removeItem();
+		slot(1).createItem("axe", 1);
+		recipe.invItem.baseClass.GetComponent<CraftingRecipes>().recipes[0].requirements.Add(new CraftingRequirement { item = Core.itemDB.getItem("axe", false), durabilityAmount = 0.5f });
+		Core.Crafting.refreshRecipes();
+		click(recipe);
+		Assert.False(Core.Player.crafting);
+		Assert.Equal(100f, slot(1).invItem.durability);
+	}
+
+	/// <summary>A craft whose free slots fill up while it runs spends nothing.</summary>
+	[Fact]
+	public void aCraftThatLostItsRoomSpendsNothing()
+	{
+		InvSlot recipe = craftingWithTheLockpickRecipe(3);
+		click(recipe);
+		Assert.True(Core.Player.crafting);
+		fillPlayer("wood", 1);
+		run(2.5f);
+		Assert.False(Core.Player.crafting);
+		Assert.Equal(3, have("nail"));
+		Assert.True(said("Playermsg_noFreeSlot"));
 	}
 
 	/// <summary>A new game with wood and an axe in the backpack, then the trader's shop opened through his dialogue's trade option.</summary>
