@@ -50,7 +50,10 @@ public class InteractiveItem : MonoBehaviour
         {
             AudioController.Play(this.switchSound);
         }
-        this.onTrigger.fireEventTrigger(EventTrigger.Type.area, string.Empty, true);
+        if (this.onTrigger != null)
+        {
+            this.onTrigger.fireEventTrigger(EventTrigger.Type.area, string.Empty, true);
+        }
     }
 
     public void switchOff()
@@ -58,7 +61,10 @@ public class InteractiveItem : MonoBehaviour
         this.isOn = false;
         // Unlike switchOn, switchOff plays its sound even while loading.
         AudioController.Play(this.switchSound);
-        this.offTrigger.fireEventTrigger(EventTrigger.Type.area, string.Empty, true);
+        if (this.offTrigger != null)
+        {
+            this.offTrigger.fireEventTrigger(EventTrigger.Type.area, string.Empty, true);
+        }
     }
 
     private void refreshUI()

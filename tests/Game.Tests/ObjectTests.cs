@@ -209,6 +209,16 @@ public class ObjectTests : GameTest
 		Assert.True(picture.isOn);
 		key(KeyCode.Escape);
 		Assert.True(!shown.gameObject.activeSelf && Time.timeScale == 1f);
+		// With no triggers it switches too, and shows the texture of its state.
+		picture.onTrigger = picture.offTrigger = null;
+		picture.textureOn = "lit";
+		picture.textureOff = "dark";
+		picture.open();
+		click(shown.position);
+		Assert.Equal("dark", shown.GetComponent<Renderer>().material.mainTexture.name);
+		click(shown.position);
+		Assert.Equal("lit", shown.GetComponent<Renderer>().material.mainTexture.name);
+		key(KeyCode.Escape);
 	}
 
 	[Fact]
