@@ -282,12 +282,13 @@ public partial class Item :  MonoBehaviour
 
             if (groundScript != null)
             {
-                // isInside is only set to true here, never cleared, so once an item has been
-                // inside it stays inside while any Ground is hit. It is reset only when the ray
-                // hits nothing that has a Ground.
                 if (groundScript.isInside)
                 {
                     isInside = true;
+                }
+                else
+                {
+                    isInside = false;
                 }
 
                 groundType = groundScript.groundType;
@@ -819,8 +820,8 @@ public partial class Item :  MonoBehaviour
 
     public void getHit(int damage)
     {
-        // Health can drop below zero, and any value of 0 or less destroys the item. die() does not
-        // check destroyed, so hits on an item that is already destroyed run it again.
+        // Health can drop below zero, and any value of 0 or less destroys the item. die() does
+        // nothing for an item that is already destroyed.
         health -= damage;
         Core.sendTriggerInfo(gameObject, EventTrigger.Type.onGetAttacked);
 
@@ -845,6 +846,10 @@ public partial class Item :  MonoBehaviour
 
     public void die()
     {
+        if (destroyed)
+        {
+            return;
+        }
         destroyed = true;
         AudioController.Play(destroySound, transform.position); 
         if (destroyParticlePrefab != string.Empty)

@@ -39,7 +39,10 @@ public class ItemsDatabase : MonoBehaviour {
 	public void initializeItems(){
 		// ElementAt walks the keys on every pass, so this costs quadratic time in the item count.
 		for(int a = 0; a < itemsDict.Count; a++){
-			getItem(itemsDict.Keys.ElementAt(a), false).initialize();
+			InvItem item = getItem(itemsDict.Keys.ElementAt(a), false);
+			if(item != null){
+				item.initialize();
+			}
 		}
 	}
 	
@@ -69,8 +72,11 @@ public class ItemsDatabase : MonoBehaviour {
 					Debug.LogError("No item type "+type);
 					return null;
 				}
-			}else{
+			}else if(item != null){
 				return ((GameObject)item).GetComponent<InvItem>();
+			}else{
+				Debug.LogError("No item type "+type);
+				return null;
 			}
 		}else{
 			Debug.LogError("No item type "+type);
