@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using System;
 
 /// <summary>
-/// A world object with construction options; the option index comes from the id of the selected
-/// menu icon.
+/// A world object with construction options; the option index comes from the id of the menu icon
+/// that was chosen (the menu's copy in currentConstruction).
 /// </summary>
 public class Constructible : MonoBehaviour
 {
@@ -26,10 +26,10 @@ public class Constructible : MonoBehaviour
 
         if(option != null)
         {
-            // Takes the cost from the selected icon's requirements, not from option.requirements,
+            // Takes the cost from the chosen icon's requirements, not from option.requirements,
             // so both must describe the same items.
-            for(int i = 0; i < Core.ConstructionMenu.selectedIcon.requirements.Count; i++)
-                Core.Inventory.removeItemAmountFromPlayer(Core.ConstructionMenu.selectedIcon.requirements[i].type, Core.ConstructionMenu.selectedIcon.requirements[i].amount);
+            for(int i = 0; i < Core.ConstructionMenu.currentConstruction.requirements.Count; i++)
+                Core.Inventory.removeItemAmountFromPlayer(Core.ConstructionMenu.currentConstruction.requirements[i].type, Core.ConstructionMenu.currentConstruction.requirements[i].amount);
             if(!string.IsNullOrEmpty(option.buildCompleteSound))
                 AudioController.Play(option.buildCompleteSound);
             if(option.gameEvent != null)
@@ -46,7 +46,7 @@ public class Constructible : MonoBehaviour
     {
         // Icon ids are their position in the menu, so this works only while custom icons come
         // first and in option order.
-        return options[Core.ConstructionMenu.selectedIcon.id];
+        return options[Core.ConstructionMenu.currentConstruction.id];
     }
 
 

@@ -157,8 +157,8 @@ public class ConstructionMenu : MonoBehaviour
 	{
 		if(open)
 		{
-			// Casts from the UI camera; the popup is rebuilt only when the hovered icon changes,
-			// so hovering does not make a new popup every frame.
+			// Casts from the UI camera; the popup is closed and rebuilt only when the hovered icon
+			// changes, so hovering does not make a new popup every frame.
 			if(Physics.Raycast(Core.CamUI.GetComponent<Camera>().ScreenPointToRay(Input.mousePosition), out hit, 2000))
 			{
 				ConstructionIcon ico = hit.transform.GetComponent<ConstructionIcon>();
@@ -167,6 +167,7 @@ public class ConstructionMenu : MonoBehaviour
 				{
 					if(selectedIcon == null || selectedIcon != ico)
 					{
+						Core.ConstructionPopup.close();
 						selectedIcon = ico;
 						
 						Core.ConstructionPopup.initialize(selectedIcon.type);

@@ -65,7 +65,7 @@ public class ConstructionPopupItem : MonoBehaviour
 		haveResources.text = Language.Get("youWillReclaim","UI")+": "+needsResources;
 		haveResources.Commit();
 		
-		// Reclaim never commits this mesh, unlike the other text updates.
 		needResources.text = string.Empty;
+		needResources.Commit();
 	}
 }

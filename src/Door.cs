@@ -277,7 +277,7 @@ public partial class Door : MonoBehaviour {
 					if (loc!= null )
 						return loc.bigLocation;
 				}
-				if (transform.parent.parent.parent.parent!=null) {
+				if (transform.parent.parent.parent!=null && transform.parent.parent.parent.parent!=null) {
 					loc = transform.parent.parent.parent.parent.GetComponent<Location>();
 					if (loc!= null )
 						return loc.bigLocation;
@@ -461,7 +461,7 @@ public partial class Door : MonoBehaviour {
 				body.GetComponent<Rigidbody>().AddForce(body.up*OpenForce );
 			}
 		} else
-			if ( body.rotation.eulerAngles.y > -1f && body.rotation.eulerAngles.y < 1f  ) {
+			if ( body.rotation.eulerAngles.y > 359f || body.rotation.eulerAngles.y < 1f  ) {
 			if (openerPosition.z > body.position.z) {
 				body.GetComponent<Rigidbody>().AddForce( body.up*OpenForce );
 			} else {
@@ -606,11 +606,14 @@ public partial class Door : MonoBehaviour {
 			
 			if (door.body!=null) {
 				// Keeps the saved hinge angle within ±105°. Euler angles read here are 0–360, so
-				// values above 105 are clamped to 105.
-				if (door.body.localRotation.eulerAngles.z <=105 && door.body.localRotation.eulerAngles.z >=-105)
-					this.rot = door.body.localRotation.eulerAngles.z;
+				// values above 180 are read as negative first: 300 is saved as -60.
+				float z = door.body.localRotation.eulerAngles.z;
+				if (z > 180)
+					z -= 360;
+				if (z <=105 && z >=-105)
+					this.rot = z;
 					else
-						this.rot = Mathf.Clamp(door.body.localRotation.eulerAngles.z,-105,105);
+						this.rot = Mathf.Clamp(z,-105,105);
 			}
 		}
 		

@@ -63,6 +63,10 @@ public class Generator : MonoBehaviour
 		if (isOn)
 		{
 			isOn = false;
+			if (item != null)
+			{
+				item.isOn = false;
+			}
 
 			for (int i = 0; i < powerItems.Count; i++)
 			{

@@ -189,6 +189,7 @@ public class ItemLight : MonoBehaviourExt
     public void powerUp()
     {
         poweringDown = false;
+        lightIntensity = destLightIntensity;
         if (light != null)
             light.gameObject.SetActive(true);
         if (flare != null)

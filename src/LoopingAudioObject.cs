@@ -86,6 +86,10 @@ public class LoopingAudioObject : MonoBehaviour
                 if (isInside)
                 {
                     hasReverb = true;
+                    if (!GetComponent<AudioReverbFilter>())
+                    {
+                        gameObject.AddComponent<AudioReverbFilter>();
+                    }
                 }
 
                 //do a raycast from the object to the player so see if there is a wall between the two

@@ -209,8 +209,9 @@ public class HudTests : GameTest
 	}
 
 	/// <summary>Idle loops keep, crossfade or fade out and follow the sound object's enabling; a loop behind a wall is
-	/// muffled until the wall goes; steps inside sound only on tiles and wood, running twice as loud, and on water
-	/// walking or running; music layers join track 1 in time, fade out and need track 1; the night track loops through the night.</summary>
+	/// muffled and over inside ground echoes until wall and ground go; steps inside sound only on tiles and wood, running
+	/// twice as loud, and on water walking or running; music layers join track 1 in time, fade out and need track 1; the
+	/// night track loops through the night.</summary>
 	[Fact]
 	public void loopsKeepCrossfadeAndMuffleStepsFollowTheGroundMusicLayersJoinTrackOne()
 	{
@@ -230,11 +231,17 @@ public class HudTests : GameTest
 		AudioObject fire = playing("fire_loop_01").Single();
 		s.playIdleLoop("fire_loop_01");
 		Assert.Same(fire, s.idleAudioObject);
+		GameObject floor = new GameObject("Floor");
+		floor.layer = 1;
+		floor.transform.position = source.transform.position;
+		floor.AddComponent<BoxCollider>().size = new Vector3(40f, 1f, 40f);
+		floor.AddComponent<Ground>();
 		run(0.35f);
-		Assert.NotNull(fire.GetComponent<AudioLowPassFilter>());
+		Assert.True(fire.GetComponent<AudioLowPassFilter>() != null && fire.GetComponent<AudioReverbFilter>() != null);
 		Object.Destroy(wall);
+		Object.Destroy(floor);
 		run(0.35f);
-		Assert.True(fire.GetComponent<AudioLowPassFilter>() == null && fire.volumeItem == 1f);
+		Assert.True(fire.GetComponent<AudioLowPassFilter>() == null && fire.GetComponent<AudioReverbFilter>() == null && fire.volumeItem == 1f);
 		s.playIdleLoop("generator_loop");
 		Assert.True(fire.isFadingOut);
 		AudioObject generator = playing("generator_loop").Single();

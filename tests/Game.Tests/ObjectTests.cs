@@ -115,6 +115,8 @@ public class ObjectTests : GameTest
 		Assert.False(picklock.locked);
 		Assert.Equal(1, Core.Inventory.haveItemAmountInPlayer("lockpick"));
 		use(picklock);
+		// The door swung 60 degrees the negative way: its hinge angle reads 300.
+		picklock.GetComponent<Door>().body.localRotation = Quaternion.Euler(0f, 0f, -60f);
 
 		foreach (Door d in new Door[] { door, metal, picklock.GetComponent<Door>() })
 			Core.addToSaveable(d.gameObject, true);
@@ -127,6 +129,7 @@ public class ObjectTests : GameTest
 		Door unlocked = doors.Single(d => d.opened);
 		Assert.Equal("LockedDoor", unlocked.gameObject.name);
 		Assert.False(unlocked.GetComponent<Locked>().locked);
+		Assert.Equal(-60f, unlocked.rot, 0.01f);
 	}
 
 	[Fact]
@@ -234,6 +237,17 @@ public class ObjectTests : GameTest
 		Assert.True(feeder.isEnabled);
 		Assert.Equal(1, Core.Inventory.haveItemAmountInPlayer("wood"));
 		Assert.Equal(7, Core.Inventory.haveItemAmountInPlayer("nail"));
+
+		// The pointer going straight from one icon onto the next shows only the next one's rows.
+		Constructible two = spawn("Feeder", new Vector3(-60f, 0f, 0f)).GetComponent<Constructible>();
+		two.options.Add(two.options[0]);
+		run(0.1f);
+		use(two);
+		foreach (ConstructionIcon i in Core.ConstructionMenu.icons) {
+			Input.mousePosition = new Vector3(i.transform.position.x, i.transform.position.z, 0f);
+			run(0.1f);
+		}
+		Assert.Equal(2, Core.ConstructionPopup.items.Count);
 	}
 
 	/// <summary>Short of items nothing is built; barricading a door costs 3 wood and 7 nails and dismantling it gives back 40 %,
@@ -305,6 +319,11 @@ public class ObjectTests : GameTest
 		Assert.False(lamp.hasPower);
 		runUntil(() => !light.gameObject.activeSelf, 5f);
 		Assert.Equal(unlit, node(lamp.transform.position).penalty);
+		// Fuelled and switched on again, the lamp shines again.
+		generator.addFuel(20f);
+		use(go);
+		run(0.5f);
+		Assert.True(light.gameObject.activeSelf && light.LightIntensity > 0f);
 
 		Flare flare = spawn("Flare", new Vector3(0f, 0f, -60f)).GetComponent<Flare>();
 		run(1f);
