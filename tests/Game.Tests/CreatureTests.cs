@@ -242,11 +242,7 @@ public class CreatureTests : GameTest
 		runUntil(() => zombie.animator.CurrentClip?.name == "Attack1", 10f);
 		// As canSeeEnemy does once the target died.
 		zombie.target = null;
-		System.IO.TextWriter console = System.Console.Out;
-		System.IO.StringWriter log = new System.IO.StringWriter();
-		System.Console.SetOut(log);
-		try { run(0.5f); } finally { System.Console.SetOut(console); }
-		Assert.DoesNotContain("Exception", log.ToString());
+		Assert.DoesNotContain("Exception", logOf(() => run(0.5f)));
 
 		Character rabbit = spawn("Rabbit", new Vector3(-700f, 0f, 0f));
 		rabbit.randomRunAwayPosition = true;

@@ -44,6 +44,16 @@ public abstract class GameTest : IDisposable
 
 	protected static void run(float seconds) => EngineLoop.Run(seconds);
 
+	/// <summary>What the game logs to the console while the action runs.</summary>
+	protected static string logOf(Action act)
+	{
+		TextWriter console = Console.Out;
+		StringWriter log = new StringWriter();
+		Console.SetOut(log);
+		try { act(); } finally { Console.SetOut(console); }
+		return log.ToString();
+	}
+
 	/// <summary>
 	/// Starts the game at the menu scene and waits for the intro to open the main menu. On a first launch
 	/// the menu opens the gamma box, which is closed as a user does.

@@ -112,18 +112,13 @@ public class HudTests : GameTest
 			press(menu.confirmBox.transform.Find("No").gameObject);
 		}
 		Core.Controller.tryToActivateHunger();
-		System.IO.TextWriter console = System.Console.Out;
-		System.IO.StringWriter log = new System.IO.StringWriter();
-		System.Console.SetOut(log);
-		try {
+		string log = logOf(() => {
 			press(menu.mainMenuBtn);
 			press(menu.confirmBox.transform.Find("Yes").gameObject);
 			run(2f);
-		} finally {
-			System.Console.SetOut(console);
-		}
+		});
 		Assert.True(Core.mainMenu && Core.UI.mainMenu.gameObject.activeSelf);
-		Assert.DoesNotContain("Exception", log.ToString());
+		Assert.DoesNotContain("Exception", log);
 	}
 
 	/// <summary>In the menu scene: a looping bubble starts over after its last text, a writing bubble types its text,

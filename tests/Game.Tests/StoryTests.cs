@@ -116,13 +116,11 @@ public class StoryTests : GameTest
 		Assert.Equal("work", window.currentDialogue.fullName);
 		Assert.NotNull(shown(window.dialogue, "forest_work_1_1"));
 		click(Vector3.zero);
-		System.IO.TextWriter console = System.Console.Out;
-		System.IO.StringWriter log = new System.IO.StringWriter();
-		System.Console.SetOut(log);
-		clickAt(shown(window.options, "option_goodbye"));
-		runUntil(() => !window.opened);
-		System.Console.SetOut(console);
-		Assert.DoesNotContain("Exception", log.ToString());
+		string log = logOf(() => {
+			clickAt(shown(window.options, "option_goodbye"));
+			runUntil(() => !window.opened);
+		});
+		Assert.DoesNotContain("Exception", log);
 	}
 
 	static GameEvents giveEvents(GameObject parent, string item, bool multipleFire = false)
@@ -213,14 +211,12 @@ public class StoryTests : GameTest
 
 		GameEvent spawnFar = new GameEvent { type = GameEvent.Type.spawnCharacter, amount = 2, spawnRangeMin = 1e6f, spawnRangeMax = 1e6f };
 		spawnFar.targetGameObjects.Add(Core.Player.gameObject);
-		System.IO.TextWriter console = System.Console.Out;
-		System.IO.StringWriter log = new System.IO.StringWriter();
-		System.Console.SetOut(log);
-		fire(spawnFar, go);
-		run(0.1f);
-		System.Console.SetOut(console);
-		Assert.Equal(2, log.ToString().Split("Aborting character spawn").Length - 1);
-		Assert.DoesNotContain("Exception", log.ToString());
+		string log = logOf(() => {
+			fire(spawnFar, go);
+			run(0.1f);
+		});
+		Assert.Equal(2, log.Split("Aborting character spawn").Length - 1);
+		Assert.DoesNotContain("Exception", log);
 	}
 
 	[Fact]

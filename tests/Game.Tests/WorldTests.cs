@@ -20,16 +20,9 @@ public class WorldTests : GameTest
 	[Fact]
 	public void J5_aNewGameGeneratesTheWorldFromThePresetAndPutsThePlayerAtHisSpawn()
 	{
-		TextWriter console = Console.Out;
-		StringWriter log = new StringWriter();
-		Console.SetOut(log);
-		try {
-			startNewGame();
-		} finally {
-			Console.SetOut(console);
-		}
-		Assert.DoesNotContain("Exception:", log.ToString());
-		Assert.DoesNotContain("No possible respawn locations", log.ToString());
+		string log = logOf(() => startNewGame());
+		Assert.DoesNotContain("Exception:", log);
+		Assert.DoesNotContain("No possible respawn locations", log);
 		WorldGenerator gen = Core.WorldGenerator;
 		Assert.False(Core.Player.firstPlay);
 
