@@ -193,10 +193,10 @@ public class InputScript : MonoBehaviour
                 {
                     // Assumes the player's itemInteractingWith is set whenever the padlock UI is
                     // active; Escape still returns even without a Padlock component.
-                    Padlock component = Core.Player.itemInteractingWith.GetComponent<Padlock>();
-                    if (component)
+                    Padlock padlock = Core.Player.itemInteractingWith.GetComponent<Padlock>();
+                    if (padlock)
                     {
-                        component.deactivate();
+                        padlock.deactivate();
                     }
                     return;
                 }
@@ -296,7 +296,7 @@ public class InputScript : MonoBehaviour
             {
                 if (Core.ItemMenu.selectedIcon != null)
                 {
-                    Locked component = Core.ItemMenu.selectedObject.GetComponent<Locked>();
+                    Locked locked = Core.ItemMenu.selectedObject.GetComponent<Locked>();
                     UIInvSlot slot = Core.ItemMenu.selectedObject.GetComponent<UIInvSlot>();
                     InvItemClass selectedItem = null;
                     // A set selectedItem means the target is an inventory slot rather than a world
@@ -308,7 +308,7 @@ public class InputScript : MonoBehaviour
                     if (Core.ItemMenu.selectedIcon.type == "Door")
                     {
                         Door doorScript = Door.getDoorScript(Core.Player.selectedObject);
-                        if ((component == null) || !component.locked)
+                        if ((locked == null) || !locked.locked)
                         {
                             if (doorScript != null)
                             {
@@ -375,7 +375,7 @@ public class InputScript : MonoBehaviour
                     }
                     if (Core.ItemMenu.selectedIcon.type == "Container")
                     {
-                        if (!Helpers.isLocked(component))
+                        if (!Helpers.isLocked(locked))
                         {
                             Core.sendTriggerInfo(Core.Player.selectedObject.gameObject, EventTrigger.Type.onActivate, false);
                             Core.ItemMenu.selectedObject.GetComponent<Item>().openInventory();
@@ -403,18 +403,18 @@ public class InputScript : MonoBehaviour
                     }
                     if ((Core.ItemMenu.selectedIcon.type == "Key") || (Core.ItemMenu.selectedIcon.type == "Lockpick"))
                     {
-                        if (component != null)
+                        if (locked != null)
                         {
                             Core.sendTriggerInfo(Core.Player.selectedObject.gameObject, EventTrigger.Type.onActivate, false);
                             // A lock with a keyType is tried with a key; a lock without one goes
                             // to lockpicking, whichever icon was chosen.
-                            if (component.keyType != string.Empty)
+                            if (locked.keyType != string.Empty)
                             {
-                                component.tryToOpenWithKey();
+                                locked.tryToOpenWithKey();
                             }
                             else
                             {
-                                component.tryToLockpick();
+                                locked.tryToLockpick();
                             }
                         }
                     }
@@ -444,10 +444,10 @@ public class InputScript : MonoBehaviour
                             }
                             else
                             {
-                                JournalNoteReference component5 = selectedItem.baseClass.GetComponent<JournalNoteReference>();
-                                if (component5 != null)
+                                JournalNoteReference noteReference = selectedItem.baseClass.GetComponent<JournalNoteReference>();
+                                if (noteReference != null)
                                 {
-                                    component5.pickup(true, false);
+                                    noteReference.pickup(true, false);
                                 }
                                 if (selectedItem.baseClass.useable)
                                 {
@@ -455,16 +455,16 @@ public class InputScript : MonoBehaviour
                                 }
                             }
                         }
-                        Item component7 = Core.ItemMenu.selectedObject.GetComponent<Item>();
-                        if (component7 != null)
+                        Item item = Core.ItemMenu.selectedObject.GetComponent<Item>();
+                        if (item != null)
                         {
                             Core.sendTriggerInfo(Core.Player.selectedObject.gameObject, EventTrigger.Type.onActivate, false);
-                            if (component7.draggable)
+                            if (item.draggable)
                             {
-                                component7.dragMe();
+                                item.dragMe();
                                 // While dragging, the menu is closed and the method returns early,
                                 // so the object stays selected and the deselect below is skipped.
-                                if (component7.beingDragged)
+                                if (item.beingDragged)
                                 {
                                     Core.Player.cursor.doAction("Open", "Hand");
                                     Core.Player.cursor.actionText.text = Language.Get("StopDragging", "UI");
