@@ -228,9 +228,9 @@ public class MainMenu : MonoBehaviour
             }
         }
 
-        float f = Input.GetAxis("Mouse ScrollWheel");
-        if (f != 0) {
-            ControlsMenu.scroll(f);
+        float scroll = Input.GetAxis("Mouse ScrollWheel");
+        if (scroll != 0) {
+            ControlsMenu.scroll(scroll);
         }
         if (upperLight != null) {
             // Alpha runs from 0 at the bottom of the screen to 1 at the top, so at mouse y = 540
@@ -353,21 +353,21 @@ public class MainMenu : MonoBehaviour
         Core.UI.mainMenu.ControlsMenu.gameObject.SetActive (true);
     }
     /// <summary>
-    /// The flag reads inverted: the popup is shown when a save exists whose major version is below
-    /// the floor. When no save exists at all it stays hidden, unless force is set.
+    /// The popup is shown when a save exists whose major version is below the floor. When no save
+    /// exists at all it stays hidden, unless force is set.
     /// </summary>
     public void displayNewVersionPopup(bool force = false) {
-        bool isCompatible = false;
+        bool showPopup = false;
         if (force) {
-            isCompatible = true;
+            showPopup = true;
         }
         else {
             SaveState save = Core.saveManager.loadGameProfiles();
             if (save != null && !save.isMajorVersionCompatible) {
-                isCompatible = true;
+                showPopup = true;
             }
         }
-        if (isCompatible && newVerBox != null) {
+        if (showPopup && newVerBox != null) {
             newVerBox.gameObject.SetActive(true);
             Menu0.SetActive(false);
         }
