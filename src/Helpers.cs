@@ -224,10 +224,10 @@ public static class Helpers {
 
         for (int i = 0; i < allhit.Length; i++)
         {
-            T _t2 = allhit[i].transform.GetComponent<T>();
+            T comp = allhit[i].transform.GetComponent<T>();
             // Compares Unity objects by identity, so it looks for this exact component instance
             // rather than any component of type T.
-            if (_t2 != null && _t2 == _t)
+            if (comp != null && comp == _t)
             {
                 return true;
             }
@@ -267,14 +267,13 @@ public static class Helpers {
     public static Vector3 getCentroid(List<Vector3> vectors)
     {
         Vector3 returnV = new Vector3(0, 0, 0);
-        int num = vectors.Count;
         foreach (Vector3 v in vectors)
         {
             returnV += v;
         }
 
         // An empty list divides by zero and gives NaN components instead of throwing.
-        returnV /= (float)num;
+        returnV /= vectors.Count;
 
         return returnV;
     }
