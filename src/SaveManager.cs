@@ -642,10 +642,10 @@ public class SaveManager : MonoBehaviour {
                 evTsS = new EventTriggers.SaveState(evTS);
             }
 
-            Locked lock2 = Obj.GetComponent<Locked>();
-            if (lock2 != null)
+            Locked locked = Obj.GetComponent<Locked>();
+            if (locked != null)
             {
-                lockS = new Locked.SaveState(lock2);
+                lockS = new Locked.SaveState(locked);
             }
 
             CharacterSpawnPoint charSpawn = Obj.GetComponent<CharacterSpawnPoint>();
@@ -1482,8 +1482,8 @@ public class SaveManager : MonoBehaviour {
             using (Stream stream = new FileStream(dynamicFile, FileMode.Create))
             {
                 JsonSerializer serializer = new JsonSerializer();
-                Newtonsoft.Json.Bson.BsonWriter write = new Newtonsoft.Json.Bson.BsonWriter(stream);
-                serializer.Serialize(write, dynamicSave);
+                Newtonsoft.Json.Bson.BsonWriter writer = new Newtonsoft.Json.Bson.BsonWriter(stream);
+                serializer.Serialize(writer, dynamicSave);
             }
         }
 
@@ -1552,8 +1552,8 @@ public class SaveManager : MonoBehaviour {
         string jsonStringS = string.Empty;
         // Placeholders only; they are replaced before use when doJson is true, and with doJson
         // false nothing is read and the load reports corruption.
-        byte[] dynMBytes = new byte[1];
-        byte[] dynSBytes = new byte[1];
+        byte[] dynamicBytes = new byte[1];
+        byte[] staticBytes = new byte[1];
         if (doJson)
         {
             if (Core.initializedSteam)
@@ -1561,27 +1561,27 @@ public class SaveManager : MonoBehaviour {
                 // The size is read first because FileRead needs a buffer of exactly the file
                 // length.
                 int size = Steamworks.SteamRemoteStorage.GetFileSize(dynamicFile);
-                dynMBytes = new byte[size];
-                Steamworks.SteamRemoteStorage.FileRead(dynamicFile, dynMBytes, size);
+                dynamicBytes = new byte[size];
+                Steamworks.SteamRemoteStorage.FileRead(dynamicFile, dynamicBytes, size);
 
                 int size2 = Steamworks.SteamRemoteStorage.GetFileSize(staticFile);
-                dynSBytes = new byte[size2];
-                Steamworks.SteamRemoteStorage.FileRead(staticFile, dynSBytes, size2);
+                staticBytes = new byte[size2];
+                Steamworks.SteamRemoteStorage.FileRead(staticFile, staticBytes, size2);
             }
             else
             {
-                dynMBytes = File.ReadAllBytes(dynamicFile);
-                dynSBytes = File.ReadAllBytes(staticFile);
+                dynamicBytes = File.ReadAllBytes(dynamicFile);
+                staticBytes = File.ReadAllBytes(staticFile);
             }
             if (doEncrypt)
             {
-                jsonStringD = Decrypt(System.Text.Encoding.UTF8.GetString(dynMBytes));
-                jsonStringS = Decrypt(System.Text.Encoding.UTF8.GetString(dynSBytes));
+                jsonStringD = Decrypt(System.Text.Encoding.UTF8.GetString(dynamicBytes));
+                jsonStringS = Decrypt(System.Text.Encoding.UTF8.GetString(staticBytes));
             }
             else
             {
-                jsonStringD = System.Text.Encoding.UTF8.GetString(dynMBytes);
-                jsonStringS = System.Text.Encoding.UTF8.GetString(dynSBytes);
+                jsonStringD = System.Text.Encoding.UTF8.GetString(dynamicBytes);
+                jsonStringS = System.Text.Encoding.UTF8.GetString(staticBytes);
             }
             dS = JsonConvert.DeserializeObject<DynamicSave>(jsonStringD);
             sS = JsonConvert.DeserializeObject<StaticSave>(jsonStringS);
