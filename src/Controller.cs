@@ -310,8 +310,8 @@ public class Controller : MonoBehaviour {
 
     }
 
-    public void fadeNonPlayerAudio(bool fadeIn, float _time) {
-        if (fadeIn)
+    public void fadeNonPlayerAudio(bool fadeOut, float _time) {
+        if (fadeOut)
             masterMixer.DOSetFloat("soundVol", 0, _time);
         else
             masterMixer.DOSetFloat("soundVol", PlayerPrefs.GetFloat("SoundVolume"), _time);
