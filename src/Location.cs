@@ -257,7 +257,7 @@ public class Location : MonoBehaviour
 			}
 		}
 
-		Character[] charactersArray = (transform.GetComponentsInChildren<Character>(true)) as Character[];
+		Character[] charactersArray = transform.GetComponentsInChildren<Character>(true);
 		for (int i = 0; i < charactersArray.Length; i++)
 		{
 			if (!charactersArray[i].usesCustomWaypoints)
@@ -297,7 +297,7 @@ public class Location : MonoBehaviour
 
 	public void initObjectsAfterLoad()
 	{
-		Door[] doors = (GetComponentsInChildren<Door>(true)) as Door[];
+		Door[] doors = GetComponentsInChildren<Door>(true);
 		for (int i = 0; i < doors.Length; i++)
 		{
 			if (doors[i] != null)
