@@ -835,8 +835,7 @@ public class WorldGrid : MonoBehaviour
                             
                             // GetNearest can return a result with no node when nothing is in
                             // range. The next line reads .node without a check.
-                            AstarPath ap = AstarPath.active;
-			                GraphNode node = ap.GetNearest(pos3).node;
+			                GraphNode node = AstarPath.active.GetNearest(pos3).node;
                             node.Walkable = false;
                         }
                     }
@@ -898,8 +897,8 @@ public class WorldGrid : MonoBehaviour
         }
 
         // do the bottom/right corner
-        Vector3 posl = new Vector3(realPos.x + (distance * (xNodes - 1)) + xToAdd, 0, realPos.z + (distance * (yNodes - 1)) + zToAdd);
-        realNodesPos.Add(posl);
+        Vector3 cornerPos = new Vector3(realPos.x + (distance * (xNodes - 1)) + xToAdd, 0, realPos.z + (distance * (yNodes - 1)) + zToAdd);
+        realNodesPos.Add(cornerPos);
 
         for (var i = 0; i < realNodesPos.Count; i++)
         {
@@ -961,8 +960,7 @@ public class WorldGrid : MonoBehaviour
     /// </summary>
     public void registerToNode(GameObject GO, Cullable.Type type = Cullable.Type.normal)
     {
-        CullableObject cullable = null;
-        cullable = GO.GetComponent<CullableObject>();
+        CullableObject cullable = GO.GetComponent<CullableObject>();
         if (cullable == null)
         {
             cullable = GO.AddComponent<CullableObject>();
