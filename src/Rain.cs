@@ -187,7 +187,7 @@ public class Rain : MonoBehaviour{
 
         rainToday = false;
 
-        timeToStart = (int)Random.Range((Core.time + timeMin), (Core.time + timeMax));
+        timeToStart = Random.Range((Core.time + timeMin), (Core.time + timeMax));
         if (timeToStart > 1440) {
             timeToStart = Random.Range(0, timeMax);
         }
