@@ -16,8 +16,6 @@ public class TimeOfDay {
     /// </summary>
     public static int timeDifference(TimeOfDay time1, TimeOfDay time2) {
 
-        int minimumCalc = 0;
-
-        return minimumCalc;
+        return 0;
     }
 }
