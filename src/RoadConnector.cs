@@ -71,20 +71,20 @@ public class RoadConnector : MonoBehaviour {
 	public void connectRoad() {
 		Core.WorldGenerator.unconnectedRoads.Remove(this);
 
-		RoadConnector _closestRoadConnector = null;
+		RoadConnector _roadConnectorInRange = null;
 		availableRoadConnectors = new List<RoadConnector>(Core.WorldGenerator.unconnectedRoads);
 
 		for (int i = 0; i < availableRoadConnectors.Count; i++) {
 			// Null entries are skipped, since connectors destroyed during generation may still be
 			// listed.
 			if (availableRoadConnectors[i] != null && availableRoadConnectors[i].location != location && Core.trueDistance(transform.position, availableRoadConnectors[i].transform.position) < 10000) {
-				_closestRoadConnector = availableRoadConnectors[i];
+				_roadConnectorInRange = availableRoadConnectors[i];
 			}
 		}
 
-		if (_closestRoadConnector != null) {
-			Core.WorldGenerator.unconnectedRoads.Remove(_closestRoadConnector);
-			seeker.StartPath(transform.position, _closestRoadConnector.transform.position);
+		if (_roadConnectorInRange != null) {
+			Core.WorldGenerator.unconnectedRoads.Remove(_roadConnectorInRange);
+			seeker.StartPath(transform.position, _roadConnectorInRange.transform.position);
 		} else {
 			// With no partner found, this end stays unlinked and the chain moves on to another
 			// random unconnected end.
@@ -150,8 +150,8 @@ public class RoadConnector : MonoBehaviour {
 				} else if (position.x < nextPosition.x && position.z > nextPosition.z) {
 					placeRoadTile(position, nextPosition, "diagonal_2");
 				} else if (position.x > nextPosition.x && position.z < nextPosition.z) {
-					var gameObject0 = placeRoadTile(position, nextPosition, "vertical");
-					gameObject0.transform.position -= new Vector3(400,0,0);
+					var roadTile = placeRoadTile(position, nextPosition, "vertical");
+					roadTile.transform.position -= new Vector3(400,0,0);
 				} else if (position.x > nextPosition.x && position.z > nextPosition.z) {
 					placeRoadTile(position, nextPosition, "diagonal_1a");
 				}
