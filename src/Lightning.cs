@@ -77,39 +77,39 @@ public class Lightning : MonoBehaviour {
 	public void strikeClose() {
 		// Thunder delay; the farther the strike, the later the thunder and the dimmer and slower
 		// the flash.
-		float rand = Random.Range(0.1f,.7f);
+		float thunderDelay = Random.Range(0.1f,.7f);
 		
 		destStrength = Random.Range(0.8f,1f);
 		tweenSpeed = 10f;
 			
-		AudioController.Play("thunder_close", 1f, rand, 0);
+		AudioController.Play("thunder_close", 1f, thunderDelay, 0);
 	}
 	
 	void strikeMedium() {
-		float rand = Random.Range(1f,1.9f);
+		float thunderDelay = Random.Range(1f,1.9f);
 		
 		destStrength = Random.Range(0.5f,0.7f);
 		tweenSpeed = 4f;
 			
-		AudioController.Play("thunder_medium", 1f, rand, 0);
+		AudioController.Play("thunder_medium", 1f, thunderDelay, 0);
 	}
 	
 	void strikeFar() {
-		float rand = Random.Range(1.5f, 3f);
+		float thunderDelay = Random.Range(1.5f, 3f);
 		
 		destStrength = Random.Range(0.3f, 0.5f);
 		tweenSpeed = 0.7f;
 			
-		AudioController.Play("thunder_far", 1f, rand, 0);
+		AudioController.Play("thunder_far", 1f, thunderDelay, 0);
 	}
 	
 	public void strikeVeryFar() {
-		float rand = Random.Range(2f, 3f);
+		float thunderDelay = Random.Range(2f, 3f);
 		
 		// Can be 0, which ends the strike on the first frame with almost no flash.
 		destStrength = Random.Range(0f, 0.3f);
 		tweenSpeed = 0.5f;
 
-		AudioController.Play("thunder_veryFar", 1f, rand, 0);
+		AudioController.Play("thunder_veryFar", 1f, thunderDelay, 0);
 	}
 }
