@@ -42,9 +42,9 @@ public class Parallax : MonoBehaviour {
 
         public void init() {
             if(transform != null) {
-                SpriteRandomizer rand = transform.GetComponent<SpriteRandomizer>();
-                if(rand != null) {
-                    rand.init();
+                SpriteRandomizer randomizer = transform.GetComponent<SpriteRandomizer>();
+                if(randomizer != null) {
+                    randomizer.init();
                 }
                 // Each layer gets its ease jittered by up to ten percent, e.g. ease 10 gives
                 // 9..11, so layers drift slightly apart; an ease of 0 would divide by zero in
