@@ -254,16 +254,16 @@ public class WorldGenerator : MonoBehaviour {
     public List<PossibleRespawnLocation> possibleRespawnLocations = new List<PossibleRespawnLocation>();
 
     public List<WorldChunk> getChunksOfBiome(Biome.Type _type) {
-        List<WorldChunk> matchingBiomes = new List<WorldChunk>();
+        List<WorldChunk> matchingChunks = new List<WorldChunk>();
         for (int i = 0; i < worldChunks.Count; i++) {
             WorldChunk c = worldChunks[i];
             // Border chunks made by createWorldChunk are excluded, so only chunks of real cells
             // count.
             if (c != null && !c.isBorderChunk && c.biome.type == _type) {
-                matchingBiomes.Add(c);
+                matchingChunks.Add(c);
             }
         }
-        return matchingBiomes;
+        return matchingChunks;
     }
 
     public bool biomeTesting = false;
@@ -1029,16 +1029,16 @@ public class WorldGenerator : MonoBehaviour {
 
     private void createGraphs() {
         int nodeSize = 40;
-        int tileSize = 9;
-        int tileToTiley = 36000;
+        int tileCount = 9;
+        int allTilesSize = 36000;
         // Nine tiles form a 3 × 3 block. 36000 / 3 = 12000 per tile, 12000 / 40 = 300 nodes wide,
         // and 300 × 40 = 12000 units per tile.
-        int tileToTileyForOnetTilesize = tileToTiley / (int)Mathf.Sqrt(tileSize);
-        int tileWidth = tileToTileyForOnetTilesize / nodeSize;
+        int oneTileSize = allTilesSize / (int)Mathf.Sqrt(tileCount);
+        int tileWidth = oneTileSize / nodeSize;
         int actualOneTileSize = nodeSize * tileWidth;
         int rows = 0;
         int cols = 0;
-        for (int i = 0; i < tileSize; i++) {
+        for (int i = 0; i < tileCount; i++) {
             GridGraph gridGraph = AstarPath.active.astarData.CreateGraph(typeof(GridGraph)) as GridGraph;
             gridGraph.neighbours = NumNeighbours.Eight;
             gridGraph.nodeSize = nodeSize;
@@ -1058,7 +1058,7 @@ public class WorldGenerator : MonoBehaviour {
             gridGraph.collision.unwalkableWhenNoGround = false;
             AstarPath.active.astarData.AddGraph(gridGraph);
             rows++;
-            if (rows == Mathf.Sqrt(tileSize)) {
+            if (rows == Mathf.Sqrt(tileCount)) {
                 cols++;
                 rows = 0;
             }
