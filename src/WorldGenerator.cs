@@ -396,14 +396,14 @@ public class WorldGenerator : MonoBehaviour {
 
         Core.addToSaveable(WorldChunksGO, false, true);
 
-		// Reset every location preset to material state.
+		// Mark every location preset as not spawned yet.
 		for (int i = 0; i < locationPresets.Count; i++) {
 			if (locationPresets[i] != null) {
 				locationPresets[i].spawned = false;
 			}
 		}
 
-		// Reset every must-spawn location preset to material state.
+		// Mark every must-spawn location preset as not spawned yet.
 		for (int i = 0; i < mustSpawnLocations.Count; i++) {
 			if (mustSpawnLocations[i] != null) {
 				mustSpawnLocations[i].spawned = false;
@@ -908,8 +908,8 @@ public class WorldGenerator : MonoBehaviour {
 	 */
 	public void populateNextWorldChunk() {
         if (notPopulatedWorldChunks.Count > 0) {
-            // Populates one chunk per call. This method must be called again, apparently by the
-            // chunk when it finishes, until the list is empty and onLoadedAllChunks runs.
+            // Populates one chunk per call. The chunk calls this method again when it finishes
+            // (WorldChunk.OnSpawnLocation), until the list is empty and onLoadedAllChunks runs.
             var _chunk = notPopulatedWorldChunks[UnityEngine.Random.Range(0, notPopulatedWorldChunks.Count)];
             if (_chunk != null) {
                 _chunk.populate();
