@@ -254,16 +254,16 @@ public class WorldGenerator : MonoBehaviour {
     public List<PossibleRespawnLocation> possibleRespawnLocations = new List<PossibleRespawnLocation>();
 
     public List<WorldChunk> getChunksOfBiome(Biome.Type _type) {
-        List<WorldChunk> matchingBiomes = new List<WorldChunk>();
+        List<WorldChunk> matchingChunks = new List<WorldChunk>();
         for (int i = 0; i < worldChunks.Count; i++) {
             WorldChunk c = worldChunks[i];
             // Border chunks made by createWorldChunk are excluded, so only chunks of real cells
             // count.
             if (c != null && !c.isBorderChunk && c.biome.type == _type) {
-                matchingBiomes.Add(c);
+                matchingChunks.Add(c);
             }
         }
-        return matchingBiomes;
+        return matchingChunks;
     }
 
     public bool biomeTesting = false;
@@ -396,14 +396,14 @@ public class WorldGenerator : MonoBehaviour {
 
         Core.addToSaveable(WorldChunksGO, false, true);
 
-		// Reset every location preset to material state.
+		// Mark every location preset as not spawned yet.
 		for (int i = 0; i < locationPresets.Count; i++) {
 			if (locationPresets[i] != null) {
 				locationPresets[i].spawned = false;
 			}
 		}
 
-		// Reset every must-spawn location preset to material state.
+		// Mark every must-spawn location preset as not spawned yet.
 		for (int i = 0; i < mustSpawnLocations.Count; i++) {
 			if (mustSpawnLocations[i] != null) {
 				mustSpawnLocations[i].spawned = false;
@@ -908,8 +908,8 @@ public class WorldGenerator : MonoBehaviour {
 	 */
 	public void populateNextWorldChunk() {
         if (notPopulatedWorldChunks.Count > 0) {
-            // Populates one chunk per call. This method must be called again, apparently by the
-            // chunk when it finishes, until the list is empty and onLoadedAllChunks runs.
+            // Populates one chunk per call. The chunk calls this method again when it finishes
+            // (WorldChunk.OnSpawnLocation), until the list is empty and onLoadedAllChunks runs.
             var _chunk = notPopulatedWorldChunks[UnityEngine.Random.Range(0, notPopulatedWorldChunks.Count)];
             if (_chunk != null) {
                 _chunk.populate();
@@ -1029,16 +1029,16 @@ public class WorldGenerator : MonoBehaviour {
 
     private void createGraphs() {
         int nodeSize = 40;
-        int tileSize = 9;
-        int tileToTiley = 36000;
+        int tileCount = 9;
+        int allTilesSize = 36000;
         // Nine tiles form a 3 × 3 block. 36000 / 3 = 12000 per tile, 12000 / 40 = 300 nodes wide,
         // and 300 × 40 = 12000 units per tile.
-        int tileToTileyForOnetTilesize = tileToTiley / (int)Mathf.Sqrt(tileSize);
-        int tileWidth = tileToTileyForOnetTilesize / nodeSize;
+        int oneTileSize = allTilesSize / (int)Mathf.Sqrt(tileCount);
+        int tileWidth = oneTileSize / nodeSize;
         int actualOneTileSize = nodeSize * tileWidth;
         int rows = 0;
         int cols = 0;
-        for (int i = 0; i < tileSize; i++) {
+        for (int i = 0; i < tileCount; i++) {
             GridGraph gridGraph = AstarPath.active.astarData.CreateGraph(typeof(GridGraph)) as GridGraph;
             gridGraph.neighbours = NumNeighbours.Eight;
             gridGraph.nodeSize = nodeSize;
@@ -1058,7 +1058,7 @@ public class WorldGenerator : MonoBehaviour {
             gridGraph.collision.unwalkableWhenNoGround = false;
             AstarPath.active.astarData.AddGraph(gridGraph);
             rows++;
-            if (rows == Mathf.Sqrt(tileSize)) {
+            if (rows == Mathf.Sqrt(tileCount)) {
                 cols++;
                 rows = 0;
             }
