@@ -9,23 +9,23 @@ public class Skillbar : MonoBehaviour {
 	}
 	
 	public UIEffectIcon addIcon(CharacterEffect effect) {
-		deleteThiTypeOfEffect(effect);
+		deleteThisTypeOfEffect(effect);
 		// New icons are placed 60 units apart after the existing ones, so the old icon of this
 		// type is removed first.
-		UIEffectIcon effectIconCore = ((Component)Core.AddPooledPrefab("UI", "UISkillbarEffect", transform.position + new Vector3(effectIcons.Count * 60, 0f, 0f), Quaternion.Euler(90f, 0f, 0f), transform, false)).GetComponent<UIEffectIcon>();
+		UIEffectIcon effectIcon = Core.AddPooledPrefab("UI", "UISkillbarEffect", transform.position + new Vector3(effectIcons.Count * 60, 0f, 0f), Quaternion.Euler(90f, 0f, 0f), transform, false).GetComponent<UIEffectIcon>();
 		// Both branches reduce to not positive, so neutral effects without the positive flag get
 		// the red tint too.
 		if ((!effect.isPositive && !effect.isNeutral) || (!effect.isPositive && effect.isNeutral)) {
-			effectIconCore.sprite.color = new Color(1f, 0.45f, 0.45f);
+			effectIcon.sprite.color = new Color(1f, 0.45f, 0.45f);
 		}else{
-			effectIconCore.sprite.color = new Color(1f, 1f, 1f);
+			effectIcon.sprite.color = new Color(1f, 1f, 1f);
 		}
-		effectIconCore.initialize(effect);
-		effectIcons.Add(effectIconCore);
-		return effectIconCore;
+		effectIcon.initialize(effect);
+		effectIcons.Add(effectIcon);
+		return effectIcon;
 	}
 	
-	void deleteThiTypeOfEffect(CharacterEffect effect) {
+	void deleteThisTypeOfEffect(CharacterEffect effect) {
 		// Walks backwards so removing an entry does not skip the next one.
 		for (int count = effectIcons.Count-1; count >= 0; count --) {
 			if (effectIcons[count] != null) {
