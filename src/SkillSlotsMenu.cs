@@ -87,10 +87,10 @@ public class SkillSlotsMenu : MonoBehaviour
             }
         }
         for (int i = 0; i < slots.Count; i++) {
-            Transform skillUI = Core.AddPrefab("UI/SkillSlotsMenu/Slot", new Vector3(i * 140+60, 0, -Screen.height+200), Quaternion.Euler(90, 0, 0), gameObject, false).transform;
-            objects.Add(skillUI.gameObject);
-            slots[i].thisUI = skillUI;
-            skillUI.GetComponent<UISkillSlot>().slot = slots[i];
+            Transform slotUI = Core.AddPrefab("UI/SkillSlotsMenu/Slot", new Vector3(i * 140+60, 0, -Screen.height+200), Quaternion.Euler(90, 0, 0), gameObject, false).transform;
+            objects.Add(slotUI.gameObject);
+            slots[i].thisUI = slotUI;
+            slotUI.GetComponent<UISkillSlot>().slot = slots[i];
         }
         gameObject.SetActive(true);
     }
@@ -187,7 +187,7 @@ public class SkillSlotsMenu : MonoBehaviour
         public void addSkill(UISkill _uiSkill) {
             uiSkill = _uiSkill;
             uiSkill.inSlot = true;
-            skillUI = Core.AddPrefab("UI/SkillSlotsMenu/Skill", (Vector3)thisUI.position + new Vector3(0,5,0), Quaternion.Euler(90, 0, 0), Core.SkillSlotsMenu.gameObject, true).transform;
+            skillUI = Core.AddPrefab("UI/SkillSlotsMenu/Skill", thisUI.position + new Vector3(0,5,0), Quaternion.Euler(90, 0, 0), Core.SkillSlotsMenu.gameObject, true).transform;
             skillUI.Find("Name").GetComponent<tk2dTextMesh>().text = uiSkill.skill.name;
             skillUI.GetComponent<BoxCollider>().enabled = false;
             addSkill(uiSkill.skill);
