@@ -323,9 +323,6 @@ public class CamMain : MonoBehaviour
 		/// </summary>
 		public float RoundToNearestPixel(float unityUnits)
 		{
-		    float uf = unityUnits; 
-			int up = Mathf.RoundToInt(uf);
-			
-			return up;
+			return Mathf.RoundToInt(unityUnits);
 		}
 }
