@@ -130,28 +130,28 @@ public class PositionMe : MonoBehaviour {
 			transform.position += sizeOffset;
 
 		if (fitToScreen) {
-			if(!(bool)GetComponent<tk2dBaseSprite>()){
+			if(!GetComponent<tk2dBaseSprite>()){
 				// The +4 gives a few pixels of overscan and the larger axis ratio wins so the
 				// screen is fully covered; for example 1080 high at scale z 10 gives (1084)/10/10
 				// = 10.84.
-				float scaleVal1 = (Screen.height+4)/transform.localScale.z/10;
-				float scaleVal2 = (Screen.width+4)/transform.localScale.x/10;
-				if(scaleVal2 < scaleVal1)
-					transform.localScale *= scaleVal1;
+				float heightScale = (Screen.height+4)/transform.localScale.z/10;
+				float widthScale = (Screen.width+4)/transform.localScale.x/10;
+				if(widthScale < heightScale)
+					transform.localScale *= heightScale;
 				else
-					transform.localScale *= scaleVal2;
+					transform.localScale *= widthScale;
 
 				//scale rounding to prevent jittering
 				transform.localScale = new Vector3((int)transform.localScale.x, (int)transform.localScale.y, (int)transform.localScale.z);
 			}else{
 				// Sprites scale from mesh size; a sprite with no MeshFilter has size 0 and divides
 				// to infinity.
-				float scaleVal1 = Screen.height/sizeY;
-				float scaleVal2 = Screen.width/sizeX;
-				if(scaleVal2 < scaleVal1)
-					transform.localScale = new Vector3(scaleVal1,scaleVal1,scaleVal1);
+				float heightScale = Screen.height/sizeY;
+				float widthScale = Screen.width/sizeX;
+				if(widthScale < heightScale)
+					transform.localScale = new Vector3(heightScale,heightScale,heightScale);
 				else
-					transform.localScale = new Vector3(scaleVal2,scaleVal2,scaleVal2);
+					transform.localScale = new Vector3(widthScale,widthScale,widthScale);
 			}
 			GetComponent<Renderer>().material.SetVector("imageSize", new Vector4(Screen.width, Screen.height));
 		}
