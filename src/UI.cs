@@ -93,7 +93,7 @@ public class UI : MonoBehaviour
 	{
 		// Skipped until world generation has finished and on a player's first play, so no
 		// indicator shows during generation or the opening run.
-		if (Core.worldGenFinished() && !(Core.Player == null) && !Core.Player.firstPlay)
+		if (Core.worldGenFinished() && Core.Player != null && !Core.Player.firstPlay)
 		{
 			savingIndicator.SetActive(true);
 			Core.tweenAlphaInChildren(savingIndicator, 1f, 1f);
