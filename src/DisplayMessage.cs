@@ -27,14 +27,14 @@ public class DisplayMessage : MonoBehaviour {
 	/// _3 hides _4 and later; at most 99 keys.
 	/// </summary>
 	List<string> getTexts() {
-		List<string> st = new List<string>();
+		List<string> keys = new List<string>();
 		for (int i=1;i<100;i++) {
 			if (Language.HasKey(message+"_"+i, "Dialogue")) {
-				st.Add(message+"_"+i);
+				keys.Add(message+"_"+i);
 			} else {
 				break;
 			}
 		}
-		return st;
+		return keys;
 	}
 }
