@@ -697,7 +697,7 @@ public class GameEvent : Copyable
 						if (activeModifier) {
 							destRotation = trueTargets[i].transform.rotation * destRotation;
 						}
-						Core.AddPrefab((Object)targetTransform.gameObject,trueTargets[i].transform.position, destRotation, _parent,true);
+						Core.AddPrefab(targetTransform.gameObject,trueTargets[i].transform.position, destRotation, _parent,true);
 					}
 					if (gameObjectModifyType == GameObjectModify.getHit) {
 						Helpers.getHit(trueTargets[i], intValue,activeModifier);
@@ -972,12 +972,12 @@ public class GameEvent : Copyable
 										fieldInfo.SetValue(component, (int) fieldInfo.GetValue(component) + intValue);
 									}
 								} else if (relentlessPursuit) {
-									fieldInfo.SetValue(component, (bool) activeModifier2);
+									fieldInfo.SetValue(component, activeModifier2);
 								} else {
-									fieldInfo.SetValue(component, (int) intValue);
+									fieldInfo.SetValue(component, intValue);
 								}
 							} else {
-								fieldInfo.SetValue(component, (string) stringValue);
+								fieldInfo.SetValue(component, stringValue);
 							}
 						} else {
 							logToConsole("FieldInfo "+Value2 + " not found!", trueTargets[i]);
@@ -1101,7 +1101,7 @@ public class GameEvent : Copyable
 	/// This persists only the disabled flag and object references as scene IDs. All other settings
 	/// come from serialization.
 	/// </summary>
-	public class SaveState : object
+	public class SaveState
 	{
 		public bool disabled;
 		public List<int> targetGameObjectsIDs = new List<int>();
