@@ -616,9 +616,7 @@ public class Journal : MonoBehaviour {
 		for(int i = 0; i < _note.texts.Count; i++) {
 			JournalNote.Text t = _note.texts[i];
 			tk2dTextMesh noteText;
-			// The Unity object cast makes the null check use Unity's destroyed-object equality
-			// instead of a plain reference compare.
-			if((UnityEngine.Object)t.textMeshOverride != null) noteText = Core.AddPrefab(t.textMeshOverride, new Vector3(t.position.x, 5, t.position.y), Quaternion.Euler(90, t.rotation, 0), note.transform.Find("Texts").gameObject).GetComponent<tk2dTextMesh>();
+			if(t.textMeshOverride != null) noteText = Core.AddPrefab(t.textMeshOverride, new Vector3(t.position.x, 5, t.position.y), Quaternion.Euler(90, t.rotation, 0), note.transform.Find("Texts").gameObject).GetComponent<tk2dTextMesh>();
 			else noteText = Core.AddPrefab("UI/NoteTextMeshes/NoteText", new Vector3(t.position.x, 5, t.position.y), Quaternion.Euler(90, t.rotation, 0), note.transform.Find("Texts").gameObject).GetComponent<tk2dTextMesh>();
 			
 			// Random-number texts use the note text as a key into the generated numbers, so one
