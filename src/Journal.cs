@@ -280,11 +280,11 @@ public class Journal : MonoBehaviour {
 
 			float titleOffset = 0;
 			string entryName = cEntry.name + "_name";
-			tk2dTextMesh titleText2 = null;
+			tk2dTextMesh entryTitleText = null;
 			if(!cEntry.noTitle) {
-				titleText2 = Core.AddPrefab("UI/Journal/JournalEntryTitle", p + new Vector3(sideMultiplier, yOffset, 0), Quaternion.Euler(90, 0, 0), journalEntries.gameObject).GetComponent<tk2dTextMesh>();
-				titleText2.text = Language.Get(entryName, "JournalEntries");
-				titleText2.Commit();
+				entryTitleText = Core.AddPrefab("UI/Journal/JournalEntryTitle", p + new Vector3(sideMultiplier, yOffset, 0), Quaternion.Euler(90, 0, 0), journalEntries.gameObject).GetComponent<tk2dTextMesh>();
+				entryTitleText.text = Language.Get(entryName, "JournalEntries");
+				entryTitleText.Commit();
 
 				titleOffset = 34; //wielkość fontu 240
 			}
@@ -311,7 +311,7 @@ public class Journal : MonoBehaviour {
 
 			float titleSize = 0;
 			float descSize = 0;
-			if(titleText2 != null) titleSize = titleText2.GetComponent<Renderer>().bounds.extents.z * 2;
+			if(entryTitleText != null) titleSize = entryTitleText.GetComponent<Renderer>().bounds.extents.z * 2;
 
 			if(descText != null) descSize = descText.GetComponent<Renderer>().bounds.extents.z * 2;
 
@@ -331,8 +331,8 @@ public class Journal : MonoBehaviour {
 
 				sideMultiplier = (sidePage - 1) * sideOffset;
 
-				if(titleText2 != null)
-					titleText2.transform.localPosition = p + new Vector3(sideMultiplier, 0, 0);
+				if(entryTitleText != null)
+					entryTitleText.transform.localPosition = p + new Vector3(sideMultiplier, 0, 0);
 				if(descText != null)
 					descText.transform.localPosition = p + new Vector3(sideMultiplier, -titleOffset, 0);
 				yOffset = 0;
@@ -347,8 +347,8 @@ public class Journal : MonoBehaviour {
 				entryObjectsToDestroy.Clear();
 			} else {
 				//This journal entry wasn't shown, remove it!
-				if(titleText2 != null) {
-					Destroy(titleText2.gameObject);
+				if(entryTitleText != null) {
+					Destroy(entryTitleText.gameObject);
 				}
 				if(descText != null)
 					Destroy(descText.gameObject);
@@ -400,7 +400,7 @@ public class Journal : MonoBehaviour {
 			}
 
 			if(cEntry.hidden) {
-				if(titleText2 != null) Destroy(titleText2.gameObject);
+				if(entryTitleText != null) Destroy(entryTitleText.gameObject);
 				if(descText != null) Destroy(descText.gameObject);
 			}
 
