@@ -46,8 +46,8 @@ public class CharacterDialogue : MonoBehaviour
 			this.dialogues.Clear();
 			for (int index = 0; index < dialogue.dialogues.Count; index++)
 			{
-				CharacterDialogue.Dialogue dialogue2 = dialogue.dialogues[index];
-				this.dialogues.Add(new CharacterDialogue.SaveState.DialogueState(dialogue2));
+				CharacterDialogue.Dialogue entry = dialogue.dialogues[index];
+				this.dialogues.Add(new CharacterDialogue.SaveState.DialogueState(entry));
 			}
 			this.specialOptions = dialogue.specialOptions;
 		}
@@ -60,12 +60,12 @@ public class CharacterDialogue : MonoBehaviour
 			{
 				if (dialogue.dialogues.Count >= index + 1)
 				{
-					CharacterDialogue.Dialogue dialogue2 = dialogue.dialogues[index];
+					CharacterDialogue.Dialogue entry = dialogue.dialogues[index];
 					// A save made when the component had fewer dialogues leaves the extra ones at
 					// their current values.
 					if (this.dialogues.Count >= index + 1)
 					{
-						this.dialogues[index].loadValues(dialogue2);
+						this.dialogues[index].loadValues(entry);
 					}
 				}
 			}
