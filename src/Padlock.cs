@@ -60,13 +60,13 @@ public class Padlock : MonoBehaviour {
         Core.UI.closeCurrentMenuBtn.SetActive(true);
         Core.Player.performingAction = true;
         Core.UI.padlock = Core.AddPrefab("UI/Padlock", Vector3.zero, Quaternion.identity, Core.UI.gameObject,false);
-        PadlockNumber[] array = Core.UI.padlock.GetComponentsInChildren<PadlockNumber>();
-        for(int i = 0; i < array.Length; i++) {
-            numbers.Add(array[i]);
+        PadlockNumber[] wheels = Core.UI.padlock.GetComponentsInChildren<PadlockNumber>();
+        for(int i = 0; i < wheels.Length; i++) {
+            numbers.Add(wheels[i]);
             // Wheel i takes digit i of currentCombination, so the string needs at least one
             // character per wheel or Substring throws.
-            array[i].number = System.Convert.ToInt32(currentCombination.Substring(i,1));
-            array[i].sprite.SetSprite("padlock_" + currentCombination.Substring(i, 1));
+            wheels[i].number = System.Convert.ToInt32(currentCombination.Substring(i,1));
+            wheels[i].sprite.SetSprite("padlock_" + currentCombination.Substring(i, 1));
         }
     }
 
