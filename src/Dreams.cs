@@ -71,16 +71,16 @@ public class Dreams : MonoBehaviour
 			return presetDict [presetName];
 		} else {
 			if (!Core.testingDream) {
-				List<DreamPreset> presetList = new List<DreamPreset> ();
+				List<DreamPreset> randomPresets = new List<DreamPreset> ();
 				for (int i = 0; i < this.presetList.Count; i++) {
 					if (this.presetList [i] != null && this.presetList [i].isRandomDream) {
-						presetList.Add (this.presetList [i]);
+						randomPresets.Add (this.presetList [i]);
 					}
 				}
 				// If no preset is flagged isRandomDream, the list is empty and indexing it throws.
 				// Random.Range with int bounds never returns the upper bound, so any index is
 				// valid otherwise.
-				DreamPreset dreamPreset = presetList [Random.Range (0, presetList.Count)];
+				DreamPreset dreamPreset = randomPresets [Random.Range (0, randomPresets.Count)];
 				// The picked preset leaves presetList, so each random dream comes up once;
 				// SaveState stores the shrunken list, and that persists the used-up dreams.
 				this.presetList.Remove (dreamPreset);
