@@ -646,11 +646,11 @@ public class DialogueWindow : MonoBehaviour
                 }
             }
 
-            // doColl stays true unless an outcome blacks the screen, swaps the portrait, switches the
+            // startFirstElement stays true unless an outcome blacks the screen, swaps the portrait, switches the
             // dialogue or closes.
             // When false, the first element is not started here and another path must start it or
             // close the window.
-            bool doColl = true;
+            bool startFirstElement = true;
             if (board.hasOutcome)
             {
                 // An outcome that closes the window ends the list, since close clears the dialogue.
@@ -690,7 +690,7 @@ public class DialogueWindow : MonoBehaviour
                             // Input stays blocked until hideJournalItem runs, which also starts
                             // the first element.
                             forbidInputs = true;
-                            doColl = false;
+                            startFirstElement = false;
                         }
                         if (outcome.type == CharacterDialogue.Dialogue.Board.Outcome.Type.addJournalEntry &&
                             outcome.Value != string.Empty)
@@ -761,7 +761,7 @@ public class DialogueWindow : MonoBehaviour
                                 displayNextBoard();
                                 Core.Controller.Invoke(() => { Core.forbidInputs = false; }, 1.1f);
                             }, 1.5f);
-                            doColl = false;
+                            startFirstElement = false;
                         }
                     }
 
@@ -777,7 +777,7 @@ public class DialogueWindow : MonoBehaviour
 
                             Core.dreams.StartCoroutine(Core.dreams.prepareDream(outcome.Value, 0));
                             close();
-                            doColl = false;
+                            startFirstElement = false;
                         }
                     }
                     if (outcome.type == CharacterDialogue.Dialogue.Board.Outcome.Type.endDream)
@@ -798,7 +798,7 @@ public class DialogueWindow : MonoBehaviour
                         {
                             close();
                             Core.outsideLocations.prepareLocation(outcome.Value);
-                            doColl = false;
+                            startFirstElement = false;
                         }
                     }
                     if (outcome.type == CharacterDialogue.Dialogue.Board.Outcome.Type.returnToWorld)
@@ -806,7 +806,7 @@ public class DialogueWindow : MonoBehaviour
                         currentDialogue.alreadyShown = true;
                         close();
                         Core.outsideLocations.returnToWorld(true, true);
-                        doColl = false;
+                        startFirstElement = false;
                     }
 
                     if (outcome.type == CharacterDialogue.Dialogue.Board.Outcome.Type.switchToDialogue)
@@ -816,7 +816,7 @@ public class DialogueWindow : MonoBehaviour
                         // Outcomes later in this list then refer to the new dialogue, whose first
                         // board has already started its elements.
                         displayDialogue(outcome.Value);
-                        doColl = false;
+                        startFirstElement = false;
 
                     }
                     if (outcome.type == CharacterDialogue.Dialogue.Board.Outcome.Type.setDontWantToTalk)
@@ -827,20 +827,20 @@ public class DialogueWindow : MonoBehaviour
                             npc.wantsToTalk = false;
                         }
                         close();
-                        doColl = false;
+                        startFirstElement = false;
                     }
                     if (outcome.type == CharacterDialogue.Dialogue.Board.Outcome.Type.exitDialogue)
                     {
                         currentDialogue.alreadyShown = true;
                         close();
-                        doColl = false;
+                        startFirstElement = false;
                     }
                 }
             }
 
             // The panel is re-centered only when the board has elements. A board with only
             // outcomes keeps the previous layout.
-            if (doColl)
+            if (startFirstElement)
             {
                 if (currentBoardElements.Count > 0)
                 {
