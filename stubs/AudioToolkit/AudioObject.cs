@@ -24,8 +24,6 @@ public class AudioObject : MonoBehaviour
 		set { _volumeFromScriptCall = value; }
 	}
 
-	// What would be heard: script volume, item volume and the current fade.
-
 	public bool isFadingOut { get { return fadeSpeed < 0f; } }
 
 	public bool IsPlaying() { return playing; }
