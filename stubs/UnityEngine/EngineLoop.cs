@@ -30,8 +30,8 @@ namespace UnityEngine
 
         public static void Run(float seconds)
         {
-            double start = Time.ut;
-            while (!Application.quitting && (seconds <= 0 || Time.ut - start < seconds - 1e-6)) Step();
+            double start = Time.unscaledTimeAsDouble;
+            while (!Application.quitting && (seconds <= 0 || Time.unscaledTimeAsDouble - start < seconds - 1e-6)) Step();
         }
 
         public static void Step()
@@ -154,11 +154,11 @@ namespace UnityEngine
         }
 
         // ---- destruction ----
-        internal static void QueueDestroy(Object o, float t) => destroyQueue.Add((o, t > 0 ? Time.t + t : double.MinValue));
+        internal static void QueueDestroy(Object o, float t) => destroyQueue.Add((o, t > 0 ? Time.timeAsDouble + t : double.MinValue));
         static List<Object> DueDestroys()
         {
-            var due = destroyQueue.Where(d => d.due <= Time.t).Select(d => d.obj).ToList();
-            destroyQueue.RemoveAll(d => d.due <= Time.t);
+            var due = destroyQueue.Where(d => d.due <= Time.timeAsDouble).Select(d => d.obj).ToList();
+            destroyQueue.RemoveAll(d => d.due <= Time.timeAsDouble);
             return due;
         }
 
@@ -245,7 +245,7 @@ namespace UnityEngine
             if (w is Coroutine co) return co.done;
             if (w is AsyncOperation op) return op.isDone;
             if (c.waitFrame >= Time.frameCount) return false;
-            return !(w is WaitForSeconds) || Time.t >= c.waitUntil - 1e-9;
+            return !(w is WaitForSeconds) || Time.timeAsDouble >= c.waitUntil - 1e-9;
         }
 
         internal static void Advance(MonoBehaviour b, Coroutine c)
@@ -272,7 +272,7 @@ namespace UnityEngine
                 if (y is IEnumerator inner) { c.stack.Push(inner); continue; }
                 c.wait = y;
                 c.waitFrame = Time.frameCount;
-                c.waitUntil = y is WaitForSeconds w ? Time.t + w.seconds : 0;
+                c.waitUntil = y is WaitForSeconds w ? Time.timeAsDouble + w.seconds : 0;
                 return;
             }
         }
@@ -280,7 +280,7 @@ namespace UnityEngine
         static void Invokes(MonoBehaviour b)
         {
             if (b.destroyed || b.invokes.Count == 0) return;
-            foreach (var iv in b.invokes.Where(i => i.due <= Time.t + 1e-9).ToList())
+            foreach (var iv in b.invokes.Where(i => i.due <= Time.timeAsDouble + 1e-9).ToList())
             {
                 int k = b.invokes.IndexOf(iv);
                 if (k < 0 || b.destroyed) continue;

@@ -54,7 +54,7 @@ namespace UnityEngine
         public void Invoke(string methodName, float time) => InvokeRepeating(methodName, time, -1f);
         public void InvokeRepeating(string methodName, float time, float repeatRate)
         {
-            invokes.Add((methodName, Time.t + time, repeatRate));
+            invokes.Add((methodName, Time.timeAsDouble + time, repeatRate));
             EngineLoop.Busy(this);
         }
     }

@@ -3,13 +3,13 @@ namespace UnityEngine
 {
     public static class Time
     {
-        internal static double t, ut;
+        internal static double timeAsDouble, unscaledTimeAsDouble;
         public static float timeScale = 1f;
         public static float fixedDeltaTime = 0.02f;
-        public static float time => (float)t;
+        public static float time => (float)timeAsDouble;
         public static float deltaTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
-        public static float realtimeSinceStartup => (float)ut;
+        public static float realtimeSinceStartup => (float)unscaledTimeAsDouble;
         public static int frameCount { get; private set; }
 
         internal static void Advance(float step)
@@ -17,12 +17,12 @@ namespace UnityEngine
             frameCount++;
             unscaledDeltaTime = step;
             deltaTime = step * timeScale;
-            ut += step;
-            t += deltaTime;
+            unscaledTimeAsDouble += step;
+            timeAsDouble += deltaTime;
         }
         internal static void Reset()
         {
-            t = ut = 0; timeScale = 1f; deltaTime = unscaledDeltaTime = 0; frameCount = 0;
+            timeAsDouble = unscaledTimeAsDouble = 0; timeScale = 1f; deltaTime = unscaledDeltaTime = 0; frameCount = 0;
         }
     }
 }
