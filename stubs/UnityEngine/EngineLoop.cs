@@ -80,16 +80,16 @@ namespace UnityEngine
             onReset?.Invoke();
         }
 
-        static readonly string[] hotNames = { "FixedUpdate", "Update", "LateUpdate" };
-        static readonly Dictionary<Type, MethodInfo[]> hot = new Dictionary<Type, MethodInfo[]>();
+        static readonly string[] updateMessages = { "FixedUpdate", "Update", "LateUpdate" };
+        static readonly Dictionary<Type, MethodInfo[]> updateMethodsByType = new Dictionary<Type, MethodInfo[]>();
 
         internal static void Register(MonoBehaviour b)
         {
             behaviours.Add(b);
             unstarted.Add(b);
-            if (!hot.TryGetValue(b.GetType(), out b.hot))
-                hot[b.GetType()] = b.hot = Array.ConvertAll(hotNames, h => Pick(b.GetType(), h, null, out bool arg) is MethodInfo m && !arg ? m : null);
-            for (int k = 0; k < 3; k++) if (b.hot[k] != null) updaters[k].Add(b);
+            if (!updateMethodsByType.TryGetValue(b.GetType(), out b.updateMethods))
+                updateMethodsByType[b.GetType()] = b.updateMethods = Array.ConvertAll(updateMessages, message => Pick(b.GetType(), message, null, out bool arg) is MethodInfo m && !arg ? m : null);
+            for (int k = 0; k < 3; k++) if (b.updateMethods[k] != null) updaters[k].Add(b);
         }
         internal static void Busy(MonoBehaviour b)
         {
@@ -104,7 +104,7 @@ namespace UnityEngine
             for (int i = 0; i < n; i++)
             {
                 MonoBehaviour b = list[i];
-                if (b.started && !b.destroyed && b.isActiveAndEnabled) Run(b, b.hot[message], false, null);
+                if (b.started && !b.destroyed && b.isActiveAndEnabled) Run(b, b.updateMethods[message], false, null);
             }
         }
 

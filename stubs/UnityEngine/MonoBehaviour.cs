@@ -25,7 +25,7 @@ namespace UnityEngine
     public class MonoBehaviour : Behaviour
     {
         internal bool awoken, started, onEnabled, pendingWake, busy;
-        internal System.Reflection.MethodInfo[] hot;
+        internal System.Reflection.MethodInfo[] updateMethods;
         internal readonly List<Coroutine> routines = new List<Coroutine>();
         internal readonly List<(string method, double due, float repeat)> invokes = new List<(string, double, float)>();
 
