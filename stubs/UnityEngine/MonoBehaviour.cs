@@ -25,7 +25,7 @@ namespace UnityEngine
     public class MonoBehaviour : Behaviour
     {
         internal bool awoken, started, onEnabled, pendingWake, busy;
-        internal System.Reflection.MethodInfo[] hot;
+        internal System.Reflection.MethodInfo[] updateMethods;
         internal readonly List<Coroutine> routines = new List<Coroutine>();
         internal readonly List<(string method, double due, float repeat)> invokes = new List<(string, double, float)>();
 
@@ -54,7 +54,7 @@ namespace UnityEngine
         public void Invoke(string methodName, float time) => InvokeRepeating(methodName, time, -1f);
         public void InvokeRepeating(string methodName, float time, float repeatRate)
         {
-            invokes.Add((methodName, Time.t + time, repeatRate));
+            invokes.Add((methodName, Time.timeAsDouble + time, repeatRate));
             EngineLoop.Busy(this);
         }
     }
