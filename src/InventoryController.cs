@@ -114,27 +114,27 @@ public class InventoryController : MonoBehaviour
 						{
 							// Set when a journal note, key or quest item is picked up, so the slot
 							// item is removed after the shared handling below.
-							bool flag = false;
-							JournalNoteReference component = invItem.baseClass.GetComponent<JournalNoteReference>();
-							KeyReference component2 = invItem.baseClass.GetComponent<KeyReference>();
-							QuestItemReference component3 = invItem.baseClass.GetComponent<QuestItemReference>();
-							if (component != null)
+							bool pickedUpReference = false;
+							JournalNoteReference noteReference = invItem.baseClass.GetComponent<JournalNoteReference>();
+							KeyReference keyReference = invItem.baseClass.GetComponent<KeyReference>();
+							QuestItemReference questItemReference = invItem.baseClass.GetComponent<QuestItemReference>();
+							if (noteReference != null)
 							{
 								Core.Player.cursor.doAction("Close");
-								component.pickup();
-								flag = true;
+								noteReference.pickup();
+								pickedUpReference = true;
 							}
-							else if (component2 != null)
+							else if (keyReference != null)
 							{
 								Core.Player.cursor.doAction("Close");
-								component2.pickup();
-								flag = true;
+								keyReference.pickup();
+								pickedUpReference = true;
 							}
-							else if (component3 != null)
+							else if (questItemReference != null)
 							{
 								Core.Player.cursor.doAction("Close");
-								component3.pickup();
-								flag = true;
+								questItemReference.pickup();
+								pickedUpReference = true;
 							}
 							else if (invItem.baseClass.isMap)
 							{
@@ -143,7 +143,7 @@ public class InventoryController : MonoBehaviour
 							}
 							// Maps and reference items were handled above; only plain items are
 							// moved, with Run moving all and Dodge moving one.
-							if (!InvItemClass.isNull(invItem) && component2 == null && component == null && component3 == null && !invItem.baseClass.isMap)
+							if (!InvItemClass.isNull(invItem) && keyReference == null && noteReference == null && questItemReference == null && !invItem.baseClass.isMap)
 							{
 								if (cInput.GetKey("Run"))
 								{
@@ -164,7 +164,7 @@ public class InventoryController : MonoBehaviour
 							{
 								itemPopup.hide();
 							}
-							if (flag)
+							if (pickedUpReference)
 							{
 								// Consumes the whole stack once its reference item has been picked
 								// up; UIslot is cleared so later branches don't act on the emptied
@@ -186,15 +186,15 @@ public class InventoryController : MonoBehaviour
 				// them, and only act when nothing is held.
 				if (UIslot.slot.inventory.invType == Inventory.InvType.crafting && !InvItemClass.isNull(UIslot.slot.invItem) && Core.pickedUpItem == null)
 				{
-					CraftingRecipes component4 = UIslot.slot.invItem.baseClass.GetComponent<CraftingRecipes>();
+					CraftingRecipes craftingRecipes = UIslot.slot.invItem.baseClass.GetComponent<CraftingRecipes>();
 					// usedRecipe indexes this item's recipe list, so it must stay within
 					// recipes.Count.
-					CraftingRecipes.Recipe recipe = component4.recipes[UIslot.slot.invItem.usedRecipe];
+					CraftingRecipes.Recipe recipe = craftingRecipes.recipes[UIslot.slot.invItem.usedRecipe];
 					if (recipe.requirementsMet())
 					{
-						if (component4.canCraft(recipe))
+						if (craftingRecipes.canCraft(recipe))
 						{
-							Core.Player.craftInvItem(component4, recipe);
+							Core.Player.craftInvItem(craftingRecipes, recipe);
 						}
 						else
 						{
@@ -272,8 +272,8 @@ public class InventoryController : MonoBehaviour
 				{
 					return;
 				}
-				Transform transform = hit.transform;
-				if (transform.tag == "Selectable")
+				Transform hitTransform = hit.transform;
+				if (hitTransform.tag == "Selectable")
 				{
 					if (Core.Player.cursor.actionText.gameObject.activeInHierarchy)
 					{
@@ -281,7 +281,7 @@ public class InventoryController : MonoBehaviour
 					}
 					// Any object tagged Selectable is assumed to carry a UIInvSlot; without one
 					// the next line throws.
-					UIslot = transform.gameObject.GetComponent<UIInvSlot>();
+					UIslot = hitTransform.gameObject.GetComponent<UIInvSlot>();
 					InvItemClass invItem = UIslot.slot.invItem;
 					if (!InvItemClass.isNull(invItem))
 					{
