@@ -66,7 +66,7 @@ public class InventoryController : MonoBehaviour
 		}
 		if (UIslot != null)
 		{
-			if ((bool)UIslot.GetComponent<UIInvSlot>())
+			if (UIslot.GetComponent<UIInvSlot>())
 			{
 				if (UIslot.slot.inventory.invType == Inventory.InvType.hotbar || UIslot.slot.inventory.invType == Inventory.InvType.playerInv || UIslot.slot.inventory.invType == Inventory.InvType.itemInv || UIslot.slot.inventory.invType == Inventory.InvType.deathDrop)
 				{
@@ -242,7 +242,7 @@ public class InventoryController : MonoBehaviour
 	private void onLongClick()
 	{
 		// Long click opens the item menu only over a slot and with empty hands.
-		if (!(UIslot != null) || Core.pickedUpItem != null)
+		if (UIslot == null || Core.pickedUpItem != null)
 		{
 			return;
 		}
@@ -266,7 +266,7 @@ public class InventoryController : MonoBehaviour
 		{
 			// Work is skipped while the same slot stays hovered, so popup and cursor update only
 			// on change.
-			if (!(UIslot == hit.transform.gameObject.GetComponent<UIInvSlot>()))
+			if (UIslot != hit.transform.gameObject.GetComponent<UIInvSlot>())
 			{
 				if (Core.SkillsMenu.thisUI.activeInHierarchy)
 				{
@@ -293,12 +293,12 @@ public class InventoryController : MonoBehaviour
 							// menu, matching where a short click reads or picks them up.
 							if (!Core.Player.inShop && !Core.Player.inLevelingMenu)
 							{
-								if ((bool)invItem.baseClass.GetComponent<JournalNoteReference>() || invItem.baseClass.isMap)
+								if (invItem.baseClass.GetComponent<JournalNoteReference>() || invItem.baseClass.isMap)
 								{
 									Core.Player.cursor.doAction("Open", "Eye");
 									Core.Player.cursor.actionText.text = Language.Get("Examine", "UI");
 								}
-								if ((bool)invItem.baseClass.GetComponent<KeyReference>() || (bool)invItem.baseClass.GetComponent<QuestItemReference>())
+								if (invItem.baseClass.GetComponent<KeyReference>() || invItem.baseClass.GetComponent<QuestItemReference>())
 								{
 									Core.Player.cursor.doAction("Open", "Hand");
 									Core.Player.cursor.actionText.text = Language.Get("PickUp", "UI");
@@ -317,7 +317,7 @@ public class InventoryController : MonoBehaviour
 			}
 			// Effect icons are tracked apart from slots, so one hit can update both and the popup
 			// shows whichever changed last.
-			if (!(effectIcon == hit.transform.GetComponent<UIEffectIcon>()))
+			if (effectIcon != hit.transform.GetComponent<UIEffectIcon>())
 			{
 				effectIcon = hit.transform.GetComponent<UIEffectIcon>();
 				if (effectIcon != null)
