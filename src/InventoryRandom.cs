@@ -68,7 +68,7 @@ public class InventoryRandom : MonoBehaviour
 		}
 		for (int i = 0; i < presets.Count; i++)
 		{
-			if (!(presets[i] != null))
+			if (presets[i] == null)
 			{
 				continue;
 			}
@@ -104,25 +104,25 @@ public class InventoryRandom : MonoBehaviour
 	/// </summary>
 	private PermittedItem getOnlyOneItem(int presetId)
 	{
-		List<PermittedItem> list = new List<PermittedItem>();
+		List<PermittedItem> passed = new List<PermittedItem>();
 		for (int i = 0; i < presets[presetId].permittedItems.Count; i++)
 		{
 			PermittedItem permittedItem = presets[presetId].permittedItems[i];
-			float num = UnityEngine.Random.Range(0f, 1f);
-			if (permittedItem.chance >= num)
+			float roll = UnityEngine.Random.Range(0f, 1f);
+			if (permittedItem.chance >= roll)
 			{
-				list.Add(permittedItem);
+				passed.Add(permittedItem);
 			}
 		}
-		if (list.Count == 0)
+		if (passed.Count == 0)
 		{
 			return null;
 		}
-		if (list.Count == 1)
+		if (passed.Count == 1)
 		{
-			return list[0];
+			return passed[0];
 		}
-		return list[UnityEngine.Random.Range(0, list.Count)];
+		return passed[UnityEngine.Random.Range(0, passed.Count)];
 	}
 
 	public void spawnItems()
@@ -137,12 +137,12 @@ public class InventoryRandom : MonoBehaviour
 		for (int i = 0; i < permittedItems.Count; i++)
 		{
 			PermittedItem permittedItem = permittedItems[i];
-			if (permittedItem == null || !(permittedItem.type != null))
+			if (permittedItem == null || permittedItem.type == null)
 			{
 				continue;
 			}
-			float num = UnityEngine.Random.Range(0f, 1f);
-			if (!(permittedItem.chance >= num) || !(inventory != null))
+			float roll = UnityEngine.Random.Range(0f, 1f);
+			if (!(permittedItem.chance >= roll) || inventory == null)
 			{
 				continue;
 			}
@@ -158,7 +158,7 @@ public class InventoryRandom : MonoBehaviour
 				if (invItemClass != null)
 				{
 					// Durability starts between 70% and 100% of the maximum.
-					invItemClass.durability = (float)invItemClass.baseClass.maxDurability * UnityEngine.Random.Range(0.7f, 1f);
+					invItemClass.durability = invItemClass.baseClass.maxDurability * UnityEngine.Random.Range(0.7f, 1f);
 				}
 			}
 		}
