@@ -89,16 +89,16 @@ public class CraftingRecipes : MonoBehaviour {
                 int amount = recipe.produceAmount;
                 for (int i = 0; i < itemsInInventory.Count; i++)
                 {
-                    InvItemClass clazz = itemsInInventory[i];
-                    if (clazz != null)
+                    InvItemClass stack = itemsInInventory[i];
+                    if (stack != null)
                     {
-                        if (clazz.amount >= clazz.baseClass.maxAmount)
+                        if (stack.amount >= stack.baseClass.maxAmount)
                         {
                             continue;
                         }
-                        else if (clazz.amount + amount > clazz.baseClass.maxAmount)
+                        else if (stack.amount + amount > stack.baseClass.maxAmount)
                         {
-                            amount -= clazz.baseClass.maxAmount - clazz.amount;
+                            amount -= stack.baseClass.maxAmount - stack.amount;
                             return true;
                         }
                         else
@@ -107,7 +107,7 @@ public class CraftingRecipes : MonoBehaviour {
                         }
                     }
                 }
-                if (amount > 0 && (freeSlotInInventory != null || willMakeFreeSlotAfterCrafing(recipe)))
+                if (amount > 0 && (freeSlotInInventory != null || willMakeFreeSlotAfterCrafting(recipe)))
                 {
                     return true;
                 }
@@ -118,7 +118,7 @@ public class CraftingRecipes : MonoBehaviour {
                 {
                     return true;
                 }
-                else if (willMakeFreeSlotAfterCrafing(recipe))
+                else if (willMakeFreeSlotAfterCrafting(recipe))
                 {
                     return true;
                 }
@@ -132,7 +132,7 @@ public class CraftingRecipes : MonoBehaviour {
             {
                 return true;
             }
-            else if (willMakeFreeSlotAfterCrafing(recipe))
+            else if (willMakeFreeSlotAfterCrafting(recipe))
             {
                 return true;
             }
@@ -147,7 +147,7 @@ public class CraftingRecipes : MonoBehaviour {
     /// A slot counts as freed when an ingredient taken by count is unstackable or when its whole
     /// stack would be used up. A durability requirement only drains its tool, so it frees no slot.
     /// </summary>
-    public bool willMakeFreeSlotAfterCrafing (Recipe recipe)
+    public bool willMakeFreeSlotAfterCrafting (Recipe recipe)
     {
         for (int i = 0; i < recipe.requirements.Count; i++)
         {
@@ -187,17 +187,17 @@ public class CraftingRecipes : MonoBehaviour {
             if (itemsInInventory.Count > 0) {
                 int amount = recipe.produceAmount;
                 for (int i = 0; i < itemsInInventory.Count; i++) {
-                    InvItemClass clazz = itemsInInventory[i];
-                    if (clazz != null) {
-                        if (clazz.amount >= clazz.baseClass.maxAmount) {
+                    InvItemClass stack = itemsInInventory[i];
+                    if (stack != null) {
+                        if (stack.amount >= stack.baseClass.maxAmount) {
                             continue;
                         }
-                        else if (clazz.amount + amount > clazz.baseClass.maxAmount) {
-                            clazz.slot.addToItem(clazz.baseClass.maxAmount - clazz.amount);
-                            amount -= clazz.baseClass.maxAmount - clazz.amount;
+                        else if (stack.amount + amount > stack.baseClass.maxAmount) {
+                            stack.slot.addToItem(stack.baseClass.maxAmount - stack.amount);
+                            amount -= stack.baseClass.maxAmount - stack.amount;
                         }
                         else {
-                            clazz.slot.addToItem(amount);
+                            stack.slot.addToItem(amount);
                             amount = 0;
                             break;
                         }
