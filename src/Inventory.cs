@@ -123,18 +123,18 @@ public class Inventory : MonoBehaviour
 
 	void populateCraftingMenu ()
 	{
-		List<CraftingRecipes> routines = Core.Player.recipes;
+		List<CraftingRecipes> knownRecipes = Core.Player.recipes;
 
-		for (int a = 0; a < routines.Count; a++) {
-			if (routines [a] != null) {
+		for (int a = 0; a < knownRecipes.Count; a++) {
+			if (knownRecipes [a] != null) {
 				// Each recipe holder fills the crafting grid only once. The initialized flag is
 				// what stops repeated openings from adding duplicate entries.
-				if (!routines [a].initialized) {
-					routines [a].initialized = true;
-					for (int b = 0; b < routines [a].recipes.Count; b++) {
+				if (!knownRecipes [a].initialized) {
+					knownRecipes [a].initialized = true;
+					for (int b = 0; b < knownRecipes [a].recipes.Count; b++) {
 						// getNextFreeSlot returns null when the grid is full, and this call has no
 						// check for that.
-						InvItemClass item = getNextFreeSlot ().createItem (routines [a].GetComponent <InvItem> ().type, routines [a].recipes [b].produceAmount, 1, InvItem.ModifierQuality.none);
+						InvItemClass item = getNextFreeSlot ().createItem (knownRecipes [a].GetComponent <InvItem> ().type, knownRecipes [a].recipes [b].produceAmount, 1, InvItem.ModifierQuality.none);
 						item.usedRecipe = b;
 					}
 				}
@@ -511,12 +511,12 @@ public class Inventory : MonoBehaviour
 
 	public List<InvSlot> slotsCopy ()
 	{
-		List<InvSlot> returnVar = new List<InvSlot> ();
+		List<InvSlot> copies = new List<InvSlot> ();
 		for (int i = 0; i < slots.Count; i++) {
-			returnVar.Add (new InvSlot(slots[i]));
+			copies.Add (new InvSlot(slots[i]));
 		}
 
-		return returnVar;
+		return copies;
 	}
 
 	public static void moveSlots (List<InvSlot> sourceSlots, List<InvSlot> destSlots)
@@ -928,12 +928,12 @@ public class Inventory : MonoBehaviour
 
 	public List<InvItemClass> getAllExpItems ()
 	{
-		List<InvItemClass> slots = new List<InvItemClass> ();
+		List<InvItemClass> expItems = new List<InvItemClass> ();
 		for (int i = 0; i < Core.Inventory.slots.Count; i++) {
 			InvItemClass invItem = Core.Inventory.slots [i].invItem;
 			if (!InvItemClass.isNull (invItem)) {
 				if (invItem.baseClass.isExpItem) {
-					slots.Add (invItem);
+					expItems.Add (invItem);
 				}
 			}
 		}
@@ -941,11 +941,11 @@ public class Inventory : MonoBehaviour
 			InvItemClass invItem = Core.Hotbar.slots [i].invItem;
 			if (!InvItemClass.isNull (invItem)) {
 				if (invItem.baseClass.isExpItem) {
-					slots.Add (invItem);
+					expItems.Add (invItem);
 				}
 			}
 		}
-		return slots;
+		return expItems;
 	}
 
 	public int haveItemAmount (string type)
