@@ -445,18 +445,18 @@ public class InvSlot
 
 	bool moveItemToFreeSlotInPlayer (int destAmount)
 	{
-		var nextItem = Core.Inventory.getNextFreeSlotInPlayer ();
+		var freeSlot = Core.Inventory.getNextFreeSlotInPlayer ();
 
-		if (nextItem != null) {
+		if (freeSlot != null) {
 			Core.sendTriggerInfo (inventory.gameObject, EventTrigger.Type.onTakeItem, invItem.type);
 			// The destination gets a copy with destAmount, and then the same amount is removed
 			// here. If there is no free slot, nothing changes and a message is shown.
-			nextItem.createItem (new InvItemClass (invItem), destAmount);
+			freeSlot.createItem (new InvItemClass (invItem), destAmount);
 
 			// If the item lands in the selected hotbar slot, reselecting makes the player hold it
 			// at once.
-			if (nextItem.selected && nextItem.inHotbar) {
-				nextItem.select ();
+			if (freeSlot.selected && freeSlot.inHotbar) {
+				freeSlot.select ();
 			}
 
 			invItem.removeAmount (destAmount);
@@ -470,10 +470,10 @@ public class InvSlot
 
 	void moveItemToFreeSlotInOpenedInv (int destAmount)
 	{
-		var nextItemInv = Core.Player.openedItemInventory.getNextFreeSlot ();
+		var freeSlot = Core.Player.openedItemInventory.getNextFreeSlot ();
 		
-		if (nextItemInv != null) {
-			nextItemInv.createItem (new InvItemClass (invItem), destAmount);
+		if (freeSlot != null) {
+			freeSlot.createItem (new InvItemClass (invItem), destAmount);
 			// This trigger is sent from the receiving container, not from this slot's inventory.
 			Core.sendTriggerInfo (Core.Player.openedItemInventory.gameObject, EventTrigger.Type.onPlaceItem, invItem.type);
 			
