@@ -61,18 +61,18 @@ public partial class Liquid : MonoBehaviourExt {
 	void waitToBurnNeighbors() {
 		// Requires a CapsuleCollider. It reaches 5 units beyond the radius and includes this
 		// object, which is ignored because it is already burning.
-		Collider[] array = Physics.OverlapSphere(transform.position, GetComponent<CapsuleCollider>().radius + 5);
+		Collider[] colliders = Physics.OverlapSphere(transform.position, GetComponent<CapsuleCollider>().radius + 5);
 		
-		for(int i = array.Length-1; i >= 0; i --) {
-			if(array[i] != null) {
+		for(int i = colliders.Length-1; i >= 0; i --) {
+			if(colliders[i] != null) {
 				
-				Liquid liquid = array[i].GetComponent<Liquid>();
+				Liquid liquid = colliders[i].GetComponent<Liquid>();
 				
 				if(liquid != null) {
 					liquid.startBurning();
 				}
 				
-				Infection infection = array[i].GetComponent<Infection>();
+				Infection infection = colliders[i].GetComponent<Infection>();
 				
 				if(infection != null) {
 					// Adds another Burn component each time it is reached.
