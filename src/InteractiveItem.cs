@@ -69,10 +69,10 @@ public class InteractiveItem : MonoBehaviour
 
     private void refreshUI()
     {
-        GameObject g = Core.UI.transform.Find("InteractiveItem").gameObject;
+        GameObject picture = Core.UI.transform.Find("InteractiveItem").gameObject;
         // The collider is removed and added back after the rescale, so it fits the new texture
         // size.
-        UnityEngine.Object.Destroy(g.GetComponent<BoxCollider>());
+        UnityEngine.Object.Destroy(picture.GetComponent<BoxCollider>());
         string path = string.Empty;
         if (this.isOn)
         {
@@ -83,12 +83,12 @@ public class InteractiveItem : MonoBehaviour
             path = this.textureOff;
         }
         Texture2D texture = Resources.Load("InteractiveItems/Textures/" + path) as Texture2D;
-        g.GetComponent<Renderer>().material.mainTexture = texture;
+        picture.GetComponent<Renderer>().material.mainTexture = texture;
         // The scale comes from the texture's pixel size: a 512x256 texture gives 102.4 by 51.2.
-        g.transform.localScale = new Vector3((float)texture.width / 10f * 2f, 1f, (float)texture.height / 10f * 2f);
-        g.GetComponent<PositionMe>().init();
-        g.AddComponent<BoxCollider>();
-        g.SetActive(true);
+        picture.transform.localScale = new Vector3(texture.width / 10f * 2f, 1f, texture.height / 10f * 2f);
+        picture.GetComponent<PositionMe>().init();
+        picture.AddComponent<BoxCollider>();
+        picture.SetActive(true);
     }
 
     public void open()
@@ -112,11 +112,11 @@ public class InteractiveItem : MonoBehaviour
     {
         Core.UI.closeCurrentMenuBtn.SetActive(false);
         Core.UI.currentInteractiveItem = null;
-        GameObject g = Core.UI.transform.Find("InteractiveItem").gameObject;
+        GameObject picture = Core.UI.transform.Find("InteractiveItem").gameObject;
         // The loaded texture is unloaded on close so it does not stay in memory.
-        Resources.UnloadAsset(g.GetComponent<Renderer>().material.mainTexture);
-        g.GetComponent<Renderer>().material.mainTexture = null;
-        g.SetActive(false);
+        Resources.UnloadAsset(picture.GetComponent<Renderer>().material.mainTexture);
+        picture.GetComponent<Renderer>().material.mainTexture = null;
+        picture.SetActive(false);
         Core.UI.showPlayerUI();
         // This unpauses even if open did not pause because doesNotPauseGame was set.
         Core.unpause();
