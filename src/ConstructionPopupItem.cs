@@ -19,7 +19,7 @@ public class ConstructionPopupItem : MonoBehaviour
 	{
 		// Rounding happens before the comparison below, so the shortfall check and the displayed
 		// number agree; e.g. 2.996 becomes 3, and holding 3 shows white.
-		needsResources = ((float)Mathf.Round(needsResources*100)/100); //round to two decimal places.
+		needsResources = (Mathf.Round(needsResources*100)/100); //round to two decimal places.
 		InvItem tempItem = Core.itemDB.getItem(itemType,false);
 		// Unknown item type leaves the entry as it was, with old icon and texts untouched.
 		if(tempItem == null)
@@ -54,7 +54,7 @@ public class ConstructionPopupItem : MonoBehaviour
 
 	public void initializeReclaim(string itemType, float needsResources, float needsDurability = 0f)
 	{
-		needsResources = ((float)Mathf.Round(needsResources*100)/100); //round to two decimal places.
+		needsResources = (Mathf.Round(needsResources*100)/100); //round to two decimal places.
 		InvItem tempItem = Core.itemDB.getItem(itemType,false);
 		if(tempItem == null)
 		{

@@ -526,7 +526,7 @@ public partial class Door : MonoBehaviour {
 		// Resets the penalty on nodes collected while the door was open back to 1, then forgets
 		// them.
 		foreach (GraphNode node in affectedNodes) {
-			node.penalty = (uint)1;
+			node.penalty = 1;
 		}
 		affectedNodes.Clear();
 		Core.Player.deselectObject();

@@ -38,7 +38,7 @@ public class ItemLight : MonoBehaviourExt
         Transform child = this.transform.Find("Light");
         if (child == null)
         {
-            light = ((GameObject)Core.AddPrefab("Light", Vector3.zero, this.transform.rotation, this.gameObject, false)).GetComponent<Light2D>();
+            light = Core.AddPrefab("Light", Vector3.zero, this.transform.rotation, this.gameObject, false).GetComponent<Light2D>();
         }
         else
         {

@@ -220,7 +220,7 @@ public class ItemMenu : MonoBehaviour
 	/// </summary>
 	private void addIcon(string type, string actionText)
 	{
-		Cursor icon = ((GameObject)Core.AddPrefab("UI/ItemIcon", Vector3.zero, Quaternion.Euler(90f, 0f, 0f), base.gameObject, false)).GetComponent<Cursor>();
+		Cursor icon = Core.AddPrefab("UI/ItemIcon", Vector3.zero, Quaternion.Euler(90f, 0f, 0f), base.gameObject, false).GetComponent<Cursor>();
 		icon.actionText.text = Language.Get(actionText, "UI");
 		this.icons.Add(icon);
 		icon.doAction("Open", type);
