@@ -286,19 +286,19 @@ public class ItemPopup : MonoBehaviour
         this.lowerBar.gameObject.SetActive(true);
         this.itemName = Language.Get("Effect_" + effectIcon.characterEffect.type + "_name", "UI");
         // Non-neutral effects use a "_more" or "_less" description key depending on their sign.
-        string text = "Effect_" + effectIcon.characterEffect.type + "_desc";
+        string descriptionKey = "Effect_" + effectIcon.characterEffect.type + "_desc";
         if (!effectIcon.characterEffect.isNeutral)
         {
             if (effectIcon.characterEffect.isPositive)
             {
-                text += "_more";
+                descriptionKey += "_more";
             }
             else
             {
-                text += "_less";
+                descriptionKey += "_less";
             }
         }
-        this.itemDescription = Language.Get(text, "UI");
+        this.itemDescription = Language.Get(descriptionKey, "UI");
         base.gameObject.SetActive(true);
         this.nameText.text = this.itemName;
         this.nameText.Commit();
