@@ -47,10 +47,10 @@ public class ItemLight : MonoBehaviourExt
         if (light != null)
         {
             light.lightsPlayer = true;
-            Transform child2 = light.transform.Find("LightFlare");
-            if (child2 != null)
+            Transform flareChild = light.transform.Find("LightFlare");
+            if (flareChild != null)
             {
-                flare = child2.gameObject.GetComponent<tk2dSprite>();
+                flare = flareChild.gameObject.GetComponent<tk2dSprite>();
                 flareOriginalColor = flare.color;
             }
             // Ambient faint flicker every 40 to 120 seconds, scheduled only when a light was
