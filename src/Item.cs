@@ -1012,10 +1012,10 @@ public partial class Item :  MonoBehaviour
                 }
             }
 
-            ActionWhenTurnedOn a = item.GetComponent<ActionWhenTurnedOn>();
-            if (a != null)
+            ActionWhenTurnedOn actionWhenTurnedOn = item.GetComponent<ActionWhenTurnedOn>();
+            if (actionWhenTurnedOn != null)
             {
-                actionS = new ActionWhenTurnedOn.SaveState(a);
+                actionS = new ActionWhenTurnedOn.SaveState(actionWhenTurnedOn);
             }
 
             // lureHealth is saved, but loadValues never restores it.
@@ -1066,10 +1066,10 @@ public partial class Item :  MonoBehaviour
 
             if (actionS != null)
             {
-                ActionWhenTurnedOn a = item.GetComponent<ActionWhenTurnedOn>();
-                if (a != null)
+                ActionWhenTurnedOn actionWhenTurnedOn = item.GetComponent<ActionWhenTurnedOn>();
+                if (actionWhenTurnedOn != null)
                 {
-                    actionS.loadValues(a);
+                    actionS.loadValues(actionWhenTurnedOn);
                 }
             }
         }
