@@ -199,8 +199,7 @@ public class ItemPopup : MonoBehaviour
                 if (recipe.requirements[j] != null && recipe.requirements[j].item != null)
                 {
                     ConstructionPopupItem popupItem = Core.AddPrefab("UI/ConstructionPopupItem", this.bottom.position + new Vector3(-76f, 0f, j * -72 - 38 + offset), Quaternion.Euler(90f, 0f, 0f), base.gameObject, true).GetComponent<ConstructionPopupItem>();
-                    float durability = recipe.requirements[j].durabilityAmount;
-                    popupItem.initialize(recipe.requirements[j].item.type, recipe.requirements[j].amount, durability);
+                    popupItem.initialize(recipe.requirements[j].item.type, recipe.requirements[j].amount, recipe.requirements[j].durabilityAmount);
                     if (!recipe.requirements[j].met)
                     {
                         // Unmet requirements are tinted red.
