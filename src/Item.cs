@@ -895,13 +895,10 @@ public partial class Item :  MonoBehaviour
     {
         if (transform == null || this == null) return;
 
-        var eventName = clip.GetFrame(frameNum).eventInfo;
-        var value = clip.GetFrame(frameNum).eventInt;
-
         // A frame event with eventInt 997 starts the clip named in that frame's eventInfo.
-        if (value == 997)
+        if (clip.GetFrame(frameNum).eventInt == 997)
         {
-            animator.Play(eventName);
+            animator.Play(clip.GetFrame(frameNum).eventInfo);
             return;
         }
     }
