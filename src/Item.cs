@@ -895,13 +895,10 @@ public partial class Item :  MonoBehaviour
     {
         if (transform == null || this == null) return;
 
-        var eventName = clip.GetFrame(frameNum).eventInfo;
-        var value = clip.GetFrame(frameNum).eventInt;
-
         // A frame event with eventInt 997 starts the clip named in that frame's eventInfo.
-        if (value == 997)
+        if (clip.GetFrame(frameNum).eventInt == 997)
         {
-            animator.Play(eventName);
+            animator.Play(clip.GetFrame(frameNum).eventInfo);
             return;
         }
     }
@@ -1012,10 +1009,10 @@ public partial class Item :  MonoBehaviour
                 }
             }
 
-            ActionWhenTurnedOn a = item.GetComponent<ActionWhenTurnedOn>();
-            if (a != null)
+            ActionWhenTurnedOn actionWhenTurnedOn = item.GetComponent<ActionWhenTurnedOn>();
+            if (actionWhenTurnedOn != null)
             {
-                actionS = new ActionWhenTurnedOn.SaveState(a);
+                actionS = new ActionWhenTurnedOn.SaveState(actionWhenTurnedOn);
             }
 
             // lureHealth is saved, but loadValues never restores it.
@@ -1066,10 +1063,10 @@ public partial class Item :  MonoBehaviour
 
             if (actionS != null)
             {
-                ActionWhenTurnedOn a = item.GetComponent<ActionWhenTurnedOn>();
-                if (a != null)
+                ActionWhenTurnedOn actionWhenTurnedOn = item.GetComponent<ActionWhenTurnedOn>();
+                if (actionWhenTurnedOn != null)
                 {
-                    actionS.loadValues(a);
+                    actionS.loadValues(actionWhenTurnedOn);
                 }
             }
         }

@@ -198,9 +198,8 @@ public class ItemPopup : MonoBehaviour
             {
                 if (recipe.requirements[j] != null && recipe.requirements[j].item != null)
                 {
-                    ConstructionPopupItem popupItem = ((GameObject)Core.AddPrefab("UI/ConstructionPopupItem", this.bottom.position + new Vector3(-76f, 0f, j * -72 - 38 + offset), Quaternion.Euler(90f, 0f, 0f), base.gameObject, true)).GetComponent<ConstructionPopupItem>();
-                    float durability = recipe.requirements[j].durabilityAmount;
-                    popupItem.initialize(recipe.requirements[j].item.type, recipe.requirements[j].amount, durability);
+                    ConstructionPopupItem popupItem = Core.AddPrefab("UI/ConstructionPopupItem", this.bottom.position + new Vector3(-76f, 0f, j * -72 - 38 + offset), Quaternion.Euler(90f, 0f, 0f), base.gameObject, true).GetComponent<ConstructionPopupItem>();
+                    popupItem.initialize(recipe.requirements[j].item.type, recipe.requirements[j].amount, recipe.requirements[j].durabilityAmount);
                     if (!recipe.requirements[j].met)
                     {
                         // Unmet requirements are tinted red.
@@ -286,19 +285,19 @@ public class ItemPopup : MonoBehaviour
         this.lowerBar.gameObject.SetActive(true);
         this.itemName = Language.Get("Effect_" + effectIcon.characterEffect.type + "_name", "UI");
         // Non-neutral effects use a "_more" or "_less" description key depending on their sign.
-        string text = "Effect_" + effectIcon.characterEffect.type + "_desc";
+        string descriptionKey = "Effect_" + effectIcon.characterEffect.type + "_desc";
         if (!effectIcon.characterEffect.isNeutral)
         {
             if (effectIcon.characterEffect.isPositive)
             {
-                text += "_more";
+                descriptionKey += "_more";
             }
             else
             {
-                text += "_less";
+                descriptionKey += "_less";
             }
         }
-        this.itemDescription = Language.Get(text, "UI");
+        this.itemDescription = Language.Get(descriptionKey, "UI");
         base.gameObject.SetActive(true);
         this.nameText.text = this.itemName;
         this.nameText.Commit();
