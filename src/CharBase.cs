@@ -378,13 +378,13 @@ public partial class CharBase : MonoBehaviourExt
         attachedGameObjects.Clear();
     }
 
-    protected void switchJumpableObjectsCollision(bool destActive)
+    protected void switchJumpableObjectsCollision(bool ignoreCollision)
     {
         // Ignoring collision covers a radius of 500. Turning it back on covers 1000, so every
         // jumpable object ignored before is restored.
         int range = 1000;
 
-        if (destActive)
+        if (ignoreCollision)
         {
             range = 500;
         }
@@ -395,7 +395,7 @@ public partial class CharBase : MonoBehaviourExt
             if (hitColliders[i].CompareTag("Jumpable"))
             {
 
-                Physics.IgnoreCollision(GetComponent<Collider>(), hitColliders[i], destActive);
+                Physics.IgnoreCollision(GetComponent<Collider>(), hitColliders[i], ignoreCollision);
             }
             i++;
         }
