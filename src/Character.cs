@@ -2704,33 +2704,33 @@ public class Character : CharBase
     Quaternion to = Quaternion.LookRotation(target.position - _transform.position);
     // Ranged shots spawn 2 units up and spread by up to ±accuracy degrees around the line to the
     // target.
-    Transform transform = Core.AddPooledPrefab(currentAttack.sensor.name, _transform.position + new Vector3(0.0f, 2f, 0.0f), Quaternion.Euler(90f, to.eulerAngles.y + Random.Range(-accuracy, accuracy), 0.0f));
-    Physics.IgnoreCollision(transform.GetComponent<Collider>(), GetComponent<Collider>());
-    Bullet component1 = transform.GetComponent<Bullet>();
-    if (component1 != null)
+    Transform projectile = Core.AddPooledPrefab(currentAttack.sensor.name, _transform.position + new Vector3(0.0f, 2f, 0.0f), Quaternion.Euler(90f, to.eulerAngles.y + Random.Range(-accuracy, accuracy), 0.0f));
+    Physics.IgnoreCollision(projectile.GetComponent<Collider>(), GetComponent<Collider>());
+    Bullet bullet = projectile.GetComponent<Bullet>();
+    if (bullet != null)
     {
-      component1.objectThatSpawnedMe = _transform;
-      component1.damage = currentAttack.damage;
+      bullet.objectThatSpawnedMe = _transform;
+      bullet.damage = currentAttack.damage;
     }
-    ThrownItem component2 = transform.GetComponent<ThrownItem>();
-    if (component2 != null)
+    ThrownItem thrownItem = projectile.GetComponent<ThrownItem>();
+    if (thrownItem != null)
     {
-      Vector3 vector3 = Quaternion.Euler(0f, Random.Range(-accuracy, accuracy), 0.0f) * (target.position - _transform.position);
+      Vector3 throwDirection = Quaternion.Euler(0f, Random.Range(-accuracy, accuracy), 0.0f) * (target.position - _transform.position);
       // Thrown items are launched at a fixed speed of 1000 with spin. They get their own ±accuracy
       // spread on the flat direction.
-      component2.GetComponent<Rigidbody>().velocity = vector3.normalized * 1000f;
-      component2.GetComponent<Rigidbody>().AddTorque(0f, 225000f, 0f);
-      component2.thrown = true;
-      component2.objectThatSpawnedMe = _transform;
-      component2.damage = currentAttack.damage;
+      thrownItem.GetComponent<Rigidbody>().velocity = throwDirection.normalized * 1000f;
+      thrownItem.GetComponent<Rigidbody>().AddTorque(0f, 225000f, 0f);
+      thrownItem.thrown = true;
+      thrownItem.objectThatSpawnedMe = _transform;
+      thrownItem.damage = currentAttack.damage;
     }
-    Explodes component3 = transform.GetComponent<Explodes>();
-    if (component3)
-      component3.objectThatSpawnedMe = _transform;
-    FastProjectile component4 = transform.GetComponent<FastProjectile>();
-    if (!(component4 != null))
+    Explodes explodes = projectile.GetComponent<Explodes>();
+    if (explodes)
+      explodes.objectThatSpawnedMe = _transform;
+    FastProjectile fastProjectile = projectile.GetComponent<FastProjectile>();
+    if (!(fastProjectile != null))
       return;
-    component4.ignoreCollisionsWith = GetComponent<Collider>();
+    fastProjectile.ignoreCollisionsWith = GetComponent<Collider>();
   }
 
   protected void reload()
@@ -2744,11 +2744,11 @@ public class Character : CharBase
       return;
     // The melee sensor appears 50 units ahead, with the creature's facing. It comes from the
     // "Sensors" pool, keyed by the attack's sensor prefab name.
-    MeleeSensor component = PoolManager.Pools["Sensors"].Spawn(PoolManager.Pools["Sensors"].prefabs[currentAttack.sensor.name], _transform.position + (_transform.up * 50f), Quaternion.Euler(90f, _transform.eulerAngles.y, 0f)).GetComponent<MeleeSensor>();
-    component.attackerTransform = _transform;
-    component.type = MeleeSensor.MeleeSensorType.character;
-    component.damage = currentAttack.damage;
-    component.barricadeDamage = currentAttack.barricadeDamage;
+    MeleeSensor sensor = PoolManager.Pools["Sensors"].Spawn(PoolManager.Pools["Sensors"].prefabs[currentAttack.sensor.name], _transform.position + (_transform.up * 50f), Quaternion.Euler(90f, _transform.eulerAngles.y, 0f)).GetComponent<MeleeSensor>();
+    sensor.attackerTransform = _transform;
+    sensor.type = MeleeSensor.MeleeSensorType.character;
+    sensor.damage = currentAttack.damage;
+    sensor.barricadeDamage = currentAttack.barricadeDamage;
   }
 
   private void startRecoveringFromAttack(bool _default = true, float destTime = 4f)
@@ -3751,36 +3751,36 @@ public class Character : CharBase
       if (sounds != null)
         sounds.play(sounds.attack1);
       Quaternion to = Quaternion.LookRotation(_target.position - _transform.position);
-      Transform transform = Core.AddPooledPrefab(_projectileType, _transform.position + new Vector3(0.0f, 2f, 0.0f), Quaternion.Euler(90f, to.eulerAngles.y + Random.Range(-accuracy, accuracy), 0.0f));
-      if (transform == null)
+      Transform projectile = Core.AddPooledPrefab(_projectileType, _transform.position + new Vector3(0.0f, 2f, 0.0f), Quaternion.Euler(90f, to.eulerAngles.y + Random.Range(-accuracy, accuracy), 0.0f));
+      if (projectile == null)
       {
         Debug.LogError("Projectile " + _projectileType + " not found!");
       }
       else
       {
-        Physics.IgnoreCollision(transform.GetComponent<Collider>(), GetComponent<Collider>());
-        Bullet component1 = transform.GetComponent<Bullet>();
-        if (component1 != null)
+        Physics.IgnoreCollision(projectile.GetComponent<Collider>(), GetComponent<Collider>());
+        Bullet bullet = projectile.GetComponent<Bullet>();
+        if (bullet != null)
         {
-          component1.objectThatSpawnedMe = _transform;
-          component1.damage = currentAttack.damage;
+          bullet.objectThatSpawnedMe = _transform;
+          bullet.damage = currentAttack.damage;
         }
-        ThrownItem component2 = transform.GetComponent<ThrownItem>();
-        if (component2 != null)
+        ThrownItem thrownItem = projectile.GetComponent<ThrownItem>();
+        if (thrownItem != null)
         {
-          Vector3 vector3 = Quaternion.Euler(0f, Random.Range(-accuracy, accuracy), 0.0f) * (_target.position - _transform.position);
-          component2.GetComponent<Rigidbody>().velocity = vector3.normalized * 1000f;
-          component2.GetComponent<Rigidbody>().AddTorque(0f, 225000f, 0f);
-          component2.thrown = true;
-          component2.objectThatSpawnedMe = _transform;
-          component2.damage = currentAttack.damage;
+          Vector3 throwDirection = Quaternion.Euler(0f, Random.Range(-accuracy, accuracy), 0.0f) * (_target.position - _transform.position);
+          thrownItem.GetComponent<Rigidbody>().velocity = throwDirection.normalized * 1000f;
+          thrownItem.GetComponent<Rigidbody>().AddTorque(0f, 225000f, 0f);
+          thrownItem.thrown = true;
+          thrownItem.objectThatSpawnedMe = _transform;
+          thrownItem.damage = currentAttack.damage;
         }
-        Explodes component3 = transform.GetComponent<Explodes>();
-        if (component3)
-          component3.objectThatSpawnedMe = _transform;
-        FastProjectile component4 = transform.GetComponent<FastProjectile>();
-        if (component4 != null)
-          component4.ignoreCollisionsWith = GetComponent<Collider>();
+        Explodes explodes = projectile.GetComponent<Explodes>();
+        if (explodes)
+          explodes.objectThatSpawnedMe = _transform;
+        FastProjectile fastProjectile = projectile.GetComponent<FastProjectile>();
+        if (fastProjectile != null)
+          fastProjectile.ignoreCollisionsWith = GetComponent<Collider>();
         completeActivity(Character.Activity.Type.throwProjectile);
       }
     }
