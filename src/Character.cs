@@ -344,10 +344,10 @@ public class Character : CharBase
 
   public void attack(GameObject GO)
   {
-    CharBase component = GO.GetComponent<CharBase>();
-    if (component != null)
+    CharBase charBase = GO.GetComponent<CharBase>();
+    if (charBase != null)
     {
-      attackCharacter(component.transform);
+      attackCharacter(charBase.transform);
     }
     else
     {
@@ -462,9 +462,9 @@ public class Character : CharBase
         Character.Behaviour destBehaviour = Character.Behaviour.walking;
         if (bool1)
           destBehaviour = Character.Behaviour.running;
-        Waypoint component = target.GetComponent<Waypoint>();
-        if (component != null)
-          _character.gotoNextWaypoint(component, destBehaviour);
+        Waypoint waypoint = target.GetComponent<Waypoint>();
+        if (waypoint != null)
+          _character.gotoNextWaypoint(waypoint, destBehaviour);
         else
           _character.goToObject(target.transform, destBehaviour);
       }
@@ -664,18 +664,18 @@ public class Character : CharBase
           // because returnToBaseLocation adds it to the location's position.
           if (_transform.parent != null && _transform.parent.parent != null)
           {
-            Location component = _transform.parent.parent.GetComponent<Location>();
-            if (component != null)
+            Location location = _transform.parent.parent.GetComponent<Location>();
+            if (location != null)
             {
-              baseLocation = component;
+              baseLocation = location;
               spawnPoint = _transform.localPosition;
               baseCharacters = _transform.parent;
               if (waypoints.Count == 0)
               {
                 if (usesInsideWaypoints)
-                  setWaypoints(component.waypointsInside);
+                  setWaypoints(location.waypointsInside);
                 else
-                  setWaypoints(component.waypoints);
+                  setWaypoints(location.waypoints);
               }
             }
             else if (Core.loadingGame)
@@ -823,8 +823,8 @@ public class Character : CharBase
   {
     if (destTransform == null)
       return;
-    CharBase component = destTransform.GetComponent<CharBase>();
-    if (component == null)
+    CharBase charBase = destTransform.GetComponent<CharBase>();
+    if (charBase == null)
       return;
     if (sleeping)
     {
@@ -833,7 +833,7 @@ public class Character : CharBase
     }
     eating = false;
     headingForLure = false;
-    modifyAttackFaction(component.faction.ToString(), true);
+    modifyAttackFaction(charBase.faction.ToString(), true);
     target = destTransform;
     if (!(destTransform != null))
       return;
@@ -848,9 +848,9 @@ public class Character : CharBase
   {
     foreach (Collider collider in Physics.OverlapSphere(_transform.position, 1000f, 71368704))
     {
-      Location component = collider.GetComponent<Location>();
-      if (component != null)
-        return component;
+      Location location = collider.GetComponent<Location>();
+      if (location != null)
+        return location;
     }
     return null;
   }
@@ -1841,8 +1841,8 @@ public class Character : CharBase
     if (target != null)
     {
       Door door = Door.getDoorScript(target);
-      Window component = target.GetComponent<Window>();
-      if (door != null || component != null)
+      Window window = target.GetComponent<Window>();
+      if (door != null || window != null)
         return true;
     }
     return false;
@@ -2227,8 +2227,8 @@ public class Character : CharBase
       return;
     foreach (Collider collider in Physics.OverlapSphere(_transform.position, 500f, 2048))
     {
-      CharBase component = collider.GetComponent<CharBase>();
-      if (component != null && component.transform == Core.Player._transform)
+      CharBase charBase = collider.GetComponent<CharBase>();
+      if (charBase != null && charBase.transform == Core.Player._transform)
         runAway(Core.Player._transform.position);
     }
   }
@@ -2278,10 +2278,10 @@ public class Character : CharBase
       if (target != null)
       {
         Door door = Door.getDoorScript(target);
-        Window component = target.GetComponent<Window>();
+        Window window = target.GetComponent<Window>();
         // A creature attacking a door or window never gives up here.
         // checkIfWantToStopAttackingBarricade handles that.
-        if (door != null || component != null)
+        if (door != null || window != null)
           return;
       }
       // Inside a building with no custom waypoints, a lost enemy makes the creature search the
@@ -2815,13 +2815,13 @@ public class Character : CharBase
         inSightOfPlayer.onOutOfSightOfPlayer();
       Destroy(inSightOfPlayer);
     }
-    NPC component = GetComponent<NPC>();
+    NPC npc = GetComponent<NPC>();
     // An NPC killed in normal play swaps its inventory for its death inventory. This is skipped
     // during generation and loading, so a loaded corpse keeps its saved loot.
-    if (component != null && Core.worldGenFinished() && (!Core.loadingGame && component.deathInventory != null))
+    if (npc != null && Core.worldGenFinished() && (!Core.loadingGame && npc.deathInventory != null))
     {
       Destroy(GetComponent<Inventory>());
-      ObjectCopier.AddComponent<Inventory>(gameObject, component.deathInventory);
+      ObjectCopier.AddComponent<Inventory>(gameObject, npc.deathInventory);
     }
     if (nocturnal)
       Core.CharacterSpawner.removeFromNightChars(this);
@@ -2908,8 +2908,8 @@ public class Character : CharBase
     // like other items.
     if (!GetComponent<Item>())
     {
-      Item component = gameObject.AddComponent<Item>().GetComponent<Item>();
-      component.name = name.ToLower();
+      Item item = gameObject.AddComponent<Item>().GetComponent<Item>();
+      item.name = name.ToLower();
     }
     if (animator == null)
       return;
@@ -2920,20 +2920,20 @@ public class Character : CharBase
       // the chosen death clip.
       if (deathColliders[index].identifier == animator.CurrentClip.name)
       {
-        CapsuleCollider component = GetComponent<CapsuleCollider>();
-        if (component != null)
+        CapsuleCollider capsule = GetComponent<CapsuleCollider>();
+        if (capsule != null)
         {
-          component.center = deathColliders[index].center;
-          component.radius = deathColliders[index].radius;
-          component.height = deathColliders[index].height;
+          capsule.center = deathColliders[index].center;
+          capsule.radius = deathColliders[index].radius;
+          capsule.height = deathColliders[index].height;
         }
       }
     }
     isActive = false;
     _transform.position = Core.getYPos(_transform.position, PosType.normalDown2, true);
-    NPC component1 = GetComponent<NPC>();
+    NPC npc = GetComponent<NPC>();
     // An NPC death outside generation and loading triggers a save, so the death persists.
-    if (!(component1 != null) || !Core.worldGenFinished() || Core.loadingGame)
+    if (!(npc != null) || !Core.worldGenFinished() || Core.loadingGame)
       return;
     Core.saveManager.Save(true, true, false);
   }
@@ -3019,8 +3019,8 @@ public class Character : CharBase
     if (Random.Range(0f, 1f) > .7f && !relentlessPursuit)
     {
       Door door = Door.getDoorScript(target);
-      Window component = target.GetComponent<Window>();
-      if (door == null && component == null)
+      Window window = target.GetComponent<Window>();
+      if (door == null && window == null)
         return;
       returnToCurrentWaypoint(true);
     }
@@ -3034,10 +3034,10 @@ public class Character : CharBase
       return;
     if (canOpenDoor)
     {
-      Locked component = door.GetComponent<Locked>();
+      Locked doorLock = door.GetComponent<Locked>();
       // Locked or barricaded doors also remove the current waypoint, so patrol does not keep
       // leading back to it.
-      if (component != null && component.locked || door.barricaded)
+      if (doorLock != null && doorLock.locked || door.barricaded)
       {
         if (currentWaypoint != null)
           availableWaypoints.Remove(currentWaypoint);
@@ -3518,16 +3518,16 @@ public class Character : CharBase
     {
       if (collider != null && collider.gameObject != null && collider.gameObject.layer == 11)
       {
-        Character component = collider.gameObject.GetComponent<Character>();
+        Character character = collider.gameObject.GetComponent<Character>();
         // Only aggressive, living creatures that are not already chasing respond, and they run to
         // this creature's position.
-        if (component != null && component.alive && (component.aggressive && component.behaviour != Character.Behaviour.chasingTarget))
+        if (character != null && character.alive && (character.aggressive && character.behaviour != Character.Behaviour.chasingTarget))
         {
-          component.setBehaviour(Character.Behaviour.running, false);
-          if (component.AIpath != null)
-            component.AIpath.setTarget(this._transform.position);
+          character.setBehaviour(Character.Behaviour.running, false);
+          if (character.AIpath != null)
+            character.AIpath.setTarget(this._transform.position);
           else if (Core.displayTestMessages)
-            Debug.Log("No AIPath on char when alerting " + component.name, component);
+            Debug.Log("No AIPath on char when alerting " + character.name, character);
         }
       }
     }
@@ -3555,9 +3555,9 @@ public class Character : CharBase
     {
       if (collider != GetComponent<Collider>() && collider.gameObject.layer == 11)
       {
-        Character componentInObject = collider.gameObject.GetComponent<Character>();
-        if (componentInObject != null && target != null)
-          componentInObject.beAlerted(target);
+        Character character = collider.gameObject.GetComponent<Character>();
+        if (character != null && target != null)
+          character.beAlerted(target);
       }
     }
   }
@@ -3574,8 +3574,8 @@ public class Character : CharBase
       // ground.
       if (lure && (behaviour != Character.Behaviour.chasingTarget || veryHungry) && lure.type == lureType)
       {
-        ThrownItem component = lure.GetComponent<ThrownItem>();
-        if (component == null || component.onGround)
+        ThrownItem thrownItem = lure.GetComponent<ThrownItem>();
+        if (thrownItem == null || thrownItem.onGround)
           objList.Add(colliderArray[index].gameObject);
       }
     }
@@ -3620,9 +3620,9 @@ public class Character : CharBase
     RaycastHit hitInfo;
     if (!Physics.Raycast(_transform.position, _transform.up, out hitInfo, 50f))
       return;
-    Window component = hitInfo.collider.GetComponent<Window>();
+    Window window = hitInfo.collider.GetComponent<Window>();
     Door doorScript = Door.getDoorScript(hitInfo.transform);
-    if (component == null && doorScript == null)
+    if (window == null && doorScript == null)
       return;
     target = hitInfo.collider.transform;
   }
@@ -3726,10 +3726,10 @@ public class Character : CharBase
       t = location.transform;
     if (t != null)
     {
-      GameObject gameObject = Core.AddPrefab("Traps/infection_splat", Core.getYPos(_transform.position, PosType.decal1, true), Quaternion.Euler(90f, 0f, 0f), t.gameObject, true);
-      Infection component = gameObject.GetComponent<Infection>();
-      if (component != null)
-        component.init();
+      GameObject splat = Core.AddPrefab("Traps/infection_splat", Core.getYPos(_transform.position, PosType.decal1, true), Quaternion.Euler(90f, 0f, 0f), t.gameObject, true);
+      Infection infection = splat.GetComponent<Infection>();
+      if (infection != null)
+        infection.init();
       removeMe();
     }
     else
