@@ -881,20 +881,20 @@ public class Character : CharBase
   {
     foreach (Collider collider in Physics.OverlapSphere(_transform.position, aroundMeDamageRange, 2048))
     {
-      CharBase component = collider.GetComponent<CharBase>();
-      if (component != null && component.transform == Core.Player._transform)
+      CharBase charBase = collider.GetComponent<CharBase>();
+      if (charBase != null && charBase.transform == Core.Player._transform)
       {
-        float num1 = Core.trueDistance(component.transform.position, _transform.position);
+        float distance = Core.trueDistance(charBase.transform.position, _transform.position);
         // The damage fraction is (range/2 − distance) / range. With a range of 200 and the player
         // 40 units away, that is (100 − 40) / 200 = 0.3 of aroundMeDamage. The player takes damage
         // only inside half the range, and the fraction is at most 0.5.
-        float num2 = (aroundMeDamageRange / 2f - num1) / aroundMeDamageRange;
-        if (num2 > 0.0)
-          component.getHit(aroundMeDamage * num2, _transform, false, false, false, false, false);
-        Core.CamMain.shake(0.3f, aroundMeDamage * num2);
+        float damageFraction = (aroundMeDamageRange / 2f - distance) / aroundMeDamageRange;
+        if (damageFraction > 0.0)
+          charBase.getHit(aroundMeDamage * damageFraction, _transform, false, false, false, false, false);
+        Core.CamMain.shake(0.3f, aroundMeDamage * damageFraction);
         // The noise is stronger when the player is nearer. It is range/4 divided by distance,
         // clamped to 0.2..0.6. With a range of 200 and a distance of 100, that is 0.5.
-        Core.UI.tweenNoise(Mathf.Clamp(aroundMeDamageRange / 4f / num1, 0.2f, 0.6f));
+        Core.UI.tweenNoise(Mathf.Clamp(aroundMeDamageRange / 4f / distance, 0.2f, 0.6f));
       }
     }
   }
@@ -1061,8 +1061,8 @@ public class Character : CharBase
     if (!flier)
       return;
     // Fliers grow with altitude: scale = altitude/10 + 2. At altitude 10 the scale is 3.
-    float num = altitude / 10f;
-    sprite.scale = new Vector3(num + 2f, num + 2f, num + 2f);
+    float altitudeScale = altitude / 10f;
+    sprite.scale = new Vector3(altitudeScale + 2f, altitudeScale + 2f, altitudeScale + 2f);
     // Above altitude 11 the sprite fades by 0.5 alpha per second. checkStuff removes a creature
     // that wants to despawn once this alpha reaches 0.
     if (altitude > 11.0)
@@ -1348,7 +1348,7 @@ public class Character : CharBase
         else if (canSeeEnemyFar && (!banshee || inSightOfPlayer.inSightOfPlayer))
         {
           lostSightOfEnemy = false;
-          float num = 1f;
+          float alertRate = 1f;
           if (aggressiveness == Aggressiveness.defensive && (!veryHungry || !headingForLure && !eating))
           {
             if (target == Core.Player._transform && faction == Faction.animalAggressive && Core.Player.skills.FriendOfTheForest)
@@ -1356,7 +1356,7 @@ public class Character : CharBase
               setBehaviour(Character.Behaviour.defensive, false);
               // With Friend of the Forest, aggressive animals watch defensively and their alert
               // builds at 0.65 of the normal rate.
-              num = .65f;
+              alertRate = .65f;
             }
             else if (target == Core.Player._transform && faction == Faction.animalAggressive && Core.Player.skills.EnemyOfTheForest)
               setBehaviour(Character.Behaviour.chasingTarget, false);
@@ -1382,7 +1382,7 @@ public class Character : CharBase
           // the target + 2. The cap keeps the later fade, enemyInSightCounterFade per second, able
           // to bring it back down.
           if (enemyInSightCounter < enemyInSightCounterTarget + 2.0)
-            enemyInSightCounter += 2f * Time.deltaTime * num;
+            enemyInSightCounter += 2f * Time.deltaTime * alertRate;
           // The threshold is not acted on while any defensive phase is running, so the defensive
           // clips can finish first.
           if (enemyInSightCounter > enemyInSightCounterTarget)
@@ -2052,16 +2052,16 @@ public class Character : CharBase
   {
     foreach (Collider collider in Physics.OverlapSphere(_pos, range, 2048))
     {
-      Character componentInObject = collider.gameObject.GetComponent<Character>();
-      if (componentInObject != null)
-        componentInObject.heardSound(_pos, range, dangerousSound, volume, gunshot);
+      Character character = collider.gameObject.GetComponent<Character>();
+      if (character != null)
+        character.heardSound(_pos, range, dangerousSound, volume, gunshot);
     }
     if (!Core.Controller.showSoundAlertRadius)
       return;
-    GameObject gameObject = Core.AddPrefab("FX/enemyAlertIndicator", _pos, Quaternion.Euler(90f, 0f, 0f), null, false);
+    GameObject indicator = Core.AddPrefab("FX/enemyAlertIndicator", _pos, Quaternion.Euler(90f, 0f, 0f), null, false);
     // The indicator sprite is scaled to the radius: range / 256. A 512 range gives scale 2.
-    float num = range / 256f;
-    gameObject.GetComponent<tk2dSprite>().scale = new Vector3(num, num, num);
+    float scale = range / 256f;
+    indicator.GetComponent<tk2dSprite>().scale = new Vector3(scale, scale, scale);
   }
 
   public void heardSound(Vector3 Position, float soundRange, bool dangerousSound, float volume, bool gunshot = false)
@@ -2076,31 +2076,31 @@ public class Character : CharBase
     {
       if (behaviour == Character.Behaviour.escaping)
         return;
-      bool flag = false;
+      bool ignoreSound = false;
       // Already chasing with an enemy in sight means sounds are ignored. The second half of the
       // condition is always true inside the first.
       if (behaviour == Character.Behaviour.chasingTarget && (enemyInSight || behaviour != Character.Behaviour.chasingTarget))
-        flag = true;
-      bool inObstactle = behaviour == Character.Behaviour.chasingTarget;
-      if (flag)
+        ignoreSound = true;
+      bool chasing = behaviour == Character.Behaviour.chasingTarget;
+      if (ignoreSound)
         return;
-      float num1 = Core.trueDistance(_transform.position, Position);
+      float distance = Core.trueDistance(_transform.position, Position);
       // Loudness = (soundRange − distance) × volume / 200. A 1000 range at 400 units with volume 1
       // gives 3. Sleeping divides by 1.8 (1.67), a wall in between halves it again (0.83), and
       // hearingQuality 0.5 adds 0.42 to the counter.
-      float num2 = (soundRange - num1) * volume / 200f;
+      float loudness = (soundRange - distance) * volume / 200f;
       if (sleeping)
-        num2 /= 1.8f;
+        loudness /= 1.8f;
       RaycastHit hitInfo;
-      if (Physics.Raycast(_transform.position, Position - _transform.position, out hitInfo, num1, 32769))
-        num2 /= 2f;
+      if (Physics.Raycast(_transform.position, Position - _transform.position, out hitInfo, distance, 32769))
+        loudness /= 2f;
       // Listening starts only on the first sound after the counter has almost faded, so a creature
       // already listening is not reset.
-      if (!inObstactle && hearingCounter <= .01 && (aggressiveness == Aggressiveness.attackOnSight || aggressiveness == Aggressiveness.defensive))
+      if (!chasing && hearingCounter <= .01 && (aggressiveness == Aggressiveness.attackOnSight || aggressiveness == Aggressiveness.defensive))
         stopAndListenTo(Position);
       // The counter is kept within 0..2. Reaching 1, or any dangerous sound, is what makes the
       // creature act.
-      hearingCounter = Mathf.Clamp(hearingCounter + num2 * hearingQuality, 0f, 2f);
+      hearingCounter = Mathf.Clamp(hearingCounter + loudness * hearingQuality, 0f, 2f);
       if (hearingCounter < 1.0 && !dangerousSound)
         return;
       if (sleeping)
@@ -2180,12 +2180,12 @@ public class Character : CharBase
     setBehaviour(Character.Behaviour.escaping, false);
     if (hidingPlace == null)
     {
-      Vector3 vector3_1 = fromPosition - _transform.position;
+      Vector3 toThreat = fromPosition - _transform.position;
       // Without a hiding place, the creature aims 1600 units straight away from the threat, at its
       // current height, snapped to a walkable point.
-      Vector3 vector3_2 = -vector3_1.normalized * 1600f;
-      Vector3 vector3_3 = _transform.position + vector3_2;
-      Vector3 position = new Vector3(vector3_3.x, _transform.position.y, vector3_3.z);
+      Vector3 awayOffset = -toThreat.normalized * 1600f;
+      Vector3 awayPoint = _transform.position + awayOffset;
+      Vector3 position = new Vector3(awayPoint.x, _transform.position.y, awayPoint.z);
       Vector3 walkablePointAround = Core.getWalkablePointAround(position);
       if (randomRunAwayPosition)
         walkablePointAround = getClearRunAwayPath();
@@ -2214,11 +2214,11 @@ public class Character : CharBase
 
   private Vector3 getClearRunAwayPath(int tries = 20)
   {
-    Vector3 vector3 = _transform.position + Core.RandomOnUnitCircle3(Random.Range(runAwayMin, runAwayMax), 0.0f, false);
-    Vector3 vector1 = vector3 - _transform.position;
+    Vector3 position = _transform.position + Core.RandomOnUnitCircle3(Random.Range(runAwayMin, runAwayMax), 0.0f, false);
+    Vector3 direction = position - _transform.position;
     // Random flee points are retried until the straight line to one is clear, at most 20 times;
     // walled in, the last one is taken. The distance is between runAwayMin and runAwayMax.
-    return tries > 1 && Physics.Raycast(new Ray(_transform.position, vector1), Core.trueDistance(_transform.position, vector3), 32769) ? getClearRunAwayPath(tries - 1) : vector3;
+    return tries > 1 && Physics.Raycast(new Ray(_transform.position, direction), Core.trueDistance(_transform.position, position), 32769) ? getClearRunAwayPath(tries - 1) : position;
   }
 
   private void checkIfBeingChased()
@@ -2440,8 +2440,8 @@ public class Character : CharBase
       return;
     if (target != null)
     {
-      Quaternion quaternion = Quaternion.LookRotation(target.position - _transform.position);
-      _transform.rotation = Quaternion.Euler(90f, quaternion.eulerAngles.y, 0f);
+      Quaternion lookRotation = Quaternion.LookRotation(target.position - _transform.position);
+      _transform.rotation = Quaternion.Euler(90f, lookRotation.eulerAngles.y, 0f);
     }
     if (!forestSpirit || !wantToDespawn)
       return;
@@ -2501,21 +2501,21 @@ public class Character : CharBase
     if (availableWaypoints.Count > 2)
     {
       List<Waypoint> waypointList = new List<Waypoint>(2);
-      List<Waypoint> waypointsClone1 = new List<Waypoint>(availableWaypoints);
-      waypointsClone1.Remove(currentWaypoint);
-      for (int index1 = 0; index1 < 2; ++index1)
+      List<Waypoint> waypointsClone = new List<Waypoint>(availableWaypoints);
+      waypointsClone.Remove(currentWaypoint);
+      for (int pick = 0; pick < 2; ++pick)
       {
-        float[] numArray = new float[waypointsClone1.Count];
-        for (int index2 = 0; index2 < waypointsClone1.Count; ++index2)
+        float[] distances = new float[waypointsClone.Count];
+        for (int index = 0; index < waypointsClone.Count; ++index)
         {
-          if (waypointsClone1[index2] == null)
-            numArray[index2] = 9999999f;
+          if (waypointsClone[index] == null)
+            distances[index] = 9999999f;
           else
-            numArray[index2] = Vector3.Distance(_transform.position, waypointsClone1[index2].transform.position);
+            distances[index] = Vector3.Distance(_transform.position, waypointsClone[index].transform.position);
         }
-        Waypoint waypoint = waypointsClone1[Core.lowestFloatIndex(numArray)].GetComponent<Waypoint>();
+        Waypoint waypoint = waypointsClone[Core.lowestFloatIndex(distances)].GetComponent<Waypoint>();
         waypointList.Add(waypoint);
-        waypointsClone1.Remove(waypoint);
+        waypointsClone.Remove(waypoint);
       }
       return Random.Range(0f, 1f) > .5f ? waypointList[0] : waypointList[1];
     }
@@ -2523,9 +2523,9 @@ public class Character : CharBase
     // gets null.
     if (availableWaypoints.Count == 2)
     {
-      List<Waypoint> waypointsClone2 = new List<Waypoint>(availableWaypoints);
-      waypointsClone2.Remove(currentWaypoint);
-      return waypointsClone2[0];
+      List<Waypoint> waypointsClone = new List<Waypoint>(availableWaypoints);
+      waypointsClone.Remove(currentWaypoint);
+      return waypointsClone[0];
     }
     return availableWaypoints.Count == 1 ? availableWaypoints[0] : null;
   }
@@ -2536,16 +2536,16 @@ public class Character : CharBase
       return noWaypointsGetRandomPositionAroundMe();
     if (availableWaypoints.Count <= 0)
       return null;
-    float[] numArray = new float[availableWaypoints.Count];
+    float[] distances = new float[availableWaypoints.Count];
     for (int index = 0; index < availableWaypoints.Count; ++index)
     {
       if (availableWaypoints[index] == null)
-        numArray[index] = 9999999f;
+        distances[index] = 9999999f;
       else
-        numArray[index] = Vector3.Distance(_transform.position, availableWaypoints[index].transform.position);
+        distances[index] = Vector3.Distance(_transform.position, availableWaypoints[index].transform.position);
     }
-    Waypoint waypoint = availableWaypoints[Core.lowestFloatIndex(numArray)];
-    return waypoint != null ? availableWaypoints[Core.lowestFloatIndex(numArray)] : null;
+    Waypoint waypoint = availableWaypoints[Core.lowestFloatIndex(distances)];
+    return waypoint != null ? availableWaypoints[Core.lowestFloatIndex(distances)] : null;
   }
 
   protected Waypoint getRandomWaypoint()
@@ -2573,10 +2573,10 @@ public class Character : CharBase
     {
       // Integer Random.Range excludes the max, so this picks 1..3, the idle clip numbers. Missing
       // clip numbers are re-rolled.
-      int num = Random.Range(1, 4);
-      if (animator.Library.GetClipByName("Idle" + num) != null)
+      int idleNumber = Random.Range(1, 4);
+      if (animator.Library.GetClipByName("Idle" + idleNumber) != null)
       {
-        idleAni = "Idle" + num;
+        idleAni = "Idle" + idleNumber;
         playingAnim = true;
       }
       else
@@ -2588,23 +2588,23 @@ public class Character : CharBase
   {
     if (animator == null || target == null || attacking)
       return;
-    float num = Core.trueDistance(_transform.position, target.position);
-    List<int> intList = new List<int>();
+    float distance = Core.trueDistance(_transform.position, target.position);
+    List<int> usableAttacks = new List<int>();
     for (int index = 0; index < attacks.Count; ++index)
     {
       // An attack qualifies only if it is enabled, its cooldown has passed, and the distance is
       // strictly between its min and max. Attack index i plays clip "Attack(i+1)", so the list
       // order must match the clip names.
-      if (!attacks[index].disabled && Time.time - attacks[index].lastTimeAttacked >= attacks[index].attackInterval && (attacks[index].minAttackDistance < num && attacks[index].maxAttackDistance > num))
-        intList.Add(index);
+      if (!attacks[index].disabled && Time.time - attacks[index].lastTimeAttacked >= attacks[index].attackInterval && (attacks[index].minAttackDistance < distance && attacks[index].maxAttackDistance > distance))
+        usableAttacks.Add(index);
     }
-    if (intList.Count <= 0)
+    if (usableAttacks.Count <= 0)
       return;
-    int index1 = intList[Random.Range(0, intList.Count)];
-    currentAttack = attacks[index1];
-    attackAni = "Attack" + (index1 + 1);
+    int chosen = usableAttacks[Random.Range(0, usableAttacks.Count)];
+    currentAttack = attacks[chosen];
+    attackAni = "Attack" + (chosen + 1);
     attacking = true;
-    attacks[index1].lastTimeAttacked = Time.time;
+    attacks[chosen].lastTimeAttacked = Time.time;
   }
 
   private void setWantToAttackDistance()
@@ -2624,9 +2624,9 @@ public class Character : CharBase
       return;
     if (attackAnims > 0)
     {
-      int num = Random.Range(1, attackAnims + 1);
-      if (animator.Library.GetClipByName("Attack" + num) != null)
-        attackAni = "Attack" + num;
+      int attackNumber = Random.Range(1, attackAnims + 1);
+      if (animator.Library.GetClipByName("Attack" + attackNumber) != null)
+        attackAni = "Attack" + attackNumber;
       else
         playRandomAttackAnim();
     }
@@ -2652,22 +2652,22 @@ public class Character : CharBase
   {
     if (animator == null)
       return;
-    int num1 = 0;
+    int idleClipCount = 0;
     if (animator.Library.GetClipByName("Idle1") != null)
-      ++num1;
+      ++idleClipCount;
     if (animator.Library.GetClipByName("Idle2") != null)
-      ++num1;
+      ++idleClipCount;
     if (animator.Library.GetClipByName("Idle3") != null)
-      ++num1;
-    idleAnims = num1;
-    int num2 = 0;
+      ++idleClipCount;
+    idleAnims = idleClipCount;
+    int attackClipCount = 0;
     if (animator.Library.GetClipByName("Attack1") != null)
-      ++num2;
+      ++attackClipCount;
     if (animator.Library.GetClipByName("Attack2") != null)
-      ++num2;
+      ++attackClipCount;
     if (animator.Library.GetClipByName("Attack3") != null)
-      ++num2;
-    attackAnims = num2;
+      ++attackClipCount;
+    attackAnims = attackClipCount;
     if (animator.Library.GetClipByName("RotateLeft_Start") != null)
       hasRotateStartEndAnims = true;
     if (animator.Library.GetClipByName("RotateLeft") != null)
@@ -2681,16 +2681,16 @@ public class Character : CharBase
   {
     if (animator == null)
       return;
-    int num = 0;
+    int deathClipCount = 0;
     if (animator.Library.GetClipByName("Death1") != null)
-      ++num;
+      ++deathClipCount;
     if (animator.Library.GetClipByName("Death2") != null)
-      ++num;
+      ++deathClipCount;
     if (animator.Library.GetClipByName("Death3") != null)
-      ++num;
+      ++deathClipCount;
     // Picks among Death1..DeathN. With no death clips this is still "Death1", because
     // Random.Range(1, 1) returns 1.
-    deathAnim = "Death" + Random.Range(1, num + 1);
+    deathAnim = "Death" + Random.Range(1, deathClipCount + 1);
   }
 
   protected void rangedAttack()
@@ -2871,33 +2871,33 @@ public class Character : CharBase
     for (int index = 0; index < componentsInChildren.Length; ++index)
       componentsInChildren[index].Stop();
     GetComponent<Collider>().isTrigger = true;
-    GameObject gameObject1;
+    GameObject halfObject;
     // The replacement half keeps the same parent and local transform, so it stays in the same
     // location.
     if (_transform.parent != null)
-      gameObject1 = Core.AddPrefab("Characters/ChomperHalf", _transform.localPosition, _transform.localRotation, _transform.parent.gameObject, false);
+      halfObject = Core.AddPrefab("Characters/ChomperHalf", _transform.localPosition, _transform.localRotation, _transform.parent.gameObject, false);
     else
-      gameObject1 = Core.AddPrefab("Characters/ChomperHalf", _transform.position, _transform.rotation, null, false);
-    Character component1 = gameObject1.GetComponent<Character>();
-    component1.isActive = true;
+      halfObject = Core.AddPrefab("Characters/ChomperHalf", _transform.position, _transform.rotation, null, false);
+    Character half = halfObject.GetComponent<Character>();
+    half.isActive = true;
     if (nocturnal)
     {
-      Core.CharacterSpawner.spawnedCharacters.Add(gameObject1);
-      component1.nocturnal = true;
+      Core.CharacterSpawner.spawnedCharacters.Add(halfObject);
+      half.nocturnal = true;
     }
     if (GetComponent<Inventory>() != null)
     {
-      Destroy(gameObject1.GetComponent<Inventory>());
+      Destroy(halfObject.GetComponent<Inventory>());
       // The loot moves to the half, which is registered as saveable, and is then taken off this
       // object.
-      ObjectCopier.AddComponent<Inventory>(gameObject1, GetComponent<Inventory>());
+      ObjectCopier.AddComponent<Inventory>(halfObject, GetComponent<Inventory>());
     }
     Destroy(GetComponent<Inventory>());
     Destroy(GetComponent<Selectable>());
     Destroy(GetComponent<CapsuleCollider>());
-    gameObject1.GetComponent<AIPath>().speed = 0f;
-    component1.GetComponent<Rigidbody>().velocity = Vector3.zero;
-    Core.addToSaveable(component1.gameObject, true, true);
+    halfObject.GetComponent<AIPath>().speed = 0f;
+    half.GetComponent<Rigidbody>().velocity = Vector3.zero;
+    Core.addToSaveable(half.gameObject, true, true);
     // The original is sunk below the play plane so it does not show above the new half.
     _transform.localPosition = new Vector3(_transform.localPosition.x, -1f, _transform.localPosition.z);
   }
@@ -3225,19 +3225,19 @@ public class Character : CharBase
       Path currentPath = GetComponent<Seeker>().GetCurrentPath();
       if (currentPath != null)
       {
-        int num = 0;
+        int jumpableNodes = 0;
         if (currentPath.path != null && currentPath.path.Count > 2)
         {
           if (checkForJumpable(currentPath.path[0].position))
-            ++num;
+            ++jumpableNodes;
           if (checkForJumpable(currentPath.path[1].position))
-            ++num;
+            ++jumpableNodes;
           if (checkForJumpable(currentPath.path[2].position))
-            ++num;
+            ++jumpableNodes;
           if (currentPath.path.Count > 3 && checkForJumpable(currentPath.path[3].position))
-            ++num;
+            ++jumpableNodes;
         }
-        if (num >= 2)
+        if (jumpableNodes >= 2)
           return true;
       }
     }
@@ -3247,10 +3247,10 @@ public class Character : CharBase
   private bool checkForJumpable(Int3 nodePosInt)
   {
     // A* stores node positions as integers in thousandths of a unit, so they are divided by 1000.
-    Vector3 vector3 = new Vector3(nodePosInt.x, nodePosInt.y, nodePosInt.z) / 1000f;
-    Debug.DrawRay(_transform.position, vector3 - _transform.position, Color.yellow, 5f);
+    Vector3 nodePosition = new Vector3(nodePosInt.x, nodePosInt.y, nodePosInt.z) / 1000f;
+    Debug.DrawRay(_transform.position, nodePosition - _transform.position, Color.yellow, 5f);
     RaycastHit hitInfo;
-    Physics.Raycast(_transform.position, vector3 - _transform.position, out hitInfo, 1000f, 16384);
+    Physics.Raycast(_transform.position, nodePosition - _transform.position, out hitInfo, 1000f, 16384);
     if (hitInfo.collider != null && hitInfo.collider.tag == "Jumpable")
       return true;
     return false;
@@ -3267,12 +3267,12 @@ public class Character : CharBase
     // superTarget, the character being pursued. Any other target is dropped.
     if (target != null)
     {
-      CharBase component1 = target.GetComponent<CharBase>();
+      CharBase targetCharBase = target.GetComponent<CharBase>();
       Door doorScript = Door.getDoorScript(target);
-      Window component2 = target.GetComponent<Window>();
-      if (component1 != null)
+      Window window = target.GetComponent<Window>();
+      if (targetCharBase != null)
       {
-        if (!component1.alive)
+        if (!targetCharBase.alive)
           target = null;
       }
       else if (doorScript != null)
@@ -3283,9 +3283,9 @@ public class Character : CharBase
           target = superTarget;
         }
       }
-      else if (component2 != null)
+      else if (window != null)
       {
-        if (!component2.barricaded)
+        if (!window.barricaded)
         {
           target = null;
           target = superTarget;
@@ -3294,43 +3294,43 @@ public class Character : CharBase
       else
         target = null;
     }
-    float num1 = farViewDistance;
-    float num2 = fieldOfViewRange;
+    float viewDistance = farViewDistance;
+    float viewAngle = fieldOfViewRange;
     // While eating, both view distance and field of view are halved.
     if (eating)
     {
-      num1 = farViewDistance / 2;
-      num2 = fieldOfViewRange / 2;
+      viewDistance = farViewDistance / 2;
+      viewAngle = fieldOfViewRange / 2;
     }
     for (int index = 0; index < charactersInViewRange.Count; ++index)
     {
       if (charactersInViewRange[index] != null)
       {
         rayDirection = charactersInViewRange[index].transform.position - _transform.position;
-        if (Vector3.Angle(rayDirection, _transform.up) < num2)
+        if (Vector3.Angle(rayDirection, _transform.up) < viewAngle)
         {
-          RaycastHit[] raycastHitArray = Physics.RaycastAll(_transform.position, rayDirection, num1, 16812033);
+          RaycastHit[] raycastHitArray = Physics.RaycastAll(_transform.position, rayDirection, viewDistance, 16812033);
           // A single hit means nothing is in the way. With several hits, each character needs a
           // Core.canSee check before it counts.
           if (raycastHitArray.Length == 1)
           {
             if (raycastHitArray[0].collider != GetComponent<Collider>())
             {
-              CharBase componentInObject = raycastHitArray[0].collider.GetComponent<CharBase>();
-              if (componentInObject != null)
+              CharBase seenCharBase = raycastHitArray[0].collider.GetComponent<CharBase>();
+              if (seenCharBase != null)
               {
-                if (!componentInObject.ignoreMe && !componentInObject.invisible && attacksFaction(componentInObject.faction))
-                  charactersInSight.Add(componentInObject);
+                if (!seenCharBase.ignoreMe && !seenCharBase.invisible && attacksFaction(seenCharBase.faction))
+                  charactersInSight.Add(seenCharBase);
               }
             }
           }
           else if (raycastHitArray.Length > 1)
           {
-            for (int index1 = 0; index1 < raycastHitArray.Length; ++index1)
+            for (int hitIndex = 0; hitIndex < raycastHitArray.Length; ++hitIndex)
             {
-              CharBase componentInObject = raycastHitArray[index1].collider.GetComponent<CharBase>();
-              if (componentInObject != null && !componentInObject.ignoreMe && (!componentInObject.invisible && Core.canSee(_transform, componentInObject.transform)) && attacksFaction(componentInObject.faction))
-                charactersInSight.Add(componentInObject);
+              CharBase seenCharBase = raycastHitArray[hitIndex].collider.GetComponent<CharBase>();
+              if (seenCharBase != null && !seenCharBase.ignoreMe && (!seenCharBase.invisible && Core.canSee(_transform, seenCharBase.transform)) && attacksFaction(seenCharBase.faction))
+                charactersInSight.Add(seenCharBase);
             }
           }
         }
@@ -3645,14 +3645,14 @@ public class Character : CharBase
   private void checkForCharactersInViewRange()
   {
     this.charactersInViewRange.Clear();
-    float num = (float) this.farViewDistance;
+    float viewDistance = (float) this.farViewDistance;
     // A defensive banshee sees twice as far.
     if (this.banshee && this.behaviour == Character.Behaviour.defensive)
-      num *= 2f;
-    foreach (Collider collider in Physics.OverlapSphere(this._transform.position, num, 2048))
+      viewDistance *= 2f;
+    foreach (Collider collider in Physics.OverlapSphere(this._transform.position, viewDistance, 2048))
     {
-      CharBase component = collider.GetComponent<CharBase>();
-      if (component != null && component != this && component.alive)
+      CharBase charBase = collider.GetComponent<CharBase>();
+      if (charBase != null && charBase != this && charBase.alive)
         this.charactersInViewRange.Add(collider);
     }
   }
