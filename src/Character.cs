@@ -860,14 +860,13 @@ public class Character : CharBase
     if (checkingOutLocation)
       return;
     stopRoutine("waitAfterReachingWaypoint", false);
-    Location _location1 = _location;
-    if (_location1 == null)
-      _location1 = getClosestLocation();
-    if (!(_location1 != null) || _location1.waypointsInside.Count <= 0)
+    if (_location == null)
+      _location = getClosestLocation();
+    if (!(_location != null) || _location.waypointsInside.Count <= 0)
       return;
-    locationCheckingOut = _location1;
-    _location1.addCharacterCheckingOut(this);
-    setWaypoints(_location1.waypointsInside);
+    locationCheckingOut = _location;
+    _location.addCharacterCheckingOut(this);
+    setWaypoints(_location.waypointsInside);
     checkingOutLocation = true;
     setBehaviour(Character.Behaviour.walking, false);
     Waypoint _waypoint = null;
@@ -1969,17 +1968,15 @@ public class Character : CharBase
           lounge(lastKnownTargetPosition);
         else if (eventInfo == "Push")
         {
-          int num = eventInt;
           // Push sets the velocity outright; PushRelative adds a force scaled by 1000. Both rotate
           // the facing by eventInt degrees about the vertical axis.
-          Vector3 vector3 = Quaternion.Euler(0f, num, 0f) * _transform.up;
-          GetComponent<Rigidbody>().velocity = vector3 * eventFloat;
+          Vector3 pushDirection = Quaternion.Euler(0f, eventInt, 0f) * _transform.up;
+          GetComponent<Rigidbody>().velocity = pushDirection * eventFloat;
         }
         else if (eventInfo == "PushRelative")
         {
-          int num = eventInt;
-          Vector3 vector3 = Quaternion.Euler(0f, num, 0f) * _transform.up;
-          GetComponent<Rigidbody>().AddForce(vector3 * eventFloat * 1000f);
+          Vector3 pushDirection = Quaternion.Euler(0f, eventInt, 0f) * _transform.up;
+          GetComponent<Rigidbody>().AddForce(pushDirection * eventFloat * 1000f);
         }
         else
         {
