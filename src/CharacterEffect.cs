@@ -301,11 +301,11 @@ public class CharacterEffect : MonoBehaviour
 			}
 			if (this.type == CharacterEffectType.preHunger)
 			{
-				PP_Wiggle climberef = Core.CamMain.GetComponent<PP_Wiggle>();
-				if (climberef != null)
+				PP_Wiggle wiggle = Core.CamMain.GetComponent<PP_Wiggle>();
+				if (wiggle != null)
 				{
 					// Fades the wiggle out over 5 seconds, then removes it from the camera.
-					DOTween.To(()=> climberef.amplitude, x=> climberef.amplitude = x, 0f, 5f).OnComplete(delegate()
+					DOTween.To(()=> wiggle.amplitude, x=> wiggle.amplitude = x, 0f, 5f).OnComplete(delegate()
 					{
 						Destroy(Core.CamMain.GetComponent<PP_Wiggle>());
 					});
