@@ -70,8 +70,6 @@ public class CharacterSpawner : MonoBehaviour
 	/// <param name="canSpawnInside">If set to <c>true</c> can spawn inside.</param>
 	public Character spawnCharacterAround(GameObject destGO, Vector3 offset, float distance, string type, bool nocturnal, bool attackPlayer = false, bool relentlessPursuit = false, bool canSpawnInside = false)
 	{
-		GameObject gameobject = holder;
-		
 		Vector3 position = Vector3.zero;
 		
 		// A zero offset means a random free spot at the given distance; any other offset is scaled
@@ -92,7 +90,7 @@ public class CharacterSpawner : MonoBehaviour
 			position = destGO.transform.position + offset * distance;
 		
 		// Create a new character using the passed in information by adding a prefab at the specified position and rotation.
-		character = Core.AddPrefab("Characters/" + type, position, Quaternion.Euler(90, 0, 0), gameobject).GetComponent<Character>();
+		character = Core.AddPrefab("Characters/" + type, position, Quaternion.Euler(90, 0, 0), holder).GetComponent<Character>();
 			
 		// Makes the characters use the location waypoints instead of their own.
 		if(Core.Player.whereAmI.bigLocation != null)

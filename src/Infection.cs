@@ -117,7 +117,7 @@ public class Infection : MonoBehaviourExt
 					yield break;
 				}
 			}
-			Infection nextInfection = Core.AddPrefab(infectionPrefab as UnityEngine.Object, Core.getYPos(position, PosType.decal1), Quaternion.Euler(90, 0, 0), transform.parent.gameObject, true).GetComponent<Infection>();
+			Infection nextInfection = Core.AddPrefab(infectionPrefab, Core.getYPos(position, PosType.decal1), Quaternion.Euler(90, 0, 0), transform.parent.gameObject, true).GetComponent<Infection>();
 			nextInfection.infectionOrigin = this.infectionOrigin;
 			nextInfection.spreadOnStart = false;
 			// Each generation lowers the count. At zero, init schedules nothing and the spreading
