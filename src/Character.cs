@@ -3562,7 +3562,7 @@ public class Character : CharBase
   private void checkForLure()
   {
     Collider[] colliderArray = Physics.OverlapSphere(_transform.position, 500f, 24576);
-    List<GameObject> objList = new List<GameObject>();
+    List<GameObject> lures = new List<GameObject>();
     for (int index = 0; index < colliderArray.Length; ++index)
     {
       Lure lure = colliderArray[index].GetComponent<Lure>();
@@ -3573,19 +3573,19 @@ public class Character : CharBase
       {
         ThrownItem thrownItem = lure.GetComponent<ThrownItem>();
         if (thrownItem == null || thrownItem.onGround)
-          objList.Add(colliderArray[index].gameObject);
+          lures.Add(colliderArray[index].gameObject);
       }
     }
-    if (objList.Count <= 0)
+    if (lures.Count <= 0)
       return;
-    GameObject closestFrom = Core.getClosestFrom(objList, _transform.position);
+    GameObject closestLure = Core.getClosestFrom(lures, _transform.position);
     headingForLure = true;
     if (veryHungry)
       setBehaviour(Character.Behaviour.walking, false);
-    target = closestFrom.transform;
+    target = closestLure.transform;
     if (!AIpath)
       return;
-    AIpath.setTarget(closestFrom.transform);
+    AIpath.setTarget(closestLure.transform);
   }
 
   private void checkStuff()
